@@ -1,0 +1,43 @@
+using UnityEngine;
+
+namespace JallaDex
+{
+	public class Researcher : Processor
+	{
+		[SerializeField]
+		private Attributes _attributes = new Attributes();
+
+		[SerializeField]
+		private Attributes _attributePoints = new Attributes();
+
+		[SerializeField]
+		private float _researchAbility = 1f;
+
+		public Attributes Attributes {
+			get { return _attributes; }
+		}
+
+		public Attributes AttributePoints {
+			get { return _attributePoints; }
+		}
+
+		[TransientLinkField]
+		public float ResearchAbility {
+			get { return _researchAbility; }
+			set { TransientLink.Set<float>(this, "ResearchAbility", ref _researchAbility, value); }
+		}
+
+		protected override bool Init ()
+		{
+			var output = base.Init ();
+			return output;
+		}
+
+		protected override void UpdateOutProxies (float deltaTime)
+		{
+			// start is read but not used further.
+			var start = RemainingTime;
+			base.UpdateOutProxies (deltaTime);
+		}
+	}
+}
