@@ -72,9 +72,8 @@ namespace UnityEngine
 			{
 				return;
 			}
-			bool was = activeInHierarchy;
 			_activeSelf = value;
-			Lifecycle.ActivationChanged(this, was);
+			Lifecycle.ActivationChanged(this);
 		}
 
 		public static GameObject CreatePrimitive(PrimitiveType type)
@@ -111,11 +110,22 @@ namespace UnityEngine
 					return _transform;
 				}
 				// A RectTransform takes the plain Transform's place.
+				var old = _transform;
 				var rt = (Transform)Activator.CreateInstance(type, true);
-				rt.CopyFrom(_transform);
-				_components[_components.IndexOf(_transform)] = rt;
-				_transform = rt;
 				rt._gameObject = this;
+				rt._parent = old._parent;
+				if (rt._parent != null)
+				{
+					rt._parent._children[rt._parent._children.IndexOf(old)] = rt;
+				}
+				rt._children.AddRange(old._children);
+				foreach (var child in rt._children)
+				{
+					child._parent = rt;
+				}
+				_components[0] = rt;
+				_transform = rt;
+				rt.CopyValues(old);
 				return rt;
 			}
 

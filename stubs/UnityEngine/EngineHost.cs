@@ -1,0 +1,65 @@
+// The stand-in's own class, not Unity's: lets the start play the engine's part. It runs one frame
+// of the player loop, sends the application events, sets the data folder, keeps assets (prefabs)
+// out of the scene, and tells which fields the engine would serialize.
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public static class EngineHost
+	{
+		public static void SetPersistentDataPath(string path)
+		{
+			Application.persistentDataPath = path;
+		}
+
+		/// <summary>One frame: Start, FixedUpdate steps, Update, coroutines, Invoke, LateUpdate, end of frame, Destroy.</summary>
+		public static void RunFrame(float deltaTime)
+		{
+			Time.Advance(deltaTime);
+			Lifecycle.RunStarts();
+			while (Time.NextFixedStep())
+			{
+				Time.s_inFixedUpdate = true;
+				Lifecycle.Broadcast("FixedUpdate");
+				Coroutines.Resume(Coroutines.Phase.Fixed);
+				Time.s_inFixedUpdate = false;
+			}
+			Lifecycle.RunStarts();
+			Lifecycle.Broadcast("Update");
+			Coroutines.Resume(Coroutines.Phase.Update);
+			Invokes.Run();
+			Lifecycle.RunStarts();
+			Lifecycle.Broadcast("LateUpdate");
+			Coroutines.Resume(Coroutines.Phase.EndOfFrame);
+			Lifecycle.ProcessDestroys();
+		}
+
+		public static void SendApplicationPause(bool paused)
+		{
+			Lifecycle.Broadcast("OnApplicationPause", paused);
+		}
+
+		public static void SendApplicationQuit()
+		{
+			Lifecycle.Broadcast("OnApplicationQuit");
+		}
+
+		/// <summary>Makes an object an asset, as a prefab is: out of the scene, sent no messages.</summary>
+		public static void MakeAsset(GameObject go)
+		{
+			go._isAsset = true;
+			Lifecycle.RemoveRoot(go);
+		}
+
+		public static List<FieldInfo> SerializedFields(System.Type type)
+		{
+			return Cloner.SerializedFields(type);
+		}
+
+		public static List<GameObject> SceneRoots()
+		{
+			return Lifecycle.Roots();
+		}
+	}
+}
