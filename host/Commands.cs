@@ -1,0 +1,248 @@
+// The start's commands: the player's presses, each as a scene's button would make it, and `show`,
+// which prints the top screen's id and every active text on the canvas.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class Commands
+{
+	/// <summary>Runs one command line; false when the start should end.</summary>
+	public bool Run(string line)
+	{
+		if (line.Length == 0 || line.StartsWith("#"))
+		{
+			return true;
+		}
+		string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+		string rest = line.Substring(words[0].Length).Trim();
+		switch (words[0])
+		{
+			case "wait":
+				Wait(float.Parse(rest, CultureInfo.InvariantCulture));
+				return true;
+			case "push":
+				PressScreenAction(ScreenAction.Action.Push, rest);
+				break;
+			case "pop":
+				PressScreenAction(ScreenAction.Action.Pop, null);
+				break;
+			case "call":
+				Call(words);
+				break;
+			case "tap":
+				Tap(rest);
+				break;
+			case "type":
+				TypeText(words.Length > 1 ? words[1] : "", words.Length > 2 ? rest.Substring(words[1].Length).Trim() : "");
+				break;
+			case "show":
+				Show();
+				return true;
+			case "pause":
+				EngineHost.SendApplicationPause(true);
+				break;
+			case "resume":
+				EngineHost.SendApplicationPause(false);
+				break;
+			case "quit":
+				EngineHost.SendApplicationQuit();
+				Console.Out.Flush();
+				return false;
+			default:
+				Console.WriteLine("unknown command: " + words[0]);
+				return true;
+		}
+		// A press settles in the frame after it, as it would on a device.
+		EngineHost.RunFrame(Program.FrameTime);
+		return true;
+	}
+
+	static void Wait(float seconds)
+	{
+		int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / Program.FrameTime));
+		for (int i = 0; i < frames; i++)
+		{
+			EngineHost.RunFrame(Program.FrameTime);
+		}
+	}
+
+	// ------------------------------------------------------
+	static void PressScreenAction(ScreenAction.Action action, string screenId)
+	{
+		var button = SceneBuilder.ScreenActionButton;
+		var screenAction = button.GetComponent<ScreenAction>();
+		SceneBuilder.SetField(screenAction, "_action", action);
+		SceneBuilder.SetField(screenAction, "_screen", null);
+		SceneBuilder.SetField(screenAction, "_screenId", screenId);
+		if (screenId != null && Transient.GetObject<Screen>(screenId) == null)
+		{
+			Console.WriteLine("unknown screen: " + screenId);
+			return;
+		}
+		button.onClick.Invoke();
+	}
+
+	// ------------------------------------------------------
+	static void Call(string[] words)
+	{
+		if (words.Length < 2 || !words[1].Contains("."))
+		{
+			Console.WriteLine("usage: call TYPE[#N].METHOD [ARG ...]");
+			return;
+		}
+		string target = words[1].Substring(0, words[1].LastIndexOf('.'));
+		string methodName = words[1].Substring(target.Length + 1);
+		int index = 0;
+		if (target.Contains("#"))
+		{
+			index = int.Parse(target.Substring(target.IndexOf('#') + 1));
+			target = target.Substring(0, target.IndexOf('#'));
+		}
+		var component = ActiveComponents(target).Skip(index).FirstOrDefault();
+		if (component == null)
+		{
+			Console.WriteLine("no active component: " + words[1].Substring(0, words[1].LastIndexOf('.')));
+			return;
+		}
+		string[] args = words.Skip(2).ToArray();
+		var method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+		if (method == null)
+		{
+			Console.WriteLine("no public method " + methodName + " with " + args.Length + " arguments on " + target);
+			return;
+		}
+		var parameters = method.GetParameters();
+		var values = new object[args.Length];
+		for (int i = 0; i < args.Length; i++)
+		{
+			values[i] = Convert(args[i], parameters[i].ParameterType);
+		}
+		try
+		{
+			method.Invoke(component, values);
+		}
+		catch (TargetInvocationException e)
+		{
+			Debug.LogException(e.InnerException);
+		}
+	}
+
+	static IEnumerable<Component> ActiveComponents(string typeName)
+	{
+		foreach (var go in AllActive())
+		{
+			foreach (var c in go.GetComponents<Component>())
+			{
+				if (c.GetType().Name == typeName)
+				{
+					yield return c;
+				}
+			}
+		}
+	}
+
+	static object Convert(string text, Type type)
+	{
+		if (type == typeof(string))
+		{
+			return text;
+		}
+		if (type.IsEnum)
+		{
+			return Enum.Parse(type, text);
+		}
+		if (typeof(Screen).IsAssignableFrom(type))
+		{
+			return Transient.GetObject<Screen>(text);
+		}
+		return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+	}
+
+	// ------------------------------------------------------
+	static GameObject FindActive(string name)
+	{
+		var go = AllActive().FirstOrDefault(o => o.name == name);
+		if (go == null)
+		{
+			Console.WriteLine("no active object: " + name);
+		}
+		return go;
+	}
+
+	static IEnumerable<GameObject> AllActive()
+	{
+		foreach (var root in EngineHost.SceneRoots())
+		{
+			foreach (var t in root.GetComponentsInChildren<Transform>())
+			{
+				yield return t.gameObject;
+			}
+		}
+	}
+
+	static void Tap(string name)
+	{
+		var go = FindActive(name);
+		if (go == null)
+		{
+			return;
+		}
+		var data = new PointerEventData(EventSystem.current);
+		ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+		ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+		ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
+	}
+
+	static void TypeText(string name, string text)
+	{
+		var go = FindActive(name);
+		if (go == null)
+		{
+			return;
+		}
+		var tmp = go.GetComponent<TMP_InputField>();
+		if (tmp != null)
+		{
+			tmp.text = text;
+			tmp.onEndEdit.Invoke(text);
+			tmp.onSubmit.Invoke(text);
+			return;
+		}
+		var input = go.GetComponent<InputField>();
+		if (input != null)
+		{
+			input.text = text;
+			input.onEndEdit.Invoke(text);
+			return;
+		}
+		Console.WriteLine("no input field: " + name);
+	}
+
+	// ------------------------------------------------------
+	static void Show()
+	{
+		var screen = ScreenManager.Instance != null ? ScreenManager.Instance.Screen : null;
+		Console.WriteLine(screen != null ? screen.Id : "(no screen)");
+		foreach (var t in SceneBuilder.Canvas.GetComponentsInChildren<Transform>())
+		{
+			var text = t.GetComponent<TMP_Text>();
+			if (text != null && text.enabled)
+			{
+				Console.WriteLine(t.name + ": " + text.text);
+			}
+			var uiText = t.GetComponent<Text>();
+			if (uiText != null && uiText.enabled)
+			{
+				Console.WriteLine(t.name + ": " + uiText.text);
+			}
+		}
+		Console.Out.Flush();
+	}
+}
