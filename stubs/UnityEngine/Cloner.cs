@@ -139,7 +139,6 @@ namespace UnityEngine
 			var go = new GameObject(source.name);
 			go._activeSelf = false;
 			go.layer = source.layer;
-			go.tag = source.tag;
 			map[source] = go;
 			foreach (var c in source._components)
 			{

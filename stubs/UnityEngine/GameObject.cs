@@ -15,7 +15,6 @@ namespace UnityEngine
 		internal bool _isAsset;
 
 		public int layer { get; set; }
-		public string tag { get; set; } = "Untagged";
 
 		public GameObject() : this("New Game Object")
 		{
@@ -74,14 +73,6 @@ namespace UnityEngine
 			}
 			_activeSelf = value;
 			Lifecycle.ActivationChanged(this);
-		}
-
-		public static GameObject CreatePrimitive(PrimitiveType type)
-		{
-			var go = new GameObject(type.ToString());
-			go.AddComponent<MeshFilter>();
-			go.AddComponent<MeshRenderer>();
-			return go;
 		}
 
 		// ------------------------------------------------------
@@ -152,12 +143,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			component = GetComponent<T>();
-			return component != null;
 		}
 
 		public T[] GetComponents<T>()
@@ -282,28 +267,7 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			var list = new List<T>();
-			for (var t = _transform; t != null; t = t._parent)
-			{
-				if (includeInactive || t._gameObject.activeInHierarchy)
-				{
-					foreach (var c in t._gameObject.GetComponents<T>())
-					{
-						list.Add(c);
-					}
-				}
-			}
-			return list.ToArray();
-		}
-
 		// ------------------------------------------------------
-		public bool CompareTag(string tag)
-		{
-			return this.tag == tag;
-		}
-
 		public void SendMessage(string methodName)
 		{
 			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
@@ -335,15 +299,6 @@ namespace UnityEngine
 			if (!received && options == SendMessageOptions.RequireReceiver)
 			{
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-			}
-		}
-
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-			foreach (var child in _transform._children.ToArray())
-			{
-				child._gameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 
@@ -400,51 +355,12 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag)
-		{
-			foreach (var go in Lifecycle.AllObjects())
-			{
-				if (go.activeInHierarchy && go.tag == tag)
-				{
-					return go;
-				}
-			}
-			return null;
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			return FindWithTag(tag);
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			var list = new List<GameObject>();
-			foreach (var go in Lifecycle.AllObjects())
-			{
-				if (go.activeInHierarchy && go.tag == tag)
-				{
-					list.Add(go);
-				}
-			}
-			return list.ToArray();
-		}
 	}
 
 	public enum SendMessageOptions
 	{
 		RequireReceiver = 0,
 		DontRequireReceiver = 1
-	}
-
-	public enum PrimitiveType
-	{
-		Sphere = 0,
-		Capsule = 1,
-		Cylinder = 2,
-		Cube = 3,
-		Plane = 4,
-		Quad = 5
 	}
 
 	// ------------------------------------------------------
@@ -478,20 +394,8 @@ namespace UnityEngine
 			}
 		}
 
-		public string tag
-		{
-			get { return _gameObject.tag; }
-			set { _gameObject.tag = value; }
-		}
-
-		public bool CompareTag(string tag)
-		{
-			return _gameObject.tag == tag;
-		}
-
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
-		public bool TryGetComponent<T>(out T component) { return _gameObject.TryGetComponent(out component); }
 		public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
 		public Component[] GetComponents(Type type) { return _gameObject.GetComponents(type); }
 		public void GetComponents<T>(List<T> results) { _gameObject.GetComponents(results); }
@@ -504,11 +408,9 @@ namespace UnityEngine
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { _gameObject.GetComponentsInChildren(includeInactive, results); }
 		public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
 		public T GetComponentInParent<T>(bool includeInactive) { return _gameObject.GetComponentInParent<T>(includeInactive); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return _gameObject.GetComponentsInParent<T>(includeInactive); }
 
 		public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.BroadcastMessage(methodName, parameter, options); }
 	}
 }

@@ -20,25 +20,23 @@ namespace UnityEngine
 			_localScale = other._localScale;
 		}
 
-		public bool hasChanged { get; set; }
-
 		// ------------------------------------------------------
 		public virtual Vector3 localPosition
 		{
 			get { return _localPosition; }
-			set { _localPosition = value; hasChanged = true; }
+			set { _localPosition = value; }
 		}
 
 		public Quaternion localRotation
 		{
 			get { return _localRotation; }
-			set { _localRotation = value; hasChanged = true; }
+			set { _localRotation = value; }
 		}
 
 		public Vector3 localScale
 		{
 			get { return _localScale; }
-			set { _localScale = value; hasChanged = true; }
+			set { _localScale = value; }
 		}
 
 		public Vector3 localEulerAngles
@@ -73,7 +71,6 @@ namespace UnityEngine
 		public Vector3 forward
 		{
 			get { return rotation * Vector3.forward; }
-			set { rotation = Quaternion.LookRotation(value); }
 		}
 
 		public Vector3 right
@@ -95,11 +92,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Matrix4x4 worldToLocalMatrix
-		{
-			get { return localToWorldMatrix.inverse; }
-		}
-
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			var q = _localRotation * Vector3.Scale(_localScale, p) + localPosition;
@@ -118,24 +110,9 @@ namespace UnityEngine
 			return b == 0f ? 0f : a / b;
 		}
 
-		public Vector3 TransformDirection(Vector3 direction)
-		{
-			return rotation * direction;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
 		public Vector3 TransformVector(Vector3 vector)
 		{
 			return TransformPoint(vector) - TransformPoint(Vector3.zero);
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-		{
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
 		}
 
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
@@ -149,17 +126,6 @@ namespace UnityEngine
 			{
 				rotation = q * rotation;
 			}
-		}
-
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-		}
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-		{
-			var q = Quaternion.AngleAxis(angle, relativeTo == Space.Self ? TransformDirection(axis) : axis);
-			rotation = q * rotation;
 		}
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
@@ -193,11 +159,6 @@ namespace UnityEngine
 		{
 			get { return _parent; }
 			set { SetParent(value, true); }
-		}
-
-		public Transform root
-		{
-			get { return _parent == null ? this : _parent.root; }
 		}
 
 		public int childCount
@@ -285,26 +246,6 @@ namespace UnityEngine
 			SetSiblingIndex(int.MaxValue);
 		}
 
-		public bool IsChildOf(Transform parent)
-		{
-			for (var t = this; t != null; t = t._parent)
-			{
-				if (t == parent)
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (var child in _children.ToArray())
-			{
-				child.SetParent(null, true);
-			}
-		}
-
 		/// <summary>A child by name, or a descendant by a path of names separated by '/'.</summary>
 		public Transform Find(string n)
 		{
@@ -336,14 +277,6 @@ namespace UnityEngine
 		Vector2 _sizeDelta = new Vector2(100f, 100f);
 		Vector2 _anchoredPosition;
 		float _z;
-
-		public enum Edge
-		{
-			Left = 0,
-			Right = 1,
-			Top = 2,
-			Bottom = 3
-		}
 
 		public enum Axis
 		{
@@ -397,7 +330,6 @@ namespace UnityEngine
 			{
 				_anchoredPosition = new Vector2(value.x, value.y) - AnchorReference;
 				_z = value.z;
-				hasChanged = true;
 			}
 		}
 
@@ -407,7 +339,7 @@ namespace UnityEngine
 			{
 				var pr = ParentRect;
 				var size = Vector2.Scale(pr.size, _anchorMax - _anchorMin) + _sizeDelta;
-				return new Rect(-Vector2.Scale(_pivot, size), size);
+				return new Rect(-_pivot.x * size.x, -_pivot.y * size.y, size.x, size.y);
 			}
 		}
 
@@ -439,12 +371,6 @@ namespace UnityEngine
 		{
 			get { return _anchoredPosition; }
 			set { Change(() => _anchoredPosition = value); }
-		}
-
-		public Vector3 anchoredPosition3D
-		{
-			get { return new Vector3(_anchoredPosition.x, _anchoredPosition.y, _z); }
-			set { Change(() => { _anchoredPosition = value; _z = value.z; }); }
 		}
 
 		public Vector2 offsetMin
@@ -479,8 +405,7 @@ namespace UnityEngine
 		{
 			var before = rect;
 			change();
-			hasChanged = true;
-			if (rect != before)
+			if (rect.size != before.size)
 			{
 				DimensionsChanged(this);
 			}
@@ -501,24 +426,14 @@ namespace UnityEngine
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
 			var pr = ParentRect;
-			int i = (int)axis;
-			var sd = _sizeDelta;
-			sd[i] = size - pr.size[i] * (_anchorMax[i] - _anchorMin[i]);
-			sizeDelta = sd;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = edge == Edge.Left || edge == Edge.Right ? 0 : 1;
-			bool end = edge == Edge.Right || edge == Edge.Top;
-			float anchor = end ? 1f : 0f;
-			Change(() =>
+			if (axis == Axis.Horizontal)
 			{
-				_anchorMin[axis] = anchor;
-				_anchorMax[axis] = anchor;
-				_sizeDelta[axis] = size;
-				_anchoredPosition[axis] = end ? -inset - size * (1f - _pivot[axis]) : inset + size * _pivot[axis];
-			});
+				sizeDelta = new Vector2(size - pr.width * (_anchorMax.x - _anchorMin.x), _sizeDelta.y);
+			}
+			else
+			{
+				sizeDelta = new Vector2(_sizeDelta.x, size - pr.height * (_anchorMax.y - _anchorMin.y));
+			}
 		}
 
 		public void GetLocalCorners(Vector3[] corners)
