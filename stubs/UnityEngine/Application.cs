@@ -17,7 +17,6 @@ namespace UnityEngine
 			Debug.Log("OpenURL " + url);
 		}
 	}
-	}
 
 	public enum RuntimePlatform
 	{
