@@ -47,6 +47,12 @@ namespace UnityEngine.SceneManagement
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
+		// The start has built the scene: as the engine does once a scene is loaded.
+		internal static void SendLoaded()
+		{
+			sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
+		}
+
 		public static Scene GetActiveScene()
 		{
 			return new Scene { _handle = s_active };
