@@ -3,6 +3,7 @@ using System;
 
 namespace UnityEngine
 {
+	[Serializable]
 	public struct Keyframe
 	{
 		public float time;
@@ -20,9 +21,14 @@ namespace UnityEngine
 	}
 
 	// ------------------------------------------------------
+	[Serializable]
 	public class AnimationCurve
 	{
-		Keyframe[] _keys;
+		[SerializeField] Keyframe[] _keys = new Keyframe[0];
+
+		public AnimationCurve() : this(new Keyframe[0])
+		{
+		}
 
 		public AnimationCurve(params Keyframe[] keys)
 		{

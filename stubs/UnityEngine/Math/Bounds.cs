@@ -3,10 +3,11 @@ using System;
 
 namespace UnityEngine
 {
+	[Serializable]
 	public struct Bounds
 	{
-		Vector3 _center;
-		Vector3 _extents;
+		[SerializeField] Vector3 _center;
+		[SerializeField] Vector3 _extents;
 
 		public Bounds(Vector3 center, Vector3 size)
 		{

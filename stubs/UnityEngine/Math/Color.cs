@@ -3,6 +3,7 @@ using System;
 
 namespace UnityEngine
 {
+	[Serializable]
 	public struct Color : IEquatable<Color>
 	{
 		public float r;
@@ -59,6 +60,7 @@ namespace UnityEngine
 	}
 
 	// ------------------------------------------------------
+	[Serializable]
 	public struct Color32 : IEquatable<Color32>
 	{
 		public byte r;

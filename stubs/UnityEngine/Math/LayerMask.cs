@@ -1,13 +1,15 @@
 // Stand-in for UnityEngine.LayerMask (the engine is not rebuilt): layer bit masks; with no project layer table, a new layer name gets the next free user layer (8 up).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	[Serializable]
 	public struct LayerMask
 	{
 		static readonly List<string> s_names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
 
-		int _mask;
+		[SerializeField] int _mask;
 
 		public static implicit operator int(LayerMask m) => m._mask;
 		public static implicit operator LayerMask(int i) => new LayerMask { _mask = i };

@@ -3,6 +3,7 @@ using System;
 
 namespace UnityEngine
 {
+	[Serializable]
 	public struct Matrix4x4
 	{
 		public float m00, m10, m20, m30;

@@ -1,6 +1,9 @@
 // Stand-in for UnityEngine.Rect (the engine is not rebuilt): an axis-aligned 2D rectangle (x, y is the minimum corner).
+using System;
+
 namespace UnityEngine
 {
+	[Serializable]
 	public struct Rect
 	{
 		public float x;

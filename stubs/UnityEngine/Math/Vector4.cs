@@ -1,6 +1,9 @@
 // Stand-in for UnityEngine.Vector4 (the engine is not rebuilt): four floats, as shaders and UI vertices take them.
+using System;
+
 namespace UnityEngine
 {
+	[Serializable]
 	public struct Vector4
 	{
 		public float x;

@@ -1,0 +1,64 @@
+// Runs the built start as its own process, as a player would: a fresh save folder unless one is
+// given, the commands typed on standard input, and what it prints and saves handed back.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+
+public sealed class GameRun
+{
+	public string Output;
+	public string Log;
+	public int ExitCode;
+	public string SaveDir;
+
+	public static string NewSaveDir()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	/// <summary>Starts the game, types the lines (a line "sleep N" waits N real seconds instead), and waits for it to end.</summary>
+	public static GameRun Start(string saveDir, params string[] lines)
+	{
+		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			UseShellExecute = false,
+		};
+		info.Environment["GAME_DATA_DIR"] = saveDir;
+		using (var process = Process.Start(info))
+		{
+			Task<string> output = process.StandardOutput.ReadToEndAsync();
+			Task<string> log = process.StandardError.ReadToEndAsync();
+			foreach (string line in lines)
+			{
+				if (line.StartsWith("sleep "))
+				{
+					System.Threading.Thread.Sleep((int)(double.Parse(line.Substring(6)) * 1000));
+					continue;
+				}
+				process.StandardInput.WriteLine(line);
+			}
+			process.StandardInput.Close();
+			if (!process.WaitForExit(120000))
+			{
+				process.Kill();
+			}
+			return new GameRun { Output = output.Result, Log = log.Result, ExitCode = process.ExitCode, SaveDir = saveDir };
+		}
+	}
+
+	public static GameRun Start(params string[] lines)
+	{
+		return Start(NewSaveDir(), lines);
+	}
+
+	public string SaveFile
+	{
+		get { return File.ReadAllText(Path.Combine(SaveDir, "last_state.txt")); }
+	}
+}
