@@ -16,6 +16,11 @@ namespace UnityEngine
 		{
 			Debug.Log("OpenURL " + url);
 		}
+
+		public static void CaptureScreenshot(string filename)
+		{
+			ScreenCapture.CaptureScreenshot(filename);
+		}
 	}
 
 	public enum RuntimePlatform

@@ -57,6 +57,18 @@ namespace UnityEngine
 			return Cloner.SerializedFields(type);
 		}
 
+		/// <summary>An asset that Resources.Load finds under the path.</summary>
+		public static void AddResource(string path, Object asset)
+		{
+			Resources.Add(path, asset);
+		}
+
+		/// <summary>Tells the sceneLoaded listeners that the start's scene is loaded.</summary>
+		public static void SendSceneLoaded()
+		{
+			SceneManagement.SceneManager.SendLoaded();
+		}
+
 		public static List<GameObject> SceneRoots()
 		{
 			return Lifecycle.Roots();

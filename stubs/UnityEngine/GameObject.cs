@@ -15,6 +15,7 @@ namespace UnityEngine
 		internal bool _isAsset;
 
 		public int layer { get; set; }
+		public string tag { get; set; } = "Untagged";
 
 		public GameObject() : this("New Game Object")
 		{
@@ -73,6 +74,14 @@ namespace UnityEngine
 			}
 			_activeSelf = value;
 			Lifecycle.ActivationChanged(this);
+		}
+
+		public static GameObject CreatePrimitive(PrimitiveType type)
+		{
+			var go = new GameObject(type.ToString());
+			go.AddComponent<MeshFilter>();
+			go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+			return go;
 		}
 
 		// ------------------------------------------------------
@@ -355,6 +364,11 @@ namespace UnityEngine
 			return null;
 		}
 
+	}
+
+	public enum PrimitiveType
+	{
+		Sphere = 0
 	}
 
 	public enum SendMessageOptions

@@ -23,7 +23,7 @@ namespace UnityEngine
 			get
 			{
 				s_cameras.RemoveAll(c => c._destroyed);
-				return s_cameras.Find(c => c.isActiveAndEnabled);
+				return s_cameras.Find(c => c.isActiveAndEnabled && c.gameObject.tag == "MainCamera");
 			}
 		}
 
