@@ -32,6 +32,7 @@ namespace UnityEngine
 	{
 	}
 
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public sealed class HeaderAttribute : PropertyAttribute
 	{
 		public HeaderAttribute(string header)
@@ -46,6 +47,7 @@ namespace UnityEngine
 		}
 	}
 
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public sealed class SpaceAttribute : PropertyAttribute
 	{
 		public SpaceAttribute(float height)
