@@ -1,0 +1,5 @@
+public enum SituationResponseOutcome {
+	Good,
+	Bad,
+	Neutral
+}
