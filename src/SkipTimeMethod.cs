@@ -1,0 +1,4 @@
+public enum SkipTimeMethod {
+	Caps,
+	VideoAd
+}
