@@ -1,0 +1,9 @@
+namespace JallaDex
+{
+    public enum SerializeMode
+    {
+        Load,
+        Save,
+        Clear
+    }
+}

@@ -1,0 +1,8 @@
+namespace JallaDex
+{
+    public enum TakeAmountMode
+    {
+        AllOrNothing,
+        AcceptPartAmount
+    }
+}
