@@ -1,0 +1,5 @@
+/// <summary>
+/// Marks the ThingProcessor family.
+/// </summary>
+public interface IThingProcessor {
+}

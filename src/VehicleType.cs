@@ -1,0 +1,4 @@
+public enum VehicleType {
+	VEHICLE_CAR,
+	VEHICLE_LIMO
+}
