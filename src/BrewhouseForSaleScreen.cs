@@ -33,7 +33,7 @@ public class BrewhouseForSaleScreen : MonoBehaviour
 
     public void PurchaseBrewhouse()
     {
-        Building building = SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_BREWHOUSE);
+        Building building = SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_BREWHOUSE, 1);
         // The price is read at click time, so it reflects the current cost.
         float cost = building.GetCurrentCost();
 
@@ -45,7 +45,7 @@ public class BrewhouseForSaleScreen : MonoBehaviour
         // Pop before showing the ceremony so it appears over the previous screen, not this one.
         SingletonBehaviour<ScreenManager>.Instance.Pop();
 
-        Building building = SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_BREWHOUSE);
+        Building building = SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_BREWHOUSE, 0);
 
         SingletonBehaviour<BuildingPurchasedScreen>.Instance.ShowCeremonyScreen(building, brewhouse.BuildingInstance.Building);
     }

@@ -147,7 +147,7 @@ public class BuildingIndicatorMonitor : MonoBehaviour
 			BuildingInstance vehicleInstance = _vehicleScratch[i];
 			// A single vehicle whose upgraded capacity covers the whole shipment amount is enough;
 			// capacities are never added together.
-			int vehicleCapacity = vehicleInstance.GetCurrentValueWithUpgrades();
+			int vehicleCapacity = (int)vehicleInstance.GetCurrentValueWithUpgrades();
 			if (vehicleCapacity >= shipment.Amount)
 			{
 				found = true;

@@ -2,6 +2,7 @@
 /// Each state is one bit, so several combine: UpgradeAvailable | WarehouseFull = 65.
 /// </summary>
 public enum BuildingIndicatorState {
+	None					= 0,
 	UpgradeAvailable		= 1 << 0,
 	ResearchInProgress		= 1 << 1,
 	ResearchComplete		= 1 << 2,

@@ -308,7 +308,7 @@ public class BuildingManager : SingletonBehaviour<BuildingManager>
 		return typeInfo;
 	}
 	
-	public BuildingInstance GetBuildingInstance(BuildingType type, int slotIx)
+	public BuildingInstance GetBuildingInstance(BuildingType type, int slotIx = 0)
 	{
 		BuildingInstance building = null;
 		if (_buildingInstanceLookup.ContainsKey(type))

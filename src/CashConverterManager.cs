@@ -58,7 +58,7 @@ public class CashConverterManager : SingletonBehaviour<CashConverterManager>
 		}
 		
 		// Parse csv
-		List<Dictionary<string, string>> rowsData = CSVTools.ParseCSV(_csvCashConverterItems.text);
+		List<Dictionary<string, string>> rowsData = CSVTools.ParseCSV(_csvCashConverterItems.text, null);
 		for (int ii = 0; ii < rowsData.Count; ii++)
 		{
 			// Create CashConverterItem

@@ -4,5 +4,6 @@ public enum CharacterGender {
 	/// </summary>
 	None,
 	Male,
-	Female
+	Female,
+	Any
 }

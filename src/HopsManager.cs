@@ -117,7 +117,7 @@ public class HopsManager: SingletonBehaviour<HopsManager> {
 
       if (_activeHops != null) {
         // subscribe to new
-        if (_activeHops.Challenge.State == ChallengeState.Inactive) {
+        if (_activeHops.Challenge.State == ChallengeState.None) {
           _activeHops.Challenge.Start();
         }
         _activeHops.sigOnChallengeCompleted += OnHopsChallengeCompleted;

@@ -50,7 +50,7 @@ public class OrthogonalTiltFix : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
-		float ratio = (float)Screen.width / (float)Screen.height;
+		float ratio = (float)UnityEngine.Screen.width / (float)UnityEngine.Screen.height;
 		Matrix4x4 mat = Matrix4x4.Ortho(
 			-GetComponent<Camera>().orthographicSize * ratio,
 			GetComponent<Camera>().orthographicSize * ratio,

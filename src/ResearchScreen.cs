@@ -130,7 +130,7 @@ public class ResearchScreen : SingletonBehaviour<ResearchScreen> {
         if (_prototypeGridSnap != null) {
             _prototypeGridSnap.ScrollToIx(ix);
             // special case if researching isn't going on toggle the selected object so that the recipe is updated
-            if (ResearchManager.Instance.State == ResearchState.Inactive) {
+            if (ResearchManager.Instance.State == ResearchState.Empty) {
                 OnPrototypeGridSelectedIxChanged(ix);
             }
         }
@@ -398,7 +398,7 @@ public class ResearchScreen : SingletonBehaviour<ResearchScreen> {
 
         string timeString = null;
 
-        if (ResearchManager.Instance.State == ResearchState.Inactive) {
+        if (ResearchManager.Instance.State == ResearchState.Empty) {
             timeString = StatsManager.FormatUnitValue("UNIT_RACETIME", _prototype.TimeToResearch);
         }
         else if (ResearchManager.Instance.State == ResearchState.Researching) {

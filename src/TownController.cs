@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using SafeCoroutine;
+using Edelweiss.Coroutine;
 using JallaDex;
-using Purchasing.ShopItems;
 using UnityEngine.UI;
 
 public class TownController : SingletonBehaviour<TownController> {
