@@ -61,55 +61,44 @@ namespace UnityEngine.UI
 		}
 
 		// ------------------------------------------------------
-		/// <summary>0 when the content's bottom edge is at the viewport's bottom, 1 at its top.</summary>
+		/// <summary>0 when the content's bottom edge is at the viewport's bottom, 1 when its top edge
+		/// is at the viewport's top.</summary>
 		public float verticalNormalizedPosition
 		{
-			get { return GetNormalized(1); }
-			set { SetNormalized(1, value); }
-		}
-
-		RectTransform ViewRect
-		{
-			get { return _viewport != null ? _viewport : (RectTransform)transform; }
-		}
-
-		// The content's lower edge and its size along an axis, in the viewport's space.
-		void ContentSpan(int axis, out float min, out float size)
-		{
-			var r = _content.rect;
-			float scale = ((Vector2)_content.localScale)[axis];
-			min = ((Vector2)ViewRect.InverseTransformPoint(_content.position))[axis] + r.min[axis] * scale;
-			size = r.size[axis] * scale;
-		}
-
-		float GetNormalized(int axis)
-		{
-			if (_content == null)
+			get
 			{
-				return 0f;
+				if (_content == null)
+				{
+					return 0f;
+				}
+				ContentSpan(out float bottom, out float height, out Rect view);
+				float hidden = height - view.height;
+				if (hidden <= 0f)
+				{
+					return view.yMin > bottom ? 1f : 0f;
+				}
+				return (view.yMin - bottom) / hidden;
 			}
-			ContentSpan(axis, out float min, out float size);
-			var view = ViewRect.rect;
-			float hidden = size - view.size[axis];
-			if (hidden <= 0f)
+			set
 			{
-				return view.min[axis] > min ? 1f : 0f;
+				if (_content == null)
+				{
+					return;
+				}
+				ContentSpan(out float bottom, out float height, out Rect view);
+				float target = view.yMin - value * (height - view.height);
+				_content.anchoredPosition += new Vector2(0f, target - bottom);
 			}
-			return (view.min[axis] - min) / hidden;
 		}
 
-		void SetNormalized(int axis, float value)
+		// The content's bottom edge and height in the viewport's space, and the viewport's rect.
+		void ContentSpan(out float bottom, out float height, out Rect view)
 		{
-			if (_content == null)
-			{
-				return;
-			}
-			ContentSpan(axis, out float min, out float size);
-			var view = ViewRect.rect;
-			float target = view.min[axis] - value * (size - view.size[axis]);
-			var p = _content.anchoredPosition;
-			p[axis] += target - min;
-			_content.anchoredPosition = p;
+			var viewRect = _viewport != null ? _viewport : (RectTransform)transform;
+			float scale = _content.localScale.y;
+			bottom = viewRect.InverseTransformPoint(_content.position).y + _content.rect.yMin * scale;
+			height = _content.rect.height * scale;
+			view = viewRect.rect;
 		}
 	}
 }
