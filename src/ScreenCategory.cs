@@ -1,0 +1,6 @@
+/// <summary>
+/// A screen's inspector grouping; no code branches on it.
+/// </summary>
+public enum ScreenCategory {
+	None
+}

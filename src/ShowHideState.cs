@@ -1,0 +1,9 @@
+/// <summary>
+/// Hidden is 0, the state of a field nobody set.
+/// </summary>
+public enum ShowHideState {
+	Hidden,
+	Showing,
+	Shown,
+	Hiding
+}
