@@ -206,7 +206,7 @@ public class AchievementProxy
                 return false;
             }
         
-            if (statInstance.StatType == Stat.Type.Max || statInstance.StatType == Stat.Type.Accumulate)
+            if (statInstance.StatType == Stat.Type.Max || statInstance.StatType == Stat.Type.Incremental)
             {  
                 if (statInstance.Value < targetValue)
                 {

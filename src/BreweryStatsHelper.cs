@@ -127,9 +127,9 @@ public class BreweryStatsHelper : SingletonBehaviour<BreweryStatsHelper>
 
             switch (brewhouses[i].State)
             {
-                case BrewhouseState.PLAYBEGIN:
-                case BrewhouseState.PLAYING:
-                case BrewhouseState.PLAYEND:
+                case BrewhouseState.Brewing:
+                case BrewhouseState.Maturing:
+                case BrewhouseState.ReadyForBottling:
                     beersBrewed++;
                     break;
             }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class GameManager : SingletonBehaviour<GameManager>
 {
-	public enum SessionFinish { GameOver, PlayerQuit }
+	public enum SessionFinish { GameOver, PlayerQuit, Victory }
 
 	// ------------------------------------------------------
 	protected override void Awake()

@@ -242,7 +242,7 @@ public static class InputController {
 
         // A pointer outside the screen is treated as over UI so taps and presses off-screen never
         // reach the scene.
-        if (eventDataCurrentPosition.position.x < 0f || eventDataCurrentPosition.position.x > Screen.width || eventDataCurrentPosition.position.y < 0f || eventDataCurrentPosition.position.y > Screen.height) {
+        if (eventDataCurrentPosition.position.x < 0f || eventDataCurrentPosition.position.x > UnityEngine.Screen.width || eventDataCurrentPosition.position.y < 0f || eventDataCurrentPosition.position.y > UnityEngine.Screen.height) {
             return true;
         }
 

@@ -49,7 +49,7 @@ public class MessageBoxManager : SingletonBehaviour<MessageBoxManager> {
         }
     }
 
-    public MessageBox ShowMessageBox(string title, string message, List<String> actions, Action<int> actionCallback, MessageBox prefab = null) {
+    public MessageBox ShowMessageBox(string title, string message, List<String> actions, Action<int> actionCallback = null, MessageBox prefab = null) {
 
         // Called again in case this runs before Awake.
         InitProperties();

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using Utils;
 
 [Serializable]
 public class Mission : ISerializationCallbackReceiver
@@ -54,7 +53,7 @@ public class Mission : ISerializationCallbackReceiver
         string targetStat = row["target_stat"];
 
         // Initialize the target stat tracking
-        StatScope statScope = _type == MissionType.LIFETIME_STATS ? StatScope.DB : StatScope.SESSION;
+        StatScope statScope = _type == MissionType.LIFETIME_STATS ? StatScope.Lifetime : StatScope.Session;
 
         _targetStat = SingletonBehaviour<StatsManager>.Instance.GetStatInstance(statScope, targetStat);
         if (_targetStat != null)

@@ -165,11 +165,11 @@ public class ScrollView : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 			{
  				// Drag is measured as a fraction of the screen and negated so content follows the
  				// finger; with sensitivity 100, a 540 px drag on a 1080 px screen gives -50 units.
- 				sensitivity.x = -(deltaPosition.x / Screen.width) * _horizontalSensitivity;
+ 				sensitivity.x = -(deltaPosition.x / UnityEngine.Screen.width) * _horizontalSensitivity;
 			}
 			if (_vertical)
 			{
-				sensitivity.y = -(deltaPosition.y / Screen.height) * _verticalSensitivity;
+				sensitivity.y = -(deltaPosition.y / UnityEngine.Screen.height) * _verticalSensitivity;
 			}
 
 			scrollDelta = sensitivity;

@@ -75,7 +75,7 @@ public class TaskManager : Singleton<TaskManager>
 			AlertPrefab alertPrefab = defaultAlertPrefab;
 			if(alertManager != null && alertPrefab != null)
 			{
-				AlertPrefab alert = alertManager.CreateAlert<AlertPrefab>(alertPrefab, taskInstance.LocalizedText, "");
+				AlertPrefab alert = alertManager.CreateAlert<AlertPrefab>(alertPrefab, taskInstance.LocalizedText, "", null, 0f);
 				// The alert text is built once, here, and is hidden when the task completes.
 				taskInstance.sigOnTaskComplete += (item) => { alert.Hide(); };
 			}

@@ -94,8 +94,8 @@ public class VirtualKeyboardArea : MonoBehaviour
 		else
 		{
 			//--- take info from screen
-			canvasSizeDelta.x = Screen.width;
-			canvasSizeDelta.y = Screen.height;
+			canvasSizeDelta.x = UnityEngine.Screen.width;
+			canvasSizeDelta.y = UnityEngine.Screen.height;
 		}
 
 		//-- patch; for some reason on the editor we cannot obtain the keyboard size

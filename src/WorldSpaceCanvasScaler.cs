@@ -25,7 +25,7 @@ public class WorldSpaceCanvasScaler : MonoBehaviour
 	{
 		RectTransform rectTransform = GetComponent<RectTransform>();
 
-		float aspect = (float)Screen.width / (float)Screen.height * aspectTweak;
+		float aspect = (float)UnityEngine.Screen.width / (float)UnityEngine.Screen.height * aspectTweak;
 		float width = 0;
 		float height = 0;
 

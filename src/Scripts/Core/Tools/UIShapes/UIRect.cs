@@ -52,7 +52,7 @@ namespace Scripts.Core.Tools.UIShapes {
             v.position = position;
             // UV follows position relative to the screen, e.g. x 192 on a 1920-wide screen gives u
             // 0.6.
-            v.uv0 = new Vector2(0.5f + position.x/Screen.width, 0.5f + position.y/Screen.height);
+            v.uv0 = new Vector2(0.5f + position.x/UnityEngine.Screen.width, 0.5f + position.y/UnityEngine.Screen.height);
 
             Vector3[] corners = new Vector3[4];
             rectTransform.GetWorldCorners(corners);
