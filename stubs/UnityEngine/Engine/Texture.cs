@@ -109,6 +109,21 @@ namespace UnityEngine
 		{
 			return Png.Encode(width, height, _pixels);
 		}
+
+		/// <summary>Loads a PNG as the engine does, taking its size; only the 8-bit RGBA form EncodeToPNG writes is read.</summary>
+		public bool LoadImage(byte[] data)
+		{
+			int w, h;
+			var pixels = Png.Decode(data, out w, out h);
+			if (pixels == null)
+			{
+				return false;
+			}
+			width = w;
+			height = h;
+			_pixels = pixels;
+			return true;
+		}
 	}
 
 	// ------------------------------------------------------
@@ -224,6 +239,67 @@ namespace UnityEngine
 			Chunk(png, "IDAT", data.ToArray());
 			Chunk(png, "IEND", new byte[0]);
 			return png.ToArray();
+		}
+
+		internal static Color32[] Decode(byte[] png, out int width, out int height)
+		{
+			width = height = 0;
+			var idat = new MemoryStream();
+			for (int at = 8; png != null && at + 8 <= png.Length;)
+			{
+				int length = (int)ReadBigEndian(png, at);
+				string type = Encoding.ASCII.GetString(png, at + 4, 4);
+				if (type == "IHDR")
+				{
+					width = (int)ReadBigEndian(png, at + 8);
+					height = (int)ReadBigEndian(png, at + 12);
+					if (png[at + 16] != 8 || png[at + 17] != 6 || png[at + 20] != 0)
+					{
+						return null;
+					}
+				}
+				else if (type == "IDAT")
+				{
+					idat.Write(png, at + 8, length);
+				}
+				at += 12 + length;
+			}
+			if (width <= 0 || height <= 0)
+			{
+				return null;
+			}
+			idat.Position = 0;
+			var rows = new MemoryStream();
+			using (var z = new ZLibStream(idat, CompressionMode.Decompress))
+			{
+				z.CopyTo(rows);
+			}
+			var raw = rows.ToArray();
+			int stride = 1 + width * 4;
+			if (raw.Length < stride * height)
+			{
+				return null;
+			}
+			var pixels = new Color32[width * height];
+			for (int row = 0; row < height; row++)
+			{
+				if (raw[row * stride] != 0)
+				{
+					return null;
+				}
+				int y = height - 1 - row;
+				for (int x = 0; x < width; x++)
+				{
+					int i = row * stride + 1 + x * 4;
+					pixels[y * width + x] = new Color32(raw[i], raw[i + 1], raw[i + 2], raw[i + 3]);
+				}
+			}
+			return pixels;
+		}
+
+		static uint ReadBigEndian(byte[] b, int at)
+		{
+			return (uint)(b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3]);
 		}
 
 		static void Chunk(Stream s, string type, byte[] data)
