@@ -3,12 +3,14 @@ using System.Collections.Generic;
 public static class ListExtensions
 {
 	/// <summary>
-	/// A uniformly chosen element, or the default value when the list is empty.
+	/// A uniformly random item, or the default for an empty list.
 	/// </summary>
-	public static T Random<T>(this IList<T> list)
+	public static T Random<T>(this List<T> list)
 	{
-		if (list == null || list.Count == 0) return default(T);
-
+		if (list.Count == 0)
+		{
+			return default(T);
+		}
 		return list[UnityEngine.Random.Range(0, list.Count)];
 	}
 }
