@@ -1,0 +1,5 @@
+public enum SymbolLayerEffect
+{
+	None = 0,
+	Mask = 1
+}
