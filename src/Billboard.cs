@@ -1,5 +1,5 @@
 using System;
-using Belvivia.MeshUtility;
+using static Belvivia.MeshUtility;
 using UnityEngine;
 
 

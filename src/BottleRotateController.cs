@@ -47,7 +47,7 @@ public class BottleRotateController : MonoBehaviour, IPointerDownHandler, IPoint
             _lastMousePos = Input.mousePosition;
 
             Vector2 velocity = _target.Velocity;
-            velocity.x = -direction.x / Screen.width * _sensitivity * 1000;
+            velocity.x = -direction.x / UnityEngine.Screen.width * _sensitivity * 1000;
             _target.Velocity = velocity;
         }
         else if (!_useDragToRotate) {

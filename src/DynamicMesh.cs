@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Belvivia.MeshUtility;
+using static Belvivia.MeshUtility;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 

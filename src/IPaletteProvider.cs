@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IPaletteProvider
+{
+	Color[] GenerateColors(int width, int height);
+}
