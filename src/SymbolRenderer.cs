@@ -73,6 +73,8 @@ public class SymbolRenderer : MonoBehaviour
 	MeshRenderer GetLayerRenderer(int ix) {
 		while(_layerRenderers.Count <= ix) {
 			var layerObject = new GameObject("Layer " + _layerRenderers.Count);
+			// Same layer as the renderer, so only the symbol camera sees the quads.
+			layerObject.layer = gameObject.layer;
 			layerObject.transform.SetParent(transform, false);
 			layerObject.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 
