@@ -41,6 +41,14 @@ public class Commands
 			case "type":
 				TypeText(words.Length > 1 ? words[1] : "", words.Length > 2 ? rest.Substring(words[1].Length).Trim() : "");
 				break;
+			case "debug":
+				var asm = typeof(GameObject).Assembly;
+				var running = (System.Collections.IList)asm.GetType("UnityEngine.Coroutines").GetField("s_running", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				var behaviours = (System.Collections.IList)asm.GetType("UnityEngine.Lifecycle").GetField("s_behaviours", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				Console.WriteLine("coroutines=" + running.Count + " behaviours=" + behaviours.Count);
+				foreach (MonoBehaviour b in behaviours) if (b is AppManager) Console.WriteLine("app awoken=" + GetF(b, "_awoken") + " started=" + GetF(b, "_started") + " active=" + b.isActiveAndEnabled);
+				Console.WriteLine("init=" + AppManager.IsInitialised + " frame=" + Time.frameCount + " t=" + Time.time + " sm=" + (ScreenManager.Instance != null));
+				return true;
 			case "show":
 				Show();
 				return true;
@@ -62,6 +70,8 @@ public class Commands
 		EngineHost.RunFrame(Program.FrameTime);
 		return true;
 	}
+
+	static object GetF(object o, string n) { for (var t = o.GetType(); t != null; t = t.BaseType) { var f = t.GetField(n, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly); if (f != null) return f.GetValue(o); } return null; }
 
 	static void Wait(float seconds)
 	{
@@ -195,9 +205,21 @@ public class Commands
 			return;
 		}
 		var data = new PointerEventData(EventSystem.current);
-		ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
-		ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
-		ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
+		ExecuteUp(go, data, ExecuteEvents.pointerDownHandler);
+		ExecuteUp(go, data, ExecuteEvents.pointerUpHandler);
+		ExecuteUp(go, data, ExecuteEvents.pointerClickHandler);
+	}
+
+	// As the event system does: the event goes to the nearest object up the hierarchy that handles it.
+	static void ExecuteUp<T>(GameObject go, PointerEventData data, ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler
+	{
+		for (var t = go.transform; t != null; t = t.parent)
+		{
+			if (ExecuteEvents.Execute(t.gameObject, data, handler))
+			{
+				return;
+			}
+		}
 	}
 
 	static void TypeText(string name, string text)
@@ -207,22 +229,14 @@ public class Commands
 		{
 			return;
 		}
-		var tmp = go.GetComponent<TMP_InputField>();
-		if (tmp != null)
+		var input = go.GetComponent<TMP_InputField>();
+		if (input == null)
 		{
-			tmp.text = text;
-			tmp.onEndEdit.Invoke(text);
-			tmp.onSubmit.Invoke(text);
+			Console.WriteLine("no input field: " + name);
 			return;
 		}
-		var input = go.GetComponent<InputField>();
-		if (input != null)
-		{
-			input.text = text;
-			input.onEndEdit.Invoke(text);
-			return;
-		}
-		Console.WriteLine("no input field: " + name);
+		input.text = text;
+		input.onSubmit.Invoke(text);
 	}
 
 	// ------------------------------------------------------

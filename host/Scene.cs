@@ -12,7 +12,7 @@ public static partial class SceneBuilder
 	// The game's managers, on one object, in the order their Awake runs.
 	static readonly string[] s_managers =
 	{
-		"AppManager", "PersistenceManager", "StatsManager", "LocalizationManager", "TimeManager", "GameManager",
+		"AppManager", "PersistenceManager", "StatsManager", "LocalizationManager", "TimeManager", "ScreenManager", "GameManager",
 		"AttributesManager", "JallaDexManager", "BuildingManager", "UpgradeManager", "RecipeManager", "HopsManager",
 		"RecipeBoostManager", "ResearchManager", "BrewhouseManager", "BottlerManager", "WarehouseManager",
 		"DistributionManager", "ShipmentManager", "SituationManager", "ShipmentSituationController",
@@ -20,7 +20,7 @@ public static partial class SceneBuilder
 		"BreweryManager", "BreweryStatsHelper", "InAppPurchaseManager", "StoreManager", "AdManager", "CloudManager",
 		"SocialManager", "NotificationManager", "TutorialManager", "SFXManager", "MusicManager", "SpriteManager",
 		"ColorPaletteManager", "CharacterManager", "BuildingIndicatorManager", "ParticleEffectsManager",
-		"CinematicManager", "LateFixedUpdateManager", "ShareController", "PlaceholderManager", "Flocker",
+		"CinematicManager", "LateFixedUpdateManager", "PlaceholderManager", "Flocker",
 		"AnalyticsManager", "AnalyticsMonitor",
 	};
 
@@ -32,6 +32,35 @@ public static partial class SceneBuilder
 		new[] { "SCREEN_RENAME", "RenameBreweryScreen" },
 		new[] { "SCREEN_WELCOME_BACK", "WelcomeBackScreen" },
 		new[] { "SCREEN_HEADQUARTERS", "HeadquartersScreen" },
+		new[] { "SCREEN_BREWHOUSE", "BrewhouseScreen" },
+		new[] { "SCREEN_BREWHOUSE_FOR_SALE", "BrewhouseForSaleScreen" },
+		new[] { "SCREEN_SKIP_TIME", "SkipTimeScreen" },
+		new[] { "SCREEN_RESEARCH", "ResearchScreen" },
+		new[] { "SCREEN_RECIPE_TWEAKS", "RecipeTweakScreen" },
+		new[] { "SCREEN_RECIPE_BOOST", "RecipeBoostScreen" },
+		new[] { "SCREEN_RECIPE_BOOSTED", "RecipeBoostedScreen" },
+		new[] { "SCREEN_RESEARCH_COMPLETE", "ResearchCompleteScreen" },
+		new[] { "SCREEN_RECIPE_UPGRADED", "RecipeUpgradedScreen" },
+		new[] { "SCREEN_RECIPE_DESIGN", "RecipeDesignScreen" },
+		new[] { "SCREEN_HOPS", "HopsScreen" },
+		new[] { "SCREEN_HOPS_UPGRADED", "HopsUpgradedScreen" },
+		new[] { "SCREEN_BOTTLER", "BottlerScreen" },
+		new[] { "SCREEN_BOTTLING", "BottlingScreen" },
+		new[] { "SCREEN_BATCH_COMPLETE" },
+		new[] { "SCREEN_WAREHOUSE", "WarehouseScreen" },
+		new[] { "SCREEN_FIRE_SALE", "FireSaleScreen" },
+		new[] { "SCREEN_SELLER", "SellerScreen" },
+		new[] { "SCREEN_SITUATION" },
+		new[] { "SCREEN_BUILDING_UPGRADE", "BuildingUpgradeScreen" },
+		new[] { "SCREEN_BUILDING_PURCHASED", "BuildingPurchasedScreen" },
+		new[] { "SCREEN_UPGRADES", "UpgradeScreen" },
+		new[] { "SCREEN_MISSIONS", "MissionScreen" },
+		new[] { "SCREEN_MISSION_COMPLETE", "MissionCompleteScreen" },
+		new[] { "SCREEN_DESIGNER", "BottleDesignerScreen" },
+		new[] { "SCREEN_BOTTLE_COLOR", "BottleColorScreen" },
+		new[] { "SCREEN_CAP_DESIGNER", "CapDesignerScreen" },
+		new[] { "SCREEN_LABEL_DESIGNER", "LabelDesignerScreen" },
+		new[] { "SCREEN_SHARE", "ShareBottleScreen" },
 	};
 
 	// Serialized fields the scene leaves empty: "Type.field".
@@ -75,6 +104,8 @@ public static partial class SceneBuilder
 		Set(managers, "CharacterManager", "_csvCharacterParts", Data("character_parts.csv"));
 		Set(managers, "BuildingIndicatorManager", "_csvIndiciatorStateInfo", Data("building_indicators.csv"));
 
+		BuildFlows(managers);
+
 		Root("EventSystem", typeof(EventSystem));
 
 		// The canvas: shown screens go under the visible parent, all others wait off screen.
@@ -114,10 +145,70 @@ public static partial class SceneBuilder
 
 		Child(s_screenObjects["SCREEN_RENAME"], "NameInput", typeof(TMP_InputField));
 
+		// The share overlay hides itself when it is not sharing.
+		Child(Canvas, "ShareOverlay", GameType("ShareController"));
+
 		// The button that the start's push and pop commands press.
 		var presses = Root("Presses", typeof(Button));
 		presses.AddComponent(GameType("ScreenAction"));
 		ScreenActionButton = presses.GetComponent<Button>();
+	}
+
+	// ------------------------------------------------------
+	// The production flows as the scene held them: nodes by id, their input links and ratios.
+	static void BuildFlows(GameObject managers)
+	{
+		var research = Flow(Root("FLOW_RESEARCH"), "FLOW_RESEARCH");
+		var researchInput = Node(research, "Storage", "CF_NODE_RESEARCH_INPUT");
+		Processor(Node(research, "Researcher", "CF_NODE_RESEARCHER"), researchInput, -1);
+
+		// The brewhouse flow is a template: each brewhouse gets a clone.
+		var brewhouse = new GameObject("BrewhouseFlow");
+		EngineHost.MakeAsset(brewhouse);
+		var brewhouseFlow = Flow(brewhouse, "");
+		var brewingInput = Node(brewhouseFlow, "Storage", "CF_NODE_BREWING_INPUT");
+		Processor(Node(brewhouseFlow, "Processor", "CF_NODE_BREWER"), brewingInput, -1);
+		Set(managers, "BrewhouseManager", "_brewhouseFlowPrefab", brewhouse.GetComponent(GameType("JallaDex.Flow")));
+
+		// Bottling drains a brewer into the dam; the warehouse and the pub store bottles.
+		var distribution = Flow(Root("FLOW_DISTRIBUTION"), "FLOW_DISTRIBUTION");
+		var dam = Processor(Node(distribution, "Processor", "CF_BOTTLER_DAM"), null, 0);
+		SetField(Processor(Node(distribution, "Storage", "CF_BOTTLER_SINK"), dam, -1), "_max", 1e12);
+		Node(distribution, "Storage", "CF_WAREHOUSE");
+		Node(distribution, "Storage", "PUB_STORAGE_NODE");
+	}
+
+	static GameObject Flow(GameObject go, string id)
+	{
+		SetField(go.AddComponent(GameType("JallaDex.Flow")), "_id", id);
+		return go;
+	}
+
+	static Component Node(GameObject flow, string type, string id)
+	{
+		var node = new GameObject(id).AddComponent(GameType("JallaDex." + type));
+		node.transform.SetParent(flow.transform, false);
+		SetField(node, "_id", id);
+		return node;
+	}
+
+	// A node fed by one input (index -1 takes every output of the input node) at the ratio 1.
+	static Component Processor(Component node, Component input, int index)
+	{
+		var link = Activator.CreateInstance(GameType("JallaDex.InputLink"));
+		SetField(link, "_node", input);
+		SetField(link, "_index", index);
+		var links = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(link.GetType()));
+		links.Add(link);
+		SetField(node, "_inputLinks", links);
+		if (!(node.GetType().Name == "Storage"))
+		{
+			var ratioType = GameType("JallaDex.Processor+UnitRatio");
+			var ratios = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(ratioType));
+			ratios.Add(Activator.CreateInstance(ratioType));
+			SetField(node, "_inRatios", ratios);
+		}
+		return node;
 	}
 
 	// ------------------------------------------------------
