@@ -41,14 +41,6 @@ public class Commands
 			case "type":
 				TypeText(words.Length > 1 ? words[1] : "", words.Length > 2 ? rest.Substring(words[1].Length).Trim() : "");
 				break;
-			case "debug":
-				var asm = typeof(GameObject).Assembly;
-				var running = (System.Collections.IList)asm.GetType("UnityEngine.Coroutines").GetField("s_running", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-				var behaviours = (System.Collections.IList)asm.GetType("UnityEngine.Lifecycle").GetField("s_behaviours", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-				Console.WriteLine("coroutines=" + running.Count + " behaviours=" + behaviours.Count);
-				foreach (MonoBehaviour b in behaviours) if (b is AppManager) Console.WriteLine("app awoken=" + GetF(b, "_awoken") + " started=" + GetF(b, "_started") + " active=" + b.isActiveAndEnabled);
-				Console.WriteLine("init=" + AppManager.IsInitialised + " frame=" + Time.frameCount + " t=" + Time.time + " sm=" + (ScreenManager.Instance != null));
-				return true;
 			case "show":
 				Show();
 				return true;
@@ -70,8 +62,6 @@ public class Commands
 		EngineHost.RunFrame(Program.FrameTime);
 		return true;
 	}
-
-	static object GetF(object o, string n) { for (var t = o.GetType(); t != null; t = t.BaseType) { var f = t.GetField(n, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly); if (f != null) return f.GetValue(o); } return null; }
 
 	static void Wait(float seconds)
 	{

@@ -20,7 +20,7 @@ public static partial class SceneBuilder
 		"BreweryManager", "BreweryStatsHelper", "InAppPurchaseManager", "StoreManager", "AdManager", "CloudManager",
 		"SocialManager", "NotificationManager", "TutorialManager", "SFXManager", "MusicManager", "SpriteManager",
 		"ColorPaletteManager", "CharacterManager", "BuildingIndicatorManager", "ParticleEffectsManager",
-		"CinematicManager", "LateFixedUpdateManager", "PlaceholderManager", "Flocker",
+		"CinematicManager", "LateFixedUpdateManager", "PlaceholderManager", "Flocker", "SymbolManager",
 		"AnalyticsManager", "AnalyticsMonitor",
 	};
 
@@ -139,14 +139,33 @@ public static partial class SceneBuilder
 		var main = s_screenObjects["SCREEN_MAIN"];
 		Set(main, "MainScreen", "_wipeScreen", wipe.GetComponent<Screen>());
 		var infoPanel = Child(main, "MainInfoPanel", GameType("MainInfoPanel"));
+		Glue(Child(Canvas, "InfoPanelContainer"), "RectTransform", "MAIN_INFO_PANEL_CONTAINER");
 		Set(main, "MainScreen", "_mainInfoPanel", infoPanel.GetComponent(GameType("MainInfoPanel")));
 		StatLabel(infoPanel, "Cash", "LIFETIME.STAT_CASH");
 		StatLabel(infoPanel, "GoldCaps", "LIFETIME.STAT_GOLD_CAPS");
 
 		Child(s_screenObjects["SCREEN_RENAME"], "NameInput", typeof(TMP_InputField));
 
+		// The bottling screen's bottle button (a push button inside) and upgrades button.
+		var bottling = s_screenObjects["SCREEN_BOTTLING"];
+		var bottleButton = Child(bottling, "BottleButton", GameType("BottlerButton"));
+		Child(bottleButton, "BottlePushButton", GameType("PushButton"));
+		Glue(bottleButton, "RectTransform", "BOTTLER_BOTTLE_BUTTON");
+		Glue(Child(bottling, "BottleUpgrades"), "RectTransform", "BOTTLER_BOTTLE_UPGRADES");
+
+		// The designer's 3D bottle, which the designer screen finds by name.
+		Root("Bottle Holder");
+		Child(s_screenObjects["SCREEN_LABEL_DESIGNER"], "SymbolEditor", GameType("SymbolEditorPanel"));
+
 		// The share overlay hides itself when it is not sharing.
 		Child(Canvas, "ShareOverlay", GameType("ShareController"));
+		Glue(Child(Canvas, "ShareOverlayContainer"), "RectTransform", "SHARE_OVERLAY_CONTAINER");
+
+		// Message boxes, shown over everything, and the alerts.
+		var messageBoxes = Child(Canvas, "MessageBoxes", GameType("MessageBoxManager"));
+		Stretch(messageBoxes);
+		Set(messageBoxes, "MessageBoxManager", "_messageBoxPrefab", MessageBoxTemplate());
+		SetField(Child(Canvas, "PiggyBank", GameType("AlertManager")).GetComponent(GameType("AlertManager")), "_id", "PIGGY_BANK_DISPLAY");
 
 		// The button that the start's push and pop commands press.
 		var presses = Root("Presses", typeof(Button));
@@ -186,8 +205,9 @@ public static partial class SceneBuilder
 
 	static Component Node(GameObject flow, string type, string id)
 	{
-		var node = new GameObject(id).AddComponent(GameType("JallaDex." + type));
-		node.transform.SetParent(flow.transform, false);
+		var go = new GameObject(id);
+		go.transform.SetParent(flow.transform, false);
+		var node = go.AddComponent(GameType("JallaDex." + type));
 		SetField(node, "_id", id);
 		return node;
 	}
@@ -209,6 +229,42 @@ public static partial class SceneBuilder
 			SetField(node, "_inRatios", ratios);
 		}
 		return node;
+	}
+
+	// A message box: its title, its message and three buttons, each answering with its index.
+	static Component MessageBoxTemplate()
+	{
+		var go = new GameObject("MessageBox");
+		go.AddComponent<RectTransform>();
+		EngineHost.MakeAsset(go);
+		var box = go.AddComponent(GameType("MessageBox"));
+		SetField(box, "_title", Label(go, "Title", "").GetComponent(GameType("MarkupText")));
+		SetField(box, "_message", Label(go, "Message", "").GetComponent(GameType("MarkupText")));
+		var labelType = typeof(List<>).MakeGenericType(GameType("MarkupText"));
+		var labels = (System.Collections.IList)Activator.CreateInstance(labelType);
+		var objects = new List<GameObject>();
+		for (int i = 0; i < 3; i++)
+		{
+			var button = Child(go, "Action" + i, typeof(Button));
+			EngineHost.AddPersistentCall(button.GetComponent<Button>().onClick, box, "HideWithAction", i.ToString());
+			labels.Add(Label(button, "Action" + i + "Label", "").GetComponent(GameType("MarkupText")));
+			objects.Add(button);
+		}
+		SetField(box, "_actionLabels", labels);
+		SetField(box, "_actionObjects", objects);
+		return box;
+	}
+
+	// Publishes a component of the object (or its transform) as a Transient object under an id.
+	static void Glue(GameObject go, string propertyId, string transientId)
+	{
+		var itemType = GameType("TransientGlueItem");
+		var item = Activator.CreateInstance(itemType);
+		SetField(item, "_propertyId", propertyId);
+		SetField(item, "_transientId", transientId);
+		var items = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(itemType));
+		items.Add(item);
+		SetField(go.AddComponent(GameType("TransientGlue")), "_glueItems", items);
 	}
 
 	// ------------------------------------------------------

@@ -20,7 +20,7 @@ public sealed class GameRun
 	}
 
 	/// <summary>Starts the game, types the lines (a line "sleep N" waits N real seconds instead), and waits for it to end.</summary>
-	public static GameRun Start(string saveDir, params string[] lines)
+	public static GameRun StartIn(string saveDir, params string[] lines)
 	{
 		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
 		{
@@ -54,7 +54,7 @@ public sealed class GameRun
 
 	public static GameRun Start(params string[] lines)
 	{
-		return Start(NewSaveDir(), lines);
+		return StartIn(NewSaveDir(), lines);
 	}
 
 	public string SaveFile

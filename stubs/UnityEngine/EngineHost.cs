@@ -45,11 +45,31 @@ namespace UnityEngine
 			Lifecycle.Broadcast("OnApplicationQuit");
 		}
 
+		/// <summary>As scene loading does: the objects are all active before any of them gets Awake.</summary>
+		public static void LoadScene(List<GameObject> roots)
+		{
+			foreach (var go in roots)
+			{
+				go._activeSelf = true;
+			}
+			foreach (var go in roots)
+			{
+				Lifecycle.ActivationChanged(go);
+			}
+			SceneManagement.SceneManager.SendLoaded();
+		}
+
 		/// <summary>Makes an object an asset, as a prefab is: out of the scene, sent no messages.</summary>
 		public static void MakeAsset(GameObject go)
 		{
 			go._isAsset = true;
 			Lifecycle.RemoveRoot(go);
+		}
+
+		/// <summary>A call that the scene wires to an event: the target's public method by name, with a fixed argument or the event's.</summary>
+		public static void AddPersistentCall(Events.UnityEventBase unityEvent, Object target, string methodName, string argument = null)
+		{
+			unityEvent.AddPersistentCall(target, methodName, argument);
 		}
 
 		public static List<FieldInfo> SerializedFields(System.Type type)
@@ -61,12 +81,6 @@ namespace UnityEngine
 		public static void AddResource(string path, Object asset)
 		{
 			Resources.Add(path, asset);
-		}
-
-		/// <summary>Tells the sceneLoaded listeners that the start's scene is loaded.</summary>
-		public static void SendSceneLoaded()
-		{
-			SceneManagement.SceneManager.SendLoaded();
 		}
 
 		public static List<GameObject> SceneRoots()
