@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using I2.Loc;
 
 #pragma warning disable 79
 

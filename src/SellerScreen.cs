@@ -1,5 +1,4 @@
 using JallaDex;
-using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 using UnityEngine.UI;
 
