@@ -146,17 +146,6 @@ public static partial class SceneBuilder
 
 		Child(s_screenObjects["SCREEN_RENAME"], "NameInput", typeof(TMP_InputField));
 
-		// The bottling screen's bottle button (a push button inside) and upgrades button.
-		var bottling = s_screenObjects["SCREEN_BOTTLING"];
-		var bottleButton = Child(bottling, "BottleButton", GameType("BottlerButton"));
-		Child(bottleButton, "BottlePushButton", GameType("PushButton"));
-		Glue(bottleButton, "RectTransform", "BOTTLER_BOTTLE_BUTTON");
-		Glue(Child(bottling, "BottleUpgrades"), "RectTransform", "BOTTLER_BOTTLE_UPGRADES");
-
-		// The designer's 3D bottle, which the designer screen finds by name.
-		Root("Bottle Holder");
-		Child(s_screenObjects["SCREEN_LABEL_DESIGNER"], "SymbolEditor", GameType("SymbolEditorPanel"));
-
 		// The share overlay hides itself when it is not sharing.
 		Child(Canvas, "ShareOverlay", GameType("ShareController"));
 		Glue(Child(Canvas, "ShareOverlayContainer"), "RectTransform", "SHARE_OVERLAY_CONTAINER");
@@ -167,11 +156,26 @@ public static partial class SceneBuilder
 		Set(messageBoxes, "MessageBoxManager", "_messageBoxPrefab", MessageBoxTemplate());
 		SetField(Child(Canvas, "PiggyBank", GameType("AlertManager")).GetComponent(GameType("AlertManager")), "_id", "PIGGY_BANK_DISPLAY");
 
+		BuildProduction(managers);
+		BuildBottling(managers);
+		BuildDistribution(managers);
+		BuildTown(managers);
+		BuildServices(managers);
+		BuildDesigner(managers);
+
 		// The button that the start's push and pop commands press.
 		var presses = Root("Presses", typeof(Button));
 		presses.AddComponent(GameType("ScreenAction"));
 		ScreenActionButton = presses.GetComponent<Button>();
 	}
+
+	// Each area's part of the scene, in its own file.
+	static partial void BuildProduction(GameObject managers);
+	static partial void BuildBottling(GameObject managers);
+	static partial void BuildDistribution(GameObject managers);
+	static partial void BuildTown(GameObject managers);
+	static partial void BuildServices(GameObject managers);
+	static partial void BuildDesigner(GameObject managers);
 
 	// ------------------------------------------------------
 	// The production flows as the scene held them: nodes by id, their input links and ratios.
