@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 public static partial class SceneBuilder
 {
@@ -143,8 +144,13 @@ public static partial class SceneBuilder
 		Set(main, "MainScreen", "_mainInfoPanel", infoPanel.GetComponent(GameType("MainInfoPanel")));
 		StatLabel(infoPanel, "Cash", "LIFETIME.STAT_CASH");
 		StatLabel(infoPanel, "GoldCaps", "LIFETIME.STAT_GOLD_CAPS");
+		Label(infoPanel, "BreweryName", "{t:BREWERY_NAME}");
+		InfoPopup(infoPanel, "CashPopup", "STAT_CASH", "{loc:MENU_NOT_ENOUGH_CASH}");
+		InfoPopup(infoPanel, "CapsPopup", "STAT_GOLD_CAPS", "{loc:MENU_NOT_ENOUGH_CAPS}");
 
+		Label(s_screenObjects["SCREEN_RENAME"], "RenameTitle", "{loc:MENU_RENAME_BREWERY}");
 		Child(s_screenObjects["SCREEN_RENAME"], "NameInput", typeof(TMP_InputField));
+		BuildCoreScreens(managers);
 
 		// The share overlay hides itself when it is not sharing.
 		Child(Canvas, "ShareOverlay", GameType("ShareController"));
@@ -155,6 +161,7 @@ public static partial class SceneBuilder
 		Stretch(messageBoxes);
 		Set(messageBoxes, "MessageBoxManager", "_messageBoxPrefab", MessageBoxTemplate());
 		SetField(Child(Canvas, "PiggyBank", GameType("AlertManager")).GetComponent(GameType("AlertManager")), "_id", "PIGGY_BANK_DISPLAY");
+		BuildBrewAlerts();
 
 		BuildProduction(managers);
 		BuildBottling(managers);
@@ -257,6 +264,93 @@ public static partial class SceneBuilder
 		SetField(box, "_actionLabels", labels);
 		SetField(box, "_actionObjects", objects);
 		return box;
+	}
+
+	// The settings, welcome-back and headquarters screens' controls and labels.
+	static void BuildCoreScreens(GameObject managers)
+	{
+		var settings = s_screenObjects["SCREEN_SETTINGS"];
+		Label(settings, "SettingsTitle", "{loc:MENU_SETTINGS}");
+		PrefToggle(settings, "Music", "MUSIC_ENABLED", true);
+		PrefToggle(settings, "Sound", "SFX_ENABLED", true);
+		PrefToggle(settings, "Cloud", "CLOUD_SAVE_ENABLED", true);
+		PrefToggle(settings, "Reset", "RESET_USER_DATA", false);
+		TextButton(settings, "LanguageButton", "{loc:MENU_LANGUAGE}", managers.GetComponent<LocalizationManager>(), "NextLanguage");
+		Set(managers, "AppManager", "_googlePlayReviewURL", "https://play.google.com/store/apps/details?id=com.example.brewery");
+		TextButton(settings, "RateButton", "{loc:MENU_RATE_US}", managers.GetComponent<AppManager>(), "OpenReviewPage");
+
+		// The developer's panel, shown in debug mode: upgrading every building costs cash.
+		var debug = Child(settings, "DebugPanel", typeof(TransientVisibility_Bool));
+		Set(debug, "TransientVisibility_Bool", "transientValue", new TransientBool("DEBUG_MODE"));
+		Set(debug, "TransientVisibility_Bool", "showWhenValueIs", true);
+		Set(debug, "TransientVisibility_Bool", "_mode", VisibilityMode.ChildGameObjectActive);
+		var upgrade = Child(debug, "UpgradeAllButton", typeof(Button), typeof(StatDecrementer));
+		var decrementer = upgrade.GetComponent<StatDecrementer>();
+		SetField(decrementer, "_stat", (StatValue)"STAT_CASH");
+		SetField(decrementer, "_scope", StatScope.Lifetime);
+		SetField(decrementer, "_useTransient", false);
+		SetField(decrementer, "_comparisonValue", 1000f);
+		SetField(decrementer, "_costLabelLocalizationId", "MENU_UPGRADE_ALL_WITH_COST");
+		SetField(decrementer, "_costLabel", Label(upgrade, "UpgradeAllLabel", "").GetComponent<MarkupText>());
+		SetField(decrementer, "analyticId", "DEV_UPGRADE_ALL");
+		var onSuccess = new UnityEngine.Events.UnityEvent();
+		EngineHost.AddPersistentCall(onSuccess, settings.GetComponent<SettingsScreen>(), "DEV_UpgradeAllBuildings");
+		decrementer.onSuccess = onSuccess;
+
+		var welcome = s_screenObjects["SCREEN_WELCOME_BACK"];
+		Label(welcome, "WelcomeTitle", "{loc:MENU_WELCOME_BACK}");
+		Label(welcome, "AwayCash", "{loc:MENU_WELCOME_BACK_CASH} {t:UNIT_CASH:PASSED_TIME_CASH}");
+		var collect = TextButton(welcome, "CollectButton", "{loc:MENU_COLLECT}", welcome.GetComponent<WelcomeBackScreen>(), "CollectCash");
+		Set(welcome, "WelcomeBackScreen", "_collectCashButton", collect.GetComponent<Button>());
+
+		var hq = s_screenObjects["SCREEN_HEADQUARTERS"];
+		Label(hq, "HeadquartersTitle", "{loc:MENU_HEADQUARTERS}");
+		Label(hq, "BottlesSold", "{loc:MENU_HQ_BOTTLES_SOLD} {t:UNIT_BOTTLES:HQ_BOTTLES_SOLD}");
+		Label(hq, "NextUpgrade", "{loc:MENU_HQ_NEXT_UPGRADE} {t:UNIT_BOTTLES:HQ_NEXT_UPGRADE_TARGET}");
+		Label(hq, "Progress", "{t:UNIT_PERCENT:HQ_PROGRESS}");
+	}
+
+	static void PrefToggle(GameObject parent, string name, string pref, bool defaultValue)
+	{
+		var go = Child(parent, name + "Toggle", typeof(Button), typeof(PrefsToggleButton));
+		Label(go, name + "Label", "{loc:MENU_" + name.ToUpperInvariant() + "}");
+		var toggle = go.GetComponent<PrefsToggleButton>();
+		SetField(toggle, "_pref", new PrefBool(pref));
+		SetField(toggle, "_defaultValue", defaultValue);
+		SetField(toggle, "_onObject", Label(go, name + "On", "{loc:MENU_ON}"));
+		SetField(toggle, "_offObject", Label(go, name + "Off", "{loc:MENU_OFF}"));
+	}
+
+	static GameObject TextButton(GameObject parent, string name, string markup, Object target, string method)
+	{
+		var go = Child(parent, name, typeof(Button));
+		Label(go, name + "Label", markup);
+		EngineHost.AddPersistentCall(go.GetComponent<Button>().onClick, target, method);
+		return go;
+	}
+
+	// A main info panel popup that opens when a spend button finds too little of its stat.
+	static void InfoPopup(GameObject panel, string name, string statId, string markup)
+	{
+		var go = Child(panel, name, typeof(MainInfoPanelPopup));
+		SetField(go.GetComponent<MainInfoPanelPopup>(), "_insufficentFundsStatId", statId);
+		Label(go, name + "Label", markup);
+	}
+
+	// Random brew alerts: a cash drop, tapped for a little cash, shown every 10 to 30 seconds of play.
+	static void BuildBrewAlerts()
+	{
+		var alerts = Child(Canvas, "BrewAlerts", typeof(AlertManager), typeof(BrewAlertManager));
+		Set(alerts, "BrewAlertManager", "_alertManager", alerts.GetComponent<AlertManager>());
+		var drop = new GameObject("CashDrop");
+		drop.AddComponent<RectTransform>();
+		EngineHost.MakeAsset(drop);
+		var cashDrop = drop.AddComponent<BrewAlert_CashDrop>();
+		cashDrop.MessageBoxTitle = "{loc:MENU_CASH_DROP}";
+		Label(drop, "CashDropLabel", "{loc:MENU_CASH_DROP_TAP}");
+		drop.AddComponent<Button>();
+		EngineHost.AddPersistentCall(drop.GetComponent<Button>().onClick, cashDrop, "Activate");
+		Set(alerts, "BrewAlertManager", "_randomAlerts", new List<BrewAlert> { cashDrop });
 	}
 
 	// Publishes a component of the object (or its transform) as a Transient object under an id.

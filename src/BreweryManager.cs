@@ -81,7 +81,8 @@ public class BreweryManager : SingletonBehaviour<BreweryManager>
 		MainScreen.sigIntroWipeCompleted += OnIntroWipeCompleted;
 		_warehouseBuilding = SingletonBehaviour<BuildingManager>.Instance.GetBuildingInstance (BuildingType.BLD_WAREHOUSE, 0);
 
-		SetBreweryName (LocalizationManager.Localize("MENU_BREW_TOWN"));
+		// The default only when no name was restored (the restore runs before this).
+		SetBreweryName (_breweryName ?? LocalizationManager.Localize("MENU_BREW_TOWN"));
 	}
 
 	private void OnIntroWipeCompleted()

@@ -48,6 +48,8 @@ public class PrefsToggleButton : MonoBehaviour, IPointerDownHandler, IPointerUpH
 			_pref.SetDefaultValue(_defaultValue);
 			_pref.AddChangedCallback(OnPrefValueChanged, true);
 		}
+		// SetOn skips an off pref (_isOn starts false), so the objects are drawn here.
+		UpdateObjects();
 
         ScreenManager.sigEventSystemEnabledChanged += EventSystemEnabledChanged;
 	}
