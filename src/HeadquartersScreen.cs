@@ -5,7 +5,7 @@ public class HeadquartersScreen : SingletonBehaviour<HeadquartersScreen> {
     Screen _screen;
     BuildingInstance _buildingInstance;
     double _bottlesSold;
-    double _nextTarget;
+    double _nextTarget = -1;
 
     public Screen Screen => _screen;
 

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class CoreTests
+{
+	const string Ready = "wait 3";
+	const string NoTutorial = "call BreweryManager.DisableTutorial";
+	const string Spend = "tap UpgradeAllButton";
+
+	static string[] DebugSettings = { "call AppManager.SetDebugMode True", "push SCREEN_SETTINGS" };
+
+	[Fact]
+	public void SaveRestoresTheGameAndRefusesAnotherVersion()
+	{
+		string dir = GameRun.NewSaveDir();
+		GameRun.StartIn(dir, Ready, "quit");
+		Assert.False(File.Exists(Path.Combine(dir, "last_state.txt")));
+
+		GameRun.StartIn(dir, Ready, NoTutorial, DebugSettings[0], DebugSettings[1], Spend, "quit");
+		var again = GameRun.StartIn(dir, Ready, "show", "quit");
+		Assert.Contains("Cash: $1,500", again.Output);
+		Assert.Contains("\"LIFETIME.STAT_CASH\"", again.SaveFile);
+
+		File.WriteAllText(Path.Combine(dir, "last_state.txt"), again.SaveFile.Replace("\"_values\":[\"0\"", "\"_values\":[\"1\""));
+		var old = GameRun.StartIn(dir, Ready, "show", "quit");
+		Assert.Contains("Title: Out of Date Save", old.Output);
+	}
+
+	[Fact]
+	public void ResetAsksAndOnlyYesResets()
+	{
+		var run = GameRun.Start(Ready, NoTutorial, DebugSettings[0], DebugSettings[1], Spend,
+			"tap ResetToggle", "show", "tap Action1", "show", "tap ResetToggle", "tap Action0", "wait 1", "show", "quit");
+		string[] shows = run.Output.Split("SCREEN_");
+		Assert.Contains("Message: Reset all progress?", shows[1]);
+		Assert.Contains("Cash: $1,500", shows[2]);
+		Assert.Contains("ResetOff: Off", shows[2]);
+		Assert.StartsWith("MAIN", shows[3]);
+		Assert.Contains("Cash: $2,500", shows[3]);
+		Assert.DoesNotContain("STAT_TUTORIAL_COMPLETED", run.SaveFile);
+	}
+
+	[Fact]
+	public void SettingsTogglesKeepTheirStateAcrossARestart()
+	{
+		string dir = GameRun.NewSaveDir();
+		var run = GameRun.StartIn(dir, Ready, "push SCREEN_SETTINGS", "tap MusicToggle", "tap SoundToggle", "tap CloudToggle", "show", "quit");
+		Assert.Contains("MusicOff: Off", run.Output);
+		Assert.Contains("\"SFX_ENABLED\": 0", File.ReadAllText(Path.Combine(dir, "prefs.json")));
+
+		var again = GameRun.StartIn(dir, Ready, "push SCREEN_SETTINGS", "tap SoundToggle", "show", "quit");
+		Assert.Contains("MusicOff: Off", again.Output);
+		Assert.Contains("CloudOff: Off", again.Output);
+		Assert.Contains("SoundOn: On", again.Output);
+		Assert.DoesNotContain("MusicOn", again.Output);
+	}
+
+	[Fact]
+	public void RenameTakesTwoOrMoreCharactersAndKeepsTheName()
+	{
+		string dir = GameRun.NewSaveDir();
+		var run = GameRun.StartIn(dir, Ready, NoTutorial, "push SCREEN_RENAME", "type NameInput A", "show",
+			"type NameInput Hop Heaven", "show", "quit");
+		string[] shows = run.Output.Split("SCREEN_");
+		Assert.StartsWith("RENAME", shows[1]);
+		Assert.Contains("BreweryName: Brew Town", shows[1]);
+		Assert.StartsWith("MAIN", shows[2]);
+		Assert.Contains("BreweryName: Hop Heaven", shows[2]);
+
+		Assert.Contains("BreweryName: Hop Heaven", GameRun.StartIn(dir, Ready, "show", "quit").Output);
+	}
+
+	[Fact]
+	public void NextLanguageChangesTheLabels()
+	{
+		var run = GameRun.Start(Ready, "push SCREEN_SETTINGS", "show", "tap LanguageButton", "show", "quit");
+		string[] shows = run.Output.Split("SCREEN_");
+		Assert.Contains("MusicLabel: Music", shows[1]);
+		Assert.Contains("SettingsTitle: Einstellungen", shows[2]);
+		Assert.Contains("MusicOn: An", shows[2]);
+	}
+
+	[Fact]
+	public void SpendButtonTakesItsCostOrOpensTheInsufficientFundsPopup()
+	{
+		var run = GameRun.Start(Ready, NoTutorial, DebugSettings[0], DebugSettings[1], Spend, "show", Spend, Spend, "show", "quit");
+		string[] shows = run.Output.Split("SCREEN_");
+		Assert.Contains("Cash: $1,500", shows[1]);
+		Assert.DoesNotContain("CashPopupLabel", shows[1]);
+		Assert.Contains("Cash: $500", shows[2]);
+		Assert.Contains("CashPopupLabel: Not enough cash", shows[2]);
+	}
+
+	[Fact]
+	public void DailyStatsResetWhenTheDayChanges()
+	{
+		string dir = GameRun.NewSaveDir();
+		var run = GameRun.StartIn(dir, Ready, NoTutorial, "quit");
+		string today = DateTime.Today.ToString("dd/MM/yyyy");
+		string yesterday = DateTime.Today.AddDays(-1).ToString("dd/MM/yyyy");
+		string save = run.SaveFile.Replace("\"_keys\":[", "\"_keys\":[\"DAILY.STAT_BOTTLER_TAPS\",").Replace("\"_values\":[", "\"_values\":[\"7\",");
+		File.WriteAllText(Path.Combine(dir, "last_state.txt"), save);
+		Assert.Contains("DAILY.STAT_BOTTLER_TAPS", GameRun.StartIn(dir, Ready, "quit").SaveFile);
+
+		File.WriteAllText(Path.Combine(dir, "last_state.txt"), save.Replace(today, yesterday));
+		Assert.DoesNotContain("DAILY.STAT_BOTTLER_TAPS", GameRun.StartIn(dir, Ready, "quit").SaveFile);
+	}
+
+	[Fact]
+	public void CashDropAlertCreditsItsCashThroughAMessageBoxThatPausesTheGame()
+	{
+		var lines = new List<string> { Ready, NoTutorial };
+		for (int i = 0; i < 35; i++)
+		{
+			lines.AddRange(new[] { "wait 1", "tap CashDrop(Clone)" });
+		}
+		lines.Add("show");
+		for (int i = 0; i < 40; i++)
+		{
+			lines.AddRange(new[] { "wait 1", "show" });
+		}
+		lines.AddRange(new[] { "tap Action0", "show", "quit" });
+		string[] shows = GameRun.Start(lines.ToArray()).Output.Split("SCREEN_");
+		Assert.Contains("Title: Cash drop!", shows[1]);
+		int cash = int.Parse(Regex.Match(shows[1], @"you got\s*\$(\d+)").Groups[1].Value);
+		Assert.Contains("Cash: $" + (2500 + cash).ToString("N0", CultureInfo.InvariantCulture), shows[1]);
+		Assert.All(shows.Skip(1).Take(41), s => Assert.DoesNotContain("CashDropLabel", s));
+		Assert.DoesNotContain("Title:", shows[42]);
+	}
+
+	[Fact]
+	public void HeadquartersScreenShowsItsValues()
+	{
+		var run = GameRun.Start(Ready, "push SCREEN_HEADQUARTERS", "show", "quit");
+		Assert.StartsWith("SCREEN_HEADQUARTERS", run.Output);
+		Assert.Contains("BottlesSold: Bottles sold: 0 bottles", run.Output);
+		Assert.Contains("NextUpgrade: Next upgrade at 500 bottles", run.Output);
+		Assert.Contains("Progress: 0%", run.Output);
+	}
+
+	[Fact]
+	public void DebugModeShowsTheDeveloperPanelAndTheReviewLinkOpens()
+	{
+		var run = GameRun.Start(Ready, "push SCREEN_SETTINGS", "show", "call AppManager.SetDebugMode True", "show", "tap RateButton", "quit");
+		string[] shows = run.Output.Split("SCREEN_");
+		Assert.DoesNotContain("UpgradeAllLabel", shows[1]);
+		Assert.Contains("UpgradeAllLabel: Upgrade all buildings $1,000", shows[2]);
+		Assert.Contains("OpenURL https://", run.Log);
+	}
+}
