@@ -112,9 +112,13 @@ public class CoreTests
 	}
 
 	[Fact]
-	public void CashDropAlertCreditsItsCashThroughAMessageBoxThatPausesTheGame()
+	public void BrewAlertsComeAndGoAndTheCashDropCreditsThroughAMessageBoxThatPausesTheGame()
 	{
 		var lines = new List<string> { Ready, NoTutorial };
+		for (int i = 0; i < 40; i++)
+		{
+			lines.AddRange(new[] { "wait 1", "show" });
+		}
 		for (int i = 0; i < 35; i++)
 		{
 			lines.AddRange(new[] { "wait 1", "tap CashDrop(Clone)" });
@@ -126,11 +130,15 @@ public class CoreTests
 		}
 		lines.AddRange(new[] { "tap Action0", "show", "quit" });
 		string[] shows = GameRun.Start(lines.ToArray()).Output.Split("SCREEN_");
-		Assert.Contains("Title: Cash drop!", shows[1]);
-		int cash = int.Parse(Regex.Match(shows[1], @"you got\s*\$(\d+)").Groups[1].Value);
-		Assert.Contains("Cash: $" + (2500 + cash).ToString("N0", CultureInfo.InvariantCulture), shows[1]);
-		Assert.All(shows.Skip(1).Take(41), s => Assert.DoesNotContain("CashDropLabel", s));
-		Assert.DoesNotContain("Title:", shows[42]);
+		int shown = Array.FindIndex(shows, s => s.Contains("CashDropLabel: Tap for cash"));
+		Assert.InRange(shown, 1, 34);
+		Assert.DoesNotContain("CashDropLabel", shows[shown + 6]);
+
+		Assert.Contains("Title: Cash drop!", shows[41]);
+		int cash = int.Parse(Regex.Match(shows[41], @"you got\s*\$(\d+)").Groups[1].Value);
+		Assert.Contains("Cash: $" + (2500 + cash).ToString("N0", CultureInfo.InvariantCulture), shows[41]);
+		Assert.All(shows.Skip(41).Take(41), s => Assert.DoesNotContain("CashDropLabel", s));
+		Assert.DoesNotContain("Title:", shows[82]);
 	}
 
 	[Fact]
