@@ -11,8 +11,18 @@ public static partial class SceneBuilder
 {
 	static partial void BuildProduction(GameObject managers)
 	{
+		// The cards' optional parts that the scene leaves out stay empty, as the game checks them.
+		foreach (var field in new[] { "RecipeListItem._researchCostDecrementer", "RecipeListItem._tweakList",
+			"RecipeListItem._prototypeListItem", "RecipeListItem._bottleRenderer", "RecipeListItem._popupPanel",
+			"PrototypeListItem._bottleRenderer", "PrototypeListItem._defaultRecipeListItem" })
+		{
+			s_leaveEmpty.Add(field);
+		}
 		BuildBrewhouseScreens();
 		BuildSkipTimeScreen();
+		BuildResearchScreen();
+		BuildResearchSetupScreens();
+		BuildResearchResultScreens();
 	}
 
 	// ------------------------------------------------------
@@ -56,6 +66,123 @@ public static partial class SceneBuilder
 	}
 
 	// ------------------------------------------------------
+	// Research: the prototypes on a grid, the selected one with its purchase, the recipe it would
+	// research, and the buttons for each research state.
+	static void BuildResearchScreen()
+	{
+		var screen = s_screenObjects["SCREEN_RESEARCH"];
+		var research = screen.GetComponent(GameType("ResearchScreen"));
+		var card = ProdTemplate("PrototypeCard", GameType("PrototypeListItem"));
+		var cardItem = card.GetComponent(GameType("PrototypeListItem"));
+		SetField(cardItem, "_nameLabel", ProdText(card, "PrototypeName"));
+		var locked = Child(card, "Locked");
+		SetField(cardItem, "_lockedObject", locked);
+		SetField(cardItem, "_lockedCriteriaLabel", ProdText(locked, "PrototypeLocked"));
+		var grid = ProdGrid(screen, "PrototypeGrid", GameType("PrototypeList"), cardItem);
+		SetField(grid.GetComponent(GameType("PrototypeList")), "_showUnpurchased", true);
+		SetField(research, "_prototypeGridSnap", grid.GetComponent(GameType("ScrollRectGridSnap")));
+		SetField(research, "_prototypeList", grid.GetComponent(GameType("PrototypeList")));
+
+		// The selected prototype: its details, and its purchase while it is unlocked and not bought.
+		var selected = Child(screen, "SelectedPrototype", GameType("PrototypeListItem"));
+		var prototype = selected.GetComponent(GameType("PrototypeListItem"));
+		SetField(prototype, "_transientId", "RESEARCH_PROTOTYPE");
+		SetField(prototype, "_nameLabel", ProdText(selected, "PrototypeName"));
+		SetField(prototype, "_descLabel", ProdText(selected, "PrototypeDesc"));
+		SetField(prototype, "_scoreLabel", ProdText(selected, "PrototypeScore"));
+		SetField(prototype, "_timeToBrewLabel", ProdText(selected, "PrototypeBrewTime"));
+		SetField(prototype, "_timeToResearchLabel", ProdText(selected, "PrototypeResearchTime"));
+		var forSale = ProdShowWhen(ProdShowWhen(selected, "Unlocked", "RESEARCH_PROTOTYPE_UNLOCKED", true), "NotPurchased", "RESEARCH_PROTOTYPE_PURCHASED", false);
+		var buy = ProdSpend(forSale, "BuyPrototype", "STAT_CASH", null, prototype, "Purchase");
+		SetField(buy, "_costLabel", ProdText(buy.gameObject, "PrototypeCost"));
+		SetField(prototype, "_purchaseStatDecrementer", buy);
+
+		ProdCard(screen, "ResearchRecipe", "RESEARCH_RECIPE");
+		var idle = ProdShowWhen(ProdShowWhen(screen, "ResearchEmpty", "RESEARCH_STATE_EMPTY", true), "Purchased", "RESEARCH_PROTOTYPE_PURCHASED", true);
+		Label(idle, "ResearchCost", "{t:UNIT_CASH:RESEARCH_SELECTED_RESEARCH_COST}");
+		Label(idle, "ResearchTime", "{t:RESEARCH_TIME_STRING}");
+		ProdButton(idle, "StartResearch", research, "StartResearch");
+		var running = ProdShowWhen(screen, "Researching", "RESEARCH_STATE_RESEARCHING", true);
+		Label(running, "ResearchProgress", "{t:UNIT_PERCENT:RESEARCH_PROGRESS}");
+		Label(running, "ResearchTimeRemaining", "{t:RESEARCH_TIME_STRING}");
+		ProdButton(running, "CancelResearch", research, "CancelResearch");
+		ProdButton(running, "SpeedUpResearch", research, "ShowSpeedUpScreen");
+		var done = ProdShowWhen(screen, "ResearchDone", "RESEARCH_STATE_READYFORDESIGN", true);
+		Label(done, "ResearchReady", "{loc:MENU_READY}");
+		ProdButton(done, "ShowResearchComplete", research, "ShowCompleteScreen");
+		Glue(Child(screen, "ResearchCompleteContainer"), "RectTransform", "RESEARCH_COMPLETE_CONTAINER");
+	}
+
+	// The tweak bubbles to pop with the tier points, then the boost dials to stop.
+	static void BuildResearchSetupScreens()
+	{
+		var tweaks = s_screenObjects["SCREEN_RECIPE_TWEAKS"];
+		Label(tweaks, "TierPoints", "{t:AVAILABLE_TIER_POINTS}");
+		var panel = Child(tweaks, "Bubbles");
+		Set(tweaks, "RecipeTweakScreen", "_bubblesPanel", panel);
+		var bubble = ProdTemplate("Tweak", GameType("RecipeTweakListItem"), typeof(CircleCollider2D), typeof(Rigidbody2D));
+		var tweak = bubble.GetComponent(GameType("RecipeTweakListItem"));
+		var background = Child(bubble, "TweakBubble", typeof(Image), typeof(Button));
+		EngineHost.AddPersistentCall(background.GetComponent<Button>().onClick, tweak, "Activate");
+		SetField(tweak, "_background", background.GetComponent<Image>());
+		SetField(tweak, "_nameLabel", ProdText(background, "TweakName"));
+		Child(bubble, "Pop", typeof(ParticleSystem)).SetActive(false);
+		var list = Child(panel, "TweakList", GameType("RecipeTweakList"));
+		Set(list, "RecipeTweakList", "_listContent", list.transform);
+		Set(list, "RecipeTweakList", "_itemPrefab", tweak);
+		Set(list, "RecipeTweakList", "_displayAllTweaks", true);
+
+		var boost = s_screenObjects["SCREEN_RECIPE_BOOST"];
+		var stage = ProdTemplate("BoostStage", GameType("RecipeBoostStageListItem"));
+		var stageItem = stage.GetComponent(GameType("RecipeBoostStageListItem"));
+		SetField(stageItem, "_nameLabel", ProdText(stage, "BoostName"));
+		SetField(stageItem, "_iconImage", Child(stage, "BoostIcon", typeof(Image)).GetComponent<Image>());
+		var dial = Child(stage, "Dial", GameType("BoostDial"));
+		SetField(dial.GetComponent(GameType("BoostDial")), "_hand", Child(dial, "Hand").transform);
+		SetField(dial.GetComponent(GameType("BoostDial")), "_slider", Child(dial, "HandSlider", typeof(Slider)).GetComponent<Slider>());
+		SetField(stageItem, "_boostDial", dial.GetComponent(GameType("BoostDial")));
+		SetField(stageItem, "_button", ProdButton(stage, "StopDial", stageItem, "StopBoostDial").GetComponent<Button>());
+		var slow = ProdSpend(stage, "SlowDial", "STAT_GOLD_CAPS", null, stageItem, "SlowBoostDial");
+		SetField(slow, "_costLabel", ProdText(slow.gameObject, "SlowDialCost"));
+		SetField(stageItem, "_slowDialStatDecrementer", slow);
+		var grid = ProdGrid(boost, "BoostGrid", GameType("RecipeBoostStageList"), stageItem);
+		Set(boost, "RecipeBoostScreen", "_boostStageList", grid.GetComponent(GameType("RecipeBoostStageList")));
+		Set(boost, "RecipeBoostScreen", "_boostListGridSnap", grid.GetComponent(GameType("ScrollRectGridSnap")));
+	}
+
+	// The boost result and its confirmation, the research-complete overlay, the upgraded recipes
+	// and the naming of a recipe.
+	static void BuildResearchResultScreens()
+	{
+		var boosted = s_screenObjects["SCREEN_RECIPE_BOOSTED"];
+		Label(boosted, "BoostTitle", "{t:RESEARCH_FINISHED_TITLE}");
+		Label(boosted, "BoostMessage", "{t:RESEARCH_FINISHED_MSG}");
+		Label(boosted, "BoostOldScore", "{t:RESEARCH_FINISHED_OLD_SCORE}");
+		Label(boosted, "BoostNewScore", "{t:RESEARCH_FINISHED_NEW_SCORE}");
+		var confirm = ProdButton(boosted, "ConfirmRecipe", boosted.GetComponent(GameType("RecipeBoostedScreen")), "ConfirmRecipe");
+		Label(confirm, "ConfirmRecipeLabel", "{t:RESEARCH_FINISHED_BTN}");
+
+		var complete = s_screenObjects["SCREEN_RESEARCH_COMPLETE"];
+		var completeScreen = complete.GetComponent(GameType("ResearchCompleteScreen"));
+		Label(complete, "PrevRecipeScore", "{t:PREV_RECIPE_SCORE}");
+		Label(complete, "NewRecipeScore", "{t:NEW_RECIPE_SCORE}");
+		ProdButton(complete, "ConfirmResearch", completeScreen, "Confirm");
+		ProdButton(complete, "DesignBottle", completeScreen, "DesignBottle");
+		var bubble = ProdTemplate("Bubble", typeof(Image), GameType("BubbleMovement"));
+		SetField(completeScreen, "_bubblePrefab", bubble.GetComponent<Image>());
+
+		var upgraded = s_screenObjects["SCREEN_RECIPE_UPGRADED"];
+		Label(upgraded, "RangeScore", "{t:RECIPE_UPGRADED_SCORE}");
+		ProdRecipeList(upgraded, "UpgradedRecipes", "0");
+
+		var design = s_screenObjects["SCREEN_RECIPE_DESIGN"];
+		var input = Child(design, "RecipeNameInput", typeof(TMP_InputField), GameType("RecipeNameEdit"));
+		Set(design, "RecipeDesignScreen", "_nameInput", input.GetComponent<TMP_InputField>());
+		Set(input, "RecipeNameEdit", "_inputField", input.GetComponent<TMP_InputField>());
+		Set(input, "RecipeNameEdit", "_confirmButton", ProdButton(design, "ConfirmName", input.GetComponent(GameType("RecipeNameEdit")), "ConfirmInput").GetComponent<Button>());
+	}
+
+	// ------------------------------------------------------
 	// A recipe list with its filter, and a card template whose buttons call the card's methods.
 	static Component ProdRecipeList(GameObject parent, string name, string filter, params string[] buttons)
 	{
@@ -77,6 +204,30 @@ public static partial class SceneBuilder
 		SetField(component, "_listContent", list.transform);
 		SetField(component, "_itemPrefab", item);
 		return component;
+	}
+
+	// A card for the recipe a Transient object holds.
+	static Component ProdCard(GameObject parent, string name, string transientId)
+	{
+		var go = Child(parent, name, GameType("RecipeListItem"));
+		var card = go.GetComponent(GameType("RecipeListItem"));
+		SetField(card, "_transientId", transientId);
+		SetField(card, "_nameLabel", ProdText(go, name + "Name"));
+		SetField(card, "_scoreLabel", ProdText(go, name + "Score"));
+		SetField(card, "_levelLabel", ProdText(go, name + "Level"));
+		return card;
+	}
+
+	// A list on a snapping grid: a scroll view whose content holds the items on a grid.
+	static GameObject ProdGrid(GameObject parent, string name, Type listType, Component itemTemplate)
+	{
+		var go = Child(parent, name, typeof(ScrollRect), GameType("ScrollRectGridSnap"), listType);
+		var content = Child(go, "Content", typeof(GridLayoutGroup));
+		SetField(go.GetComponent<ScrollRect>(), "_content", content.transform);
+		var list = go.GetComponent(listType);
+		SetField(list, "_listContent", content.transform);
+		SetField(list, "_itemPrefab", itemTemplate);
+		return go;
 	}
 
 	// A holder whose children show only while a Transient bool has the given value.
