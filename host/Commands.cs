@@ -38,6 +38,9 @@ public class Commands
 			case "tap":
 				Tap(rest);
 				break;
+			case "drag":
+				Drag(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
+				break;
 			case "type":
 				TypeText(words.Length > 1 ? words[1] : "", words.Length > 2 ? rest.Substring(words[1].Length).Trim() : "");
 				break;
@@ -201,15 +204,48 @@ public class Commands
 	}
 
 	// As the event system does: the event goes to the nearest object up the hierarchy that handles it.
-	static void ExecuteUp<T>(GameObject go, PointerEventData data, ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler
+	static GameObject ExecuteUp<T>(GameObject go, PointerEventData data, ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler
 	{
 		for (var t = go.transform; t != null; t = t.parent)
 		{
 			if (ExecuteEvents.Execute(t.gameObject, data, handler))
 			{
-				return;
+				return t.gameObject;
 			}
 		}
+		return null;
+	}
+
+	// A finger pressed on one object, moved past the drag threshold towards the other, over it,
+	// and lifted there; the pointer is seen by the game's polling as it would be on a device.
+	static void Drag(string from, string to)
+	{
+		var item = FindActive(from);
+		var target = item != null ? FindActive(to) : null;
+		if (target == null)
+		{
+			return;
+		}
+		Vector2 start = ScreenPoint(item), end = ScreenPoint(target), step = end - start;
+		step = Mathf.Abs(step.x) > Mathf.Abs(step.y) ? new Vector2(step.x < 0f ? -40f : 40f, 0f) : new Vector2(0f, step.y < 0f ? -40f : 40f);
+		var data = new PointerEventData(EventSystem.current) { position = start };
+		EngineHost.SetPointer(start, true);
+		var pressed = ExecuteUp(item, data, ExecuteEvents.pointerDownHandler);
+		EngineHost.RunFrame(Program.FrameTime);
+		EngineHost.SetPointer(start + step, true);
+		EngineHost.RunFrame(Program.FrameTime);
+		EngineHost.SetPointer(end, true);
+		EngineHost.RunFrame(Program.FrameTime);
+		data.position = end;
+		ExecuteUp(target, data, ExecuteEvents.pointerEnterHandler);
+		EngineHost.SetPointer(end, false);
+		ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
+	}
+
+	static Vector2 ScreenPoint(GameObject go)
+	{
+		var rt = go.transform as RectTransform;
+		return rt != null ? (Vector2)rt.TransformPoint(rt.rect.center) : (Vector2)go.transform.position;
 	}
 
 	static void TypeText(string name, string text)

@@ -44,8 +44,8 @@ public static partial class SceneBuilder
 		new[] { "SCREEN_RECIPE_DESIGN", "RecipeDesignScreen" },
 		new[] { "SCREEN_HOPS", "HopsScreen" },
 		new[] { "SCREEN_HOPS_UPGRADED", "HopsUpgradedScreen" },
-		new[] { "SCREEN_BOTTLER", "BottlerScreen" },
-		new[] { "SCREEN_BOTTLING", "BottlingScreen" },
+		new[] { "SCREEN_BOTTLER_UPGRADE", "BottlerScreen" },
+		new[] { "SCREEN_BOTTLER", "BottlingScreen" },
 		new[] { "SCREEN_BATCH_COMPLETE" },
 		new[] { "SCREEN_WAREHOUSE", "WarehouseScreen" },
 		new[] { "SCREEN_FIRE_SALE", "FireSaleScreen" },
@@ -68,6 +68,7 @@ public static partial class SceneBuilder
 	{
 		"GameManager._mainMenuScreen", "GameManager._hudScreen", "GameManager._reviveScreen",
 		"GameManager._gameOverScreen", "GameManager._pauseScreen",
+		"RecipeListItem._tweakList", "RecipeListItem._researchCostDecrementer",
 	};
 
 	static readonly Dictionary<string, GameObject> s_screenObjects = new Dictionary<string, GameObject>();

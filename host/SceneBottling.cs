@@ -1,19 +1,173 @@
-// The main scene's bottling and warehouse part.
+// The main scene's bottling and warehouse part: the ready brews dragged onto the bottler, the
+// bottling, batch-complete, warehouse, fire-sale, pub and cash-converter screens, and the flight
+// of the bottles to the warehouse.
 using System;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class SceneBuilder
 {
 	static partial void BuildBottling(GameObject managers)
 	{
-		// The bottling screen's bottle button (a push button inside) and upgrades button.
-		var bottling = s_screenObjects["SCREEN_BOTTLING"];
+		// The ready brews over the town; each is dragged onto the bottler to bottle it.
+		var main = s_screenObjects["SCREEN_MAIN"];
+		var readyBrew = Template("ReadyBrew", "BrewhouseListItem");
+		readyBrew.AddComponent<Image>();
+		readyBrew.AddComponent(GameType("DraggableItem"));
+		var readyRecipe = RecipeItem(readyBrew, "ReadyBrewRecipe", "");
+		Set(readyBrew, "BrewhouseListItem", "_recipeListItem", readyRecipe);
+		var readyList = Child(main, "ReadyBrews", GameType("BrewhouseList"));
+		Set(readyList, "BrewhouseList", "_filter", Enum.Parse(GameType("BrewhouseFilter"), "Ready"));
+		ListOf(readyList, "BrewhouseList", readyBrew, "BrewhouseListItem");
+		((RectTransform)readyList.transform).anchoredPosition = new Vector2(0f, -700f);
+		var dropZone = Child(main, "BottlerDropZone", GameType("DragReceiver"));
+		((RectTransform)dropZone.transform).anchoredPosition = new Vector2(0f, 300f);
+		var dropped = (UnityEventBase)Activator.CreateInstance(GameType("DraggedItemDropEvent"));
+		EngineHost.AddPersistentCall(dropped, managers.GetComponent(GameType("BottlerManager")), "OnBrewhouseDropped");
+		Set(dropZone, "DragReceiver", "_onItemDropped", dropped);
+
+		// The bottling screen: the bottle button (a push button inside), the bottler's upgrades and
+		// the batch's progress.
+		var bottling = s_screenObjects["SCREEN_BOTTLER"];
+		RecipeItem(bottling, "BottlingRecipe", "RECIPE_BOTTLING");
+		Label(bottling, "BatchSize", "{t:UNIT_BOTTLES:BOTTLER_BATCH_SIZE}");
+		Label(bottling, "LitresLeft", "{t:UNIT_LITRES:BOTTLER_LITRES_REMAINING}");
+		Label(bottling, "Progress", "{t:UNIT_PERCENT:BOTTLER_PROGRESS}");
+		Label(bottling, "BottlesPerSecond", "{t:UNIT_NULL:BOTTLES_PER_SECOND}");
+		Label(bottling, "WarehouseFull", "{t:BOTTLER_WAREHOUSE_FULL}");
 		var bottleButton = Child(bottling, "BottleButton", GameType("BottlerButton"));
-		Child(bottleButton, "BottlePushButton", GameType("PushButton"));
+		Child(bottleButton, "BottlePushButton", typeof(Button), GameType("PushButton"));
 		Glue(bottleButton, "RectTransform", "BOTTLER_BOTTLE_BUTTON");
-		Glue(Child(bottling, "BottleUpgrades"), "RectTransform", "BOTTLER_BOTTLE_UPGRADES");
+		Glue(Child(bottleButton, "BottleFlockStart"), "RectTransform", "BOTTLE_FLOCK_START");
+		Glue(Child(bottling, "BottleUpgrades", typeof(Button), GameType("ShowBottlerScreen")), "RectTransform", "BOTTLER_BOTTLE_UPGRADES");
+
+		// The bottles fly from the bottle button to the warehouse, one icon a bottle.
+		var warehouseIcon = Child(Canvas, "WarehouseIcon");
+		((RectTransform)warehouseIcon.transform).anchoredPosition = new Vector2(400f, 800f);
+		Glue(warehouseIcon, "RectTransform", "STAT_BOTTLES_PRODUCED_FLOCK_TARGET");
+		var bottleFlock = Root("BottleFlockItem", GameType("FlockPrefab"));
+		var flockPrefab = bottleFlock.GetComponent(GameType("FlockPrefab"));
+		SetField(flockPrefab, "_itemToValueRatio", 1f);
+		SetField(flockPrefab, "_spread", 100f);
+		SetField(flockPrefab, "_maxSpeed", 4000f);
+		SetField(flockPrefab, "_acceleration", 4000f);
+		Glue(bottleFlock, "FlockPrefab", "STAT_BOTTLES_PRODUCED_FLOCK_PREFAB");
+
+		// The batch complete: the recipe bottled and the batches counted.
+		RecipeItem(s_screenObjects["SCREEN_BATCH_COMPLETE"], "BatchRecipe", "RECIPE_LAST_BOTTLED");
+		StatLabel(s_screenObjects["SCREEN_BATCH_COMPLETE"], "BatchesBrewed", "LIFETIME.STAT_BATCHES_BREWED");
+
+		// The warehouse: capacity and stock, one card a recipe with its stock, the fire sale.
+		var warehouse = s_screenObjects["SCREEN_WAREHOUSE"];
+		Label(warehouse, "Capacity", "{t:UNIT_BOTTLES:WAREHOUSE_CAPACITY}");
+		Label(warehouse, "Stock", "{t:UNIT_BOTTLES:WAREHOUSE_STOCK_COUNT}");
+		Label(warehouse, "Usage", "{t:UNIT_PERCENT:WAREHOUSE_USAGE}");
+		Label(warehouse, "FireSaleValue", "{t:WAREHOUSE_FIRE_SALE_RATIO_TEXT}");
+		RecipeItem(warehouse, "SelectedRecipe", "WAREHOUSE_RECIPE");
+		Label(warehouse, "SelectedStock", "{t:UNIT_BOTTLES:WAREHOUSE_RECIPE_STOCK}");
+		Label(warehouse, "SelectedFireSalePrice", "{t:UNIT_CASH:RECIPE_FIRE_SALE_PRICE}");
+		var grid = Child(warehouse, "RecipeGrid", typeof(ScrollRect), GameType("ScrollRectGridSnap"), GameType("PrototypeList"));
+		var content = Child(grid, "Content", typeof(GridLayoutGroup));
+		SetField(grid.GetComponent<ScrollRect>(), "_content", content.transform);
+		var card = Template("RecipeCard", "PrototypeListItem");
+		var cardRecipe = RecipeItem(card, "CardRecipe", "");
+		SetField(cardRecipe, "_stockLabel", Label(card, "CardStock", "").GetComponent(GameType("MarkupText")));
+		SetField(cardRecipe, "_useStockUnits", true);
+		Set(card, "PrototypeListItem", "_defaultRecipeListItem", cardRecipe);
+		ListOf(grid, "PrototypeList", card, "PrototypeListItem");
+		Press(warehouse, "FireSaleButton", warehouse, "WarehouseScreen", "ShowFireSaleScreen");
+		Child(warehouse, "WarehouseUpgrades", typeof(Button), GameType("ShowWarehouseScreen"));
+
+		// The fire sale: the share of stock to sell, the price, and the flames that sell it.
+		var fireSale = s_screenObjects["SCREEN_FIRE_SALE"];
+		var panel = Child(fireSale, "FireSalePanel");
+		Child(panel, "Poster", typeof(RawImage));
+		Label(panel, "Discount", "{t:FIRE_SALE_DISCOUNT}");
+		Label(panel, "SharePercent", "{t:UNIT_PERCENT:FIRE_SALE_STOCK_PERCENT}");
+		Label(panel, "ShareStock", "{t:UNIT_BOTTLES:FIRE_SALE_STOCK}");
+		Label(panel, "Reward", "{t:UNIT_CASH:FIRE_SALE_REWARD}");
+		Press(panel, "Less", fireSale, "FireSaleScreen", "DecreaseStockPercent");
+		Press(panel, "More", fireSale, "FireSaleScreen", "IncreaseStockPercent");
+		Press(panel, "Sell", fireSale, "FireSaleScreen", "StartFireSale");
+		var flames = Child(fireSale, "Flames", typeof(Image), GameType("AnimatedImage"), GameType("FireSaleFlames"));
+		flames.SetActive(false);
+		Set(flames, "FireSaleFlames", "_panelToHide", panel);
+		Set(flames, "FireSaleFlames", "_obscuredDelay", 0.3f);
+		Set(flames, "AnimatedImage", "_loop", false);
+		for (int i = 0; i < 10; i++)
+		{
+			var frame = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+			frame.name = "flame0" + i;
+			EngineHost.AddResource("Sprites/" + frame.name, frame);
+			if (i == 0)
+			{
+				flames.GetComponent<Image>().sprite = frame;
+			}
+		}
+
+		// The pub's progress to its next level.
+		var seller = s_screenObjects["SCREEN_SELLER"];
+		Label(seller, "PubBottlesSold", "{t:UNIT_BOTTLES:PUB_BOTTLES_SOLD}");
+		Label(seller, "PubNextLevelAt", "{t:UNIT_BOTTLES:PUB_NEXT_UPGRADE_TARGET}");
+		Label(seller, "PubProgress", "{t:UNIT_PERCENT:PUB_PROGRESS}");
+		Label(seller, "PubUpgradeAvailable", "{t:PUB_UPGRADE_AVAILABLE}");
+
+		// The cash converter: one offer a row, bought with gold caps.
+		var converter = Child(Canvas.transform.Find("OffScreen").gameObject, "SCREEN_CASH_CONVERTER", typeof(Screen));
+		Stretch(converter);
+		SetField(converter.GetComponent<Screen>(), "_id", "SCREEN_CASH_CONVERTER");
+		var offer = Template("CashOffer", "CashConverterListItem");
+		Set(offer, "CashConverterListItem", "_cashLabel", Label(offer, "OfferCash", "").GetComponent(GameType("MarkupText")));
+		var buy = Child(offer, "Buy", typeof(Button), GameType("StatDecrementer"));
+		var decrementer = buy.GetComponent(GameType("StatDecrementer"));
+		SetField(decrementer, "_costLabel", Label(buy, "OfferCost", "").GetComponent(GameType("MarkupText")));
+		SetField(decrementer, "_stat", Activator.CreateInstance(GameType("StatValue"), "STAT_GOLD_CAPS"));
+		SetField(decrementer, "_scope", Enum.Parse(GameType("StatScope"), "Lifetime"));
+		SetField(decrementer, "_useTransient", false);
+		SetField(decrementer, "_testOnly", true);
+		var bought = new UnityEvent();
+		EngineHost.AddPersistentCall(bought, offer.GetComponent(GameType("CashConverterListItem")), "BuyCash");
+		SetField(decrementer, "onSuccess", bought);
+		Set(offer, "CashConverterListItem", "_costStatDecrementer", decrementer);
+		var offers = Child(converter, "Offers", GameType("CashConverterList"));
+		ListOf(offers, "CashConverterList", offer, "CashConverterListItem");
+	}
+
+	// ------------------------------------------------------
+	// A list item template (an asset) holding the item's component.
+	static GameObject Template(string name, string type)
+	{
+		var go = new GameObject(name);
+		go.AddComponent<RectTransform>();
+		EngineHost.MakeAsset(go);
+		go.AddComponent(GameType(type));
+		return go;
+	}
+
+	// A list's content and item template.
+	static void ListOf(GameObject list, string listType, GameObject template, string itemType)
+	{
+		var content = list.transform.Find("Content");
+		Set(list, listType, "_listContent", content != null ? content : Child(list, "Content").transform);
+		Set(list, listType, "_itemPrefab", template.GetComponent(GameType(itemType)));
+	}
+
+	// A recipe card showing its name, of the recipe published under a Transient id (or set by its list).
+	static Component RecipeItem(GameObject parent, string name, string transientId)
+	{
+		var go = Child(parent, name, GameType("RecipeListItem"));
+		var item = go.GetComponent(GameType("RecipeListItem"));
+		SetField(item, "_transientId", transientId);
+		SetField(item, "_nameLabel", Label(go, name + "Name", "").GetComponent(GameType("MarkupText")));
+		return item;
+	}
+
+	// A button whose press calls a public method of a component.
+	static void Press(GameObject parent, string name, GameObject target, string type, string method)
+	{
+		var button = Child(parent, name, typeof(Button)).GetComponent<Button>();
+		EngineHost.AddPersistentCall(button.onClick, target.GetComponent(GameType(type)), method);
 	}
 }

@@ -333,6 +333,8 @@ public class BottlerManager : SingletonBehaviour<BottlerManager>
 
         // Get recipe associated with bottle
         Recipe recipe = (Recipe)item.UserData;
+        // Update bottler's last recipe bottled (the last flock lands after the brewhouse is detached)
+        SetLastRecipeBottled(recipe);
 
         // signal
         if (sigBottlesComplete != null) {
@@ -343,11 +345,6 @@ public class BottlerManager : SingletonBehaviour<BottlerManager>
     void OnBottleFlockCompleted(Flock flock) {
         flock.sigFlockCompleted -= OnBottleFlockCompleted;
         flock.sigOnFlockItemEnd -= OnBottleFlockItemEnd;
-
-        // Update bottler's last recipe bottled
-        if (_brewhouse != null) {
-            SetLastRecipeBottled(_brewhouse.Recipe);
-        }
     }
 
     void OnStoragePacketChanged(JallaDex.Node node, Packet packet, double delta) {

@@ -83,6 +83,17 @@ namespace UnityEngine
 			Resources.Add(path, asset);
 		}
 
+		/// <summary>The player's finger: where it is and whether it is down (seen from the next frame).</summary>
+		public static void SetPointer(Vector2 position, bool held)
+		{
+			Input.s_mousePosition = position;
+			if (Input.s_mouseHeld != held)
+			{
+				Input.s_mouseHeld = held;
+				Input.s_mouseChangedFrame = Time.frameCount + 1;
+			}
+		}
+
 		public static List<GameObject> SceneRoots()
 		{
 			return Lifecycle.Roots();

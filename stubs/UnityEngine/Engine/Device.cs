@@ -1,6 +1,6 @@
 // Stand-in for the device (the engine is not rebuilt): Input, Touch, UnityEngine.Screen,
 // TouchScreenKeyboard, ScreenCapture and the Android bridge. The start feeds the player's presses
-// as commands, so the screen is never touched and no mouse is seen; the screen is a phone's,
+// as commands; only a drag moves the pointer (one finger, seen as the mouse); the screen is a phone's,
 // 1080x1920 in portrait; a screenshot is a blank PNG; Android calls are logged.
 using System;
 using System.IO;
@@ -9,7 +9,12 @@ namespace UnityEngine
 {
 	public static class Input
 	{
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		// The pointer the start moves; a press or release counts in the frame after it was set.
+		internal static Vector3 s_mousePosition;
+		internal static bool s_mouseHeld;
+		internal static int s_mouseChangedFrame = -1;
+
+		public static Vector3 mousePosition { get { return s_mousePosition; } }
 		public static Touch[] touches { get { return Array.Empty<Touch>(); } }
 		public static int touchCount { get { return 0; } }
 
@@ -18,9 +23,9 @@ namespace UnityEngine
 			return touches[index];
 		}
 
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetMouseButton(int button) { return button == 0 && s_mouseHeld; }
+		public static bool GetMouseButtonDown(int button) { return GetMouseButton(button) && s_mouseChangedFrame == Time.frameCount; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && !s_mouseHeld && s_mouseChangedFrame == Time.frameCount; }
 		public static float GetAxisRaw(string axisName) { return 0f; }
 	}
 
