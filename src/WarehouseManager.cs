@@ -259,9 +259,11 @@ public class WarehouseManager : SingletonBehaviour<WarehouseManager>
 		// entirely if the rounded count exceeds the stock.
 		int count = Mathf.CeilToInt(stockPercent * recipe.Stock);
 		double price = 0;
+		// Priced before the bottles leave the stock that the price is reckoned from.
+		double salePrice = GetFireSalePrice(recipe, stockPercent);
 		if (TakeBottles(recipe.Id, count))
 		{
-			price = GetFireSalePrice(recipe, stockPercent);
+			price = salePrice;
 
 			if (sigFireSale != null)
 			{
