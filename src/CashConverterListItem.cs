@@ -112,7 +112,7 @@ public class CashConverterListItem : MonoBehaviour, IListItem
 
 					if(sigCashConverterItemBought != null)
 					{
-						sigCashConverterItemBought("UNIT_GOLD_CAPS", _item);
+						sigCashConverterItemBought("STAT_GOLD_CAPS", _item);
 					}
 				}
 			}
