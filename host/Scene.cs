@@ -68,7 +68,6 @@ public static partial class SceneBuilder
 	{
 		"GameManager._mainMenuScreen", "GameManager._hudScreen", "GameManager._reviveScreen",
 		"GameManager._gameOverScreen", "GameManager._pauseScreen",
-		"RecipeListItem._tweakList", "RecipeListItem._researchCostDecrementer",
 	};
 
 	static readonly Dictionary<string, GameObject> s_screenObjects = new Dictionary<string, GameObject>();

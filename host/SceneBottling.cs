@@ -2,7 +2,6 @@
 // bottling, batch-complete, warehouse, fire-sale, pub and cash-converter screens, and the flight
 // of the bottles to the warehouse.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -11,16 +10,19 @@ public static partial class SceneBuilder
 {
 	static partial void BuildBottling(GameObject managers)
 	{
+		// The recipe cards' optional parts that the scene leaves out stay empty, as the game checks them.
+		s_leaveEmpty.Add("RecipeListItem._tweakList");
+		s_leaveEmpty.Add("RecipeListItem._researchCostDecrementer");
 		// The ready brews over the town; each is dragged onto the bottler to bottle it.
 		var main = s_screenObjects["SCREEN_MAIN"];
-		var readyBrew = Template("ReadyBrew", "BrewhouseListItem");
+		var readyBrew = BotTemplate("ReadyBrew", "BrewhouseListItem");
 		readyBrew.AddComponent<Image>();
 		readyBrew.AddComponent(GameType("DraggableItem"));
-		var readyRecipe = RecipeItem(readyBrew, "ReadyBrewRecipe", "");
+		var readyRecipe = BotRecipe(readyBrew, "ReadyBrewRecipe", "");
 		Set(readyBrew, "BrewhouseListItem", "_recipeListItem", readyRecipe);
 		var readyList = Child(main, "ReadyBrews", GameType("BrewhouseList"));
 		Set(readyList, "BrewhouseList", "_filter", Enum.Parse(GameType("BrewhouseFilter"), "Ready"));
-		ListOf(readyList, "BrewhouseList", readyBrew, "BrewhouseListItem");
+		BotList(readyList, "BrewhouseList", readyBrew, "BrewhouseListItem");
 		((RectTransform)readyList.transform).anchoredPosition = new Vector2(0f, -700f);
 		var dropZone = Child(main, "BottlerDropZone", GameType("DragReceiver"));
 		((RectTransform)dropZone.transform).anchoredPosition = new Vector2(0f, 300f);
@@ -31,11 +33,12 @@ public static partial class SceneBuilder
 		// The bottling screen: the bottle button (a push button inside), the bottler's upgrades and
 		// the batch's progress.
 		var bottling = s_screenObjects["SCREEN_BOTTLER"];
-		RecipeItem(bottling, "BottlingRecipe", "RECIPE_BOTTLING");
+		BotRecipe(bottling, "BottlingRecipe", "RECIPE_BOTTLING");
 		Label(bottling, "BatchSize", "{t:UNIT_BOTTLES:BOTTLER_BATCH_SIZE}");
 		Label(bottling, "LitresLeft", "{t:UNIT_LITRES:BOTTLER_LITRES_REMAINING}");
 		Label(bottling, "Progress", "{t:UNIT_PERCENT:BOTTLER_PROGRESS}");
 		Label(bottling, "BottlesPerSecond", "{t:UNIT_NULL:BOTTLES_PER_SECOND}");
+		Label(bottling, "WarehouseStock", "{t:UNIT_BOTTLES:WAREHOUSE_STOCK_COUNT}");
 		Label(bottling, "WarehouseFull", "{t:BOTTLER_WAREHOUSE_FULL}");
 		var bottleButton = Child(bottling, "BottleButton", GameType("BottlerButton"));
 		Child(bottleButton, "BottlePushButton", typeof(Button), GameType("PushButton"));
@@ -56,7 +59,7 @@ public static partial class SceneBuilder
 		Glue(bottleFlock, "FlockPrefab", "STAT_BOTTLES_PRODUCED_FLOCK_PREFAB");
 
 		// The batch complete: the recipe bottled and the batches counted.
-		RecipeItem(s_screenObjects["SCREEN_BATCH_COMPLETE"], "BatchRecipe", "RECIPE_LAST_BOTTLED");
+		BotRecipe(s_screenObjects["SCREEN_BATCH_COMPLETE"], "BatchRecipe", "RECIPE_LAST_BOTTLED");
 		StatLabel(s_screenObjects["SCREEN_BATCH_COMPLETE"], "BatchesBrewed", "LIFETIME.STAT_BATCHES_BREWED");
 
 		// The warehouse: capacity and stock, one card a recipe with its stock, the fire sale.
@@ -65,19 +68,19 @@ public static partial class SceneBuilder
 		Label(warehouse, "Stock", "{t:UNIT_BOTTLES:WAREHOUSE_STOCK_COUNT}");
 		Label(warehouse, "Usage", "{t:UNIT_PERCENT:WAREHOUSE_USAGE}");
 		Label(warehouse, "FireSaleValue", "{t:WAREHOUSE_FIRE_SALE_RATIO_TEXT}");
-		RecipeItem(warehouse, "SelectedRecipe", "WAREHOUSE_RECIPE");
+		BotRecipe(warehouse, "SelectedRecipe", "WAREHOUSE_RECIPE");
 		Label(warehouse, "SelectedStock", "{t:UNIT_BOTTLES:WAREHOUSE_RECIPE_STOCK}");
 		Label(warehouse, "SelectedFireSalePrice", "{t:UNIT_CASH:RECIPE_FIRE_SALE_PRICE}");
 		var grid = Child(warehouse, "RecipeGrid", typeof(ScrollRect), GameType("ScrollRectGridSnap"), GameType("PrototypeList"));
 		var content = Child(grid, "Content", typeof(GridLayoutGroup));
 		SetField(grid.GetComponent<ScrollRect>(), "_content", content.transform);
-		var card = Template("RecipeCard", "PrototypeListItem");
-		var cardRecipe = RecipeItem(card, "CardRecipe", "");
+		var card = BotTemplate("StockCard", "PrototypeListItem");
+		var cardRecipe = BotRecipe(card, "CardRecipe", "");
 		SetField(cardRecipe, "_stockLabel", Label(card, "CardStock", "").GetComponent(GameType("MarkupText")));
 		SetField(cardRecipe, "_useStockUnits", true);
 		Set(card, "PrototypeListItem", "_defaultRecipeListItem", cardRecipe);
-		ListOf(grid, "PrototypeList", card, "PrototypeListItem");
-		Press(warehouse, "FireSaleButton", warehouse, "WarehouseScreen", "ShowFireSaleScreen");
+		BotList(grid, "PrototypeList", card, "PrototypeListItem");
+		BotPress(warehouse, "FireSaleButton", warehouse, "WarehouseScreen", "ShowFireSaleScreen");
 		Child(warehouse, "WarehouseUpgrades", typeof(Button), GameType("ShowWarehouseScreen"));
 
 		// The fire sale: the share of stock to sell, the price, and the flames that sell it.
@@ -88,9 +91,9 @@ public static partial class SceneBuilder
 		Label(panel, "SharePercent", "{t:UNIT_PERCENT:FIRE_SALE_STOCK_PERCENT}");
 		Label(panel, "ShareStock", "{t:UNIT_BOTTLES:FIRE_SALE_STOCK}");
 		Label(panel, "Reward", "{t:UNIT_CASH:FIRE_SALE_REWARD}");
-		Press(panel, "Less", fireSale, "FireSaleScreen", "DecreaseStockPercent");
-		Press(panel, "More", fireSale, "FireSaleScreen", "IncreaseStockPercent");
-		Press(panel, "Sell", fireSale, "FireSaleScreen", "StartFireSale");
+		BotPress(panel, "Less", fireSale, "FireSaleScreen", "DecreaseStockPercent");
+		BotPress(panel, "More", fireSale, "FireSaleScreen", "IncreaseStockPercent");
+		BotPress(panel, "Sell", fireSale, "FireSaleScreen", "StartFireSale");
 		var flames = Child(fireSale, "Flames", typeof(Image), GameType("AnimatedImage"), GameType("FireSaleFlames"));
 		flames.SetActive(false);
 		Set(flames, "FireSaleFlames", "_panelToHide", panel);
@@ -118,7 +121,7 @@ public static partial class SceneBuilder
 		var converter = Child(Canvas.transform.Find("OffScreen").gameObject, "SCREEN_CASH_CONVERTER", typeof(Screen));
 		Stretch(converter);
 		SetField(converter.GetComponent<Screen>(), "_id", "SCREEN_CASH_CONVERTER");
-		var offer = Template("CashOffer", "CashConverterListItem");
+		var offer = BotTemplate("CashOffer", "CashConverterListItem");
 		Set(offer, "CashConverterListItem", "_cashLabel", Label(offer, "OfferCash", "").GetComponent(GameType("MarkupText")));
 		var buy = Child(offer, "Buy", typeof(Button), GameType("StatDecrementer"));
 		var decrementer = buy.GetComponent(GameType("StatDecrementer"));
@@ -132,12 +135,12 @@ public static partial class SceneBuilder
 		SetField(decrementer, "onSuccess", bought);
 		Set(offer, "CashConverterListItem", "_costStatDecrementer", decrementer);
 		var offers = Child(converter, "Offers", GameType("CashConverterList"));
-		ListOf(offers, "CashConverterList", offer, "CashConverterListItem");
+		BotList(offers, "CashConverterList", offer, "CashConverterListItem");
 	}
 
 	// ------------------------------------------------------
 	// A list item template (an asset) holding the item's component.
-	static GameObject Template(string name, string type)
+	static GameObject BotTemplate(string name, string type)
 	{
 		var go = new GameObject(name);
 		go.AddComponent<RectTransform>();
@@ -147,7 +150,7 @@ public static partial class SceneBuilder
 	}
 
 	// A list's content and item template.
-	static void ListOf(GameObject list, string listType, GameObject template, string itemType)
+	static void BotList(GameObject list, string listType, GameObject template, string itemType)
 	{
 		var content = list.transform.Find("Content");
 		Set(list, listType, "_listContent", content != null ? content : Child(list, "Content").transform);
@@ -155,7 +158,7 @@ public static partial class SceneBuilder
 	}
 
 	// A recipe card showing its name, of the recipe published under a Transient id (or set by its list).
-	static Component RecipeItem(GameObject parent, string name, string transientId)
+	static Component BotRecipe(GameObject parent, string name, string transientId)
 	{
 		var go = Child(parent, name, GameType("RecipeListItem"));
 		var item = go.GetComponent(GameType("RecipeListItem"));
@@ -165,7 +168,7 @@ public static partial class SceneBuilder
 	}
 
 	// A button whose press calls a public method of a component.
-	static void Press(GameObject parent, string name, GameObject target, string type, string method)
+	static void BotPress(GameObject parent, string name, GameObject target, string type, string method)
 	{
 		var button = Child(parent, name, typeof(Button)).GetComponent<Button>();
 		EngineHost.AddPersistentCall(button.onClick, target.GetComponent(GameType(type)), method);
