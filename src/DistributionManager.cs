@@ -239,21 +239,21 @@ public class DistributionManager : SingletonBehaviour<DistributionManager>
 
     /// <summary>
     /// Simulates the time passed while the game was closed as a single tick, then measures the
-    /// result from the lifetime cash stat and warehouse stock.
+    /// result from the lifetime cash stat and pub stock.
     /// </summary>
     private void RestorePassedTime(float deltaTime)
     {
         double beforeCash = StatsManager.ValueForStat("LIFETIME.STAT_CASH");
-        int beforeStock = (int)SingletonBehaviour<WarehouseManager>.Instance.StockCount;
+        int beforeStock = GetTotalPubStock();
 
         TickDistributors(deltaTime);
 
         double afterCash = StatsManager.ValueForStat("LIFETIME.STAT_CASH");
-        int afterStock = (int)SingletonBehaviour<WarehouseManager>.Instance.StockCount;
+        int afterStock = GetTotalPubStock();
 
         // Example: lifetime cash going from 1000 to 1450 records 450 earned.
         _passedTimeCashEarned = afterCash - beforeCash;
-        // Counted as the drop in warehouse stock, not from the sales signals.
+        // Counted as the drop in pub stock, which is what the distributors sell from.
         _passedTimeBottlesSold = beforeStock - afterStock;
     }
 

@@ -38,7 +38,7 @@ public class ShipmentManager : SingletonBehaviour<ShipmentManager>
         // Slots resolve their recipes on load, so recipes must already be restored.
         PersistenceManager.sigRestoreState.Add(RestoreState, orderIndex:6); // must be called after RecipeManager.RestoreState
         PersistenceManager.sigResetState.Add(ResetState, orderIndex:6);
-        PersistenceManager.sigRestorePassedTime += RestorePassedTime;
+        // The passed time already reaches Tick through the JallaDexManager tick that the restore runs.
 
         BreweryManager.sigResetBrewery.Add(ResetBrewery);
 

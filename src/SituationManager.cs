@@ -2,15 +2,14 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Holds the current situation and a first-in first-out queue of waiting ones; a finished
-/// situation goes back to the pool and the next one becomes current. The current and queued
-/// situations are saved and restored.
+/// Holds the current situation and a first-in first-out queue of waiting ones; when the current
+/// one finishes the next one becomes current. The current and queued situations are saved and
+/// restored.
 /// </summary>
 public class SituationManager : SingletonBehaviour<SituationManager>
 {
 	Situation _situation;
 	List<Situation> _situationQueue = new List<Situation>();
-	List<Situation> _pool = new List<Situation>();
 	bool _finished;
 
 	string _persistenceId = "SITUATIONS";
@@ -41,10 +40,7 @@ public class SituationManager : SingletonBehaviour<SituationManager>
 		if (_finished)
 		{
 			_finished = false;
-
-			Situation finished = _situation;
 			SetSituation(TakeNextInQueue());
-			ReturnSituation(finished);
 		}
 	}
 
@@ -55,30 +51,14 @@ public class SituationManager : SingletonBehaviour<SituationManager>
 	}
 
 	/// <summary>
-	/// Reuses a pooled situation of exactly this type, or makes one; Init runs once per instance.
+	/// A new situation each time: a shipment situation keeps its shipment and message recipe
+	/// through Clear, so a reused one given the same pooled shipment would show no message.
 	/// </summary>
 	Situation TakeSituation(Type type)
 	{
-		Situation situation = _pool.Find(x => x.GetType() == type);
-		if (situation != null)
-		{
-			_pool.Remove(situation);
-		}
-		else
-		{
-			situation = (Situation)Activator.CreateInstance(type);
-			situation.Init();
-		}
-
+		Situation situation = (Situation)Activator.CreateInstance(type);
+		situation.Init();
 		return situation;
-	}
-
-	void ReturnSituation(Situation situation)
-	{
-		if (situation == null) return;
-
-		situation.Clear();
-		_pool.Add(situation);
 	}
 
 	public void PushSituation(Situation situation)
@@ -136,14 +116,7 @@ public class SituationManager : SingletonBehaviour<SituationManager>
 	{
 		_finished = false;
 
-		Situation current = _situation;
 		SetSituation(null);
-		ReturnSituation(current);
-
-		for (int i = 0; i < _situationQueue.Count; ++i)
-		{
-			ReturnSituation(_situationQueue[i]);
-		}
 		_situationQueue.Clear();
 	}
 
@@ -185,11 +158,7 @@ public class SituationManager : SingletonBehaviour<SituationManager>
 			Situation situation = TakeSituation(Type.GetType(Situation.GetTypeFromState(states[i])));
 			situation.RestoreState(states[i]);
 
-			if (situation.Response != SituationResponse.None)
-			{
-				ReturnSituation(situation);
-				continue;
-			}
+			if (situation.Response != SituationResponse.None) continue;
 
 			PushSituation(situation);
 		}
