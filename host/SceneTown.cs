@@ -18,6 +18,9 @@ public static partial class SceneBuilder
 		SlotRow(s_screenObjects["SCREEN_WAREHOUSE"], "Warehouse", "BLD_WAREHOUSE");
 		Press(Child(s_screenObjects["SCREEN_SETTINGS"], "UpgradeAll", typeof(Button)), s_screenObjects["SCREEN_SETTINGS"], "SettingsScreen", "DEV_UpgradeAllBuildings");
 		BuildTownObjects(managers);
+		BuildIndicators(managers);
+		BuildFlocks();
+		CharacterArt();
 	}
 
 	// ------------------------------------------------------
@@ -377,5 +380,117 @@ public static partial class SceneBuilder
 	{
 		var action = prefab.AddComponent(GameType("ScreenAction"));
 		SetField(action, "_screenId", screenId);
+	}
+
+	// ------------------------------------------------------
+	// The world canvas over the town: a marker over each building that shows the state the game
+	// sets on it (the state's own child, named as in the indicators file), and over each
+	// brewhouse plot a button that opens it.
+	static void BuildIndicators(GameObject managers)
+	{
+		var world = Child(Canvas, "WorldCanvas", typeof(Canvas));
+		Glue(world, "Canvas", "WORLD_CANVAS");
+		var brewhouse = new[] { "Empty:INDICATOR_BREWHOUSE_EMPTY", "Brewing:INDICATOR_BREWHOUSE_BREWING", "Ready:INDICATOR_BREWHOUSE_READY" };
+		for (int i = 0; i < BrewhousePlots; i++)
+		{
+			var plot = Child(world, "Plot" + (i + 1), typeof(Image), typeof(Button));
+			EngineHost.AddPersistentCall(plot.GetComponent<Button>().onClick, managers.GetComponent(GameType("BrewhouseManager")), "ShowBrewhouseScreen", i.ToString());
+			Indicator(plot, "Plot" + (i + 1), "BLD_BREWHOUSE", i, brewhouse);
+		}
+		Indicator(world, "Research", "BLD_RESEARCH", 0, new[] { "Researching:INDICATOR_RESEARCHING", "Researched:INDICATOR_RESEARCH_DONE" });
+		Indicator(world, "Warehouse", "BLD_WAREHOUSE", 0, new[] { "Full:INDICATOR_WAREHOUSE_FULL" });
+		Indicator(world, "Headquarters", "BLD_DISTRIBUTOR", 0, new[] { "Orders:INDICATOR_ORDERS" });
+	}
+
+	static void Indicator(GameObject parent, string name, string type, int slot, string[] states)
+	{
+		var go = Child(parent, name + "Indicator", GameType("BuildingIndicator"));
+		var indicator = go.GetComponent(GameType("BuildingIndicator"));
+		SetField(indicator, "_buildingType", Enum.Parse(GameType("BuildingType"), type));
+		SetField(indicator, "_buildingSlot", slot);
+		var panel = Child(go, name + "Marker");
+		SetField(indicator, "_mainPanel", panel);
+		var icon = Child(panel, name + "Icon", typeof(Image), GameType("ScalePulse"));
+		SetField(indicator, "_iconImage", icon.GetComponent<Image>());
+		SetField(indicator, "_scalePulse", icon.GetComponent(GameType("ScalePulse")));
+		foreach (var state in states)
+		{
+			string[] parts = state.Split(':');
+			Label(panel, "Indicator" + parts[0], "{loc:" + parts[1] + "}");
+		}
+	}
+
+	// ------------------------------------------------------
+	// Reward flocks: the main canvas and the camera that shows it (for rewards that start in the
+	// town), and for cash and gold caps an icon that flies to its counter in the info panel.
+	static void BuildFlocks()
+	{
+		var uiCamera = Root("UI Camera", typeof(Camera));
+		var camera = uiCamera.GetComponent<Camera>();
+		camera.orthographic = true;
+		camera.orthographicSize = 960f;
+		uiCamera.transform.position = new Vector3(0f, 0f, -100f);
+		var canvas = Canvas.GetComponent<Canvas>();
+		SetField(canvas, "_renderMode", RenderMode.ScreenSpaceCamera);
+		SetField(canvas, "_worldCamera", camera);
+		Glue(Canvas, "Canvas", "MAIN_CANVAS");
+
+		var panel = s_screenObjects["SCREEN_MAIN"].transform.Find("MainInfoPanel");
+		FlockItem("STAT_CASH", panel.Find("Cash").gameObject, 100f);
+		FlockItem("STAT_GOLD_CAPS", panel.Find("GoldCaps").gameObject, 1f);
+	}
+
+	static void FlockItem(string statId, GameObject target, float valuePerItem)
+	{
+		Glue(target, "RectTransform", statId + "_FLOCK_TARGET");
+		var item = Root(statId + "_FlockItem", GameType("FlockPrefab"));
+		var flock = item.GetComponent(GameType("FlockPrefab"));
+		SetField(flock, "_itemToValueRatio", valuePerItem);
+		SetField(flock, "_spread", 100f);
+		SetField(flock, "_maxSpeed", 4000f);
+		SetField(flock, "_acceleration", 4000f);
+		Glue(item, "FlockPrefab", statId + "_FLOCK_PREFAB");
+	}
+
+	// ------------------------------------------------------
+	// The random customers' parts: blank sprites in the two character atlases, named by the
+	// category they belong to ("<Gender>-<part>").
+	static void CharacterArt()
+	{
+		string[][] atlases =
+		{
+			new[] { "Male-body-1", "Male-body-2", "Male-hair-1", "Male-hair-2" },
+			new[] { "Male-hair-3", "Any-hat-1", "Any-hat-2" },
+		};
+		for (int i = 0; i < atlases.Length; i++)
+		{
+			foreach (var name in atlases[i])
+			{
+				var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+				sprite.name = name;
+				EngineHost.AddResource("Sprites/characters-random-" + (i + 1) + "/" + name, sprite);
+			}
+		}
+	}
+
+	// A customer's portrait for list rows: a preset (the barman) or the parts of a random one.
+	static Component CharacterPortrait(GameObject parent, string name)
+	{
+		var go = Child(parent, name, GameType("CharacterRenderer"));
+		var renderer = go.GetComponent(GameType("CharacterRenderer"));
+		var presets = Child(go, "Presets");
+		Child(presets, "Barman", typeof(Image));
+		SetField(renderer, "_presetRoot", presets.transform);
+		var custom = Child(go, "Custom");
+		foreach (var gender in new[] { "Male", "Any" })
+		{
+			var parts = Child(custom, gender);
+			foreach (var part in gender == "Male" ? new[] { "body", "hair" } : new[] { "hat" })
+			{
+				Child(parts, part, typeof(Image));
+			}
+		}
+		SetField(renderer, "_customRoot", custom.transform);
+		return renderer;
 	}
 }
