@@ -127,24 +127,30 @@ public static partial class SceneBuilder
 		Press(Child(go, name + "FreeUpgrade", typeof(Button)), go, "BuildingInstanceListItem", "UpgradeToNextBuilding");
 	}
 
+	// An upgrade's row: its name, effect, level and progress, and the button that buys a level.
+	static Component UpgradeRow(string name)
+	{
+		Component row;
+		var go = Template(name + "Row", "UpgradeListItem", out row);
+		SetField(row, "_nameLabel", Markup(go, name + "Name"));
+		SetField(row, "_descriptionLabel", Markup(go, name + "Description"));
+		SetField(row, "_levelLabel", Markup(go, name + "Level"));
+		SetField(row, "_valueLabel", Markup(go, name + "Value"));
+		SetField(row, "_progressSlider", Child(go, name + "Progress", typeof(Slider)).GetComponent<Slider>());
+		var active = Child(go, name + "Active");
+		SetField(row, "_activeObject", active);
+		SetField(row, "_completedObject", Label(go, name + "Completed", "{loc:MENU_COMPLETE}"));
+		SetField(row, "_costStatDecrementer", Spend(active, "Buy" + name, row, "IncrementLevel"));
+		return row;
+	}
+
 	// ------------------------------------------------------
 	// The upgrades screen lists the current tier's upgrades, shows the tier's progress and the pub
 	// it unlocks, and completes the tier.
 	static void BuildUpgradeScreen()
 	{
 		var screen = s_screenObjects["SCREEN_UPGRADES"];
-		Component row;
-		var go = Template("UpgradeRow", "UpgradeListItem", out row);
-		SetField(row, "_nameLabel", Markup(go, "UpgradeName"));
-		SetField(row, "_descriptionLabel", Markup(go, "UpgradeDescription"));
-		SetField(row, "_levelLabel", Markup(go, "UpgradeLevel"));
-		SetField(row, "_valueLabel", Markup(go, "UpgradeValue"));
-		SetField(row, "_progressSlider", Child(go, "UpgradeProgress", typeof(Slider)).GetComponent<Slider>());
-		var active = Child(go, "UpgradeActive");
-		SetField(row, "_activeObject", active);
-		SetField(row, "_completedObject", Label(go, "UpgradeCompleted", "{loc:MENU_COMPLETE}"));
-		SetField(row, "_costStatDecrementer", Spend(active, "BuyLevel", row, "IncrementLevel"));
-		List(screen, "Upgrades", "UpgradeList", row);
+		List(screen, "Upgrades", "UpgradeList", UpgradeRow("Upgrade"));
 		var list = screen.transform.Find("Upgrades").GetComponent(GameType("UpgradeList"));
 		var title = new GameObject("TierTitle");
 		title.AddComponent<RectTransform>();
@@ -152,6 +158,9 @@ public static partial class SceneBuilder
 		EngineHost.MakeAsset(title);
 		SetField(list, "_tierTitlePrefab", title.AddComponent(GameType("MarkupText")));
 		Set(screen, "UpgradeScreen", "_upgradeList", list);
+		// The upgrades bought with gold caps, of every tier.
+		List(screen, "CapsUpgrades", "UpgradeList", UpgradeRow("CapsUpgrade"));
+		SetField(screen.transform.Find("CapsUpgrades").GetComponent(GameType("UpgradeList")), "_statFilter", "STAT_GOLD_CAPS");
 
 		Markup(screen, "Tier", "{t:UNIT_TIER:UPGRADE_TIER}");
 		Markup(screen, "TierProgress", "{t:UNIT_PERCENT:UPGRADE_TIER_PROGRESS}");
