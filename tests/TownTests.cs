@@ -1,0 +1,93 @@
+using System;
+using System.Linq;
+using Xunit;
+
+public class TownTests
+{
+	// What each `show` printed, in order: the top screen's id, then its texts.
+	static string[] Shows(GameRun run)
+	{
+		return ("\n" + run.Output).Split(new[] { "\nSCREEN_" }, StringSplitOptions.RemoveEmptyEntries).Select(s => "SCREEN_" + s).ToArray();
+	}
+
+	[Fact]
+	public void BuyingABuildingTakesItsCostAndShowsTheCeremonyWithoutEnoughCashItIsRefused()
+	{
+		var run = GameRun.Start("wait 3", "push SCREEN_RESEARCH", "tap ResearchUpgrades", "show", "tap Buy", "wait 3", "show",
+			"pop", "show", "tap ResearchUpgrades", "tap Buy", "show", "quit");
+		var shows = Shows(run);
+
+		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[0]);
+		Assert.Contains("Title: Research Lab Upgrades", shows[0]);
+		Assert.Contains("BuildingRowName: Test Kitchen\nBuildingRowValue: <style=UpgradeStat_Value>4</style>\nBuildingRowRequires: \nBuyCost: $1,500", shows[0]);
+		Assert.StartsWith("SCREEN_BUILDING_PURCHASED", shows[1]);
+		Assert.Contains("NewValue: 4", shows[1]);
+		Assert.Contains("Cash: $1,000", shows[1]);
+		Assert.Contains("ResearchCurrentName: Test Kitchen", shows[2]);
+		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[3]);
+		Assert.Contains("BuyCost: $6,000", shows[3]);
+		Assert.Contains("Cash: $1,000", shows[3]);
+		Assert.DoesNotContain("Exception", run.Log);
+	}
+
+	[Fact]
+	public void UpgradeAllAndTheFreeUpgradeMoveBuildingsOnAtNoCost()
+	{
+		var run = GameRun.Start("wait 3", "push SCREEN_SETTINGS", "tap UpgradeAll", "pop", "push SCREEN_RESEARCH", "show",
+			"tap ResearchFreeUpgrade", "wait 3", "show", "pop", "show", "quit");
+		var shows = Shows(run);
+
+		Assert.Contains("ResearchCurrentName: Test Kitchen", shows[0]);
+		Assert.StartsWith("SCREEN_BUILDING_PURCHASED", shows[1]);
+		Assert.Contains("NewValue: 5", shows[1]);
+		Assert.Contains("ResearchCurrentName: Science Lab", shows[2]);
+		Assert.Contains("Cash: $2,500", shows[2]);
+		Assert.DoesNotContain("Exception", run.Log);
+	}
+
+	[Fact]
+	public void BuildingValuesCarryTheUpgradesBought()
+	{
+		var run = GameRun.Start("wait 3", "push SCREEN_BOTTLER", "show", "pop", "pop", "push SCREEN_UPGRADES", "tap BuyUpgrade", "pop",
+			"push SCREEN_BOTTLER", "show", "quit");
+		var shows = Shows(run);
+
+		Assert.Contains("BuildingRowName: Hand Bottler\nBuildingRowValue: <style=UpgradeStat_Value>1</style> <style=UpgradeStat_Unit>bottle</style>", shows[0]);
+		Assert.Contains("BuildingRowName: Hand Bottler\nBuildingRowValue: <style=UpgradeStat_Value>2</style> <style=UpgradeStat_Unit>bottles</style>", shows[1]);
+		Assert.Contains("BuildingRowName: Bench Bottler\nBuildingRowValue: <style=UpgradeStat_Value>3</style>", shows[1]);
+	}
+
+	[Fact]
+	public void UpgradeLevelsCostCashOrCapsAndCompletingATierMovesOn()
+	{
+		var run = GameRun.Start("wait 3", "push SCREEN_UPGRADES", "show", "tap BuyUpgrade", "tap BuyCapsUpgrade", "show",
+			"tap CompleteTier", "wait 3", "pop", "show", "quit");
+		var shows = Shows(run);
+
+		Assert.Contains("UpgradeName: Quick Hands\nUpgradeDescription: Bottles per tap 1\nUpgradeLevel: x0\nUpgradeValue: \nBuyUpgradeCost: $100", shows[0]);
+		Assert.Contains("UpgradeName: Quick Hands\nUpgradeDescription: Bottles per tap 1\nUpgradeLevel: x1\nUpgradeValue: +1\nBuyUpgradeCost: $150", shows[1]);
+		Assert.Contains("CapsUpgradeName: Exchange Rate\nCapsUpgradeDescription: Cash converter pays 10%\nCapsUpgradeLevel: x1\nCapsUpgradeValue: +10%", shows[1]);
+		Assert.Contains("TierProgress: 5%", shows[1]);
+		Assert.Contains("Cash: $2,400\nGoldCaps: 0 caps", shows[1]);
+		Assert.Contains("Tier: Tier 2", shows[2]);
+		Assert.Contains("TierPubName: Beer Hall", shows[2]);
+		Assert.Contains("UpgradeName: Conveyor", shows[2]);
+	}
+
+	[Fact]
+	public void BuildingSlotsUpgradeLevelsAndTierAreSavedRestoredAndReset()
+	{
+		string dir = GameRun.NewSaveDir();
+		var first = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_RESEARCH", "tap ResearchUpgrades",
+			"tap Buy", "wait 3", "pop", "pop", "push SCREEN_UPGRADES", "tap BuyUpgrade", "quit");
+		Assert.Contains("RESEARCH_1", first.SaveFile);
+		var run = GameRun.StartIn(dir, "wait 3", "push SCREEN_RESEARCH", "show", "pop", "push SCREEN_UPGRADES", "show", "pop",
+			"call PersistenceManager.AskResetGame", "tap Action0", "wait 1", "push SCREEN_RESEARCH", "show", "pop", "push SCREEN_UPGRADES", "show", "quit");
+		var shows = Shows(run);
+
+		Assert.Contains("ResearchCurrentName: Test Kitchen", shows[0]);
+		Assert.Contains("UpgradeName: Quick Hands\nUpgradeDescription: Bottles per tap 1\nUpgradeLevel: x1", shows[1]);
+		Assert.Contains("ResearchCurrentName: Kitchen Lab", shows[2]);
+		Assert.Contains("UpgradeName: Quick Hands\nUpgradeDescription: Bottles per tap 1\nUpgradeLevel: x0", shows[3]);
+	}
+}
