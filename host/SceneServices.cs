@@ -1,0 +1,139 @@
+// The main scene's missions, tutorial, store, ads, analytics, social, notifications, music and
+// sound part.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+
+public static partial class SceneBuilder
+{
+	static partial void BuildServices(GameObject managers)
+	{
+		Glue(Canvas, "Canvas", "MAIN_CANVAS");
+		BuildTutorial(managers);
+		BuildMissions(managers);
+		BuildStore(managers);
+		BuildAds(managers);
+		BuildSocial(managers);
+		BuildSound(managers);
+	}
+
+	// ------------------------------------------------------
+	// The tutorial overlay: a backdrop and a message (each a push button that moves it on), the
+	// guide and a highlight template, placed in its container over the screens.
+	static void BuildTutorial(GameObject managers)
+	{
+		managers.AddComponent(GameType("TutorialController"));
+		var container = Child(Canvas, "TutorialOverlayContainer");
+		Stretch(container);
+		var overlay = Child(Canvas, "TutorialOverlay", GameType("TutorialOverlay"));
+		var highlights = Child(overlay, "TutorialHighlights");
+		Stretch(highlights);
+		Set(overlay, "TutorialOverlay", "_highlightParent", highlights.transform);
+		var backdrop = TutorialElement(overlay, "TutorialBackdrop", "TutorialElement", "Backdrop", "BACKDROP");
+		Stretch(backdrop);
+		backdrop.AddComponent<Button>();
+		backdrop.AddComponent(GameType("PushButton"));
+		TutorialElement(overlay, "TutorialGuide", "TutorialElement", "Character", "GUIDE");
+		var message = TutorialElement(overlay, "TutorialMessage", "TutorialMessage", "Highlight", "MESSAGE");
+		Set(message, "TutorialMessage", "_label", Label(message, "TutorialText", "").GetComponent(GameType("MarkupText")));
+		Child(message, "TutorialNext", typeof(Button), GameType("PushButton"));
+		TutorialElement(overlay, "TutorialHighlight", "TutorialHighlight", "Highlight", "HIGHLIGHT");
+		Set(managers, "TutorialManager", "_tutorialOverlay", overlay.GetComponent(GameType("TutorialOverlay")));
+		Set(managers, "TutorialManager", "_tutorialOverlayContainer", container.transform);
+	}
+
+	static GameObject TutorialElement(GameObject overlay, string name, string type, string elementType, string id)
+	{
+		var go = Child(overlay, name, GameType(type));
+		Set(go, type, "_elementType", Enum.Parse(GameType("TutorialElementType"), elementType));
+		Set(go, type, "_id", id);
+		return go;
+	}
+
+	// ------------------------------------------------------
+	// The mission screen's three lists, the claim popup that an alert opens, and the alerts.
+	static void BuildMissions(GameObject managers)
+	{
+		var screen = s_screenObjects["SCREEN_MISSIONS"];
+		foreach (var scope in new[] { "Daily", "Epic", "LIFETIME_STATS" })
+		{
+			var list = Child(screen, scope + "Missions", GameType("MissionList"));
+			Set(list, "MissionList", "_scope", Enum.Parse(GameType("MissionType"), scope));
+			Set(list, "MissionList", "_listContent", Child(list, "Content").transform);
+			var template = new GameObject("Mission");
+			template.AddComponent<RectTransform>();
+			EngineHost.MakeAsset(template);
+			MissionItem(template);
+			Set(list, "MissionList", "_itemPrefab", template.GetComponent(GameType("MissionListItem")));
+		}
+
+		var popup = Child(s_screenObjects["SCREEN_MISSION_COMPLETE"], "SelectedMission");
+		Set(MissionItem(popup), "MissionListItem", "_transientId", "SELECTED_MISSION");
+
+		var alerts = BrewAlerts();
+		var alert = new GameObject("MissionAlert");
+		alert.AddComponent<RectTransform>();
+		EngineHost.MakeAsset(alert);
+		var alertButton = alert.AddComponent<Button>();
+		var missionAlert = alert.AddComponent(GameType("BrewAlert_MissionCompleted"));
+		Label(alert, "MissionAlertText", "{loc:MENU_MISSION_COMPLETE}");
+		EngineHost.AddPersistentCall(alertButton.onClick, missionAlert, "Activate");
+		SetField(alert.AddComponent(GameType("ScreenAction")), "_screenId", "SCREEN_MISSION_COMPLETE");
+		managers.AddComponent(GameType("MissionAlertMonitor"));
+		Set(managers, "MissionAlertMonitor", "_missionCompleteAlert", missionAlert);
+	}
+
+	static GameObject MissionItem(GameObject go)
+	{
+		var item = go.AddComponent(GameType("MissionListItem"));
+		string[] labels = { "_nameLabel", "MissionName", "_descLabel", "MissionDesc", "_progressLabel", "MissionProgress",
+			"_progressPercentLabel", "MissionPercent", "_stateLabel", "MissionState" };
+		for (int i = 0; i < labels.Length; i += 2)
+		{
+			SetField(item, labels[i], Label(go, labels[i + 1], "").GetComponent(GameType("MarkupText")));
+		}
+		var claim = Child(go, "ClaimButton", typeof(Button));
+		EngineHost.AddPersistentCall(claim.GetComponent<Button>().onClick, item, "ClaimReward");
+		SetField(item, "_claimObject", claim);
+		SetField(item, "_claimButton", claim.GetComponent<Button>());
+		SetField(item, "_claimLabel", Label(claim, "MissionClaim", "").GetComponent(GameType("MarkupText")));
+		var prize = Label(go, "MissionPrize", "");
+		SetField(item, "_prizeLabel", prize.GetComponent(GameType("MarkupText")));
+		SetField(item, "_prizeObject", prize);
+		return go;
+	}
+
+	// The brew alerts' manager, unless another part of the scene has built it.
+	static GameObject BrewAlerts()
+	{
+		var existing = s_roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(c => c.GetType().Name == "BrewAlertManager");
+		if (existing != null)
+		{
+			return existing.gameObject;
+		}
+		var go = Child(Canvas, "BrewAlerts", GameType("AlertManager"), GameType("BrewAlertManager"));
+		Set(go, "AlertManager", "_id", "BREW_ALERTS");
+		Set(go, "BrewAlertManager", "_alertManager", go.GetComponent(GameType("AlertManager")));
+		return go;
+	}
+
+	// ------------------------------------------------------
+	static void BuildStore(GameObject managers)
+	{
+	}
+
+	static void BuildAds(GameObject managers)
+	{
+	}
+
+	static void BuildSocial(GameObject managers)
+	{
+	}
+
+	static void BuildSound(GameObject managers)
+	{
+	}
+}
