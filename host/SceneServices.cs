@@ -121,8 +121,39 @@ public static partial class SceneBuilder
 	}
 
 	// ------------------------------------------------------
+	// The store: the in-app products' list, and a remove-ads button that asks first and hides
+	// once bought, with a badge shown only then.
 	static void BuildStore(GameObject managers)
 	{
+		var store = Child(s_screenObjects["SCREEN_MAIN"].transform.parent.gameObject, "SCREEN_STORE", typeof(Screen));
+		Stretch(store);
+		SetField(store.GetComponent<Screen>(), "_id", "SCREEN_STORE");
+		s_screenObjects["SCREEN_STORE"] = store;
+		var list = Child(store, "Products", GameType("IapList"));
+		Set(list, "IapList", "_listContent", Child(list, "Content").transform);
+		var template = new GameObject("Product");
+		template.AddComponent<RectTransform>();
+		EngineHost.MakeAsset(template);
+		var item = template.AddComponent(GameType("IapListItem"));
+		string[] labels = { "_titleLabel", "ProductTitle", "_descLabel", "ProductDesc", "_amountLabel", "ProductAmount", "costLabel", "ProductPrice" };
+		for (int i = 0; i < labels.Length; i += 2)
+		{
+			SetField(item, labels[i], Label(template, labels[i + 1], "").GetComponent(GameType("MarkupText")));
+		}
+		var buy = Child(template, "BuyButton", typeof(Button));
+		EngineHost.AddPersistentCall(buy.GetComponent<Button>().onClick, item, "TryPurchase");
+		SetField(item, "_purchaseControls", buy.transform);
+		SetField(item, "_purchasedControls", Label(template, "ProductOwned", "{loc:MENU_PURCHASED}").transform);
+		Set(list, "IapList", "_itemPrefab", item);
+
+		var removeAds = Child(store, "RemoveAdsButton", typeof(Button), GameType("AskPurchaseIap"), GameType("IapPurchasedOnly"));
+		Set(removeAds, "AskPurchaseIap", "_productId", "IAP_REMOVE_ADS");
+		Set(removeAds, "IapPurchasedOnly", "_productId", "IAP_REMOVE_ADS");
+		Label(removeAds, "RemoveAdsLabel", "{loc:IAP_REMOVE_ADS}");
+		var noAds = Label(store, "NoAdsBadge", "{loc:IAP_REMOVE_ADS_DESC}");
+		noAds.AddComponent(GameType("IapPurchasedOnly"));
+		Set(noAds, "IapPurchasedOnly", "_productId", "IAP_REMOVE_ADS");
+		Set(noAds, "IapPurchasedOnly", "_showIfPurchased", true);
 	}
 
 	static void BuildAds(GameObject managers)
