@@ -29,6 +29,7 @@ public static partial class SceneBuilder
 		var container = Child(Canvas, "TutorialOverlayContainer");
 		Stretch(container);
 		var overlay = Child(Canvas, "TutorialOverlay", GameType("TutorialOverlay"));
+		s_withClicks.Add(overlay);
 		var highlights = Child(overlay, "TutorialHighlights");
 		Stretch(highlights);
 		Set(overlay, "TutorialOverlay", "_highlightParent", highlights.transform);
@@ -45,6 +46,18 @@ public static partial class SceneBuilder
 		Set(managers, "TutorialManager", "_tutorialOverlayContainer", container.transform);
 	}
 
+	// The objects whose buttons click: this part's screens, overlay and templates.
+	static readonly List<GameObject> s_withClicks = new List<GameObject>();
+
+	static GameObject Template(string name)
+	{
+		var go = new GameObject(name);
+		go.AddComponent<RectTransform>();
+		EngineHost.MakeAsset(go);
+		s_withClicks.Add(go);
+		return go;
+	}
+
 	static GameObject TutorialElement(GameObject overlay, string name, string type, string elementType, string id)
 	{
 		var go = Child(overlay, name, GameType(type));
@@ -58,14 +71,14 @@ public static partial class SceneBuilder
 	static void BuildMissions(GameObject managers)
 	{
 		var screen = s_screenObjects["SCREEN_MISSIONS"];
+		s_withClicks.Add(screen);
+		s_withClicks.Add(s_screenObjects["SCREEN_MISSION_COMPLETE"]);
 		foreach (var scope in new[] { "Daily", "Epic", "LIFETIME_STATS" })
 		{
 			var list = Child(screen, scope + "Missions", GameType("MissionList"));
 			Set(list, "MissionList", "_scope", Enum.Parse(GameType("MissionType"), scope));
 			Set(list, "MissionList", "_listContent", Child(list, "Content").transform);
-			var template = new GameObject("Mission");
-			template.AddComponent<RectTransform>();
-			EngineHost.MakeAsset(template);
+			var template = Template("Mission");
 			MissionItem(template);
 			Set(list, "MissionList", "_itemPrefab", template.GetComponent(GameType("MissionListItem")));
 		}
@@ -74,9 +87,7 @@ public static partial class SceneBuilder
 		Set(MissionItem(popup), "MissionListItem", "_transientId", "SELECTED_MISSION");
 
 		var alerts = BrewAlerts();
-		var alert = new GameObject("MissionAlert");
-		alert.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(alert);
+		var alert = Template("MissionAlert");
 		var alertButton = alert.AddComponent<Button>();
 		var missionAlert = alert.AddComponent(GameType("BrewAlert_MissionCompleted"));
 		Label(alert, "MissionAlertText", "{loc:MENU_MISSION_COMPLETE}");
@@ -129,11 +140,10 @@ public static partial class SceneBuilder
 		Stretch(store);
 		SetField(store.GetComponent<Screen>(), "_id", "SCREEN_STORE");
 		s_screenObjects["SCREEN_STORE"] = store;
+		s_withClicks.Add(store);
 		var list = Child(store, "Products", GameType("IapList"));
 		Set(list, "IapList", "_listContent", Child(list, "Content").transform);
-		var template = new GameObject("Product");
-		template.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(template);
+		var template = Template("Product");
 		var item = template.AddComponent(GameType("IapListItem"));
 		string[] labels = { "_titleLabel", "ProductTitle", "_descLabel", "ProductDesc", "_amountLabel", "ProductAmount", "costLabel", "ProductPrice" };
 		for (int i = 0; i < labels.Length; i += 2)
@@ -156,15 +166,71 @@ public static partial class SceneBuilder
 		Set(noAds, "IapPurchasedOnly", "_showIfPurchased", true);
 	}
 
+	// The ads fetched at start, and the skip-time screen's rewarded-video button.
 	static void BuildAds(GameObject managers)
 	{
+		Set(managers, "AdManager", "_interstitialTags", new List<string> { "game_over" });
+		Set(managers, "AdManager", "_rewardVideoTags", new List<string> { "rewarded_video" });
+		var skipTime = s_screenObjects["SCREEN_SKIP_TIME"];
+		var video = Child(skipTime, "VideoAdButton", typeof(Button), GameType("RewardVideoButton"));
+		Set(video, "RewardVideoButton", "_tag", "rewarded_video");
+		s_withClicks.Add(video);
+		var onWatched = new UnityEngine.Events.UnityEvent();
+		EngineHost.AddPersistentCall(onWatched, skipTime.GetComponent(GameType("SkipTimeScreen")), "SkipWithVideoAd");
+		Set(video, "RewardVideoButton", "onWatchedVideo", onWatched);
+		Label(video, "VideoAdLabel", "{loc:MENU_WATCH_VIDEO}");
 	}
 
+	// The achievements' alerts, the return reminders, and what the analytics monitor watches.
 	static void BuildSocial(GameObject managers)
 	{
+		var achievements = Child(Canvas, "AchievementAlerts", GameType("AlertManager"), GameType("AchievementDisplayManager"));
+		Set(achievements, "AlertManager", "_id", "ACHIEVEMENT_ALERTS");
+		var alert = Template("AchievementAlert");
+		var prefab = alert.AddComponent(GameType("AlertPrefab"));
+		SetField(prefab, "_title", Label(alert, "AchievementTitle", "").GetComponent(GameType("MarkupText")));
+		SetField(prefab, "_message", Label(alert, "AchievementText", "").GetComponent(GameType("MarkupText")));
+		Set(achievements, "AchievementDisplayManager", "_achievementDisplayPrefab", prefab);
+
+		var notifications = managers.AddComponent(GameType("NotificationHelper"));
+		foreach (var days in new[] { "three", "five", "ten" })
+		{
+			string n = days == "three" ? "3" : days == "five" ? "5" : "10";
+			SetField(notifications, days + "DayTitleKey", "NOTIFY_" + n + "_DAYS_TITLE");
+			SetField(notifications, days + "DayMessageKey", "NOTIFY_" + n + "_DAYS_MSG");
+		}
+
+		Set(managers, "AnalyticsMonitor", "screenWhiteList", s_screenObjects.Values.ToList());
+		Set(managers, "AnalyticsMonitor", "storeScreenList", new List<Screen> { s_screenObjects["SCREEN_STORE"].GetComponent<Screen>() });
+		var tutorial = new List<Dictionary<string, string>>();
+		CSVTools.ParseCSV(Data("tutorial.csv").text, tutorial);
+		Set(managers, "AnalyticsMonitor", "tutorialWhiteList", tutorial.Select(row => row["id"]).ToList());
 	}
 
+	// Music and sound: the mixers, the music's audio source, a click for the buttons that have one
+	// and a sound for every screen shown.
 	static void BuildSound(GameObject managers)
 	{
+		Set(managers, "MusicManager", "_musicMixer", new AudioMixer { name = "MusicMixer" });
+		Set(managers, "MusicManager", "_musicAudioSource", Child(managers, "Music", typeof(AudioSource)).GetComponent<AudioSource>());
+		Set(managers, "SFXManager", "_sfxMixer", new AudioMixer { name = "SFXMixer" });
+		var show = Sound("SFX_SCREEN_SHOW");
+		foreach (var screen in s_screenObjects.Values)
+		{
+			SetField(screen.GetComponent<Screen>(), "_sfxShow", show);
+		}
+		var click = Sound("SFX_BUTTON_CLICK");
+		foreach (var button in s_withClicks.SelectMany(go => go.GetComponentsInChildren<Button>(true)))
+		{
+			SetField(button.gameObject.AddComponent(GameType("ButtonClickSFX")), "_sfxPreset", click);
+		}
+	}
+
+	static ScriptableObject Sound(string name)
+	{
+		var preset = (ScriptableObject)Activator.CreateInstance(GameType("SFXPreset"), true);
+		preset.name = name;
+		SetField(preset, "clip", AudioClip.Create(name, 4410, 1, 44100, false));
+		return preset;
 	}
 }

@@ -107,6 +107,7 @@ namespace UnityEngine
 
 		public void PlayDelayed(float delay)
 		{
+			Debug.Log("AudioSource " + name + ": play " + (_clip != null ? _clip.name : "nothing"));
 			_playing = _clip != null;
 			_since = Time.unscaledTime + delay;
 		}
