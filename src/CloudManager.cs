@@ -37,6 +37,7 @@ public class CloudManager : SingletonBehaviour<CloudManager>
         PersistenceManager.sigFirstTime.Add(OnFirstTime, 10);
 
         AppManager.sigAppMainReady += OnAppMainReady;
+        _provider = new CloudProvider_KeyValueStore();
         // Callbacks are registered only when a provider is set; otherwise cloud values never
         // arrive.
         if (_provider != null)
