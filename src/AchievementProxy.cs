@@ -33,8 +33,8 @@ public class AchievementProxy
     /// </summary>
     public AchievementProxy(Dictionary<string, string> row)
     {
-        // The achievement object is created before any field is read from the row, so it takes
-        // whatever id_Platform holds at this point, not a value from the row.
+        // The platform id comes from the row's store id column, as the in-app products' does.
+        id_Platform = row["id_GooglePlayGames"];
         _achievement = Social.CreateAchievement();
         _achievement.id = id_Platform;
 
@@ -222,10 +222,10 @@ public class AchievementProxy
             }            
         }
 
-        // SetEarned runs first so its listeners can report right away. The dirty flag keeps the
+        // The dirty flag is set before SetEarned, whose listeners report right away; it keeps the
         // report pending until the platform confirms it.
-        SetEarned(true);
         SetNetworkDirty(true);
+        SetEarned(true);
         return true;
     }
 

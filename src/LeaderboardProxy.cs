@@ -46,8 +46,7 @@ public class LeaderboardProxy
         // Scores are recomputed each time the stat serializes, not on every stat change.
         _statInstance.sigOnSerialized += OnStatSerialized;
 
-        // _platformId is not assigned anywhere before this point, so this branch depends only on
-        // its serialized value.
+        _platformId     = row["id_GooglePlayGames"];
         if ( string.IsNullOrEmpty( _platformId ) == false )
         {
             _leaderboard = Social.CreateLeaderboard();
