@@ -194,10 +194,13 @@ public class Commands
 		{
 			return;
 		}
+		// A touch enters the object as it presses and leaves it as it lifts.
 		var data = new PointerEventData(EventSystem.current);
+		ExecuteUp(go, data, ExecuteEvents.pointerEnterHandler);
 		ExecuteUp(go, data, ExecuteEvents.pointerDownHandler);
 		ExecuteUp(go, data, ExecuteEvents.pointerUpHandler);
 		ExecuteUp(go, data, ExecuteEvents.pointerClickHandler);
+		ExecuteUp(go, data, ExecuteEvents.pointerExitHandler);
 	}
 
 	// As the event system does: the event goes to the nearest object up the hierarchy that handles it.

@@ -1,4 +1,7 @@
-// Stand-in for the UniClipboard plugin (the device clipboard; not served): the text is kept in memory.
+// Stand-in for the UniClipboard plugin (the device clipboard; not served): the text is kept in memory
+// and logged.
+using UnityEngine;
+
 public static class UniClipboard
 {
 	static string s_text = "";
@@ -6,6 +9,7 @@ public static class UniClipboard
 	public static void SetText(string text)
 	{
 		s_text = text ?? "";
+		Debug.Log("Clipboard: " + s_text);
 	}
 
 	public static string GetText()
