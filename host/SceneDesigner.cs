@@ -56,6 +56,7 @@ public static partial class SceneBuilder
 		}
 		Buttons(designer, "BottleDesignerScreen", "SaveDesign:SaveChanges", "CancelDesign:RevertChanges",
 			"CopyDesign:CopyCustomisationToClipboard", "PasteDesign:PasteCustomisationFromClipboard");
+		StatLabel(designer, "DesignerTime", "LIFETIME.STAT_BOTTLE_DESIGNER_TIME");
 		var touchArea = Child(designer, "BottleTouchArea", typeof(Image), GameType("BottleRotateController"));
 		Set(touchArea, "BottleRotateController", "_target", turntable.GetComponent(GameType("BottleRotateObject")));
 		var views = Child(designer, "BottleViews", GameType("BottleCameraControl"));
@@ -133,6 +134,7 @@ public static partial class SceneBuilder
 		Set(screen, typeName, "_colorList", list);
 		Set(screen, typeName, "_colorSelector", list.GetComponent(GameType("ScrollRectGridSnap")));
 		Buttons(screen, typeName, name + "ColourDone:ConfirmChanges", name + "ColourRevert:RevertChanges");
+		Label(screen, name + "ColourDefault", "{t:DEFAULT_" + name.ToUpperInvariant() + "_COLOR}");
 	}
 
 	// ------------------------------------------------------
@@ -161,7 +163,10 @@ public static partial class SceneBuilder
 		EngineHost.AddPersistentCall(row.GetComponent<Toggle>().onValueChanged, row, "SelectLayerToggle");
 		SetField(row, "_icon", Child(row.gameObject, "LayerIcon", typeof(Image)).GetComponent<Image>());
 		SetField(row, "_maskDisplay", Child(row.gameObject, "MaskMark", typeof(Image)).GetComponent<Image>());
-		SetField(row, "_maskToggle", Child(row.gameObject, "MaskSwitch", typeof(Slider), GameType("SlideToggle")).GetComponent(GameType("SlideToggle")));
+		var mask = Child(row.gameObject, "MaskSwitch", typeof(Slider), GameType("SlideToggle")).GetComponent(GameType("SlideToggle"));
+		SetField(mask, "_onToggedOn", new UnityEngine.Events.UnityEvent());
+		SetField(mask, "_onToggedOff", new UnityEngine.Events.UnityEvent());
+		SetField(row, "_maskToggle", mask);
 		var layers = ListObject(editor, "Layers", "SymbolLayerList", row, typeof(ScrollRect), typeof(ToggleGroup));
 		var layerList = layers.GetComponent(GameType("SymbolLayerList"));
 		SetField(layerList, "_reverseOrder", true);
@@ -176,7 +181,7 @@ public static partial class SceneBuilder
 	}
 
 	// ------------------------------------------------------
-	// The brewery's beers on the main screen: the current recipe of each bought prototype, each
+	// The brewery's beers on the main screen: the current recipe of each prototype, each
 	// card with its name and its design, share and copy buttons.
 	static void BuildRecipeCards()
 	{
@@ -188,7 +193,7 @@ public static partial class SceneBuilder
 			EngineHost.AddPersistentCall(button.onClick, card, b.Split(':')[1]);
 		}
 		var cards = ListObject(s_screenObjects["SCREEN_MAIN"], "RecipeCards", "RecipeList", card);
-		SetField(cards.GetComponent(GameType("RecipeList")), "_filter", Enum.Parse(GameType("RecipeFilter"), "IsPrototypeCurrent, IsPurchased"));
+		SetField(cards.GetComponent(GameType("RecipeList")), "_filter", Enum.Parse(GameType("RecipeFilter"), "IsPrototypeCurrent"));
 	}
 
 	// ------------------------------------------------------
