@@ -11,7 +11,6 @@ public static partial class SceneBuilder
 {
 	static partial void BuildServices(GameObject managers)
 	{
-		Glue(Canvas, "Canvas", "MAIN_CANVAS");
 		BuildTutorial(managers);
 		BuildMissions(managers);
 		BuildStore(managers);
@@ -166,19 +165,12 @@ public static partial class SceneBuilder
 		Set(noAds, "IapPurchasedOnly", "_showIfPurchased", true);
 	}
 
-	// The ads fetched at start, and the skip-time screen's rewarded-video button.
+	// The ads fetched at start: the game-over interstitial and the skip-time screen's video.
 	static void BuildAds(GameObject managers)
 	{
 		Set(managers, "AdManager", "_interstitialTags", new List<string> { "game_over" });
-		Set(managers, "AdManager", "_rewardVideoTags", new List<string> { "rewarded_video" });
-		var skipTime = s_screenObjects["SCREEN_SKIP_TIME"];
-		var video = Child(skipTime, "VideoAdButton", typeof(Button), GameType("RewardVideoButton"));
-		Set(video, "RewardVideoButton", "_tag", "rewarded_video");
-		s_withClicks.Add(video);
-		var onWatched = new UnityEngine.Events.UnityEvent();
-		EngineHost.AddPersistentCall(onWatched, skipTime.GetComponent(GameType("SkipTimeScreen")), "SkipWithVideoAd");
-		Set(video, "RewardVideoButton", "onWatchedVideo", onWatched);
-		Label(video, "VideoAdLabel", "{loc:MENU_WATCH_VIDEO}");
+		Set(managers, "AdManager", "_rewardVideoTags", new List<string> { "skip_time" });
+		s_withClicks.Add(s_screenObjects["SCREEN_SKIP_TIME"]);
 	}
 
 	// The achievements' alerts, the return reminders, and what the analytics monitor watches.

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -11,15 +13,45 @@ public class ServicesTests
 	}
 
 	// ------------------------------------------------------
+	// The daily taps mission: 50 taps on the bottler make it claimable, its alert opens the claim
+	// popup, and claiming pays its cap and completes it.
 	[Fact]
-	public void MissionsAreListedWithTheirProgressAndSaved()
+	public void AClaimableMissionsAlertOpensItsPopupAndClaimingPaysTheReward()
 	{
-		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_MISSIONS", "wait 1", "show", "quit");
+		var lines = new List<string> { "wait 3", "call BreweryManager.DisableTutorial", "call BrewhouseManager.ShowBrewhouseScreen 0",
+			"tap SelectForBrewing", "pop", "wait 16", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1" };
+		lines.AddRange(Enumerable.Repeat("tap BottlePushButton", 50));
+		lines.AddRange(new[] { "wait 1", "show", "tap MissionAlert(Clone)", "wait 1", "show", "tap ClaimButton", "wait 1", "show",
+			"push SCREEN_MISSIONS", "wait 1", "show", "quit" });
+		var run = GameRun.Start(lines.ToArray());
 
-		Assert.Contains("MissionName: Busy Bottler\nMissionDesc: Tap the bottler 50 times\nMissionProgress: 0 / 50\nMissionPercent: 0%\nMissionClaim: Collect 1 cap", run.Output);
-		Assert.Contains("MissionName: Builder", run.Output);
-		Assert.Contains("\"MISSIONS_DAILY\"", run.SaveFile);
-		Assert.Contains("MISSIONS_LIFETIME_STATS", run.SaveFile);
+		string[] shows = run.Output.Split("SCREEN_");
+		Assert.Contains("MissionAlertText: Mission complete!", shows[1]);
+		Assert.StartsWith("MISSION_COMPLETE\nMissionName: Busy Bottler\nMissionDesc: Tap the bottler 50 times\nMissionProgress: 50 / 50\nMissionPercent: 100%\nMissionClaim: Collect 1 cap\nCash", shows[2]);
+		Assert.StartsWith("BOTTLER", shows[3]);
+		Assert.Contains("GoldCaps: 6 caps", shows[3]);
+		Assert.DoesNotContain("MissionAlertText", shows[3]);
+		Assert.Contains("MissionName: Busy Bottler\nMissionDesc: Tap the bottler 50 times\nMissionProgress: 50 / 50\nMissionPercent: 100%\nMissionState: Complete\nMissionName: Daily", shows[4]);
+	}
+
+	// The lifetime upgrades mission: a building upgrade makes it claimable, claiming moves it to its
+	// next level, which a restart restores and a game reset undoes.
+	[Fact]
+	public void AClaimedMissionMovesToItsNextLevelIsRestoredAndReset()
+	{
+		string dir = GameRun.NewSaveDir();
+		var first = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_MISSIONS", "wait 1", "show", "pop",
+			"push SCREEN_RESEARCH", "tap ResearchUpgrades", "tap Buy", "wait 3", "pop", "pop", "push SCREEN_MISSIONS", "wait 1",
+			"call MissionListItem#4.ClaimReward", "wait 1", "show", "quit");
+		var second = GameRun.StartIn(dir, "wait 3", "push SCREEN_MISSIONS", "wait 1", "show", "pop", "call PersistenceManager.AskResetGame",
+			"tap Action0", "wait 1", "push SCREEN_MISSIONS", "wait 1", "show", "quit");
+
+		string[] shows = first.Output.Split("SCREEN_").Concat(second.Output.Split("SCREEN_").Skip(1)).ToArray();
+		Assert.Contains("MissionName: Builder\nMissionDesc: Upgrade buildings 1 times\nMissionProgress: 0 / 1\nMissionPercent: 0%\nMissionClaim: Collect 2 caps\nMissionPrize: Prize: 2 caps", shows[1]);
+		Assert.Contains("MissionName: Builder\nMissionDesc: Upgrade buildings 3 times\nMissionProgress: 1 / 3\nMissionPercent: 33%\nMissionClaim: Collect 3 caps", shows[2]);
+		Assert.Contains("GoldCaps: 7 caps", shows[2]);
+		Assert.Contains("MissionDesc: Upgrade buildings 3 times\nMissionProgress: 1 / 3", shows[3]);
+		Assert.Contains("MissionDesc: Upgrade buildings 1 times\nMissionProgress: 0 / 1", shows[4]);
 	}
 
 	// ------------------------------------------------------
@@ -72,7 +104,7 @@ public class ServicesTests
 		Assert.Contains("OnPurchaseFailed: FAIL. Product: 'remove_ads'", run.Log);
 		Assert.DoesNotContain("ProductOwned", run.Output);
 		Assert.DoesNotContain("NoAdsBadge", run.Output);
-		Assert.EndsWith("RemoveAdsLabel: Remove Ads\nCash: $2,500\nGoldCaps: 5 caps\n", run.Output.Replace("\r", ""));
+		Assert.Contains("RemoveAdsLabel: Remove Ads\nCash: $2,500", run.Output.Split("SCREEN_")[3]);
 	}
 
 	// The billing stand-in pays only when a test says so; the game then keeps the product bought,
@@ -108,16 +140,16 @@ public class ServicesTests
 
 	// ------------------------------------------------------
 	[Fact]
-	public void AWatchedRewardedVideoSkipsTimeWithTheGameSavedAroundIt()
+	public void AWatchedRewardedVideoSkipsTheBrewWithTheGameSavedAroundIt()
 	{
-		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_SKIP_TIME", "wait 1", "show",
-			"tap VideoAdButton", "wait 1", "show", "quit");
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "call BrewhouseManager.ShowBrewhouseScreen 0",
+			"tap SelectForBrewing", "wait 1", "tap SpeedUpBrewing", "wait 1", "tap SkipWithVideo", "wait 1", "show", "quit");
 
-		Assert.StartsWith("SKIP_TIME\nVideoAdLabel: Watch a video", run.Output.Replace("\r", "").Split("SCREEN_")[1]);
-		Assert.Contains("Tapdaq: show REWARD_AD rewarded_video", run.Log);
-		Assert.Contains("OnRewardValidated1rewarded_video", run.Log);
+		Assert.Contains("Tapdaq: show REWARD_AD skip_time", run.Log);
+		Assert.Contains("OnRewardValidated1skip_time", run.Log);
 		Assert.Contains("TIME PASSED SINCE LAST RUN", run.Log);
-		Assert.StartsWith("MAIN", run.Output.Split("SCREEN_")[2]);
+		Assert.Contains("Analytics event: Brewing Skipped {method=VideoAd}", run.Log);
+		Assert.StartsWith("SCREEN_BREWHOUSE\nStateReady: Ready", run.Output.Replace("\r", ""));
 	}
 
 	[Fact]
