@@ -361,10 +361,11 @@ public class TutorialController : SingletonBehaviour<TutorialController> {
         }
 
         Screen screen = ResearchScreen.Instance.Screen;
-        ScreenManager.Instance.Push(screen);
         // The handler removes itself after the first completed show. Research is stopped below so
         // that the player's next start produces the Researching state the tutorial waits for.
+        // It is added before the push, as a screen without a show animation completes in it.
         screen.sigShowCompleted += OnResearchScreenShowCompleted;
+        ScreenManager.Instance.Push(screen);
 
         // Stop any research
         ResearchManager.Instance.StopResearch();
