@@ -455,11 +455,11 @@ public class AnalyticsMonitor : MonoBehaviour
 
     #region Upgrades
     /// <summary>
-    /// Reports the upgrade's current cost rather than the price argument.
+    /// Reports the price paid for the level; the upgrade's current cost is already the next one's.
     /// </summary>
     private void OnUpgradeLevelIncremented(Upgrade upgrade, float price)
     {
-        float cost = upgrade.GetCurrentCost();
+        float cost = price;
 
         string statID = upgrade.CostStat;
         string upgradeId = upgrade.Id;

@@ -55,19 +55,56 @@ public class ServicesTests
 	}
 
 	// ------------------------------------------------------
+	// The full tutorial, as the player does what each step asks: rename, brewhouse, bottling,
+	// research, branding and the headquarters upgrade; saving comes on when it completes.
 	[Fact]
-	public void TheTutorialRunsStepByStepAsThePlayerDoesWhatItAsks()
+	public void TheFullTutorialRunsStepByStepUntilItCompletes()
 	{
-		var run = GameRun.Start("wait 3", "show", "tap TutorialBackdrop", "wait 0.5", "show", "tap TutorialNext", "wait 0.5", "show",
-			"type NameInput Hop Hill", "wait 1", "show", "quit");
+		var lines = new List<string> { "wait 3", "show", "tap TutorialBackdrop", "wait 0.5", "show", "tap TutorialNext", "wait 0.5",
+			"type NameInput Hop Hill", "wait 1", "show", "tap TutorialNext", "wait 1", "show",
+			"call BuildingObject#0.SendMessage Hit", "wait 1", "show", "tap TutorialBackdrop", "wait 2", "show",
+			"tap SelectForBrewing", "wait 16", "show", "pop", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1", "show",
+			"tap TutorialBackdrop", "wait 1", "show" };
+		lines.AddRange(Enumerable.Repeat("tap BottlePushButton", 10));
+		lines.Add("show");
+		lines.AddRange(Enumerable.Repeat("tap BottlePushButton", 25));
+		lines.Add("show");
+		lines.AddRange(Enumerable.Repeat("tap BottlePushButton", 15));
+		lines.AddRange(new[] { "wait 4", "show", "pop", "wait 1", "show", "tap TutorialBackdrop", "wait 1", "show",
+			"call BuildingObject#4.SendMessage Hit", "wait 1", "show", "tap TutorialBackdrop", "wait 2", "show",
+			"tap StartResearch", "tap TweakBubble", "tap TweakBubble", "tap TweakBubble", "wait 1",
+			"call RecipeBoostStageListItem#0.StopBoostDial", "wait 1", "call RecipeBoostStageListItem#1.StopBoostDial", "wait 1",
+			"call RecipeBoostStageListItem#2.StopBoostDial", "wait 1", "tap ConfirmRecipe", "wait 1", "show",
+			"tap SpeedUpResearch", "wait 1", "show", "tap SkipWithVideo", "wait 2", "tap ShowResearchComplete", "wait 1", "show",
+			"tap DesignBottle", "wait 1", "show", "tap SaveDesign", "wait 1", "pop", "wait 1", "show",
+			"tap TutorialBackdrop", "wait 1", "show", "call BuildingObject#6.SendMessage Hit", "wait 2", "show",
+			"tap HeadquartersUpgrades", "wait 1", "tap Buy", "wait 3", "pop", "wait 1", "show", "quit" });
+		var run = GameRun.Start(lines.ToArray());
 
-		string[] shows = run.Output.Split("SCREEN_");
-		Assert.Contains("TutorialText: Welcome to your new brewery!", shows[1]);
-		Assert.Contains("TutorialText: First, give your brewery a name.", shows[2]);
-		Assert.StartsWith("RENAME", shows[3]);
-		Assert.Contains("TutorialText: Oh no, the town has run out of beer!", shows[4]);
-		Assert.Contains("Viewed Tutorial {tutorial Id=OUT_OF_BEER_001", run.Log);
-		Assert.False(File.Exists(Path.Combine(run.SaveDir, "last_state.txt")));
+		string[] expected =
+		{
+			"Welcome to your new brewery!", "First, give your brewery a name.", "Oh no, the town has run out of beer!",
+			"Tap your brewhouse.", "This is your brewhouse.", "Your lager recipe is ready.", "The beer is brewed!",
+			"The bottler turns your beer into bottles.", "Tap the button to fill a bottle.", "Great! Keep tapping",
+			"Nearly there.", null, "Time to make your beer even better.", "Tap the research lab.", "The lab improves your recipes.",
+			"Pick your lager and start research.", "Research takes a while.", "Watch a video or spend caps",
+			"Research complete! Now design a bottle", "Pick colours and a label", "Your beer is better than ever.",
+			"Tap your headquarters.", "You have sold enough beer to upgrade your headquarters.", "Well done! The brewery is all yours.",
+		};
+		string[] shows = run.Output.Split("SCREEN_").Skip(1).ToArray();
+		Assert.Equal(expected.Length, shows.Length);
+		for (int i = 0; i < expected.Length; i++)
+		{
+			if (expected[i] == null)
+			{
+				Assert.StartsWith("BATCH_COMPLETE", shows[i]);
+				Assert.DoesNotContain("TutorialText", shows[i]);
+				continue;
+			}
+			Assert.Contains("TutorialText: " + expected[i], shows[i]);
+		}
+		Assert.StartsWith("MAIN", shows[expected.Length - 1]);
+		Assert.Contains("LIFETIME.STAT_TUTORIAL_COMPLETED", run.SaveFile);
 	}
 
 	[Fact]
@@ -162,13 +199,15 @@ public class ServicesTests
 
 	// ------------------------------------------------------
 	[Fact]
-	public void ScreensViewedReachAnalyticsOnceAcrossARestart()
+	public void GameEventsReachAnalyticsAndScreensOnceAcrossARestart()
 	{
 		string dir = GameRun.NewSaveDir();
-		var first = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_MISSIONS", "wait 1", "quit");
+		var first = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_UPGRADES", "tap BuyUpgrade", "pop",
+			"push SCREEN_MISSIONS", "wait 1", "quit");
 		var second = GameRun.StartIn(dir, "wait 3", "push SCREEN_MISSIONS", "wait 1", "push SCREEN_STORE", "wait 1", "quit");
 
 		Assert.Contains("Analytics event: Viewed UI {name=SCREEN_MISSIONS}", first.Log);
+		Assert.Contains("Spent Currency {currencyStatID=STAT_CASH, amount spent=100, reason=Upgrade, upgradeID=UPG_BOTTLES_PER_TAP, upgradeLevel=1}", first.Log);
 		Assert.Contains("\\\"lastUIId\\\":\\\"SCREEN_MISSIONS\\\"", first.SaveFile);
 		Assert.DoesNotContain("Viewed UI", second.Log);
 		Assert.Contains("Analytics event: Seen IAP Screen", second.Log);
