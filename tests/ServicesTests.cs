@@ -32,6 +32,8 @@ public class ServicesTests
 		Assert.Contains("GoldCaps: 6 caps", shows[3]);
 		Assert.DoesNotContain("MissionAlertText", shows[3]);
 		Assert.Contains("MissionName: Busy Bottler\nMissionDesc: Tap the bottler 50 times\nMissionProgress: 50 / 50\nMissionPercent: 100%\nMissionState: Complete\nMissionName: Daily", shows[4]);
+		Assert.Contains("Analytics event: Mission Complete {missionId=MISSION_DAILY_TAPS}", run.Log);
+		Assert.Contains("User Earned Currency {currencyStatID=STAT_GOLD_CAPS, amount gained=1, reason=Mission Claimed", run.Log);
 	}
 
 	// The lifetime upgrades mission: a building upgrade makes it claimable, claiming moves it to its
@@ -50,6 +52,7 @@ public class ServicesTests
 		Assert.Contains("MissionName: Builder\nMissionDesc: Upgrade buildings 1 times\nMissionProgress: 0 / 1\nMissionPercent: 0%\nMissionClaim: Collect 2 caps\nMissionPrize: Prize: 2 caps", shows[1]);
 		Assert.Contains("MissionName: Builder\nMissionDesc: Upgrade buildings 3 times\nMissionProgress: 1 / 3\nMissionPercent: 33%\nMissionClaim: Collect 3 caps", shows[2]);
 		Assert.Contains("GoldCaps: 7 caps", shows[2]);
+		Assert.Contains("Analytics event: Building Purchased {name=RESEARCH_1", first.Log);
 		Assert.Contains("MissionDesc: Upgrade buildings 3 times\nMissionProgress: 1 / 3", shows[3]);
 		Assert.Contains("MissionDesc: Upgrade buildings 1 times\nMissionProgress: 0 / 1", shows[4]);
 	}
