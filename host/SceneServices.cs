@@ -66,7 +66,8 @@ public static partial class SceneBuilder
 	}
 
 	// ------------------------------------------------------
-	// The mission screen's three lists, the claim popup that an alert opens, and the alerts.
+	// The mission screen's three lists, the claim popup that an alert opens, and the alert (shown by
+	// the brew alerts' manager).
 	static void BuildMissions(GameObject managers)
 	{
 		var screen = s_screenObjects["SCREEN_MISSIONS"];
@@ -85,7 +86,6 @@ public static partial class SceneBuilder
 		var popup = Child(s_screenObjects["SCREEN_MISSION_COMPLETE"], "SelectedMission");
 		Set(MissionItem(popup), "MissionListItem", "_transientId", "SELECTED_MISSION");
 
-		var alerts = BrewAlerts();
 		var alert = Template("MissionAlert");
 		var alertButton = alert.AddComponent<Button>();
 		var missionAlert = alert.AddComponent(GameType("BrewAlert_MissionCompleted"));
@@ -113,20 +113,6 @@ public static partial class SceneBuilder
 		var prize = Label(go, "MissionPrize", "");
 		SetField(item, "_prizeLabel", prize.GetComponent(GameType("MarkupText")));
 		SetField(item, "_prizeObject", prize);
-		return go;
-	}
-
-	// The brew alerts' manager, unless another part of the scene has built it.
-	static GameObject BrewAlerts()
-	{
-		var existing = s_roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(c => c.GetType().Name == "BrewAlertManager");
-		if (existing != null)
-		{
-			return existing.gameObject;
-		}
-		var go = Child(Canvas, "BrewAlerts", GameType("AlertManager"), GameType("BrewAlertManager"));
-		Set(go, "AlertManager", "_id", "BREW_ALERTS");
-		Set(go, "BrewAlertManager", "_alertManager", go.GetComponent(GameType("AlertManager")));
 		return go;
 	}
 
