@@ -14,7 +14,8 @@ public static partial class SceneBuilder
 		// The cards' optional parts that the scene leaves out stay empty, as the game checks them.
 		foreach (var field in new[] { "RecipeListItem._researchCostDecrementer", "RecipeListItem._tweakList",
 			"RecipeListItem._prototypeListItem", "RecipeListItem._bottleRenderer", "RecipeListItem._popupPanel",
-			"PrototypeListItem._bottleRenderer", "PrototypeListItem._defaultRecipeListItem" })
+			"PrototypeListItem._bottleRenderer", "PrototypeListItem._defaultRecipeListItem",
+			"HopsListItem._modelParent", "HopsListItem._upgradeButton", "HopsListItem._challengeList" })
 		{
 			s_leaveEmpty.Add(field);
 		}
@@ -23,6 +24,7 @@ public static partial class SceneBuilder
 		BuildResearchScreen();
 		BuildResearchSetupScreens();
 		BuildResearchResultScreens();
+		BuildHopsScreens();
 	}
 
 	// ------------------------------------------------------
@@ -40,7 +42,19 @@ public static partial class SceneBuilder
 		ProdButton(filled, "EmptyBrewhouse", brewhouseScreen, "RemoveRecipe");
 		ProdButton(filled, "SpeedUpBrewing", brewhouseScreen, "ShowSpeedUpScreen");
 		var empty = ProdShowWhen(screen, "Empty", "BREWHOUSE_STATE_EMPTY", true);
-		ProdRecipeList(empty, "BrewRecipes", "IsPrototypeCurrent, IsPurchased", "SelectForBrewing");
+		var brew = ProdRecipeList(empty, "BrewRecipes", "IsPrototypeCurrent, IsPurchased", "SelectForBrewing", "ShowPopupPanel");
+
+		// A card's popup: the card lifted out, and its recipe's own card with the card buttons.
+		var popup = Child(screen, "RecipePopup", GameType("PopupPanel"));
+		SetField(brew, "_popupPanel", popup.GetComponent(GameType("PopupPanel")));
+		var popupCard = ProdCard(popup, "PopupRecipe", "POPUP_BEER_RECIPE");
+		SetField(popupCard, "_stockLabel", ProdText(popupCard.gameObject, "PopupRecipeStock"));
+		SetField(popupCard, "_fireSalePriceLabel", ProdText(popupCard.gameObject, "PopupRecipeFireSalePrice"));
+		SetField(popupCard, "_popupPanel", popup.GetComponent(GameType("PopupPanel")));
+		foreach (var method in new[] { "DumpFromWarehouse", "ShowShareScreen", "ShowBottleDesignScreen", "CopyCustomisationToClipboard" })
+		{
+			ProdButton(popupCard.gameObject, method, popupCard, method);
+		}
 
 		// A plot for sale: its price, and the button that spends it.
 		var forSale = s_screenObjects["SCREEN_BREWHOUSE_FOR_SALE"];
@@ -183,7 +197,66 @@ public static partial class SceneBuilder
 	}
 
 	// ------------------------------------------------------
-	// A recipe list with its filter, and a card template whose buttons call the card's methods.
+	// Hops: each on a grid with its value, its challenge's goals and the upgrade button; every
+	// challenge with its state and its cancel and stop buttons; the upgraded hops.
+	static void BuildHopsScreens()
+	{
+		var screen = s_screenObjects["SCREEN_HOPS"];
+		var card = ProdTemplate("HopsCard", GameType("HopsListItem"));
+		var hops = card.GetComponent(GameType("HopsListItem"));
+		SetField(hops, "_nameLabel", ProdText(card, "HopsName"));
+		SetField(hops, "_descLabel", ProdText(card, "HopsDesc"));
+		SetField(hops, "_valueLabel", ProdText(card, "HopsValue"));
+		SetField(hops, "_challengeList", ProdGoals(card, "HopsGoals"));
+		var upgrade = Child(Child(card, "UpgradeHops", typeof(Button)), "UpgradeHopsPush", GameType("PushButton"));
+		Set(upgrade, "PushButton", "_label", ProdText(upgrade, "UpgradeHopsLabel"));
+		SetField(hops, "_upgradeButton", upgrade.GetComponent(GameType("PushButton")));
+		ProdGrid(screen, "HopsGrid", GameType("HopsList"), hops);
+		Label(screen, "HopsUpgradeDesc", "{t:HOPS_UPGRADE_DESC}");
+
+		var row = ProdTemplate("ChallengeRow", GameType("ChallengeListItem"));
+		var challenge = row.GetComponent(GameType("ChallengeListItem"));
+		SetField(challenge, "_nameLabel", ProdText(row, "ChallengeName"));
+		SetField(challenge, "_challengeItemList", ProdGoals(row, "ChallengeGoals"));
+		var inProgress = Child(row, "ChallengeInProgress");
+		Label(inProgress, "ChallengeInProgressLabel", "{loc:MENU_IN_PROGRESS}");
+		SetField(challenge, "_inProgressObject", inProgress);
+		var complete = Child(row, "ChallengeComplete");
+		Label(complete, "ChallengeCompleteLabel", "{loc:MENU_COMPLETE}");
+		SetField(challenge, "_completedObject", complete);
+		ProdButton(row, "CancelChallenge", challenge, "CancelChallenge");
+		ProdButton(row, "StopChallenge", challenge, "StopChallenge");
+		var list = Child(screen, "Challenges", GameType("ChallengeList"));
+		Set(list, "ChallengeList", "_listContent", list.transform);
+		Set(list, "ChallengeList", "_itemPrefab", challenge);
+
+		var upgraded = s_screenObjects["SCREEN_HOPS_UPGRADED"];
+		var active = Child(upgraded, "ActiveHops", GameType("HopsListItem"));
+		Set(active, "HopsListItem", "_transientId", "HOPS_ACTIVE");
+		Set(active, "HopsListItem", "_nameLabel", ProdText(active, "ActiveHopsName"));
+		Set(active, "HopsListItem", "_valueLabel", ProdText(active, "ActiveHopsValue"));
+	}
+
+	// A challenge's goals: each with what to do, how much is left, and a mark once done.
+	static Component ProdGoals(GameObject parent, string name)
+	{
+		var row = ProdTemplate("Goal", GameType("ChallengeItemListItem"));
+		var goal = row.GetComponent(GameType("ChallengeItemListItem"));
+		SetField(goal, "_descLabel", ProdText(row, "GoalDesc"));
+		SetField(goal, "_progressLabel", ProdText(row, "GoalToGo"));
+		var done = Child(row, "GoalDone");
+		Label(done, "GoalDoneLabel", "{loc:MENU_COMPLETE}");
+		SetField(goal, "_completedObject", done);
+		var go = Child(parent, name, GameType("ChallengeItemList"));
+		var list = go.GetComponent(GameType("ChallengeItemList"));
+		SetField(list, "_listContent", go.transform);
+		SetField(list, "_itemPrefab", goal);
+		return list;
+	}
+
+	// ------------------------------------------------------
+	// A recipe list with its filter, and its card template (returned), whose buttons call the card's
+	// methods.
 	static Component ProdRecipeList(GameObject parent, string name, string filter, params string[] buttons)
 	{
 		var card = ProdTemplate("RecipeCard", GameType("RecipeListItem"));
@@ -203,7 +276,7 @@ public static partial class SceneBuilder
 		SetField(component, "_filter", Enum.Parse(GameType("RecipeFilter"), filter));
 		SetField(component, "_listContent", list.transform);
 		SetField(component, "_itemPrefab", item);
-		return component;
+		return item;
 	}
 
 	// A card for the recipe a Transient object holds.
