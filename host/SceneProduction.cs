@@ -42,11 +42,12 @@ public static partial class SceneBuilder
 		ProdButton(filled, "EmptyBrewhouse", brewhouseScreen, "RemoveRecipe");
 		ProdButton(filled, "SpeedUpBrewing", brewhouseScreen, "ShowSpeedUpScreen");
 		var empty = ProdShowWhen(screen, "Empty", "BREWHOUSE_STATE_EMPTY", true);
-		var brew = ProdRecipeList(empty, "BrewRecipes", "IsPrototypeCurrent, IsPurchased", "SelectForBrewing", "ShowPopupPanel");
+		ProdRecipeList(empty, "BrewRecipes", "IsPrototypeCurrent, IsPurchased", "SelectForBrewing");
 
-		// A card's popup: the card lifted out, and its recipe's own card with the card buttons.
+		// The beers in stock; a card's popup lifts it out and shows its recipe's card buttons.
+		var stocked = ProdRecipeList(screen, "StockedRecipes", "InStock", "ShowPopupPanel");
 		var popup = Child(screen, "RecipePopup", GameType("PopupPanel"));
-		SetField(brew, "_popupPanel", popup.GetComponent(GameType("PopupPanel")));
+		SetField(stocked, "_popupPanel", popup.GetComponent(GameType("PopupPanel")));
 		var popupCard = ProdCard(popup, "PopupRecipe", "POPUP_BEER_RECIPE");
 		SetField(popupCard, "_stockLabel", ProdText(popupCard.gameObject, "PopupRecipeStock"));
 		SetField(popupCard, "_fireSalePriceLabel", ProdText(popupCard.gameObject, "PopupRecipeFireSalePrice"));
@@ -296,6 +297,8 @@ public static partial class SceneBuilder
 	{
 		var go = Child(parent, name, typeof(ScrollRect), GameType("ScrollRectGridSnap"), listType);
 		var content = Child(go, "Content", typeof(GridLayoutGroup));
+		// The content starts on the first cell's centre.
+		content.transform.localPosition = new Vector3(-content.GetComponent<GridLayoutGroup>().cellSize.x * 0.5f, 0f, 0f);
 		SetField(go.GetComponent<ScrollRect>(), "_content", content.transform);
 		var list = go.GetComponent(listType);
 		SetField(list, "_listContent", content.transform);
