@@ -63,7 +63,8 @@ public static partial class SceneBuilder
 		SetField(buy, "_costLabel", Label(forSale, "PlotCost", "").GetComponent(GameType("MarkupText")));
 	}
 
-	// The offer to skip a countdown: all of it for caps, or a part for a watched video.
+	// The offer to skip a countdown: all of it for caps (the watched video's button is the services
+	// part's).
 	static void BuildSkipTimeScreen()
 	{
 		var screen = s_screenObjects["SCREEN_SKIP_TIME"];
@@ -73,11 +74,6 @@ public static partial class SceneBuilder
 		var caps = ProdSpend(screen, "SkipWithCaps", "STAT_GOLD_CAPS", null, skip, "SkipWithCaps");
 		SetField(caps, "_costLabel", Label(caps.gameObject, "SkipCapsCost", "").GetComponent(GameType("MarkupText")));
 		SetField(skip, "_capsDecrementer", caps);
-		var video = Child(screen, "SkipWithVideo", typeof(Button), GameType("RewardVideoButton"));
-		var watched = new UnityEvent();
-		EngineHost.AddPersistentCall(watched, skip, "SkipWithVideoAd");
-		Set(video, "RewardVideoButton", "onWatchedVideo", watched);
-		Set(video, "RewardVideoButton", "_tag", "skip_time");
 	}
 
 	// ------------------------------------------------------

@@ -93,7 +93,7 @@ public class ProductionTests
 	public void SkippingABrewWithCapsOrAVideoFinishesIt()
 	{
 		var shows = Shows(Run(NewGame, BrewFirstRecipe, new[] { "wait 2", "tap SpeedUpBrewing", "show", "tap SkipWithCaps", "wait 0.1", "show",
-			"tap EmptyBrewhouse", "tap SelectForBrewing", "tap SpeedUpBrewing", "tap SkipWithVideo", "wait 0.1", "show" }));
+			"tap EmptyBrewhouse", "tap SelectForBrewing", "tap SpeedUpBrewing", "tap VideoAdButton", "wait 0.1", "show" }));
 
 		Assert.StartsWith("SCREEN_SKIP_TIME\n", shows[0]);
 		Assert.Contains("SkipCapsCost: 1 cap", shows[0]);

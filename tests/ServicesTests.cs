@@ -113,7 +113,7 @@ public class ServicesTests
 		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_SKIP_TIME", "wait 1", "show",
 			"tap VideoAdButton", "wait 1", "show", "quit");
 
-		Assert.StartsWith("SKIP_TIME\nVideoAdLabel: Watch a video", run.Output.Replace("\r", "").Split("SCREEN_")[1]);
+		Assert.Contains("\nVideoAdLabel: Watch a video", run.Output.Replace("\r", "").Split("SCREEN_")[1]);
 		Assert.Contains("Tapdaq: show REWARD_AD rewarded_video", run.Log);
 		Assert.Contains("OnRewardValidated1rewarded_video", run.Log);
 		Assert.Contains("TIME PASSED SINCE LAST RUN", run.Log);
