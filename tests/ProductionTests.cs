@@ -155,16 +155,21 @@ public class ProductionTests
 		Assert.Contains("RecipeLevel: 1", shows[2]);
 	}
 
+	// The tutorial's warehouse step stocks 15 bottles of lager: the brew list shows the bought beers, the
+	// stock list the stocked one, whose popup card dumps its stock.
 	[Fact]
-	public void TheBrewListShowsTheBoughtBeersWithTheirScoreAndStock()
+	public void TheRecipeListsShowTheirBeersAndACardPopupDumpsTheStock()
 	{
-		var shows = Shows(Run(NewGame, new[] { "call BrewhouseManager.ShowBrewhouseScreen 0", "show", "pop" }, BuyPlot, BuyPaleAle,
-			new[] { "pop", "pop", "call BrewhouseManager.ShowBrewhouseScreen 0", "show" }));
+		var shows = Shows(Run(new[] { "wait 3", "push SCREEN_WAREHOUSE", "wait 1", "tap TutorialBackdrop", "wait 0.5", "tap TutorialBackdrop",
+			"wait 0.5", "pop", "call BrewhouseManager.ShowBrewhouseScreen 0", "wait 1", "show", "tap ShowPopupPanel", "show",
+			"tap DumpFromWarehouse", "wait 1", "show" }));
 
-		Assert.Single(shows[0].Split('\n'), l => l.StartsWith("RecipeName: "));
-		Assert.Contains("RecipeScore: 10\nRecipeLevel: 0\nRecipeStock: 0 bottles", shows[0]);
-		Assert.Contains("RecipeName: Classic Pale Ale\nRecipeScore: 20", shows[1]);
-		Assert.Contains("RecipeName: Classic Lager", shows[1]);
+		Assert.Equal(2, shows[0].Split('\n').Count(l => l == "RecipeStock: 15 bottles"));
+		Assert.Contains("RecipeName: Classic Lager\nRecipeScore: 10\nRecipeLevel: 0", shows[0]);
+		Assert.DoesNotContain("Pale Ale", shows[0]);
+		Assert.Contains("PopupRecipeStock: 15\nPopupRecipeFireSalePrice: $12", shows[1]);
+		Assert.Single(shows[2].Split('\n'), l => l.StartsWith("RecipeStock: "));
+		Assert.Contains("RecipeStock: 0 bottles", shows[2]);
 	}
 
 	[Fact]
