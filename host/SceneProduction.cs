@@ -1,7 +1,6 @@
 // The main scene's production part: the brewhouse, plot, skip-time, research, recipe and hops
 // screens with their lists, item templates, buttons and labels.
 using System;
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
