@@ -151,12 +151,19 @@ public static partial class SceneBuilder
 		Set(noAds, "IapPurchasedOnly", "_showIfPurchased", true);
 	}
 
-	// The ads fetched at start: the game-over interstitial and the skip-time screen's video.
+	// The ads fetched at start, and the skip-time screen's rewarded-video button.
 	static void BuildAds(GameObject managers)
 	{
 		Set(managers, "AdManager", "_interstitialTags", new List<string> { "game_over" });
 		Set(managers, "AdManager", "_rewardVideoTags", new List<string> { "skip_time" });
-		s_withClicks.Add(s_screenObjects["SCREEN_SKIP_TIME"]);
+		var skipTime = s_screenObjects["SCREEN_SKIP_TIME"];
+		s_withClicks.Add(skipTime);
+		var video = Child(skipTime, "VideoAdButton", typeof(Button), GameType("RewardVideoButton"));
+		Set(video, "RewardVideoButton", "_tag", "skip_time");
+		var onWatched = new UnityEngine.Events.UnityEvent();
+		EngineHost.AddPersistentCall(onWatched, skipTime.GetComponent(GameType("SkipTimeScreen")), "SkipWithVideoAd");
+		Set(video, "RewardVideoButton", "onWatchedVideo", onWatched);
+		Label(video, "VideoAdLabel", "{loc:MENU_WATCH_VIDEO}");
 	}
 
 	// The achievements' alerts, the return reminders, and what the analytics monitor watches.

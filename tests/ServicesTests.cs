@@ -78,7 +78,7 @@ public class ServicesTests
 			"tap StartResearch", "tap TweakBubble", "tap TweakBubble", "tap TweakBubble", "wait 1",
 			"call RecipeBoostStageListItem#0.StopBoostDial", "wait 1", "call RecipeBoostStageListItem#1.StopBoostDial", "wait 1",
 			"call RecipeBoostStageListItem#2.StopBoostDial", "wait 1", "tap ConfirmRecipe", "wait 1", "show",
-			"tap SpeedUpResearch", "wait 1", "show", "tap SkipWithVideo", "wait 2", "tap ShowResearchComplete", "wait 1", "show",
+			"tap SpeedUpResearch", "wait 1", "show", "tap VideoAdButton", "wait 2", "tap ShowResearchComplete", "wait 1", "show",
 			"tap DesignBottle", "wait 1", "show", "tap SaveDesign", "wait 1", "pop", "wait 1", "show",
 			"tap TutorialBackdrop", "wait 1", "show", "call BuildingObject#6.SendMessage Hit", "wait 2", "show",
 			"tap HeadquartersUpgrades", "wait 1", "tap Buy", "wait 3", "pop", "wait 1", "show", "quit" });
@@ -183,13 +183,16 @@ public class ServicesTests
 	public void AWatchedRewardedVideoSkipsTheBrewWithTheGameSavedAroundIt()
 	{
 		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "call BrewhouseManager.ShowBrewhouseScreen 0",
-			"tap SelectForBrewing", "wait 1", "tap SpeedUpBrewing", "wait 1", "tap SkipWithVideo", "wait 1", "show", "quit");
+			"tap SelectForBrewing", "wait 1", "tap SpeedUpBrewing", "wait 1", "show", "tap VideoAdButton", "wait 1", "show", "quit");
 
 		Assert.Contains("Tapdaq: show REWARD_AD skip_time", run.Log);
 		Assert.Contains("OnRewardValidated1skip_time", run.Log);
 		Assert.Contains("TIME PASSED SINCE LAST RUN", run.Log);
 		Assert.Contains("Analytics event: Brewing Skipped {method=VideoAd}", run.Log);
-		Assert.StartsWith("SCREEN_BREWHOUSE\nStateReady: Ready", run.Output.Replace("\r", ""));
+		string[] shows = run.Output.Replace("\r", "").Split("SCREEN_");
+		Assert.StartsWith("SKIP_TIME", shows[1]);
+		Assert.Contains("\nVideoAdLabel: Watch a video\n", shows[1]);
+		Assert.StartsWith("BREWHOUSE\nStateReady: Ready", shows[2]);
 	}
 
 	[Fact]
