@@ -44,6 +44,9 @@ public class Commands
 			case "show":
 				Show();
 				return true;
+			case "inspect":
+				Inspect(rest);
+				return true;
 			case "pause":
 				EngineHost.SendApplicationPause(true);
 				break;
@@ -230,6 +233,33 @@ public class Commands
 		}
 		input.text = text;
 		input.onSubmit.Invoke(text);
+	}
+
+	// ------------------------------------------------------
+	// An object's local pose, and the colour and texture its graphic or renderer draws with.
+	static void Inspect(string name)
+	{
+		var go = FindActive(name);
+		if (go == null)
+		{
+			return;
+		}
+		var t = go.transform;
+		string line = name + ": position " + t.localPosition + " rotation " + t.localEulerAngles;
+		var graphic = go.GetComponent<Graphic>();
+		var renderer = go.GetComponent<Renderer>();
+		if (graphic != null)
+		{
+			line += " colour " + graphic.color;
+		}
+		else if (renderer != null)
+		{
+			var block = new MaterialPropertyBlock();
+			renderer.GetPropertyBlock(block);
+			line += " colour " + block.GetColor("_Color") + " texture " + (block.GetTexture("_MainTex") != null);
+		}
+		Console.WriteLine(line);
+		Console.Out.Flush();
 	}
 
 	// ------------------------------------------------------

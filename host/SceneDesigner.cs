@@ -39,10 +39,10 @@ public static partial class SceneBuilder
 		// The designer's bottle, found by name: glass, liquid and cap meshes and the hotspots, on a
 		// turntable; the preview follows the design recipe.
 		var holder = Root("Bottle Holder", GameType("BottlePreviewScreen"));
-		var turntable = Child(holder, "Turntable", GameType("BottleRotateObject"));
-		var bottle = Child(turntable, "Bottle", GameType("BottleRenderer"));
+		var turntable = Child(holder, "BottleTurntable", GameType("BottleRotateObject"));
+		var bottle = Child(turntable, "DesignBottle", GameType("BottleRenderer"));
 		Set(turntable, "BottleRotateObject", "_bottle", bottle.transform);
-		foreach (var part in new[] { "Glass:_bottleMeshRenderer", "Liquid:_liquidMeshRenderer", "Cap:_capMeshRenderer" })
+		foreach (var part in new[] { "BottleGlass:_bottleMeshRenderer", "BottleLiquid:_liquidMeshRenderer", "BottleCap:_capMeshRenderer" })
 		{
 			var mesh = Child(bottle, part.Split(':')[0], typeof(MeshFilter), typeof(MeshRenderer));
 			Set(bottle, "BottleRenderer", part.Split(':')[1], mesh.GetComponent<MeshRenderer>());

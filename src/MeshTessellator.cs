@@ -550,8 +550,8 @@ public class MeshTessellator
                     if (polygon.HasValidVertices())
                     {
                         _outColors.Add(polygon.vertices[i0].col);
-                        _outColors.Add(polygon.vertices[i1].col);
                         _outColors.Add(polygon.vertices[i0].col);
+                        _outColors.Add(polygon.vertices[i1].col);
                         _outColors.Add(polygon.vertices[i1].col);
                     }
                 }

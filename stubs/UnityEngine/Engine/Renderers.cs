@@ -181,6 +181,8 @@ namespace UnityEngine
 		public void SetColor(string name, Color value) { _values[name] = value; }
 		public void SetFloat(string name, float value) { _values[name] = value; }
 		public void SetVector(string name, Vector4 value) { _values[name] = value; }
+		public Color GetColor(string name) { return _values.TryGetValue(name, out var v) && v is Color c ? c : default(Color); }
+		public Texture GetTexture(string name) { return _values.TryGetValue(name, out var v) ? v as Texture : null; }
 
 		internal void CopyFrom(MaterialPropertyBlock other)
 		{
