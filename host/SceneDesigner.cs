@@ -187,7 +187,7 @@ public static partial class SceneBuilder
 	{
 		var card = Template("RecipeCard", "RecipeListItem");
 		SetField(card, "_nameLabel", Label(card.gameObject, "RecipeName", "").GetComponent(GameType("MarkupText")));
-		foreach (var b in new[] { "DesignBottle:ShowBottleDesignScreen", "ShareRecipe:ShowShareScreen", "CopyRecipeDesign:CopyCustomisationToClipboard" })
+		foreach (var b in new[] { "DesignBeer:ShowBottleDesignScreen", "ShareBeer:ShowShareScreen", "CopyBeerDesign:CopyCustomisationToClipboard" })
 		{
 			var button = Child(card.gameObject, b.Split(':')[0], typeof(Button)).GetComponent<Button>();
 			EngineHost.AddPersistentCall(button.onClick, card, b.Split(':')[1]);
