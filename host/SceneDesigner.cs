@@ -62,6 +62,8 @@ public static partial class SceneBuilder
 		var views = Child(designer, "BottleViews", GameType("BottleCameraControl"));
 		Set(views, "BottleCameraControl", "_rotateController", touchArea.GetComponent(GameType("BottleRotateController")));
 		Buttons(views, "BottleCameraControl", "ViewLeft:RotateLeft", "ViewRight:RotateRight", "ViewCentre:RotateCenter");
+		((RectTransform)views.transform.Find("ViewLeft")).anchoredPosition = new Vector2(-400f, 0f);
+		((RectTransform)views.transform.Find("ViewRight")).anchoredPosition = new Vector2(400f, 0f);
 
 		ColourScreen("SCREEN_BOTTLE_COLOR", "BottleColorScreen", "COLS_BOTTLE", "Bottle");
 		ColourScreen("SCREEN_CAP_DESIGNER", "CapDesignerScreen", "COLS_CAP", "Cap");
@@ -152,13 +154,13 @@ public static partial class SceneBuilder
 		EngineHost.AddPersistentCall(tab.GetComponent<Toggle>().onValueChanged, tab, "ToggleSelection");
 		var tabs = ListObject(editor, "DecalTabs", "SymbolDecalTypeList", tab, typeof(ToggleGroup));
 
-		var decal = Template("Decal", "SymbolDecalListItem", typeof(Image), typeof(Button));
+		var decal = Template("Decal", "SymbolDecalListItem", typeof(Image), typeof(Button), GameType("DraggableItem"));
 		SetField(decal, "_decalIcon", decal.GetComponent<Image>());
 		EngineHost.AddPersistentCall(decal.GetComponent<Button>().onClick, decal, "Select");
 		var decalList = ListObject(editor, "Decals", "SymbolDecalList", decal);
 		SetField(decalList.GetComponent(GameType("SymbolDecalList")), "_decalTypeList", tabs.GetComponent(GameType("SymbolDecalTypeList")));
 
-		var row = Template("LayerRow", "SymbolLayerListItem", typeof(Toggle));
+		var row = Template("LayerRow", "SymbolLayerListItem", typeof(Toggle), typeof(Image), GameType("DraggableItem"));
 		SetField(row, "_selectedToggle", row.GetComponent<Toggle>());
 		EngineHost.AddPersistentCall(row.GetComponent<Toggle>().onValueChanged, row, "SelectLayerToggle");
 		SetField(row, "_icon", Child(row.gameObject, "LayerIcon", typeof(Image)).GetComponent<Image>());
@@ -176,8 +178,20 @@ public static partial class SceneBuilder
 		Set(editor, "SymbolEditorPanel", "_decalList", decalList.GetComponent(GameType("SymbolDecalList")));
 		Set(editor, "SymbolEditorPanel", "_layerList", layerList);
 		Set(editor, "SymbolEditorPanel", "_previewImage", editor.GetComponent<RawImage>());
+		// A decal dropped on the label adds a layer; a layer row dropped in the bin deletes it.
+		DesignDrop(editor, "LabelDrop", "OnAddNewDecal", 600f);
+		DesignDrop(editor, "LayerBin", "OnDeleteLayer", -600f);
 		Buttons(editor, "SymbolEditorPanel", "FlipLayerH:FlipSelectedLayerHorizontally", "FlipLayerV:FlipSelectedLayerVertically",
 			"LayerUp:MoveSelectedLayerUp", "LayerDown:MoveSelectedLayerDown", "DeleteLayer:DeleteSelectedLayer");
+	}
+
+	static void DesignDrop(GameObject editor, string name, string method, float y)
+	{
+		var drop = Child(editor, name, typeof(Image), GameType("DragReceiver"));
+		((RectTransform)drop.transform).anchoredPosition = new Vector2(0f, y);
+		var dropped = (UnityEngine.Events.UnityEventBase)Activator.CreateInstance(GameType("DraggedItemDropEvent"));
+		EngineHost.AddPersistentCall(dropped, editor.GetComponent(GameType("SymbolEditorPanel")), method);
+		Set(drop, "DragReceiver", "_onItemDropped", dropped);
 	}
 
 	// ------------------------------------------------------

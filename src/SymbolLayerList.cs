@@ -152,8 +152,7 @@ public class SymbolLayerList : BaseList<SymbolLayerListItem> {
 			Canvas.ForceUpdateCanvases ();
 			LayoutRebuilder.ForceRebuildLayoutImmediate (_scrollRect.transform as RectTransform);
 
-			// With one layer this divides 0 by 0.
-			var normPos = (float)_selectedLayerIx / (float)(_symbol.Layers.Count - 1);
+			var normPos = (float)_selectedLayerIx / (float)Mathf.Max(1, _symbol.Layers.Count - 1);
 
 			_scrollRect.verticalNormalizedPosition = normPos;
 		}

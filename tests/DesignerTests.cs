@@ -53,10 +53,11 @@ public class DesignerTests
 	}
 
 	[Fact]
-	public void LabelLayersAreAddedEditedReorderedAndReverted()
+	public void LabelLayersAreAddedEditedReorderedDeletedAndReverted()
 	{
 		var run = GameRun.Start("wait 3", OpenLager, "push SCREEN_LABEL_DESIGNER",
-			"call SymbolDecalListItem#0.Select", "call SymbolDecalListItem#1.Select", "tap DeleteLayer",
+			"drag Decal(Clone) LabelDrop", "call SymbolDecalListItem#1.Select", "tap DeleteLayer",
+			"call SymbolDecalListItem#2.Select", "drag LayerRow(Clone) LayerBin",
 			"call SymbolDecalTypeListItem#1.Select", "call SymbolDecalListItem#0.Select", "call Slider#0.set_value 1",
 			"tap LayerDown", "call SymbolLayerListItem#0.SelectLayer", "tap LabelSwatch(Clone)", "tap FlipLayerH",
 			"pop", "tap CopyDesign",
@@ -72,20 +73,23 @@ public class DesignerTests
 	}
 
 	[Fact]
-	public void CancellingAsksAndKeepsTheBeerSavingKeepsTheDesign()
+	public void CancellingAsksAndKeepsTheBeerSavingKeepsTheDesignThroughARestart()
 	{
-		var run = GameRun.Start("wait 3", OpenLager, "push SCREEN_BOTTLE_COLOR", "call ScrollRectGridSnap.AutoScrollToIx 3",
-			"wait 1", "pop", "tap CancelDesign", "show", "tap Action1", "show", "tap CancelDesign", "tap Action0",
-			"call RecipeListItem#3.CopyCustomisationToClipboard",
-			OpenLager, "push SCREEN_BOTTLE_COLOR", "call ScrollRectGridSnap.AutoScrollToIx 3", "wait 1", "pop", "tap SaveDesign",
-			"call RecipeListItem#3.CopyCustomisationToClipboard", "quit");
+		string dir = GameRun.NewSaveDir();
+		var run = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", OpenLager, "push SCREEN_BOTTLE_COLOR",
+			"call ScrollRectGridSnap.AutoScrollToIx 3", "wait 1", "pop", "tap CancelDesign", "show", "tap Action1", "show",
+			"tap CancelDesign", "tap Action0", "call RecipeListItem#3.CopyCustomisationToClipboard",
+			OpenLager, "push SCREEN_BOTTLE_COLOR", "call ScrollRectGridSnap.AutoScrollToIx 3", "wait 1", "pop",
+			"push SCREEN_LABEL_DESIGNER", "call SymbolDecalListItem#2.Select", "pop", "tap SaveDesign", "quit");
+		var again = GameRun.StartIn(dir, "wait 3", "call RecipeListItem#3.CopyCustomisationToClipboard", "quit");
 
 		string[] shows = run.Output.Split("SCREEN_DESIGNER");
 		Assert.Contains("Message: Undo all changes to this bottle?", shows[1]);
 		Assert.DoesNotContain("Message:", shows[2]);
-		var copies = Copied(run);
-		Assert.Equal("0.471,0.310,0.090,1.000", Colour(copies[0], "_bottleColor"));
-		Assert.Equal("0.165,0.298,0.549,1.000", Colour(copies[1], "_bottleColor"));
+		Assert.Equal("0.471,0.310,0.090,1.000", Colour(Copied(run).Single(), "_bottleColor"));
+		var restored = Copied(again).Single();
+		Assert.Equal("0.165,0.298,0.549,1.000", Colour(restored, "_bottleColor"));
+		Assert.Equal("STAR", Layers(restored).Single().GetProperty("_decalId").GetString());
 	}
 
 	[Fact]
@@ -103,12 +107,13 @@ public class DesignerTests
 	}
 
 	[Fact]
-	public void ThePreviewBottleFollowsTheDesignAndTurnsToTheFixedViews()
+	public void ThePreviewBottleFollowsTheDesignAndTurns()
 	{
-		var run = GameRun.Start("wait 3", OpenLager, "inspect BottleLiquid", "push SCREEN_BOTTLE_COLOR",
+		var run = GameRun.Start("wait 3", OpenLager, "drag BottleTouchArea ViewRight", "inspect BottleTurntable", "inspect BottleLiquid", "push SCREEN_BOTTLE_COLOR",
 			"call ScrollRectGridSnap.AutoScrollToIx 3", "wait 1", "inspect BottleGlass", "pop",
 			"tap ViewLeft", "wait 2", "inspect DesignBottle", "tap ViewRight", "wait 2", "inspect DesignBottle", "quit");
 
+		Assert.DoesNotContain("BottleTurntable: position (0.00, 0.00, 0.00) rotation (-0.00, 0.00, 0.00)", run.Output);
 		Assert.Contains("BottleLiquid: position (0.00, 0.00, 0.00) rotation (-0.00, 0.00, 0.00) colour RGBA(0.878, 0.690, 0.251, 1.000)", run.Output);
 		Assert.Contains("BottleGlass: position (0.00, 0.00, 0.00) rotation (-0.00, 0.00, 0.00) colour RGBA(0.165, 0.298, 0.549, 1.000) texture True", run.Output);
 		Assert.Contains("DesignBottle: position (0.00, 0.00, 0.00) rotation (-0.00, 280.00, 0.00)", run.Output);
