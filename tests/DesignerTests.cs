@@ -39,6 +39,25 @@ public class DesignerTests
 	}
 
 	[Fact]
+	public void AFinishedResearchIsDesignedAndFinalisedOntoTheBeer()
+	{
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_RESEARCH", "call ScrollRectGridSnap.ScrollToIx 0",
+			"wait 1", "tap StartResearch", "tap TweakBubble", "tap TweakBubble", "tap TweakBubble", "wait 1",
+			"call RecipeBoostStageListItem#0.StopBoostDial", "wait 1", "call RecipeBoostStageListItem#1.StopBoostDial", "wait 1",
+			"call RecipeBoostStageListItem#2.StopBoostDial", "wait 1", "tap ConfirmRecipe", "tap SpeedUpResearch", "tap SkipWithCaps",
+			"wait 1", "tap ShowResearchComplete", "tap DesignBottle", "wait 1", "show", "push SCREEN_BOTTLE_COLOR",
+			"call ScrollRectGridSnap.AutoScrollToIx 3", "wait 1", "pop", "tap SaveDesign", "wait 6", "show", "pop", "wait 1",
+			"call RecipeListItem#3.CopyCustomisationToClipboard", "quit");
+
+		string[] shows = run.Output.Split("SCREEN_");
+		Assert.StartsWith("DESIGNER", shows[1]);
+		Assert.StartsWith("RECIPE_UPGRADED", shows[2]);
+		var beer = Copied(run).Single();
+		Assert.Equal(1, beer.GetProperty("_level").GetInt32());
+		Assert.Equal("0.165,0.298,0.549,1.000", Colour(beer, "_bottleColor"));
+	}
+
+	[Fact]
 	public void PickedBottleAndCapSwatchesRecolourTheDesign()
 	{
 		var run = GameRun.Start("wait 3", OpenLager, "push SCREEN_BOTTLE_COLOR", "show",
