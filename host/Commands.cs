@@ -286,7 +286,7 @@ public class Commands
 		var renderer = go.GetComponent<Renderer>();
 		if (graphic != null)
 		{
-			line += " colour " + graphic.color;
+			line += " colour " + graphic.color + (graphic is RawImage raw ? " texture " + (raw.texture != null) : "");
 		}
 		else if (renderer != null)
 		{

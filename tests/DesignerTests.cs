@@ -45,10 +45,11 @@ public class DesignerTests
 			"wait 1", "tap StartResearch", "tap TweakBubble", "tap TweakBubble", "tap TweakBubble", "wait 1",
 			"call RecipeBoostStageListItem#0.StopBoostDial", "wait 1", "call RecipeBoostStageListItem#1.StopBoostDial", "wait 1",
 			"call RecipeBoostStageListItem#2.StopBoostDial", "wait 1", "tap ConfirmRecipe", "tap SpeedUpResearch", "tap SkipWithCaps",
-			"wait 1", "tap ShowResearchComplete", "tap DesignBottle", "wait 1", "show", "push SCREEN_BOTTLE_COLOR",
+			"wait 1", "tap ShowResearchComplete", "inspect _posterPreview", "tap DesignBottle", "wait 1", "show", "push SCREEN_BOTTLE_COLOR",
 			"call ScrollRectGridSnap.AutoScrollToIx 3", "wait 1", "pop", "tap SaveDesign", "wait 6", "show", "pop", "wait 1",
 			"call RecipeListItem#3.CopyCustomisationToClipboard", "quit");
 
+		Assert.EndsWith("texture True", run.Output.Split('\n')[0]);
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.StartsWith("DESIGNER", shows[1]);
 		Assert.StartsWith("RECIPE_UPGRADED", shows[2]);
@@ -152,9 +153,10 @@ public class DesignerTests
 	[Fact]
 	public void ABeerPosterIsSharedAsAnImageInTheSaveFolderAndClosed()
 	{
-		var run = GameRun.Start("wait 3", "call RecipeListItem#3.ShowShareScreen", "show", "tap ShareButton",
+		var run = GameRun.Start("wait 3", "call RecipeListItem#3.ShowShareScreen", "inspect SharePoster", "show", "tap ShareButton",
 			"tap ShareClose", "call ShareController.OnHideCompleted", "show", "quit");
 
+		Assert.EndsWith("texture True", run.Output.Split('\n')[0]);
 		string[] shows = run.Output.Split("SCREEN_MAIN");
 		Assert.Contains("ShareMessage: Share your beer", shows[1]);
 		Assert.DoesNotContain("ShareMessage", shows[2]);
