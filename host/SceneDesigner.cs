@@ -11,7 +11,7 @@ public static partial class SceneBuilder
 {
 	static partial void BuildDesigner(GameObject managers)
 	{
-		var palettes = List("ColorPalette");
+		var palettes = DesignList("ColorPalette");
 		foreach (var p in new[] { "COLS_BOTTLE:palette_bottle", "COLS_CAP:palette_cap", "COLS_LABEL:palette_label" })
 		{
 			var palette = Activator.CreateInstance(GameType("ColorPalette"));
@@ -22,7 +22,7 @@ public static partial class SceneBuilder
 		Set(managers, "ColorPaletteManager", "_palettes", palettes);
 
 		// The label decals (blank art) and the renderer that draws labels with its own camera.
-		var decals = List("SymbolDecal");
+		var decals = DesignList("SymbolDecal");
 		foreach (var d in new[] { "CIRCLE:Primitive", "SQUARE:Primitive", "STAR:Primitive", "HOP:Decal", "BARLEY:Decal" })
 		{
 			var decal = Activator.CreateInstance(GameType("SymbolDecal"));
@@ -54,32 +54,32 @@ public static partial class SceneBuilder
 		{
 			Set(designer, "BottleDesignerScreen", "hotspot" + hotspot + "Pos", Child(bottle, "Hotspot" + hotspot));
 		}
-		Buttons(designer, "BottleDesignerScreen", "SaveDesign:SaveChanges", "CancelDesign:RevertChanges",
+		DesignButtons(designer, "BottleDesignerScreen", "SaveDesign:SaveChanges", "CancelDesign:RevertChanges",
 			"CopyDesign:CopyCustomisationToClipboard", "PasteDesign:PasteCustomisationFromClipboard");
 		StatLabel(designer, "DesignerTime", "LIFETIME.STAT_BOTTLE_DESIGNER_TIME");
 		var touchArea = Child(designer, "BottleTouchArea", typeof(Image), GameType("BottleRotateController"));
 		Set(touchArea, "BottleRotateController", "_target", turntable.GetComponent(GameType("BottleRotateObject")));
 		var views = Child(designer, "BottleViews", GameType("BottleCameraControl"));
 		Set(views, "BottleCameraControl", "_rotateController", touchArea.GetComponent(GameType("BottleRotateController")));
-		Buttons(views, "BottleCameraControl", "ViewLeft:RotateLeft", "ViewRight:RotateRight", "ViewCentre:RotateCenter");
+		DesignButtons(views, "BottleCameraControl", "ViewLeft:RotateLeft", "ViewRight:RotateRight", "ViewCentre:RotateCenter");
 		((RectTransform)views.transform.Find("ViewLeft")).anchoredPosition = new Vector2(-400f, 0f);
 		((RectTransform)views.transform.Find("ViewRight")).anchoredPosition = new Vector2(400f, 0f);
 
-		ColourScreen("SCREEN_BOTTLE_COLOR", "BottleColorScreen", "COLS_BOTTLE", "Bottle");
-		ColourScreen("SCREEN_CAP_DESIGNER", "CapDesignerScreen", "COLS_CAP", "Cap");
-		BuildLabelEditor();
-		BuildRecipeCards();
-		BuildShare();
+		DesignColourScreen("SCREEN_BOTTLE_COLOR", "BottleColorScreen", "COLS_BOTTLE", "Bottle");
+		DesignColourScreen("SCREEN_CAP_DESIGNER", "CapDesignerScreen", "COLS_CAP", "Cap");
+		BuildDesignLabels();
+		BuildDesignCards();
+		BuildDesignShare();
 	}
 
 	// ------------------------------------------------------
-	static IList List(string typeName)
+	static IList DesignList(string typeName)
 	{
 		return (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(GameType(typeName)));
 	}
 
 	// Buttons under the parent, each "Name:Method" calling a public method of the parent's component.
-	static void Buttons(GameObject parent, string typeName, params string[] buttons)
+	static void DesignButtons(GameObject parent, string typeName, params string[] buttons)
 	{
 		foreach (var b in buttons)
 		{
@@ -88,7 +88,7 @@ public static partial class SceneBuilder
 		}
 	}
 
-	static Component Template(string name, string typeName, params Type[] types)
+	static Component DesignTemplate(string name, string typeName, params Type[] types)
 	{
 		var go = new GameObject(name);
 		go.AddComponent<RectTransform>();
@@ -101,7 +101,7 @@ public static partial class SceneBuilder
 	}
 
 	// A list under the parent: the list component on its own object, the items under "<name>Items".
-	static GameObject ListObject(GameObject parent, string name, string listType, Component template, params Type[] types)
+	static GameObject DesignListObject(GameObject parent, string name, string listType, Component template, params Type[] types)
 	{
 		var go = Child(parent, name, types);
 		var list = go.AddComponent(GameType(listType));
@@ -111,9 +111,9 @@ public static partial class SceneBuilder
 	}
 
 	// A swatch list in a snapping scroll view: the swatch in the middle is the picked colour.
-	static Component ColourList(GameObject parent, string name, string paletteId, bool snap)
+	static Component DesignColours(GameObject parent, string name, string paletteId, bool snap)
 	{
-		var swatch = Template(name.Replace("Colours", "Swatch"), "ColorListItem", typeof(Image));
+		var swatch = DesignTemplate(name.Replace("Colours", "Swatch"), "ColorListItem", typeof(Image));
 		SetField(swatch, "_graphic", swatch.GetComponent<Image>());
 		var go = snap ? Child(parent, name, typeof(ScrollRect), GameType("ScrollRectGridSnap")) : Child(parent, name);
 		var content = Child(go, name + "Items", typeof(GridLayoutGroup));
@@ -129,38 +129,38 @@ public static partial class SceneBuilder
 		return list;
 	}
 
-	static void ColourScreen(string screenId, string typeName, string paletteId, string name)
+	static void DesignColourScreen(string screenId, string typeName, string paletteId, string name)
 	{
 		var screen = s_screenObjects[screenId];
-		var list = ColourList(screen, name + "Colours", paletteId, true);
+		var list = DesignColours(screen, name + "Colours", paletteId, true);
 		Set(screen, typeName, "_colorList", list);
 		Set(screen, typeName, "_colorSelector", list.GetComponent(GameType("ScrollRectGridSnap")));
-		Buttons(screen, typeName, name + "ColourDone:ConfirmChanges", name + "ColourRevert:RevertChanges");
+		DesignButtons(screen, typeName, name + "ColourDone:ConfirmChanges", name + "ColourRevert:RevertChanges");
 		Label(screen, name + "ColourDefault", "{t:DEFAULT_" + name.ToUpperInvariant() + "_COLOR}");
 	}
 
 	// ------------------------------------------------------
 	// The label editor: decal-type tabs, the decals of the chosen type, the layer rows (top layer
 	// first), the label palette, the preview and the layer buttons.
-	static void BuildLabelEditor()
+	static void BuildDesignLabels()
 	{
 		var screen = s_screenObjects["SCREEN_LABEL_DESIGNER"];
-		Buttons(screen, "LabelDesignerScreen", "LabelRevert:RevertChanges");
+		DesignButtons(screen, "LabelDesignerScreen", "LabelRevert:RevertChanges");
 		var editor = Child(screen, "SymbolEditor", typeof(RawImage), GameType("TouchGestures"), GameType("SymbolEditorPanel"));
 
-		var tab = Template("DecalTab", "SymbolDecalTypeListItem", typeof(Toggle));
+		var tab = DesignTemplate("DecalTab", "SymbolDecalTypeListItem", typeof(Toggle));
 		SetField(tab, "_toggle", tab.GetComponent<Toggle>());
 		SetField(tab, "_nameLabel", Label(tab.gameObject, "DecalTabName", "").GetComponent(GameType("MarkupText")));
 		EngineHost.AddPersistentCall(tab.GetComponent<Toggle>().onValueChanged, tab, "ToggleSelection");
-		var tabs = ListObject(editor, "DecalTabs", "SymbolDecalTypeList", tab, typeof(ToggleGroup));
+		var tabs = DesignListObject(editor, "DecalTabs", "SymbolDecalTypeList", tab, typeof(ToggleGroup));
 
-		var decal = Template("Decal", "SymbolDecalListItem", typeof(Image), typeof(Button), GameType("DraggableItem"));
+		var decal = DesignTemplate("Decal", "SymbolDecalListItem", typeof(Image), typeof(Button), GameType("DraggableItem"));
 		SetField(decal, "_decalIcon", decal.GetComponent<Image>());
 		EngineHost.AddPersistentCall(decal.GetComponent<Button>().onClick, decal, "Select");
-		var decalList = ListObject(editor, "Decals", "SymbolDecalList", decal);
+		var decalList = DesignListObject(editor, "Decals", "SymbolDecalList", decal);
 		SetField(decalList.GetComponent(GameType("SymbolDecalList")), "_decalTypeList", tabs.GetComponent(GameType("SymbolDecalTypeList")));
 
-		var row = Template("LayerRow", "SymbolLayerListItem", typeof(Toggle), typeof(Image), GameType("DraggableItem"));
+		var row = DesignTemplate("LayerRow", "SymbolLayerListItem", typeof(Toggle), typeof(Image), GameType("DraggableItem"));
 		SetField(row, "_selectedToggle", row.GetComponent<Toggle>());
 		EngineHost.AddPersistentCall(row.GetComponent<Toggle>().onValueChanged, row, "SelectLayerToggle");
 		SetField(row, "_icon", Child(row.gameObject, "LayerIcon", typeof(Image)).GetComponent<Image>());
@@ -169,19 +169,19 @@ public static partial class SceneBuilder
 		SetField(mask, "_onToggedOn", new UnityEngine.Events.UnityEvent());
 		SetField(mask, "_onToggedOff", new UnityEngine.Events.UnityEvent());
 		SetField(row, "_maskToggle", mask);
-		var layers = ListObject(editor, "Layers", "SymbolLayerList", row, typeof(ScrollRect), typeof(ToggleGroup));
+		var layers = DesignListObject(editor, "Layers", "SymbolLayerList", row, typeof(ScrollRect), typeof(ToggleGroup));
 		var layerList = layers.GetComponent(GameType("SymbolLayerList"));
 		SetField(layerList, "_reverseOrder", true);
 		SetField(layers.GetComponent<ScrollRect>(), "_content", layers.transform.Find("LayersItems"));
 
-		Set(editor, "SymbolEditorPanel", "_colorList", ColourList(editor, "LabelColours", "COLS_LABEL", false));
+		Set(editor, "SymbolEditorPanel", "_colorList", DesignColours(editor, "LabelColours", "COLS_LABEL", false));
 		Set(editor, "SymbolEditorPanel", "_decalList", decalList.GetComponent(GameType("SymbolDecalList")));
 		Set(editor, "SymbolEditorPanel", "_layerList", layerList);
 		Set(editor, "SymbolEditorPanel", "_previewImage", editor.GetComponent<RawImage>());
 		// A decal dropped on the label adds a layer; a layer row dropped in the bin deletes it.
 		DesignDrop(editor, "LabelDrop", "OnAddNewDecal", 600f);
 		DesignDrop(editor, "LayerBin", "OnDeleteLayer", -600f);
-		Buttons(editor, "SymbolEditorPanel", "FlipLayerH:FlipSelectedLayerHorizontally", "FlipLayerV:FlipSelectedLayerVertically",
+		DesignButtons(editor, "SymbolEditorPanel", "FlipLayerH:FlipSelectedLayerHorizontally", "FlipLayerV:FlipSelectedLayerVertically",
 			"LayerUp:MoveSelectedLayerUp", "LayerDown:MoveSelectedLayerDown", "DeleteLayer:DeleteSelectedLayer");
 	}
 
@@ -197,28 +197,28 @@ public static partial class SceneBuilder
 	// ------------------------------------------------------
 	// The brewery's beers on the main screen: the current recipe of each prototype, each
 	// card with its name and its design, share and copy buttons.
-	static void BuildRecipeCards()
+	static void BuildDesignCards()
 	{
-		var card = Template("RecipeCard", "RecipeListItem");
+		var card = DesignTemplate("RecipeCard", "RecipeListItem");
 		SetField(card, "_nameLabel", Label(card.gameObject, "RecipeName", "").GetComponent(GameType("MarkupText")));
 		foreach (var b in new[] { "DesignBeer:ShowBottleDesignScreen", "ShareBeer:ShowShareScreen", "CopyBeerDesign:CopyCustomisationToClipboard" })
 		{
 			var button = Child(card.gameObject, b.Split(':')[0], typeof(Button)).GetComponent<Button>();
 			EngineHost.AddPersistentCall(button.onClick, card, b.Split(':')[1]);
 		}
-		var cards = ListObject(s_screenObjects["SCREEN_MAIN"], "RecipeCards", "RecipeList", card);
+		var cards = DesignListObject(s_screenObjects["SCREEN_MAIN"], "RecipeCards", "RecipeList", card);
 		SetField(cards.GetComponent(GameType("RecipeList")), "_filter", Enum.Parse(GameType("RecipeFilter"), "IsPrototypeCurrent"));
 	}
 
 	// ------------------------------------------------------
 	// The share overlay's poster and buttons; the poster screen is drawn on its own canvas by the
 	// screenshot camera.
-	static void BuildShare()
+	static void BuildDesignShare()
 	{
 		var overlay = Canvas.transform.Find("ShareOverlay").gameObject;
 		Set(overlay, "ShareController", "_previewImage", Child(overlay, "SharePoster", typeof(RawImage)).GetComponent<RawImage>());
 		Label(overlay, "ShareMessage", "{loc:MENU_SHARE_TITLE}");
-		Buttons(overlay, "ShareController", "ShareButton:Share", "ShareClose:OnCloseButton", "ShareMaximise:Maximise");
+		DesignButtons(overlay, "ShareController", "ShareButton:Share", "ShareClose:OnCloseButton", "ShareMaximise:Maximise");
 
 		var shareCanvas = Root("ShareCanvas", typeof(RectTransform), typeof(Canvas));
 		Glue(shareCanvas, "Canvas", "CANVAS_SHARE");
