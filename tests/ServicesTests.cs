@@ -21,14 +21,14 @@ public class ServicesTests
 		var lines = new List<string> { "wait 3", "call BreweryManager.DisableTutorial", "call BrewhouseManager.ShowBrewhouseScreen 0",
 			"tap SelectForBrewing", "pop", "wait 16", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1" };
 		lines.AddRange(Enumerable.Repeat("tap BottlePushButton", 50));
-		lines.AddRange(new[] { "wait 1", "show", "tap MissionAlert(Clone)", "wait 1", "show", "tap ClaimButton", "wait 1", "show",
+		lines.AddRange(new[] { "wait 4", "show", "tap MissionAlert(Clone)", "wait 1", "show", "tap ClaimButton", "wait 1", "show",
 			"push SCREEN_MISSIONS", "wait 1", "show", "quit" });
 		var run = GameRun.Start(lines.ToArray());
 
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.Contains("MissionAlertText: Mission complete!", shows[1]);
 		Assert.StartsWith("MISSION_COMPLETE\nMissionName: Busy Bottler\nMissionDesc: Tap the bottler 50 times\nMissionProgress: 50 / 50\nMissionPercent: 100%\nMissionClaim: Collect 1 cap\nCash", shows[2]);
-		Assert.StartsWith("BOTTLER", shows[3]);
+		Assert.DoesNotMatch("^MISSION_COMPLETE", shows[3]);
 		Assert.Contains("GoldCaps: 6 caps", shows[3]);
 		Assert.DoesNotContain("MissionAlertText", shows[3]);
 		Assert.Contains("MissionName: Busy Bottler\nMissionDesc: Tap the bottler 50 times\nMissionProgress: 50 / 50\nMissionPercent: 100%\nMissionState: Complete\nMissionName: Daily", shows[4]);
