@@ -307,7 +307,7 @@ public static partial class SceneBuilder
 		TownField("drone", drone.transform);
 		TownField("droneBoxHolder", Obj(town, "DroneBoxes").transform);
 
-		var projectile = Prefab("BottlerProjectile", GameType("ProjectileObject"));
+		var projectile = Prefab("BottlerProjectile", GameType("ProjectileObject"), GameType("BottleRenderer"));
 		Obj(projectile, "inner");
 		TownField("bottlerProjectilePrefab", projectile);
 		var box = Prefab("DroneBox", GameType("DroneBoxObject"));

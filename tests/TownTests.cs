@@ -90,4 +90,18 @@ public class TownTests
 		Assert.Contains("ResearchCurrentName: Kitchen Lab", shows[2]);
 		Assert.Contains("UpgradeName: Quick Hands\nUpgradeDescription: Bottles per tap 1\nUpgradeLevel: x0", shows[3]);
 	}
+
+	[Fact]
+	public void TappingTownBuildingsOpensTheirScreensAndThePubGrowsTheTown()
+	{
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "wait 2", "call BuildingObject#4.SendMessage Hit", "wait 1", "show",
+			"pop", "tap Plot1", "show", "pop", "push SCREEN_UPGRADES", "tap CompleteTier", "wait 3", "quit");
+		var shows = Shows(run);
+
+		Assert.StartsWith("SCREEN_RESEARCH", shows[0]);
+		Assert.StartsWith("SCREEN_BREWHOUSE", shows[1]);
+		Assert.Contains("Progress: 0.25|| level = 0 || maxLevel: 4", run.Log);
+		Assert.Contains("Progress: 0.5|| level = 1 || maxLevel: 4", run.Log);
+		Assert.DoesNotContain("Exception", run.Log);
+	}
 }
