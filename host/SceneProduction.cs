@@ -1,0 +1,283 @@
+// The main scene's production part: the brewhouse, plot, skip-time, research, recipe and hops
+// screens with their lists, item templates, buttons and labels.
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+public static partial class SceneBuilder
+{
+	static partial void BuildProduction(GameObject managers)
+	{
+		// The cards' optional parts that the scene leaves out stay empty, as the game checks them.
+		foreach (var field in new[] { "RecipeListItem._researchCostDecrementer", "RecipeListItem._tweakList",
+			"RecipeListItem._prototypeListItem", "RecipeListItem._bottleRenderer", "RecipeListItem._popupPanel",
+			"PrototypeListItem._bottleRenderer", "PrototypeListItem._defaultRecipeListItem" })
+		{
+			s_leaveEmpty.Add(field);
+		}
+		BuildBrewhouseScreens();
+		BuildSkipTimeScreen();
+		BuildResearchScreen();
+		BuildResearchSetupScreens();
+		BuildResearchResultScreens();
+	}
+
+	// ------------------------------------------------------
+	// A brewhouse: its state, progress and time left, the recipes to brew while it is empty, and
+	// emptying it or skipping the brew while it is full.
+	static void BuildBrewhouseScreens()
+	{
+		var screen = s_screenObjects["SCREEN_BREWHOUSE"];
+		var brewhouseScreen = screen.GetComponent(GameType("BrewhouseScreen"));
+		Label(ProdShowWhen(screen, "Brewing", "BREWHOUSE_STATE_BREWING", true), "StateBrewing", "{loc:MENU_BREWING}");
+		Label(ProdShowWhen(screen, "Ready", "BREWHOUSE_STATE_READYFORBOTTLING", true), "StateReady", "{loc:MENU_READY}");
+		var filled = ProdShowWhen(screen, "Filled", "BREWHOUSE_STATE_EMPTY", false);
+		Label(filled, "BrewProgress", "{t:UNIT_PERCENT:BREWHOUSE_PROGRESS}");
+		Label(filled, "BrewTimeRemaining", "{t:UNIT_RACETIME:BREWHOUSE_TIME_REMAINING}");
+		ProdButton(filled, "EmptyBrewhouse", brewhouseScreen, "RemoveRecipe");
+		ProdButton(filled, "SpeedUpBrewing", brewhouseScreen, "ShowSpeedUpScreen");
+		var empty = ProdShowWhen(screen, "Empty", "BREWHOUSE_STATE_EMPTY", true);
+		ProdRecipeList(empty, "BrewRecipes", "IsPrototypeCurrent, IsPurchased", "SelectForBrewing");
+
+		// A plot for sale: its price, and the button that spends it.
+		var forSale = s_screenObjects["SCREEN_BREWHOUSE_FOR_SALE"];
+		var buy = ProdSpend(forSale, "BuyPlot", "STAT_CASH", "BREWHOUSE_PLOT_COST", forSale.GetComponent(GameType("BrewhouseForSaleScreen")), "PurchaseBrewhouse");
+		SetField(buy, "_costLabel", Label(forSale, "PlotCost", "").GetComponent(GameType("MarkupText")));
+	}
+
+	// The offer to skip a countdown: all of it for caps, or a part for a watched video.
+	static void BuildSkipTimeScreen()
+	{
+		var screen = s_screenObjects["SCREEN_SKIP_TIME"];
+		var skip = screen.GetComponent(GameType("SkipTimeScreen"));
+		SetField(skip, "_titleLabel", Label(screen, "SkipTitle", "").GetComponent(GameType("MarkupText")));
+		SetField(skip, "_timeRemainingLabel", Label(screen, "SkipTimeRemaining", "").GetComponent(GameType("MarkupText")));
+		var caps = ProdSpend(screen, "SkipWithCaps", "STAT_GOLD_CAPS", null, skip, "SkipWithCaps");
+		SetField(caps, "_costLabel", Label(caps.gameObject, "SkipCapsCost", "").GetComponent(GameType("MarkupText")));
+		SetField(skip, "_capsDecrementer", caps);
+		var video = Child(screen, "SkipWithVideo", typeof(Button), GameType("RewardVideoButton"));
+		var watched = new UnityEvent();
+		EngineHost.AddPersistentCall(watched, skip, "SkipWithVideoAd");
+		Set(video, "RewardVideoButton", "onWatchedVideo", watched);
+		Set(video, "RewardVideoButton", "_tag", "skip_time");
+	}
+
+	// ------------------------------------------------------
+	// Research: the prototypes on a grid, the selected one with its purchase, the recipe it would
+	// research, and the buttons for each research state.
+	static void BuildResearchScreen()
+	{
+		var screen = s_screenObjects["SCREEN_RESEARCH"];
+		var research = screen.GetComponent(GameType("ResearchScreen"));
+		var card = ProdTemplate("PrototypeCard", GameType("PrototypeListItem"));
+		var cardItem = card.GetComponent(GameType("PrototypeListItem"));
+		SetField(cardItem, "_nameLabel", ProdText(card, "PrototypeName"));
+		var locked = Child(card, "Locked");
+		SetField(cardItem, "_lockedObject", locked);
+		SetField(cardItem, "_lockedCriteriaLabel", ProdText(locked, "PrototypeLocked"));
+		var grid = ProdGrid(screen, "PrototypeGrid", GameType("PrototypeList"), cardItem);
+		SetField(grid.GetComponent(GameType("PrototypeList")), "_showUnpurchased", true);
+		SetField(research, "_prototypeGridSnap", grid.GetComponent(GameType("ScrollRectGridSnap")));
+		SetField(research, "_prototypeList", grid.GetComponent(GameType("PrototypeList")));
+
+		// The selected prototype: its details, and its purchase while it is unlocked and not bought.
+		var selected = Child(screen, "SelectedPrototype", GameType("PrototypeListItem"));
+		var prototype = selected.GetComponent(GameType("PrototypeListItem"));
+		SetField(prototype, "_transientId", "RESEARCH_PROTOTYPE");
+		SetField(prototype, "_nameLabel", ProdText(selected, "PrototypeName"));
+		SetField(prototype, "_descLabel", ProdText(selected, "PrototypeDesc"));
+		SetField(prototype, "_scoreLabel", ProdText(selected, "PrototypeScore"));
+		SetField(prototype, "_timeToBrewLabel", ProdText(selected, "PrototypeBrewTime"));
+		SetField(prototype, "_timeToResearchLabel", ProdText(selected, "PrototypeResearchTime"));
+		var forSale = ProdShowWhen(ProdShowWhen(selected, "Unlocked", "RESEARCH_PROTOTYPE_UNLOCKED", true), "NotPurchased", "RESEARCH_PROTOTYPE_PURCHASED", false);
+		var buy = ProdSpend(forSale, "BuyPrototype", "STAT_CASH", null, prototype, "Purchase");
+		SetField(buy, "_costLabel", ProdText(buy.gameObject, "PrototypeCost"));
+		SetField(prototype, "_purchaseStatDecrementer", buy);
+
+		ProdCard(screen, "ResearchRecipe", "RESEARCH_RECIPE");
+		var idle = ProdShowWhen(ProdShowWhen(screen, "ResearchEmpty", "RESEARCH_STATE_EMPTY", true), "Purchased", "RESEARCH_PROTOTYPE_PURCHASED", true);
+		Label(idle, "ResearchCost", "{t:UNIT_CASH:RESEARCH_SELECTED_RESEARCH_COST}");
+		Label(idle, "ResearchTime", "{t:RESEARCH_TIME_STRING}");
+		ProdButton(idle, "StartResearch", research, "StartResearch");
+		var running = ProdShowWhen(screen, "Researching", "RESEARCH_STATE_RESEARCHING", true);
+		Label(running, "ResearchProgress", "{t:UNIT_PERCENT:RESEARCH_PROGRESS}");
+		Label(running, "ResearchTimeRemaining", "{t:RESEARCH_TIME_STRING}");
+		ProdButton(running, "CancelResearch", research, "CancelResearch");
+		ProdButton(running, "SpeedUpResearch", research, "ShowSpeedUpScreen");
+		var done = ProdShowWhen(screen, "ResearchDone", "RESEARCH_STATE_READYFORDESIGN", true);
+		Label(done, "ResearchReady", "{loc:MENU_READY}");
+		ProdButton(done, "ShowResearchComplete", research, "ShowCompleteScreen");
+		Glue(Child(screen, "ResearchCompleteContainer"), "RectTransform", "RESEARCH_COMPLETE_CONTAINER");
+	}
+
+	// The tweak bubbles to pop with the tier points, then the boost dials to stop.
+	static void BuildResearchSetupScreens()
+	{
+		var tweaks = s_screenObjects["SCREEN_RECIPE_TWEAKS"];
+		Label(tweaks, "TierPoints", "{t:AVAILABLE_TIER_POINTS}");
+		var panel = Child(tweaks, "Bubbles");
+		Set(tweaks, "RecipeTweakScreen", "_bubblesPanel", panel);
+		var bubble = ProdTemplate("Tweak", GameType("RecipeTweakListItem"), typeof(CircleCollider2D), typeof(Rigidbody2D));
+		var tweak = bubble.GetComponent(GameType("RecipeTweakListItem"));
+		var background = Child(bubble, "TweakBubble", typeof(Image), typeof(Button));
+		EngineHost.AddPersistentCall(background.GetComponent<Button>().onClick, tweak, "Activate");
+		SetField(tweak, "_background", background.GetComponent<Image>());
+		SetField(tweak, "_nameLabel", ProdText(background, "TweakName"));
+		Child(bubble, "Pop", typeof(ParticleSystem)).SetActive(false);
+		var list = Child(panel, "TweakList", GameType("RecipeTweakList"));
+		Set(list, "RecipeTweakList", "_listContent", list.transform);
+		Set(list, "RecipeTweakList", "_itemPrefab", tweak);
+		Set(list, "RecipeTweakList", "_displayAllTweaks", true);
+
+		var boost = s_screenObjects["SCREEN_RECIPE_BOOST"];
+		var stage = ProdTemplate("BoostStage", GameType("RecipeBoostStageListItem"));
+		var stageItem = stage.GetComponent(GameType("RecipeBoostStageListItem"));
+		SetField(stageItem, "_nameLabel", ProdText(stage, "BoostName"));
+		SetField(stageItem, "_iconImage", Child(stage, "BoostIcon", typeof(Image)).GetComponent<Image>());
+		var dial = Child(stage, "Dial", GameType("BoostDial"));
+		SetField(dial.GetComponent(GameType("BoostDial")), "_hand", Child(dial, "Hand").transform);
+		SetField(dial.GetComponent(GameType("BoostDial")), "_slider", Child(dial, "HandSlider", typeof(Slider)).GetComponent<Slider>());
+		SetField(stageItem, "_boostDial", dial.GetComponent(GameType("BoostDial")));
+		SetField(stageItem, "_button", ProdButton(stage, "StopDial", stageItem, "StopBoostDial").GetComponent<Button>());
+		var slow = ProdSpend(stage, "SlowDial", "STAT_GOLD_CAPS", null, stageItem, "SlowBoostDial");
+		SetField(slow, "_costLabel", ProdText(slow.gameObject, "SlowDialCost"));
+		SetField(stageItem, "_slowDialStatDecrementer", slow);
+		var grid = ProdGrid(boost, "BoostGrid", GameType("RecipeBoostStageList"), stageItem);
+		Set(boost, "RecipeBoostScreen", "_boostStageList", grid.GetComponent(GameType("RecipeBoostStageList")));
+		Set(boost, "RecipeBoostScreen", "_boostListGridSnap", grid.GetComponent(GameType("ScrollRectGridSnap")));
+	}
+
+	// The boost result and its confirmation, the research-complete overlay, the upgraded recipes
+	// and the naming of a recipe.
+	static void BuildResearchResultScreens()
+	{
+		var boosted = s_screenObjects["SCREEN_RECIPE_BOOSTED"];
+		Label(boosted, "BoostTitle", "{t:RESEARCH_FINISHED_TITLE}");
+		Label(boosted, "BoostMessage", "{t:RESEARCH_FINISHED_MSG}");
+		Label(boosted, "BoostOldScore", "{t:RESEARCH_FINISHED_OLD_SCORE}");
+		Label(boosted, "BoostNewScore", "{t:RESEARCH_FINISHED_NEW_SCORE}");
+		var confirm = ProdButton(boosted, "ConfirmRecipe", boosted.GetComponent(GameType("RecipeBoostedScreen")), "ConfirmRecipe");
+		Label(confirm, "ConfirmRecipeLabel", "{t:RESEARCH_FINISHED_BTN}");
+
+		var complete = s_screenObjects["SCREEN_RESEARCH_COMPLETE"];
+		var completeScreen = complete.GetComponent(GameType("ResearchCompleteScreen"));
+		Label(complete, "PrevRecipeScore", "{t:PREV_RECIPE_SCORE}");
+		Label(complete, "NewRecipeScore", "{t:NEW_RECIPE_SCORE}");
+		ProdButton(complete, "ConfirmResearch", completeScreen, "Confirm");
+		ProdButton(complete, "DesignBottle", completeScreen, "DesignBottle");
+		var bubble = ProdTemplate("Bubble", typeof(Image), GameType("BubbleMovement"));
+		SetField(completeScreen, "_bubblePrefab", bubble.GetComponent<Image>());
+
+		var upgraded = s_screenObjects["SCREEN_RECIPE_UPGRADED"];
+		Label(upgraded, "RangeScore", "{t:RECIPE_UPGRADED_SCORE}");
+		ProdRecipeList(upgraded, "UpgradedRecipes", "0");
+
+		var design = s_screenObjects["SCREEN_RECIPE_DESIGN"];
+		var input = Child(design, "RecipeNameInput", typeof(TMP_InputField), GameType("RecipeNameEdit"));
+		Set(design, "RecipeDesignScreen", "_nameInput", input.GetComponent<TMP_InputField>());
+		Set(input, "RecipeNameEdit", "_inputField", input.GetComponent<TMP_InputField>());
+		Set(input, "RecipeNameEdit", "_confirmButton", ProdButton(design, "ConfirmName", input.GetComponent(GameType("RecipeNameEdit")), "ConfirmInput").GetComponent<Button>());
+	}
+
+	// ------------------------------------------------------
+	// A recipe list with its filter, and a card template whose buttons call the card's methods.
+	static Component ProdRecipeList(GameObject parent, string name, string filter, params string[] buttons)
+	{
+		var card = ProdTemplate("RecipeCard", GameType("RecipeListItem"));
+		var item = card.GetComponent(GameType("RecipeListItem"));
+		SetField(item, "_nameLabel", ProdText(card, "RecipeName"));
+		SetField(item, "_scoreLabel", ProdText(card, "RecipeScore"));
+		SetField(item, "_levelLabel", ProdText(card, "RecipeLevel"));
+		SetField(item, "_stockLabel", ProdText(card, "RecipeStock"));
+		SetField(item, "_useStockUnits", true);
+		SetField(item, "_profitLabel", ProdText(card, "RecipeProfit"));
+		foreach (var method in buttons)
+		{
+			ProdButton(card, method, item, method);
+		}
+		var list = Child(parent, name, GameType("RecipeList"));
+		var component = list.GetComponent(GameType("RecipeList"));
+		SetField(component, "_filter", Enum.Parse(GameType("RecipeFilter"), filter));
+		SetField(component, "_listContent", list.transform);
+		SetField(component, "_itemPrefab", item);
+		return component;
+	}
+
+	// A card for the recipe a Transient object holds.
+	static Component ProdCard(GameObject parent, string name, string transientId)
+	{
+		var go = Child(parent, name, GameType("RecipeListItem"));
+		var card = go.GetComponent(GameType("RecipeListItem"));
+		SetField(card, "_transientId", transientId);
+		SetField(card, "_nameLabel", ProdText(go, name + "Name"));
+		SetField(card, "_scoreLabel", ProdText(go, name + "Score"));
+		SetField(card, "_levelLabel", ProdText(go, name + "Level"));
+		return card;
+	}
+
+	// A list on a snapping grid: a scroll view whose content holds the items on a grid.
+	static GameObject ProdGrid(GameObject parent, string name, Type listType, Component itemTemplate)
+	{
+		var go = Child(parent, name, typeof(ScrollRect), GameType("ScrollRectGridSnap"), listType);
+		var content = Child(go, "Content", typeof(GridLayoutGroup));
+		SetField(go.GetComponent<ScrollRect>(), "_content", content.transform);
+		var list = go.GetComponent(listType);
+		SetField(list, "_listContent", content.transform);
+		SetField(list, "_itemPrefab", itemTemplate);
+		return go;
+	}
+
+	// A holder whose children show only while a Transient bool has the given value.
+	static GameObject ProdShowWhen(GameObject parent, string name, string transientId, bool value)
+	{
+		var go = Child(parent, name, GameType("TransientVisibility_Bool"));
+		var visibility = go.GetComponent(GameType("TransientVisibility_Bool"));
+		SetField(visibility, "transientValue", Activator.CreateInstance(GameType("TransientBool"), transientId));
+		SetField(visibility, "showWhenValueIs", value);
+		SetField(visibility, "_mode", Enum.Parse(GameType("VisibilityMode"), "ChildGameObjectActive"));
+		return go;
+	}
+
+	static GameObject ProdButton(GameObject parent, string name, Component target, string method, string argument = null)
+	{
+		var go = Child(parent, name, typeof(Button));
+		EngineHost.AddPersistentCall(go.GetComponent<Button>().onClick, target, method, argument);
+		return go;
+	}
+
+	// A button that takes a cost from a stat (the cost from a Transient float, or set by its owner)
+	// and on success calls the target.
+	static Component ProdSpend(GameObject parent, string name, string statId, string costTransientId, Component target, string method)
+	{
+		var go = Child(parent, name, typeof(Button), GameType("StatDecrementer"));
+		var spend = go.GetComponent(GameType("StatDecrementer"));
+		SetField(spend, "_stat", Activator.CreateInstance(GameType("StatValue"), statId));
+		SetField(spend, "_scope", Enum.Parse(GameType("StatScope"), "Lifetime"));
+		SetField(spend, "_amountTransient", Activator.CreateInstance(GameType("TransientFloat"), costTransientId ?? ""));
+		var success = new UnityEvent();
+		EngineHost.AddPersistentCall(success, target, method);
+		SetField(spend, "onSuccess", success);
+		return spend;
+	}
+
+	static Component ProdText(GameObject parent, string name)
+	{
+		return Label(parent, name, "").GetComponent(GameType("MarkupText"));
+	}
+
+	// A list item template: an asset, cloned by its list.
+	static GameObject ProdTemplate(string name, params Type[] components)
+	{
+		var go = new GameObject(name);
+		go.AddComponent<RectTransform>();
+		EngineHost.MakeAsset(go);
+		foreach (var t in components)
+		{
+			go.AddComponent(t);
+		}
+		return go;
+	}
+}
