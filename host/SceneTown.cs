@@ -21,6 +21,15 @@ public static partial class SceneBuilder
 		BuildIndicators(managers);
 		BuildFlocks();
 		CharacterArt();
+		// The customers' portraits on the order and shipment rows.
+		foreach (var row in Canvas.GetComponentsInChildren<Component>(true))
+		{
+			var field = row.GetType().GetField("_characterRenderer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			if (field != null && field.GetValue(row) == null)
+			{
+				field.SetValue(row, CharacterPortrait(row.gameObject, "Customer"));
+			}
+		}
 	}
 
 	// ------------------------------------------------------
@@ -117,7 +126,7 @@ public static partial class SceneBuilder
 		var building = BuildingRow(name + "Current", false);
 		building.transform.SetParent(go.transform, false);
 		SetField(item, "_buildingListItem", building);
-		SetField(item, "_titleLabel", Markup(go, name + "Title"));
+		SetField(item, "_titleLabel", Markup(go, name + "BuildingTitle"));
 		var upgrades = Child(go, name + "Upgrades", typeof(Button));
 		SetField(item, "_upgradeLabel", Markup(upgrades, name + "UpgradesLabel"));
 		Press(upgrades, go, "BuildingInstanceListItem", "ShowBuildingUpgradeScreen");
@@ -310,6 +319,11 @@ public static partial class SceneBuilder
 		var projectile = Prefab("BottlerProjectile", GameType("ProjectileObject"), GameType("BottleRenderer"));
 		Obj(projectile, "inner");
 		TownField("bottlerProjectilePrefab", projectile);
+		var bottle = Prefab("Bottle", GameType("BottleObject"), GameType("BottleRenderer"));
+		var bottleLook = bottle.GetComponent(GameType("BottleRenderer"));
+		SetField(bottleLook, "_bottleMeshRenderer", bottle.GetComponentInChildren<MeshRenderer>());
+		SetField(bottleLook, "_capMeshRenderer", Obj(bottle, "cap", typeof(MeshRenderer)).GetComponent<MeshRenderer>());
+		TownField("bottlePrefab", bottle);
 		var box = Prefab("DroneBox", GameType("DroneBoxObject"));
 		Obj(box, "box");
 		Obj(box, "DroneBoxSmokePuff");
@@ -366,6 +380,7 @@ public static partial class SceneBuilder
 				case "BLD_BOTTLER":
 					Obj(prefab, "projectile_pos");
 					prefab.AddComponent(GameType("ShowBottlerScreen"));
+					BottlerInfo(prefab);
 					break;
 				case "BLD_WAREHOUSE":
 					prefab.AddComponent(GameType("ShowWarehouseScreen"));
@@ -383,6 +398,26 @@ public static partial class SceneBuilder
 					break;
 			}
 		}
+	}
+
+	// The bottler's belt: the animations its manager plays and the path the bottles ride.
+	static void BottlerInfo(GameObject prefab)
+	{
+		var animation = prefab.AddComponent<Animation>();
+		foreach (var clip in new[] { "doNothing", "bottles", "machine", "laser", "boxing", "loading" })
+		{
+			animation.AddClip(new AnimationClip(), clip);
+		}
+		var belt = Obj(prefab, "belt", GameType("MotionPath")).GetComponent(GameType("MotionPath"));
+		SetField(belt, "_points", new[] { Vector3.zero, new Vector3(6f, 0f, 0f) });
+		var info = prefab.AddComponent(GameType("BottlerInfo"));
+		SetField(info, "bottlerAnimation", animation);
+		SetField(info, "bottlerLights", new List<Transform>());
+		var path = Activator.CreateInstance(GameType("BottlerInfo+PathInfo"));
+		SetField(path, "path", belt);
+		SetField(path, "normalisedPosForCapping", 0.5f);
+		var paths = (System.Collections.IList)info.GetType().GetField("bottlePaths").GetValue(info);
+		paths.Add(path);
 	}
 
 	static void TapOpens(GameObject prefab, string screenId)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class TownTests
@@ -103,5 +104,46 @@ public class TownTests
 		Assert.Contains("Progress: 0.25|| level = 0 || maxLevel: 4", run.Log);
 		Assert.Contains("Progress: 0.5|| level = 1 || maxLevel: 4", run.Log);
 		Assert.DoesNotContain("Exception", run.Log);
+	}
+
+	[Fact]
+	public void BuildingIndicatorsFollowBrewingAndTheTownFollowsBottling()
+	{
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "show", "tap Plot1", "tap SelectForBrewing", "pop", "show",
+			"wait 16", "show", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1", "tap BottlePushButton", "tap BottlePushButton", "wait 10", "quit");
+		var shows = Shows(run);
+
+		Assert.Contains("IndicatorEmpty: Ready to brew", shows[0]);
+		Assert.Contains("IndicatorBrewing: Brewing", shows[1]);
+		Assert.DoesNotContain("IndicatorEmpty", shows[1]);
+		Assert.Contains("IndicatorReady: Ready to bottle", shows[2]);
+		Assert.DoesNotContain("Exception", run.Log);
+		Assert.DoesNotContain("Error", run.Log);
+	}
+
+	[Fact]
+	public void RewardsFlyToTheirCounterAndCreditItWhenTheyLand()
+	{
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_CASH_CONVERTER", "tap Buy", "tap Action0", "show",
+			"wait 6", "show", "pop", "call TownController.DroneStart", "wait 1", "call DroneObject.SendMessage Hit", "wait 8", "show", "quit");
+		var shows = Shows(run);
+
+		Assert.Contains("Cash: $2,500\nGoldCaps: 0 caps", shows[0]);
+		Assert.Contains("Cash: $3,500", shows[1]);
+		Assert.Matches(@"Cash: \$3,[6-7]\d\d\n", shows[2]);
+	}
+
+	[Fact]
+	public void RandomCustomersAreMadeFromTheCharacterPartsAndSavedWithTheGame()
+	{
+		string dir = GameRun.NewSaveDir();
+		var first = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "wait 2", "quit");
+		var again = GameRun.StartIn(dir, "wait 3", "quit");
+		var parts = new Regex(@"_categoryId\\"":\\""([\w-]+)\\"",\\""_spriteName\\"":\\""([\w-]*)\\""");
+		var before = parts.Matches(first.SaveFile).Select(m => m.Groups[1].Value + "=" + m.Groups[2].Value).ToArray();
+
+		Assert.Equal(new[] { "Male-body", "Male-hair", "Any-hat" }, before.Select(p => p.Split('=')[0]));
+		Assert.All(before, p => Assert.Matches(@"^([\w-]+)=(\1-\d)?$", p));
+		Assert.Equal(before, parts.Matches(again.SaveFile).Select(m => m.Groups[1].Value + "=" + m.Groups[2].Value));
 	}
 }
