@@ -16,11 +16,11 @@ public static partial class SceneBuilder
 		SlotRow(s_screenObjects["SCREEN_RESEARCH"], "Research", "BLD_RESEARCH");
 		SlotRow(s_screenObjects["SCREEN_HEADQUARTERS"], "Headquarters", "BLD_DISTRIBUTOR");
 		SlotRow(s_screenObjects["SCREEN_WAREHOUSE"], "Warehouse", "BLD_WAREHOUSE");
-		Press(Child(s_screenObjects["SCREEN_SETTINGS"], "UpgradeAll", typeof(Button)), s_screenObjects["SCREEN_SETTINGS"], "SettingsScreen", "DEV_UpgradeAllBuildings");
+		TownPress(Child(s_screenObjects["SCREEN_SETTINGS"], "UpgradeAll", typeof(Button)), s_screenObjects["SCREEN_SETTINGS"], "SettingsScreen", "DEV_UpgradeAllBuildings");
 		BuildTownObjects(managers);
 		BuildIndicators(managers);
 		BuildFlocks();
-		CharacterArt();
+		TownCharacterArt();
 		// The customers' portraits on the order and shipment rows.
 		foreach (var row in Canvas.GetComponentsInChildren<Component>(true))
 		{
@@ -34,24 +34,24 @@ public static partial class SceneBuilder
 
 	// ------------------------------------------------------
 	// A button whose click calls a public method of a component on the target.
-	static GameObject Press(GameObject button, GameObject target, string type, string method, string argument = null)
+	static GameObject TownPress(GameObject button, GameObject target, string type, string method, string argument = null)
 	{
 		EngineHost.AddPersistentCall(button.GetComponent<Button>().onClick, target.GetComponent(GameType(type)), method, argument);
 		return button;
 	}
 
-	static Component Markup(GameObject parent, string name, string markup = "")
+	static Component TownText(GameObject parent, string name, string markup = "")
 	{
 		return Label(parent, name, markup).GetComponent(GameType("MarkupText"));
 	}
 
 	// A spend button: a StatDecrementer with its cost label whose success calls the row's method.
-	static Component Spend(GameObject parent, string name, Component target, string method)
+	static Component TownSpend(GameObject parent, string name, Component target, string method)
 	{
 		var go = Child(parent, name, typeof(Button));
 		var spend = go.AddComponent(GameType("StatDecrementer"));
 		SetField(spend, "_useTransient", false);
-		SetField(spend, "_costLabel", Markup(go, name + "Cost"));
+		SetField(spend, "_costLabel", TownText(go, name + "Cost"));
 		var onSuccess = new UnityEngine.Events.UnityEvent();
 		EngineHost.AddPersistentCall(onSuccess, target, method);
 		SetField(spend, "onSuccess", onSuccess);
@@ -59,7 +59,7 @@ public static partial class SceneBuilder
 	}
 
 	// A list row template (an asset) holding the given component.
-	static GameObject Template(string name, string type, out Component component)
+	static GameObject TownTemplate(string name, string type, out Component component)
 	{
 		var go = new GameObject(name);
 		go.AddComponent<RectTransform>();
@@ -68,7 +68,7 @@ public static partial class SceneBuilder
 		return go;
 	}
 
-	static void List(GameObject parent, string name, string type, Component itemPrefab)
+	static void TownList(GameObject parent, string name, string type, Component itemPrefab)
 	{
 		var list = Child(parent, name, GameType(type));
 		SetField(list.GetComponent(GameType(type)), "_listContent", Child(list, name + "Content").transform);
@@ -81,13 +81,13 @@ public static partial class SceneBuilder
 	static void BuildBuildingScreens()
 	{
 		var screen = s_screenObjects["SCREEN_BUILDING_UPGRADE"];
-		Set(screen, "BuildingUpgradeScreen", "_titleLabel", Markup(screen, "Title"));
-		List(screen, "Buildings", "BuildingList", BuildingRow("BuildingRow", true));
+		Set(screen, "BuildingUpgradeScreen", "_titleLabel", TownText(screen, "Title"));
+		TownList(screen, "Buildings", "BuildingList", BuildingRow("BuildingRow", true));
 		Set(screen, "BuildingUpgradeScreen", "_buildingList", screen.transform.Find("Buildings").GetComponent(GameType("BuildingList")));
 
 		var ceremony = s_screenObjects["SCREEN_BUILDING_PURCHASED"];
-		Set(ceremony, "BuildingPurchasedScreen", "_statValueLabel", Markup(ceremony, "NewValue"));
-		Set(ceremony, "BuildingPurchasedScreen", "_statUnitLabel", Markup(ceremony, "NewValueUnit"));
+		Set(ceremony, "BuildingPurchasedScreen", "_statValueLabel", TownText(ceremony, "NewValue"));
+		Set(ceremony, "BuildingPurchasedScreen", "_statUnitLabel", TownText(ceremony, "NewValueUnit"));
 	}
 
 	// A building's row: its name, value and, unless it is the current one, its price.
@@ -97,20 +97,20 @@ public static partial class SceneBuilder
 		GameObject go;
 		if (template)
 		{
-			go = Template(name, "BuildingListItem", out row);
+			go = TownTemplate(name, "BuildingListItem", out row);
 		}
 		else
 		{
 			go = Child(Canvas, name, GameType("BuildingListItem"));
 			row = go.GetComponent(GameType("BuildingListItem"));
 		}
-		SetField(row, "_nameLabel", Markup(go, name + "Name"));
-		SetField(row, "_statsLabel", Markup(go, name + "Value"));
-		SetField(row, "_dependenciesLabel", Markup(go, name + "Requires"));
+		SetField(row, "_nameLabel", TownText(go, name + "Name"));
+		SetField(row, "_statsLabel", TownText(go, name + "Value"));
+		SetField(row, "_dependenciesLabel", TownText(go, name + "Requires"));
 		if (template)
 		{
 			SetField(row, "_isCurrentObject", Label(go, name + "Current", "{loc:MENU_CURRENT}"));
-			SetField(row, "_costStatDecrementer", Spend(go, "Buy", row, "PurchaseBuilding"));
+			SetField(row, "_costStatDecrementer", TownSpend(go, "Buy", row, "PurchaseBuilding"));
 		}
 		return row;
 	}
@@ -126,30 +126,30 @@ public static partial class SceneBuilder
 		var building = BuildingRow(name + "Current", false);
 		building.transform.SetParent(go.transform, false);
 		SetField(item, "_buildingListItem", building);
-		SetField(item, "_titleLabel", Markup(go, name + "BuildingTitle"));
+		SetField(item, "_titleLabel", TownText(go, name + "BuildingTitle"));
 		var upgrades = Child(go, name + "Upgrades", typeof(Button));
-		SetField(item, "_upgradeLabel", Markup(upgrades, name + "UpgradesLabel"));
-		Press(upgrades, go, "BuildingInstanceListItem", "ShowBuildingUpgradeScreen");
+		SetField(item, "_upgradeLabel", TownText(upgrades, name + "UpgradesLabel"));
+		TownPress(upgrades, go, "BuildingInstanceListItem", "ShowBuildingUpgradeScreen");
 		var badge = Child(go, name + "UpgradesAvailable");
 		SetField(item, "_upgradesAvailableObject", badge);
-		SetField(item, "_upgradesAvailableLabel", Markup(badge, name + "UpgradesCount"));
-		Press(Child(go, name + "FreeUpgrade", typeof(Button)), go, "BuildingInstanceListItem", "UpgradeToNextBuilding");
+		SetField(item, "_upgradesAvailableLabel", TownText(badge, name + "UpgradesCount"));
+		TownPress(Child(go, name + "FreeUpgrade", typeof(Button)), go, "BuildingInstanceListItem", "UpgradeToNextBuilding");
 	}
 
 	// An upgrade's row: its name, effect, level and progress, and the button that buys a level.
 	static Component UpgradeRow(string name)
 	{
 		Component row;
-		var go = Template(name + "Row", "UpgradeListItem", out row);
-		SetField(row, "_nameLabel", Markup(go, name + "Name"));
-		SetField(row, "_descriptionLabel", Markup(go, name + "Description"));
-		SetField(row, "_levelLabel", Markup(go, name + "Level"));
-		SetField(row, "_valueLabel", Markup(go, name + "Value"));
+		var go = TownTemplate(name + "Row", "UpgradeListItem", out row);
+		SetField(row, "_nameLabel", TownText(go, name + "Name"));
+		SetField(row, "_descriptionLabel", TownText(go, name + "Description"));
+		SetField(row, "_levelLabel", TownText(go, name + "Level"));
+		SetField(row, "_valueLabel", TownText(go, name + "Value"));
 		SetField(row, "_progressSlider", Child(go, name + "Progress", typeof(Slider)).GetComponent<Slider>());
 		var active = Child(go, name + "Active");
 		SetField(row, "_activeObject", active);
 		SetField(row, "_completedObject", Label(go, name + "Completed", "{loc:MENU_COMPLETE}"));
-		SetField(row, "_costStatDecrementer", Spend(active, "Buy" + name, row, "IncrementLevel"));
+		SetField(row, "_costStatDecrementer", TownSpend(active, "Buy" + name, row, "IncrementLevel"));
 		return row;
 	}
 
@@ -159,7 +159,7 @@ public static partial class SceneBuilder
 	static void BuildUpgradeScreen()
 	{
 		var screen = s_screenObjects["SCREEN_UPGRADES"];
-		List(screen, "Upgrades", "UpgradeList", UpgradeRow("Upgrade"));
+		TownList(screen, "Upgrades", "UpgradeList", UpgradeRow("Upgrade"));
 		var list = screen.transform.Find("Upgrades").GetComponent(GameType("UpgradeList"));
 		var title = new GameObject("TierTitle");
 		title.AddComponent<RectTransform>();
@@ -168,16 +168,16 @@ public static partial class SceneBuilder
 		SetField(list, "_tierTitlePrefab", title.AddComponent(GameType("MarkupText")));
 		Set(screen, "UpgradeScreen", "_upgradeList", list);
 		// The upgrades bought with gold caps, of every tier.
-		List(screen, "CapsUpgrades", "UpgradeList", UpgradeRow("CapsUpgrade"));
+		TownList(screen, "CapsUpgrades", "UpgradeList", UpgradeRow("CapsUpgrade"));
 		SetField(screen.transform.Find("CapsUpgrades").GetComponent(GameType("UpgradeList")), "_statFilter", "STAT_GOLD_CAPS");
 
-		Markup(screen, "Tier", "{t:UNIT_TIER:UPGRADE_TIER}");
-		Markup(screen, "TierProgress", "{t:UNIT_PERCENT:UPGRADE_TIER_PROGRESS}");
-		Markup(screen, "TierMessage", "{t:UPGRADE_TIER_MESSAGE}");
+		TownText(screen, "Tier", "{t:UNIT_TIER:UPGRADE_TIER}");
+		TownText(screen, "TierProgress", "{t:UNIT_PERCENT:UPGRADE_TIER_PROGRESS}");
+		TownText(screen, "TierMessage", "{t:UPGRADE_TIER_MESSAGE}");
 		var pub = BuildingRow("TierPub", false);
 		pub.transform.SetParent(screen.transform, false);
 		SetField(pub, "_transientId", "UPGRADE_TIER_BUILDING");
-		Markup(Press(Child(screen, "CompleteTier", typeof(Button)), screen, "UpgradeScreen", "IncrementCurrentTier"), "CompleteTierLabel", "{loc:MENU_COMPLETE}");
+		TownText(TownPress(Child(screen, "CompleteTier", typeof(Button)), screen, "UpgradeScreen", "IncrementCurrentTier"), "CompleteTierLabel", "{loc:MENU_COMPLETE}");
 	}
 
 	// ------------------------------------------------------
@@ -196,7 +196,7 @@ public static partial class SceneBuilder
 		return s_town;
 	}
 
-	static GameObject Obj(GameObject parent, string name, params Type[] components)
+	static GameObject TownObj(GameObject parent, string name, params Type[] components)
 	{
 		var go = new GameObject(name);
 		if (parent != null)
@@ -211,22 +211,22 @@ public static partial class SceneBuilder
 	}
 
 	// A holder of n target points spread along x.
-	static Transform Targets(GameObject parent, string name, int n)
+	static Transform TownTargets(GameObject parent, string name, int n)
 	{
-		var go = Obj(parent, name);
+		var go = TownObj(parent, name);
 		for (int i = 0; i < n; i++)
 		{
-			Obj(go, name + i).transform.localPosition = new Vector3(i * 10f - 20f, 0f, 0f);
+			TownObj(go, name + i).transform.localPosition = new Vector3(i * 10f - 20f, 0f, 0f);
 		}
 		return go.transform;
 	}
 
 	// A prefab whose first child is its model, and the model's first child its drawn body.
-	static GameObject Prefab(string name, params Type[] components)
+	static GameObject TownPrefab(string name, params Type[] components)
 	{
-		var go = Obj(null, name);
+		var go = TownObj(null, name);
 		EngineHost.MakeAsset(go);
-		Obj(Obj(go, "model"), "body", typeof(MeshRenderer));
+		TownObj(TownObj(go, "model"), "body", typeof(MeshRenderer));
 		foreach (var t in components)
 		{
 			go.AddComponent(t);
@@ -248,7 +248,7 @@ public static partial class SceneBuilder
 	static void BuildTownObjects(GameObject managers)
 	{
 		var town = Town();
-		var camera = Obj(town, "Town Camera", typeof(Camera), GameType("TownCamera"), typeof(UnityStandardAssets.ImageEffects.BlurOptimized));
+		var camera = TownObj(town, "Town Camera", typeof(Camera), GameType("TownCamera"), typeof(UnityStandardAssets.ImageEffects.BlurOptimized));
 		var townCamera = camera.GetComponent(GameType("TownCamera"));
 		SetField(townCamera, "minBounds", new Vector3(-100f, 0f, -100f));
 		SetField(townCamera, "maxBounds", new Vector3(100f, 0f, 100f));
@@ -262,84 +262,84 @@ public static partial class SceneBuilder
 		town.AddComponent(GameType("HackyTempCameraFix"));
 
 		// The reveal effects the upgrades play, found by path under the controller.
-		var particles = Obj(Obj(town, "Objects"), "Particles");
+		var particles = TownObj(TownObj(town, "Objects"), "Particles");
 		foreach (var reveal in new[] { "Bottler", "Research", "Distribution", "Warehouse", "Pub", "Boat", "Vehicle" })
 		{
-			Obj(particles, reveal + "Reveal").SetActive(false);
+			TownObj(particles, reveal + "Reveal").SetActive(false);
 		}
 		for (int i = 1; i <= BrewhousePlots; i++)
 		{
-			Obj(particles, "Brewhouse" + i + "Reveal").SetActive(false);
+			TownObj(particles, "Brewhouse" + i + "Reveal").SetActive(false);
 		}
 		TownField("particlesHolder", particles.transform);
 
-		var buildings = Obj(town, "Buildings");
+		var buildings = TownObj(town, "Buildings");
 		var plots = new Transform[BrewhousePlots];
 		for (int i = 0; i < BrewhousePlots; i++)
 		{
-			plots[i] = Obj(buildings, "Plot" + (i + 1)).transform;
+			plots[i] = TownObj(buildings, "Plot" + (i + 1)).transform;
 			plots[i].localPosition = new Vector3(i * 15f - 20f, 0f, 20f);
 		}
 		TownField("brewhouseHolders", plots);
 		foreach (var holder in new[] { "research", "bottler", "distribution", "warehouse", "pub", "boat" })
 		{
-			TownField(holder + "Holder", Obj(buildings, holder).transform);
+			TownField(holder + "Holder", TownObj(buildings, holder).transform);
 		}
-		TownField("bottlesHolder", Obj(town, "Bottles").transform);
-		TownField("sportsFieldHolder", Obj(town, "SportsField").transform);
+		TownField("bottlesHolder", TownObj(town, "Bottles").transform);
+		TownField("sportsFieldHolder", TownObj(town, "SportsField").transform);
 
-		var people = Obj(town, "People");
-		TownField("pubCharactersHolder", Obj(people, "PubCharacters").transform);
-		TownField("offScreenCharacterTargetsHolder", Targets(people, "OffScreenTargets", 4));
-		TownField("brewhouseCharacterTargets", Targets(people, "BrewhouseTargets", BrewhousePlots));
-		TownField("plotCharacterTargets", new[] { Targets(people, "PlotTargets", 1).GetChild(0) });
+		var people = TownObj(town, "People");
+		TownField("pubCharactersHolder", TownObj(people, "PubCharacters").transform);
+		TownField("offScreenCharacterTargetsHolder", TownTargets(people, "OffScreenTargets", 4));
+		TownField("brewhouseCharacterTargets", TownTargets(people, "BrewhouseTargets", BrewhousePlots));
+		TownField("plotCharacterTargets", new[] { TownTargets(people, "PlotTargets", 1).GetChild(0) });
 
-		var roads = Obj(town, "Roads");
-		TownField("distributionVehiclesHolder", Obj(roads, "DistributionVehicles").transform);
-		TownField("randomVehiclesHolder", Obj(roads, "RandomVehicles").transform);
-		TownField("offScreenVehicleTargetsHolder", Targets(roads, "OffScreenTargets", 4));
+		var roads = TownObj(town, "Roads");
+		TownField("distributionVehiclesHolder", TownObj(roads, "DistributionVehicles").transform);
+		TownField("randomVehiclesHolder", TownObj(roads, "RandomVehicles").transform);
+		TownField("offScreenVehicleTargetsHolder", TownTargets(roads, "OffScreenTargets", 4));
 		foreach (var target in new[] { "bottler", "warehouse", "tunnel", "southWestTown" })
 		{
-			TownField(target + "VehicleTarget", Obj(roads, target + "Target").transform);
+			TownField(target + "VehicleTarget", TownObj(roads, target + "Target").transform);
 		}
-		TownField("brewhouseVehicleTargets", Targets(roads, "BrewhouseTargets", BrewhousePlots));
-		TownField("plotVehicleTargets", new[] { Targets(roads, "PlotTargets", 1).GetChild(0) });
-		TownField("distribtionParkingTargets", Targets(roads, "ParkingTargets", 3));
-		TownField("distribtionPlotTargets", Targets(roads, "DistributionPlotTargets", 3));
-		var van = Obj(roads, "BottlerVan", typeof(UnityEngine.AI.NavMeshAgent), GameType("VehicleObject"));
-		Obj(van, "model");
+		TownField("brewhouseVehicleTargets", TownTargets(roads, "BrewhouseTargets", BrewhousePlots));
+		TownField("plotVehicleTargets", new[] { TownTargets(roads, "PlotTargets", 1).GetChild(0) });
+		TownField("distribtionParkingTargets", TownTargets(roads, "ParkingTargets", 3));
+		TownField("distribtionPlotTargets", TownTargets(roads, "DistributionPlotTargets", 3));
+		var van = TownObj(roads, "BottlerVan", typeof(UnityEngine.AI.NavMeshAgent), GameType("VehicleObject"));
+		TownObj(van, "model");
 		TownField("bottlerVehicle", van.transform);
 
 		// The drone waits off screen until its event sends it into town.
-		var drone = Obj(town, "Drone", typeof(AudioSource), GameType("SoundControl3D"), GameType("DroneObject"));
-		Obj(Obj(drone, "inner"), "Drone_Box");
+		var drone = TownObj(town, "Drone", typeof(AudioSource), GameType("SoundControl3D"), GameType("DroneObject"));
+		TownObj(TownObj(drone, "inner"), "Drone_Box");
 		TownField("drone", drone.transform);
-		TownField("droneBoxHolder", Obj(town, "DroneBoxes").transform);
+		TownField("droneBoxHolder", TownObj(town, "DroneBoxes").transform);
 
-		var projectile = Prefab("BottlerProjectile", GameType("ProjectileObject"), GameType("BottleRenderer"));
-		Obj(projectile, "inner");
+		var projectile = TownPrefab("BottlerProjectile", GameType("ProjectileObject"), GameType("BottleRenderer"));
+		TownObj(projectile, "inner");
 		TownField("bottlerProjectilePrefab", projectile);
-		var bottle = Prefab("Bottle", GameType("BottleObject"), GameType("BottleRenderer"));
+		var bottle = TownPrefab("Bottle", GameType("BottleObject"), GameType("BottleRenderer"));
 		var bottleLook = bottle.GetComponent(GameType("BottleRenderer"));
 		SetField(bottleLook, "_bottleMeshRenderer", bottle.GetComponentInChildren<MeshRenderer>());
-		SetField(bottleLook, "_capMeshRenderer", Obj(bottle, "cap", typeof(MeshRenderer)).GetComponent<MeshRenderer>());
+		SetField(bottleLook, "_capMeshRenderer", TownObj(bottle, "cap", typeof(MeshRenderer)).GetComponent<MeshRenderer>());
 		TownField("bottlePrefab", bottle);
-		var box = Prefab("DroneBox", GameType("DroneBoxObject"));
-		Obj(box, "box");
-		Obj(box, "DroneBoxSmokePuff");
+		var box = TownPrefab("DroneBox", GameType("DroneBoxObject"));
+		TownObj(box, "box");
+		TownObj(box, "DroneBoxSmokePuff");
 		TownField("droneBoxPrefab", box);
 		for (int i = 1; i <= 5; i++)
 		{
-			TownField("car" + i + "Prefab", Prefab("Car" + i, typeof(UnityEngine.AI.NavMeshAgent), GameType("VehicleObject")));
+			TownField("car" + i + "Prefab", TownPrefab("Car" + i, typeof(UnityEngine.AI.NavMeshAgent), GameType("VehicleObject")));
 		}
-		var limo = Prefab("Limo", typeof(UnityEngine.AI.NavMeshAgent), typeof(AudioSource), GameType("SoundControl3D"));
-		Obj(limo, "Stars");
+		var limo = TownPrefab("Limo", typeof(UnityEngine.AI.NavMeshAgent), typeof(AudioSource), GameType("SoundControl3D"));
+		TownObj(limo, "Stars");
 		SetField(limo.GetComponent(GameType("SoundControl3D")), "audioStates", Array.CreateInstance(GameType("SoundControl3D+AudioState"), 0));
 		SetField(limo.AddComponent(GameType("VehicleObject")), "isLimo", true);
 		TownField("limoPrefab", limo);
 		foreach (var gender in new[] { "male", "female" })
 		{
-			var character = Prefab(gender + "Character", typeof(UnityEngine.AI.NavMeshAgent), GameType("CharacterObject"));
+			var character = TownPrefab(gender + "Character", typeof(UnityEngine.AI.NavMeshAgent), GameType("CharacterObject"));
 			SetField(character.GetComponent(GameType("CharacterObject")), "materials", new[] { new Material((Shader)null) });
 			TownField(gender + "CharacterPrefab", character);
 		}
@@ -362,7 +362,7 @@ public static partial class SceneBuilder
 			if (type == "BLD_VEHICLE")
 			{
 				prefab.AddComponent<UnityEngine.AI.NavMeshAgent>();
-				Obj(prefab, "model");
+				TownObj(prefab, "model");
 				prefab.AddComponent(GameType("VehicleObject"));
 				continue;
 			}
@@ -370,45 +370,45 @@ public static partial class SceneBuilder
 			SetField(building, "type", Enum.Parse(GameType("BuildingType"), type));
 			SetField(building, "materials", new Material[0]);
 			SetField(building, "garages", new GameObject[0]);
-			Obj(prefab, "zoom_pos");
+			TownObj(prefab, "zoom_pos");
 			switch (type)
 			{
 				case "BLD_BREWHOUSE":
 					prefab.AddComponent(GameType("BrewhouseModel"));
-					Obj(Obj(prefab, "plot"), "vat");
+					TownObj(TownObj(prefab, "plot"), "vat");
 					break;
 				case "BLD_BOTTLER":
-					Obj(prefab, "projectile_pos");
+					TownObj(prefab, "projectile_pos");
 					prefab.AddComponent(GameType("ShowBottlerScreen"));
-					BottlerInfo(prefab);
+					TownBottlerBelt(prefab);
 					break;
 				case "BLD_WAREHOUSE":
 					prefab.AddComponent(GameType("ShowWarehouseScreen"));
 					break;
 				case "BLD_RESEARCH":
-					TapOpens(prefab, "SCREEN_RESEARCH");
+					TownTapOpens(prefab, "SCREEN_RESEARCH");
 					break;
 				case "BLD_DISTRIBUTOR":
-					Obj(Obj(prefab, "plot"), "entrance_gate");
-					TapOpens(prefab, "SCREEN_HEADQUARTERS");
+					TownObj(TownObj(prefab, "plot"), "entrance_gate");
+					TownTapOpens(prefab, "SCREEN_HEADQUARTERS");
 					break;
 				case "BLD_SELLER":
-					Obj(prefab, "character_target_pos");
-					TapOpens(prefab, "SCREEN_SELLER");
+					TownObj(prefab, "character_target_pos");
+					TownTapOpens(prefab, "SCREEN_SELLER");
 					break;
 			}
 		}
 	}
 
 	// The bottler's belt: the animations its manager plays and the path the bottles ride.
-	static void BottlerInfo(GameObject prefab)
+	static void TownBottlerBelt(GameObject prefab)
 	{
 		var animation = prefab.AddComponent<Animation>();
 		foreach (var clip in new[] { "doNothing", "bottles", "machine", "laser", "boxing", "loading" })
 		{
 			animation.AddClip(new AnimationClip(), clip);
 		}
-		var belt = Obj(prefab, "belt", GameType("MotionPath")).GetComponent(GameType("MotionPath"));
+		var belt = TownObj(prefab, "belt", GameType("MotionPath")).GetComponent(GameType("MotionPath"));
 		SetField(belt, "_points", new[] { Vector3.zero, new Vector3(6f, 0f, 0f) });
 		var info = prefab.AddComponent(GameType("BottlerInfo"));
 		SetField(info, "bottlerAnimation", animation);
@@ -420,7 +420,7 @@ public static partial class SceneBuilder
 		paths.Add(path);
 	}
 
-	static void TapOpens(GameObject prefab, string screenId)
+	static void TownTapOpens(GameObject prefab, string screenId)
 	{
 		var action = prefab.AddComponent(GameType("ScreenAction"));
 		SetField(action, "_screenId", screenId);
@@ -439,14 +439,14 @@ public static partial class SceneBuilder
 		{
 			var plot = Child(world, "Plot" + (i + 1), typeof(Image), typeof(Button));
 			EngineHost.AddPersistentCall(plot.GetComponent<Button>().onClick, managers.GetComponent(GameType("BrewhouseManager")), "ShowBrewhouseScreen", i.ToString());
-			Indicator(plot, "Plot" + (i + 1), "BLD_BREWHOUSE", i, brewhouse);
+			TownIndicator(plot, "Plot" + (i + 1), "BLD_BREWHOUSE", i, brewhouse);
 		}
-		Indicator(world, "Research", "BLD_RESEARCH", 0, new[] { "Researching:INDICATOR_RESEARCHING", "Researched:INDICATOR_RESEARCH_DONE" });
-		Indicator(world, "Warehouse", "BLD_WAREHOUSE", 0, new[] { "Full:INDICATOR_WAREHOUSE_FULL" });
-		Indicator(world, "Headquarters", "BLD_DISTRIBUTOR", 0, new[] { "Orders:INDICATOR_ORDERS" });
+		TownIndicator(world, "Research", "BLD_RESEARCH", 0, new[] { "Researching:INDICATOR_RESEARCHING", "Researched:INDICATOR_RESEARCH_DONE" });
+		TownIndicator(world, "Warehouse", "BLD_WAREHOUSE", 0, new[] { "Full:INDICATOR_WAREHOUSE_FULL" });
+		TownIndicator(world, "Headquarters", "BLD_DISTRIBUTOR", 0, new[] { "Orders:INDICATOR_ORDERS" });
 	}
 
-	static void Indicator(GameObject parent, string name, string type, int slot, string[] states)
+	static void TownIndicator(GameObject parent, string name, string type, int slot, string[] states)
 	{
 		var go = Child(parent, name + "Indicator", GameType("BuildingIndicator"));
 		var indicator = go.GetComponent(GameType("BuildingIndicator"));
@@ -480,11 +480,11 @@ public static partial class SceneBuilder
 		Glue(Canvas, "Canvas", "MAIN_CANVAS");
 
 		var panel = s_screenObjects["SCREEN_MAIN"].transform.Find("MainInfoPanel");
-		FlockItem("STAT_CASH", panel.Find("Cash").gameObject, 100f);
-		FlockItem("STAT_GOLD_CAPS", panel.Find("GoldCaps").gameObject, 1f);
+		TownFlockItem("STAT_CASH", panel.Find("Cash").gameObject, 100f);
+		TownFlockItem("STAT_GOLD_CAPS", panel.Find("GoldCaps").gameObject, 1f);
 	}
 
-	static void FlockItem(string statId, GameObject target, float valuePerItem)
+	static void TownFlockItem(string statId, GameObject target, float valuePerItem)
 	{
 		Glue(target, "RectTransform", statId + "_FLOCK_TARGET");
 		var item = Root(statId + "_FlockItem", GameType("FlockPrefab"));
@@ -499,7 +499,7 @@ public static partial class SceneBuilder
 	// ------------------------------------------------------
 	// The random customers' parts: blank sprites in the two character atlases, named by the
 	// category they belong to ("<Gender>-<part>").
-	static void CharacterArt()
+	static void TownCharacterArt()
 	{
 		string[][] atlases =
 		{
