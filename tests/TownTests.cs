@@ -125,7 +125,7 @@ public class TownTests
 	public void RewardsFlyToTheirCounterAndCreditItWhenTheyLand()
 	{
 		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_CASH_CONVERTER", "tap Buy", "tap Action0", "show",
-			"wait 6", "show", "pop", "call TownController.DroneStart", "wait 1", "call DroneObject.SendMessage Hit", "wait 8", "show", "quit");
+			"wait 6", "show", "pop", "call TownController.DroneStart", "wait 8", "call DroneObject.SendMessage Hit", "wait 8", "show", "quit");
 		var shows = Shows(run);
 
 		Assert.Contains("Cash: $2,500\nGoldCaps: 0 caps", shows[0]);
