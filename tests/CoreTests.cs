@@ -31,6 +31,28 @@ public class CoreTests
 		Assert.Contains("Title: Out of Date Save", old.Output);
 	}
 
+	// A lager brewed, bottled and sent to the pub, which sells it while the game is away (the first
+	// sleep lets the start catch up, so that the second is the time away).
+	[Fact]
+	public void TimeAwayIsCreditedAndWelcomeBackCollectsTheCashEarned()
+	{
+		var lines = new List<string> { Ready, NoTutorial, "call BrewhouseManager.ShowBrewhouseScreen 0", "tap SelectForBrewing", "pop",
+			"wait 16", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1" };
+		lines.AddRange(Enumerable.Repeat("tap BottlePushButton", 50));
+		lines.AddRange(new[] { "wait 4", "pop", "push SCREEN_SITUATION", "tap Yes", "pop", "wait 3", "show", "sleep 15", "pause", "sleep 4",
+			"resume", "wait 1", "show", "tap CollectButton", "wait 1", "show", "quit" });
+		var run = GameRun.Start(lines.ToArray());
+		string[] shows = run.Output.Split("SCREEN_");
+		Func<string, int> cash = s => int.Parse(Regex.Match(s, @"Cash: \$([\d,]+)").Groups[1].Value.Replace(",", ""));
+		Assert.Matches(@"TIME PASSED SINCE LAST RUN: \d+ seconds", run.Log);
+		Assert.StartsWith("WELCOME_BACK", shows[2]);
+		int earned = int.Parse(Regex.Match(shows[2], @"you earned \$(\d+)").Groups[1].Value);
+		Assert.True(earned > 0);
+		Assert.InRange(cash(shows[2]), cash(shows[1]), cash(shows[1]) + earned - 1);
+		Assert.StartsWith("MAIN", shows[3]);
+		Assert.InRange(cash(shows[3]), cash(shows[1]) + earned, cash(shows[1]) + earned + 50);
+	}
+
 	[Fact]
 	public void ResetAsksAndOnlyYesResets()
 	{
