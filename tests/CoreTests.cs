@@ -12,7 +12,7 @@ public class CoreTests
 	const string NoTutorial = "call BreweryManager.DisableTutorial";
 	const string Spend = "tap UpgradeAllButton";
 
-	static string[] DebugSettings = { "call AppManager.SetDebugMode True", "push SCREEN_SETTINGS" };
+	const string DebugOn = "call AppManager.SetDebugMode True";
 
 	[Fact]
 	public void SaveRestoresTheGameAndRefusesAnotherVersion()
@@ -21,7 +21,7 @@ public class CoreTests
 		GameRun.StartIn(dir, Ready, "quit");
 		Assert.False(File.Exists(Path.Combine(dir, "last_state.txt")));
 
-		GameRun.StartIn(dir, Ready, NoTutorial, DebugSettings[0], DebugSettings[1], Spend, "quit");
+		GameRun.StartIn(dir, Ready, NoTutorial, DebugOn, "push SCREEN_SETTINGS", Spend, "quit");
 		var again = GameRun.StartIn(dir, Ready, "show", "quit");
 		Assert.Contains("Cash: $1,500", again.Output);
 		Assert.Contains("\"LIFETIME.STAT_CASH\"", again.SaveFile);
@@ -56,7 +56,7 @@ public class CoreTests
 	[Fact]
 	public void ResetAsksAndOnlyYesResets()
 	{
-		var run = GameRun.Start(Ready, NoTutorial, DebugSettings[0], DebugSettings[1], Spend,
+		var run = GameRun.Start(Ready, NoTutorial, DebugOn, "push SCREEN_SETTINGS", Spend,
 			"tap ResetToggle", "show", "tap Action1", "show", "tap ResetToggle", "tap Action0", "wait 1", "show", "quit");
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.Contains("Message: Reset all progress?", shows[1]);
@@ -110,7 +110,7 @@ public class CoreTests
 	[Fact]
 	public void SpendButtonTakesItsCostOrOpensTheInsufficientFundsPopup()
 	{
-		var run = GameRun.Start(Ready, NoTutorial, DebugSettings[0], DebugSettings[1], Spend, "show", Spend, Spend, "show", "quit");
+		var run = GameRun.Start(Ready, NoTutorial, DebugOn, "push SCREEN_SETTINGS", Spend, "show", Spend, Spend, "show", "quit");
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.Contains("Cash: $1,500", shows[1]);
 		Assert.DoesNotContain("CashPopupLabel", shows[1]);
@@ -176,7 +176,7 @@ public class CoreTests
 	[Fact]
 	public void DebugModeShowsTheDeveloperPanelAndTheReviewLinkOpens()
 	{
-		var run = GameRun.Start(Ready, "push SCREEN_SETTINGS", "show", "call AppManager.SetDebugMode True", "show", "tap RateButton", "quit");
+		var run = GameRun.Start(Ready, "push SCREEN_SETTINGS", "show", DebugOn, "show", "tap RateButton", "quit");
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.DoesNotContain("UpgradeAllLabel", shows[1]);
 		Assert.Contains("UpgradeAllLabel: Upgrade all buildings $1,000", shows[2]);
