@@ -1,0 +1,148 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using Xunit;
+
+public class BottlingTests
+{
+	// A lager brewed in the first brewhouse and waited out, then its ready brew dragged onto the bottler.
+	static readonly string[] Bottling =
+	{
+		"wait 3", "call BreweryManager.DisableTutorial", "call BrewhouseManager.ShowBrewhouseScreen 0",
+		"tap SelectForBrewing", "pop", "wait 16", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1",
+	};
+
+	static string[] Taps(int count)
+	{
+		return Enumerable.Repeat("tap BottlePushButton", count).ToArray();
+	}
+
+	static GameRun Run(params IEnumerable<string>[] parts)
+	{
+		return GameRun.Start(parts.SelectMany(p => p).Append("quit").ToArray());
+	}
+
+	// What each `show` printed, in order.
+	static string[] Shows(GameRun run)
+	{
+		return run.Output.Split("SCREEN_").Skip(1).ToArray();
+	}
+
+	static string Saved(GameRun run, string key)
+	{
+		var state = JsonDocument.Parse(run.SaveFile).RootElement;
+		var keys = state.GetProperty("_keys").EnumerateArray().Select(k => k.GetString()).ToList();
+		return keys.Contains(key) ? state.GetProperty("_values")[keys.IndexOf(key)].GetString() : null;
+	}
+
+	[Fact]
+	public void AReadyBrewDroppedOnTheBottlerOpensBottlingOfThatBatch()
+	{
+		var run = Run(Bottling, new[] { "show" });
+
+		string shown = Shows(run)[0];
+		Assert.StartsWith("BOTTLER", shown);
+		Assert.Contains("BottlingRecipeName: Classic Lager", shown);
+		Assert.Contains("BatchSize: 50 bottles", shown);
+		Assert.Contains("LitresLeft: 25 litres", shown);
+	}
+
+	[Fact]
+	public void EachTapBottlesAndTheBottlesFlyIntoTheWarehouse()
+	{
+		var run = Run(Bottling, Taps(10), new[] { "show", "wait 2", "show", "push SCREEN_WAREHOUSE", "show" });
+
+		string[] shows = Shows(run);
+		Assert.Contains("LitresLeft: 21 litres", shows[0]);
+		Assert.Contains("WarehouseStock: 0 bottles", shows[0]);
+		Assert.Contains("LitresLeft: 20 litres", shows[1]);
+		Assert.Contains("Progress: 80%", shows[1]);
+		Assert.Contains("WarehouseStock: 10 bottles", shows[1]);
+		Assert.Contains("CardStock: 10 bottles", shows[2]);
+	}
+
+	[Fact]
+	public void TheDrainedBatchCompletesAndLeavingEarlyKeepsTheRest()
+	{
+		var early = Run(Bottling, Taps(10), new[] { "pop", "wait 2", "show", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1", "show" });
+		var whole = Run(Bottling, Taps(50), new[] { "wait 4", "show", "pop", "show" });
+
+		Assert.Contains("ReadyBrewRecipeName: Classic Lager", Shows(early)[0]);
+		Assert.Contains("LitresLeft: 20 litres", Shows(early)[1]);
+		string[] shows = Shows(whole);
+		Assert.StartsWith("BATCH_COMPLETE", shows[0]);
+		Assert.Contains("BatchRecipeName: Classic Lager", shows[0]);
+		Assert.Contains("BatchesBrewed: 1", shows[0]);
+		Assert.DoesNotContain("ReadyBrew", shows[1]);
+		Assert.Equal("RECIPE_LAGER", Saved(whole, "RECIPE_LAST_BOTTLED"));
+	}
+
+	[Fact]
+	public void TheWarehouseListsStockAndCapacityAndFollowsLandingBottles()
+	{
+		var run = Run(Bottling, Taps(10), new[] { "push SCREEN_WAREHOUSE", "show", "wait 2", "show" });
+
+		string[] shows = Shows(run);
+		Assert.Contains("Capacity: 100 bottles", shows[0]);
+		Assert.Contains("CardRecipeName: Classic Lager", shows[0]);
+		Assert.Contains("CardStock: 0 bottles", shows[0]);
+		Assert.Contains("\nStock: 10 bottles", shows[1]);
+		Assert.Contains("CardStock: 10 bottles", shows[1]);
+	}
+
+	[Fact]
+	public void AFireSaleSellsTheChosenShareForItsPrice()
+	{
+		var run = Run(Bottling, Taps(50), new[] { "wait 4", "pop", "push SCREEN_WAREHOUSE", "tap FireSaleButton",
+			"show", "tap More", "show", "tap Less", "tap Less", "show", "tap Sell", "wait 2", "show" });
+
+		string[] shows = Shows(run);
+		Assert.Contains("SharePercent: 50%", shows[0]);
+		Assert.Contains("ShareStock: 25 bottles", shows[0]);
+		Assert.Contains("SharePercent: 60%", shows[1]);
+		Assert.Contains("ShareStock: 20 bottles", shows[2]);
+		Assert.Contains("Reward: $32", shows[2]);
+		Assert.StartsWith("WAREHOUSE", shows[3]);
+		Assert.Contains("\nStock: 30 bottles", shows[3]);
+		Assert.Contains("Cash: $2,532", shows[3]);
+	}
+
+	[Fact]
+	public void ThePubScreenShowsItsProgressToTheNextLevel()
+	{
+		var run = GameRun.Start("wait 3", "push SCREEN_SELLER", "show", "quit");
+
+		Assert.Contains("PubBottlesSold: 0 bottles", run.Output);
+		Assert.Contains("PubNextLevelAt: 200 bottles", run.Output);
+		Assert.Contains("PubProgress: 0%", run.Output);
+	}
+
+	[Fact]
+	public void TheCashConverterSwapsCapsForCashOnlyWhenThereAreEnough()
+	{
+		var run = GameRun.Start("wait 3", "push SCREEN_CASH_CONVERTER", "show", "tap Buy", "show", "tap Action0", "wait 1",
+			"show", "tap Buy", "wait 1", "show", "quit");
+
+		string[] shows = Shows(run);
+		Assert.Contains("OfferCash: $6,000", shows[0]);
+		Assert.Contains("Message: Swap 5 caps for $1,000?", shows[1]);
+		Assert.Contains("Cash: $3,500", shows[2]);
+		Assert.Contains("GoldCaps: 0 caps", shows[2]);
+		Assert.DoesNotContain("Message:", shows[3]);
+		Assert.Contains("Cash: $3,500", shows[3]);
+	}
+
+	[Fact]
+	public void WarehouseStockAndTheLastBottledRecipeAreRestoredAndReset()
+	{
+		string dir = GameRun.NewSaveDir();
+		GameRun.StartIn(dir, Bottling.Concat(Taps(50)).Concat(new[] { "wait 4", "quit" }).ToArray());
+		var again = GameRun.StartIn(dir, "wait 3", "push SCREEN_WAREHOUSE", "show", "pop", "push SCREEN_BATCH_COMPLETE", "show",
+			"pop", "call PersistenceManager.AskResetGame", "tap Action0", "wait 1", "push SCREEN_WAREHOUSE", "show", "quit");
+
+		string[] shows = Shows(again);
+		Assert.Contains("CardStock: 50 bottles", shows[0]);
+		Assert.Contains("BatchRecipeName: Classic Lager", shows[1]);
+		Assert.Contains("\nStock: 0 bottles", shows[2]);
+	}
+}
