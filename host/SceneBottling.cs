@@ -2,6 +2,8 @@
 // bottling, batch-complete, warehouse, fire-sale, pub and cash-converter screens, and the flight
 // of the bottles to the warehouse.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -57,6 +59,36 @@ public static partial class SceneBuilder
 		SetField(flockPrefab, "_maxSpeed", 4000f);
 		SetField(flockPrefab, "_acceleration", 4000f);
 		Glue(bottleFlock, "FlockPrefab", "STAT_BOTTLES_PRODUCED_FLOCK_PREFAB");
+
+		// The bottler in the town: each bottler building's belt (a path the bottles ride, capped half
+		// way) and animation clips; the bottles on the belt and the brew thrown to the bottler.
+		foreach (var row in CSVTools.ParseCSV(Data("buildings.csv").text, new List<Dictionary<string, string>>()))
+		{
+			var bottler = row["type"] == "BLD_BOTTLER" ? Resources.Load<GameObject>(row["prefabPath"]) : null;
+			if (bottler == null)
+			{
+				continue;
+			}
+			var info = bottler.AddComponent(GameType("BottlerInfo"));
+			var animation = bottler.AddComponent<Animation>();
+			foreach (var clip in new[] { "doNothing", "bottles", "machine", "laser", "boxing", "loading" })
+			{
+				animation.AddClip(new AnimationClip(), clip);
+			}
+			SetField(info, "bottlerAnimation", animation);
+			var belt = new GameObject("Belt");
+			belt.transform.SetParent(bottler.transform, false);
+			SetField(belt.AddComponent(GameType("MotionPath")), "_points", new[] { new Vector3(-2f, 1f, 0f), new Vector3(2f, 1f, 0f) });
+			var path = Activator.CreateInstance(GameType("BottlerInfo+PathInfo"));
+			SetField(path, "path", belt.GetComponent(GameType("MotionPath")));
+			SetField(path, "normalisedPosForCapping", 0.5f);
+			var paths = (IList)info.GetType().GetField("bottlePaths").GetValue(info);
+			paths.Add(path);
+		}
+		TownField("bottlePrefab", BotBottle("TownBottle", "BottleObject"));
+		var projectile = BotBottle("BottlerProjectile", "ProjectileObject");
+		new GameObject("inner").transform.SetParent(projectile.transform, false);
+		TownField("bottlerProjectilePrefab", projectile);
 
 		// The batch complete: the recipe bottled and the batches counted.
 		BotRecipe(s_screenObjects["SCREEN_BATCH_COMPLETE"], "BatchRecipe", "RECIPE_LAST_BOTTLED");
@@ -146,6 +178,22 @@ public static partial class SceneBuilder
 		go.AddComponent<RectTransform>();
 		EngineHost.MakeAsset(go);
 		go.AddComponent(GameType(type));
+		return go;
+	}
+
+	// A drawn bottle (an asset): glass, liquid and cap meshes coloured by its recipe.
+	static GameObject BotBottle(string name, string type)
+	{
+		var go = new GameObject(name);
+		EngineHost.MakeAsset(go);
+		go.AddComponent(GameType(type));
+		var renderer = go.AddComponent(GameType("BottleRenderer"));
+		foreach (var part in new[] { "Glass:_bottleMeshRenderer", "Liquid:_liquidMeshRenderer", "Cap:_capMeshRenderer" })
+		{
+			var mesh = new GameObject(part.Split(':')[0], typeof(MeshFilter), typeof(MeshRenderer));
+			mesh.transform.SetParent(go.transform, false);
+			SetField(renderer, part.Split(':')[1], mesh.GetComponent<MeshRenderer>());
+		}
 		return go;
 	}
 

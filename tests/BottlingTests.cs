@@ -137,7 +137,7 @@ public class BottlingTests
 	{
 		string dir = GameRun.NewSaveDir();
 		GameRun.StartIn(dir, Bottling.Concat(Taps(50)).Concat(new[] { "wait 4", "quit" }).ToArray());
-		var again = GameRun.StartIn(dir, "wait 3", "push SCREEN_WAREHOUSE", "show", "pop", "push SCREEN_BATCH_COMPLETE", "show",
+		var again = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_WAREHOUSE", "show", "pop", "push SCREEN_BATCH_COMPLETE", "show",
 			"pop", "call PersistenceManager.AskResetGame", "tap Action0", "wait 1", "push SCREEN_WAREHOUSE", "show", "quit");
 
 		string[] shows = Shows(again);
