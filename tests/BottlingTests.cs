@@ -48,6 +48,18 @@ public class BottlingTests
 	}
 
 	[Fact]
+	public void OnAFirstStartTheTutorialTeachesTheBottling()
+	{
+		var firstStart = Bottling.Where(line => !line.Contains("DisableTutorial"));
+		var run = Run(firstStart, new[] { "show", "tap BottlePushButton", "show" }, Taps(10), new[] { "show" });
+
+		string[] shows = Shows(run);
+		Assert.Contains("TutorialText: The bottler turns your beer into bottles.", shows[0]);
+		Assert.Contains("TutorialText: Tap the button to fill a bottle.", shows[1]);
+		Assert.Contains("TutorialText: Great! Keep tapping", shows[2]);
+	}
+
+	[Fact]
 	public void EachTapBottlesAndTheBottlesFlyIntoTheWarehouse()
 	{
 		var run = Run(Bottling, Taps(10), new[] { "show", "wait 2", "show", "push SCREEN_WAREHOUSE", "show" });
