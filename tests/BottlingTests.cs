@@ -28,6 +28,12 @@ public class BottlingTests
 		return run.Output.Split("SCREEN_").Skip(1).ToArray();
 	}
 
+	static int Number(string shown, string name)
+	{
+		string line = shown.Split('\n').First(l => l.StartsWith(name + ": "));
+		return int.Parse(new string(line.Substring(name.Length + 2).Where(char.IsDigit).ToArray()));
+	}
+
 	static string Saved(GameRun run, string key)
 	{
 		var state = JsonDocument.Parse(run.SaveFile).RootElement;
@@ -120,13 +126,16 @@ public class BottlingTests
 	}
 
 	[Fact]
-	public void ThePubScreenShowsItsProgressToTheNextLevel()
+	public void ThePubScreenFollowsThePubsSalesToItsNextLevel()
 	{
-		var run = GameRun.Start("wait 3", "push SCREEN_SELLER", "show", "quit");
+		var run = Run(Bottling, Taps(50), new[] { "wait 4", "pop", "push SCREEN_SITUATION", "tap YesButton", "wait 3", "pop",
+			"push SCREEN_SELLER", "show", "wait 10", "show" });
 
-		Assert.Contains("PubBottlesSold: 0 bottles", run.Output);
-		Assert.Contains("PubNextLevelAt: 200 bottles", run.Output);
-		Assert.Contains("PubProgress: 0%", run.Output);
+		string[] shows = Shows(run);
+		int before = Number(shows[0], "PubBottlesSold"), after = Number(shows[1], "PubBottlesSold");
+		Assert.True(after > before);
+		Assert.Contains("PubNextLevelAt: 200 bottles", shows[1]);
+		Assert.InRange(Number(shows[1], "PubProgress") - after / 2.0, -0.5, 0.5);
 	}
 
 	[Fact]
