@@ -154,16 +154,21 @@ public class BottlingTests
 	}
 
 	[Fact]
-	public void WarehouseStockAndTheLastBottledRecipeAreRestoredAndReset()
+	public void WarehouseStockTheBottlerAndTheLastBottledRecipeAreRestoredAndReset()
 	{
+		// A whole batch bottled, then a second one left after 10 bottles.
 		string dir = GameRun.NewSaveDir();
-		GameRun.StartIn(dir, Bottling.Concat(Taps(50)).Concat(new[] { "wait 4", "quit" }).ToArray());
-		var again = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_WAREHOUSE", "show", "pop", "push SCREEN_BATCH_COMPLETE", "show",
-			"pop", "call PersistenceManager.AskResetGame", "tap Action0", "wait 1", "push SCREEN_WAREHOUSE", "show", "quit");
+		GameRun.StartIn(dir, Bottling.Concat(Taps(50)).Concat(new[] { "wait 4", "pop" }).Concat(Bottling.Skip(2))
+			.Concat(Taps(10)).Concat(new[] { "wait 2", "quit" }).ToArray());
+		var again = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_WAREHOUSE", "show", "pop",
+			"push SCREEN_BATCH_COMPLETE", "show", "pop", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1", "show", "pop",
+			"call PersistenceManager.AskResetGame", "tap Action0", "wait 1", "show", "push SCREEN_WAREHOUSE", "show", "quit");
 
 		string[] shows = Shows(again);
-		Assert.Contains("CardStock: 50 bottles", shows[0]);
+		Assert.Contains("CardStock: 60 bottles", shows[0]);
 		Assert.Contains("BatchRecipeName: Classic Lager", shows[1]);
-		Assert.Contains("\nStock: 0 bottles", shows[2]);
+		Assert.Contains("LitresLeft: 20 litres", shows[2]);
+		Assert.DoesNotContain("ReadyBrew", shows[3]);
+		Assert.Contains("\nStock: 0 bottles", shows[4]);
 	}
 }
