@@ -123,9 +123,9 @@ public static partial class SceneBuilder
 		Label(panel, "SharePercent", "{t:UNIT_PERCENT:FIRE_SALE_STOCK_PERCENT}");
 		Label(panel, "ShareStock", "{t:UNIT_BOTTLES:FIRE_SALE_STOCK}");
 		Label(panel, "Reward", "{t:UNIT_CASH:FIRE_SALE_REWARD}");
-		BotPress(panel, "Less", fireSale, "FireSaleScreen", "DecreaseStockPercent");
-		BotPress(panel, "More", fireSale, "FireSaleScreen", "IncreaseStockPercent");
-		BotPress(panel, "Sell", fireSale, "FireSaleScreen", "StartFireSale");
+		BotPress(panel, "LessStock", fireSale, "FireSaleScreen", "DecreaseStockPercent");
+		BotPress(panel, "MoreStock", fireSale, "FireSaleScreen", "IncreaseStockPercent");
+		BotPress(panel, "StartFireSale", fireSale, "FireSaleScreen", "StartFireSale");
 		var flames = Child(fireSale, "Flames", typeof(Image), GameType("AnimatedImage"), GameType("FireSaleFlames"));
 		flames.SetActive(false);
 		Set(flames, "FireSaleFlames", "_panelToHide", panel);
@@ -155,7 +155,7 @@ public static partial class SceneBuilder
 		SetField(converter.GetComponent<Screen>(), "_id", "SCREEN_CASH_CONVERTER");
 		var offer = BotTemplate("CashOffer", "CashConverterListItem");
 		Set(offer, "CashConverterListItem", "_cashLabel", Label(offer, "OfferCash", "").GetComponent(GameType("MarkupText")));
-		var buy = Child(offer, "Buy", typeof(Button), GameType("StatDecrementer"));
+		var buy = Child(offer, "BuyCash", typeof(Button), GameType("StatDecrementer"));
 		var decrementer = buy.GetComponent(GameType("StatDecrementer"));
 		SetField(decrementer, "_costLabel", Label(buy, "OfferCost", "").GetComponent(GameType("MarkupText")));
 		SetField(decrementer, "_stat", Activator.CreateInstance(GameType("StatValue"), "STAT_GOLD_CAPS"));

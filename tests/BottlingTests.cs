@@ -112,7 +112,7 @@ public class BottlingTests
 	public void AFireSaleSellsTheChosenShareForItsPrice()
 	{
 		var run = Run(Bottling, Taps(50), new[] { "wait 4", "pop", "push SCREEN_WAREHOUSE", "tap FireSaleButton",
-			"show", "tap More", "show", "tap Less", "tap Less", "show", "tap Sell", "wait 2", "show" });
+			"show", "tap MoreStock", "show", "tap LessStock", "tap LessStock", "show", "tap StartFireSale", "wait 2", "show" });
 
 		string[] shows = Shows(run);
 		Assert.Contains("SharePercent: 50%", shows[0]);
@@ -141,8 +141,8 @@ public class BottlingTests
 	[Fact]
 	public void TheCashConverterSwapsCapsForCashOnlyWhenThereAreEnough()
 	{
-		var run = GameRun.Start("wait 3", "push SCREEN_CASH_CONVERTER", "show", "tap Buy", "show", "tap Action0", "wait 1",
-			"show", "tap Buy", "wait 1", "show", "quit");
+		var run = GameRun.Start("wait 3", "push SCREEN_CASH_CONVERTER", "show", "tap BuyCash", "show", "tap Action0", "wait 1",
+			"show", "tap BuyCash", "wait 1", "show", "quit");
 
 		string[] shows = Shows(run);
 		Assert.Contains("OfferCash: $6,000", shows[0]);
