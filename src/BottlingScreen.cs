@@ -143,7 +143,7 @@ public class BottlingScreen : SingletonBehaviour<BottlingScreen>
 			{
 				if(_brewhouse != null)
 				{
-					BottlerManager.Instance.StartBottling(_brewhouse);
+					_brewhouse.StartBottling();
 				}
 				else
 				{

@@ -80,19 +80,19 @@ public class BottlingTests
 	}
 
 	[Fact]
-	public void TheDrainedBatchCompletesAndLeavingEarlyKeepsTheRest()
+	public void LeavingEarlyKeepsTheRestAndTheDrainedBatchCompletes()
 	{
-		var early = Run(Bottling, Taps(10), new[] { "pop", "wait 2", "show", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1", "show" });
-		var whole = Run(Bottling, Taps(50), new[] { "wait 4", "show", "pop", "show" });
+		var run = Run(Bottling, Taps(10), new[] { "pop", "wait 2", "show", "push SCREEN_BOTTLER", "wait 1", "show" }, Taps(40),
+			new[] { "wait 4", "show", "pop", "show" });
 
-		Assert.Contains("ReadyBrewRecipeName: Classic Lager", Shows(early)[0]);
-		Assert.Contains("LitresLeft: 20 litres", Shows(early)[1]);
-		string[] shows = Shows(whole);
-		Assert.StartsWith("BATCH_COMPLETE", shows[0]);
-		Assert.Contains("BatchRecipeName: Classic Lager", shows[0]);
-		Assert.Contains("BatchesBrewed: 1", shows[0]);
-		Assert.DoesNotContain("ReadyBrew", shows[1]);
-		Assert.Equal("RECIPE_LAGER", Saved(whole, "RECIPE_LAST_BOTTLED"));
+		string[] shows = Shows(run);
+		Assert.Contains("ReadyBrewRecipeName: Classic Lager", shows[0]);
+		Assert.Contains("LitresLeft: 20 litres", shows[1]);
+		Assert.StartsWith("BATCH_COMPLETE", shows[2]);
+		Assert.Contains("BatchRecipeName: Classic Lager", shows[2]);
+		Assert.Contains("BatchesBrewed: 1", shows[2]);
+		Assert.DoesNotContain("ReadyBrew", shows[3]);
+		Assert.Equal("RECIPE_LAGER", Saved(run, "RECIPE_LAST_BOTTLED"));
 	}
 
 	[Fact]
