@@ -110,7 +110,7 @@ public static partial class SceneBuilder
 		if (template)
 		{
 			SetField(row, "_isCurrentObject", Label(go, name + "Current", "{loc:MENU_CURRENT}"));
-			SetField(row, "_costStatDecrementer", TownSpend(go, "Buy", row, "PurchaseBuilding"));
+			SetField(row, "_costStatDecrementer", TownSpend(go, "BuyBuilding", row, "PurchaseBuilding"));
 		}
 		return row;
 	}

@@ -14,19 +14,19 @@ public class TownTests
 	[Fact]
 	public void BuyingABuildingTakesItsCostAndShowsTheCeremonyWithoutEnoughCashItIsRefused()
 	{
-		var run = GameRun.Start("wait 3", "push SCREEN_RESEARCH", "tap ResearchUpgrades", "show", "tap Buy", "wait 3", "show",
-			"pop", "show", "tap ResearchUpgrades", "tap Buy", "show", "quit");
+		var run = GameRun.Start("wait 3", "push SCREEN_RESEARCH", "tap ResearchUpgrades", "show", "tap BuyBuilding", "wait 3", "show",
+			"pop", "show", "tap ResearchUpgrades", "tap BuyBuilding", "show", "quit");
 		var shows = Shows(run);
 
 		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[0]);
 		Assert.Contains("Title: Research Lab Upgrades", shows[0]);
-		Assert.Contains("BuildingRowName: Test Kitchen\nBuildingRowValue: <style=UpgradeStat_Value>4</style>\nBuildingRowRequires: \nBuyCost: $1,500", shows[0]);
+		Assert.Contains("BuildingRowName: Test Kitchen\nBuildingRowValue: <style=UpgradeStat_Value>4</style>\nBuildingRowRequires: \nBuyBuildingCost: $1,500", shows[0]);
 		Assert.StartsWith("SCREEN_BUILDING_PURCHASED", shows[1]);
 		Assert.Contains("NewValue: 4", shows[1]);
 		Assert.Contains("Cash: $1,000", shows[1]);
 		Assert.Contains("ResearchCurrentName: Test Kitchen", shows[2]);
 		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[3]);
-		Assert.Contains("BuyCost: $6,000", shows[3]);
+		Assert.Contains("BuyBuildingCost: $6,000", shows[3]);
 		Assert.Contains("Cash: $1,000", shows[3]);
 		Assert.DoesNotContain("Exception", run.Log);
 	}
@@ -80,7 +80,7 @@ public class TownTests
 	{
 		string dir = GameRun.NewSaveDir();
 		var first = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_RESEARCH", "tap ResearchUpgrades",
-			"tap Buy", "wait 3", "pop", "pop", "push SCREEN_UPGRADES", "tap BuyUpgrade", "quit");
+			"tap BuyBuilding", "wait 3", "pop", "pop", "push SCREEN_UPGRADES", "tap BuyUpgrade", "quit");
 		Assert.Contains("RESEARCH_1", first.SaveFile);
 		var run = GameRun.StartIn(dir, "wait 3", "push SCREEN_RESEARCH", "show", "pop", "push SCREEN_UPGRADES", "show", "pop",
 			"call PersistenceManager.AskResetGame", "tap Action0", "wait 1", "push SCREEN_RESEARCH", "show", "pop", "push SCREEN_UPGRADES", "show", "quit");
@@ -124,7 +124,7 @@ public class TownTests
 	[Fact]
 	public void RewardsFlyToTheirCounterAndCreditItWhenTheyLand()
 	{
-		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_CASH_CONVERTER", "tap Buy", "tap Action0", "show",
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_CASH_CONVERTER", "tap BuyCash", "tap Action0", "show",
 			"wait 6", "show", "pop", "call TownController.DroneStart", "wait 8", "call DroneObject.SendMessage Hit", "wait 8", "show", "quit");
 		var shows = Shows(run);
 
