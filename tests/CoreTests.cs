@@ -12,7 +12,7 @@ public class CoreTests
 	const string NoTutorial = "call BreweryManager.DisableTutorial";
 	const string Spend = "tap UpgradeAllButton";
 
-	static string[] DebugSettings = { "call AppManager.SetDebugMode True", "push SCREEN_SETTINGS" };
+	const string DebugOn = "call AppManager.SetDebugMode True";
 
 	[Fact]
 	public void SaveRestoresTheGameAndRefusesAnotherVersion()
@@ -21,7 +21,7 @@ public class CoreTests
 		GameRun.StartIn(dir, Ready, "quit");
 		Assert.False(File.Exists(Path.Combine(dir, "last_state.txt")));
 
-		GameRun.StartIn(dir, Ready, NoTutorial, DebugSettings[0], DebugSettings[1], Spend, "quit");
+		GameRun.StartIn(dir, Ready, NoTutorial, DebugOn, "push SCREEN_SETTINGS", Spend, "quit");
 		var again = GameRun.StartIn(dir, Ready, "show", "quit");
 		Assert.Contains("Cash: $1,500", again.Output);
 		Assert.Contains("\"LIFETIME.STAT_CASH\"", again.SaveFile);
@@ -31,10 +31,32 @@ public class CoreTests
 		Assert.Contains("Title: Out of Date Save", old.Output);
 	}
 
+	// A lager brewed, bottled and sent to the pub, which sells it while the game is away (the first
+	// sleep lets the start catch up, so that the second is the time away).
+	[Fact]
+	public void TimeAwayIsCreditedAndWelcomeBackCollectsTheCashEarned()
+	{
+		var lines = new List<string> { Ready, NoTutorial, "call BrewhouseManager.ShowBrewhouseScreen 0", "tap SelectForBrewing", "pop",
+			"wait 16", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1" };
+		lines.AddRange(Enumerable.Repeat("tap BottlePushButton", 50));
+		lines.AddRange(new[] { "wait 4", "pop", "push SCREEN_SITUATION", "tap Yes", "pop", "wait 3", "show", "sleep 15", "pause", "sleep 4",
+			"resume", "wait 1", "show", "tap CollectButton", "wait 1", "show", "quit" });
+		var run = GameRun.Start(lines.ToArray());
+		string[] shows = run.Output.Split("SCREEN_");
+		Func<string, int> cash = s => int.Parse(Regex.Match(s, @"Cash: \$([\d,]+)").Groups[1].Value.Replace(",", ""));
+		Assert.Matches(@"TIME PASSED SINCE LAST RUN: \d+ seconds", run.Log);
+		Assert.StartsWith("WELCOME_BACK", shows[2]);
+		int earned = int.Parse(Regex.Match(shows[2], @"you earned \$(\d+)").Groups[1].Value);
+		Assert.True(earned > 0);
+		Assert.InRange(cash(shows[2]), cash(shows[1]), cash(shows[1]) + earned - 1);
+		Assert.StartsWith("MAIN", shows[3]);
+		Assert.InRange(cash(shows[3]), cash(shows[1]) + earned, cash(shows[1]) + earned + 50);
+	}
+
 	[Fact]
 	public void ResetAsksAndOnlyYesResets()
 	{
-		var run = GameRun.Start(Ready, NoTutorial, DebugSettings[0], DebugSettings[1], Spend,
+		var run = GameRun.Start(Ready, NoTutorial, DebugOn, "push SCREEN_SETTINGS", Spend,
 			"tap ResetToggle", "show", "tap Action1", "show", "tap ResetToggle", "tap Action0", "wait 1", "show", "quit");
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.Contains("Message: Reset all progress?", shows[1]);
@@ -88,7 +110,7 @@ public class CoreTests
 	[Fact]
 	public void SpendButtonTakesItsCostOrOpensTheInsufficientFundsPopup()
 	{
-		var run = GameRun.Start(Ready, NoTutorial, DebugSettings[0], DebugSettings[1], Spend, "show", Spend, Spend, "show", "quit");
+		var run = GameRun.Start(Ready, NoTutorial, DebugOn, "push SCREEN_SETTINGS", Spend, "show", Spend, Spend, "show", "quit");
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.Contains("Cash: $1,500", shows[1]);
 		Assert.DoesNotContain("CashPopupLabel", shows[1]);
@@ -154,7 +176,7 @@ public class CoreTests
 	[Fact]
 	public void DebugModeShowsTheDeveloperPanelAndTheReviewLinkOpens()
 	{
-		var run = GameRun.Start(Ready, "push SCREEN_SETTINGS", "show", "call AppManager.SetDebugMode True", "show", "tap RateButton", "quit");
+		var run = GameRun.Start(Ready, "push SCREEN_SETTINGS", "show", DebugOn, "show", "tap RateButton", "quit");
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.DoesNotContain("UpgradeAllLabel", shows[1]);
 		Assert.Contains("UpgradeAllLabel: Upgrade all buildings $1,000", shows[2]);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class TownTests
@@ -13,19 +14,19 @@ public class TownTests
 	[Fact]
 	public void BuyingABuildingTakesItsCostAndShowsTheCeremonyWithoutEnoughCashItIsRefused()
 	{
-		var run = GameRun.Start("wait 3", "push SCREEN_RESEARCH", "tap ResearchUpgrades", "show", "tap Buy", "wait 3", "show",
-			"pop", "show", "tap ResearchUpgrades", "tap Buy", "show", "quit");
+		var run = GameRun.Start("wait 3", "push SCREEN_RESEARCH", "tap ResearchUpgrades", "show", "tap BuyBuilding", "wait 3", "show",
+			"pop", "show", "tap ResearchUpgrades", "tap BuyBuilding", "show", "quit");
 		var shows = Shows(run);
 
 		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[0]);
 		Assert.Contains("Title: Research Lab Upgrades", shows[0]);
-		Assert.Contains("BuildingRowName: Test Kitchen\nBuildingRowValue: <style=UpgradeStat_Value>4</style>\nBuildingRowRequires: \nBuyCost: $1,500", shows[0]);
+		Assert.Contains("BuildingRowName: Test Kitchen\nBuildingRowValue: <style=UpgradeStat_Value>4</style>\nBuildingRowRequires: \nBuyBuildingCost: $1,500", shows[0]);
 		Assert.StartsWith("SCREEN_BUILDING_PURCHASED", shows[1]);
 		Assert.Contains("NewValue: 4", shows[1]);
 		Assert.Contains("Cash: $1,000", shows[1]);
 		Assert.Contains("ResearchCurrentName: Test Kitchen", shows[2]);
 		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[3]);
-		Assert.Contains("BuyCost: $6,000", shows[3]);
+		Assert.Contains("BuyBuildingCost: $6,000", shows[3]);
 		Assert.Contains("Cash: $1,000", shows[3]);
 		Assert.DoesNotContain("Exception", run.Log);
 	}
@@ -79,7 +80,7 @@ public class TownTests
 	{
 		string dir = GameRun.NewSaveDir();
 		var first = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_RESEARCH", "tap ResearchUpgrades",
-			"tap Buy", "wait 3", "pop", "pop", "push SCREEN_UPGRADES", "tap BuyUpgrade", "quit");
+			"tap BuyBuilding", "wait 3", "pop", "pop", "push SCREEN_UPGRADES", "tap BuyUpgrade", "quit");
 		Assert.Contains("RESEARCH_1", first.SaveFile);
 		var run = GameRun.StartIn(dir, "wait 3", "push SCREEN_RESEARCH", "show", "pop", "push SCREEN_UPGRADES", "show", "pop",
 			"call PersistenceManager.AskResetGame", "tap Action0", "wait 1", "push SCREEN_RESEARCH", "show", "pop", "push SCREEN_UPGRADES", "show", "quit");
@@ -89,5 +90,60 @@ public class TownTests
 		Assert.Contains("UpgradeName: Quick Hands\nUpgradeDescription: Bottles per tap 1\nUpgradeLevel: x1", shows[1]);
 		Assert.Contains("ResearchCurrentName: Kitchen Lab", shows[2]);
 		Assert.Contains("UpgradeName: Quick Hands\nUpgradeDescription: Bottles per tap 1\nUpgradeLevel: x0", shows[3]);
+	}
+
+	[Fact]
+	public void TappingTownBuildingsOpensTheirScreensAndThePubGrowsTheTown()
+	{
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "wait 2", "call BuildingObject#4.SendMessage Hit", "wait 1", "show",
+			"pop", "tap Plot1", "show", "pop", "push SCREEN_UPGRADES", "tap CompleteTier", "wait 3", "quit");
+		var shows = Shows(run);
+
+		Assert.StartsWith("SCREEN_RESEARCH", shows[0]);
+		Assert.StartsWith("SCREEN_BREWHOUSE", shows[1]);
+		Assert.Contains("Progress: 0.25|| level = 0 || maxLevel: 4", run.Log);
+		Assert.Contains("Progress: 0.5|| level = 1 || maxLevel: 4", run.Log);
+		Assert.DoesNotContain("Exception", run.Log);
+	}
+
+	[Fact]
+	public void BuildingIndicatorsFollowBrewingAndTheTownFollowsBottling()
+	{
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "show", "tap Plot1", "tap SelectForBrewing", "pop", "show",
+			"wait 16", "show", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1", "tap BottlePushButton", "tap BottlePushButton", "wait 10", "quit");
+		var shows = Shows(run);
+
+		Assert.Contains("IndicatorEmpty: Ready to brew", shows[0]);
+		Assert.Contains("IndicatorBrewing: Brewing", shows[1]);
+		Assert.DoesNotContain("IndicatorEmpty", shows[1]);
+		Assert.Contains("IndicatorReady: Ready to bottle", shows[2]);
+		Assert.DoesNotContain("Exception", run.Log);
+		Assert.DoesNotContain("Error", run.Log);
+	}
+
+	[Fact]
+	public void RewardsFlyToTheirCounterAndCreditItWhenTheyLand()
+	{
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_CASH_CONVERTER", "tap BuyCash", "tap Action0", "show",
+			"wait 6", "show", "pop", "call TownController.DroneStart", "wait 8", "call DroneObject.SendMessage Hit", "wait 8", "show", "quit");
+		var shows = Shows(run);
+
+		Assert.Contains("Cash: $2,500\nGoldCaps: 0 caps", shows[0]);
+		Assert.Contains("Cash: $3,500", shows[1]);
+		Assert.Matches(@"Cash: \$3,[6-7]\d\d\n", shows[2]);
+	}
+
+	[Fact]
+	public void RandomCustomersAreMadeFromTheCharacterPartsAndSavedWithTheGame()
+	{
+		string dir = GameRun.NewSaveDir();
+		var first = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "wait 2", "quit");
+		var again = GameRun.StartIn(dir, "wait 3", "quit");
+		var parts = new Regex(@"_categoryId\\"":\\""([\w-]+)\\"",\\""_spriteName\\"":\\""([\w-]*)\\""");
+		var before = parts.Matches(first.SaveFile).Select(m => m.Groups[1].Value + "=" + m.Groups[2].Value).ToArray();
+
+		Assert.Equal(new[] { "Male-body", "Male-hair", "Any-hat" }, before.Select(p => p.Split('=')[0]));
+		Assert.All(before, p => Assert.Matches(@"^([\w-]+)=(\1-\d)?$", p));
+		Assert.Equal(before, parts.Matches(again.SaveFile).Select(m => m.Groups[1].Value + "=" + m.Groups[2].Value));
 	}
 }
