@@ -43,7 +43,7 @@ public class ServicesTests
 	{
 		string dir = GameRun.NewSaveDir();
 		var first = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_MISSIONS", "wait 1", "show", "pop",
-			"push SCREEN_RESEARCH", "tap ResearchUpgrades", "tap Buy", "wait 3", "pop", "pop", "push SCREEN_MISSIONS", "wait 1",
+			"push SCREEN_RESEARCH", "tap ResearchUpgrades", "tap BuyBuilding", "wait 3", "pop", "pop", "push SCREEN_MISSIONS", "wait 1",
 			"call MissionListItem#4.ClaimReward", "wait 1", "show", "quit");
 		var second = GameRun.StartIn(dir, "wait 3", "push SCREEN_MISSIONS", "wait 1", "show", "pop", "call PersistenceManager.AskResetGame",
 			"tap Action0", "wait 1", "push SCREEN_MISSIONS", "wait 1", "show", "quit");
@@ -81,7 +81,7 @@ public class ServicesTests
 			"tap SpeedUpResearch", "wait 1", "show", "tap VideoAdButton", "wait 2", "tap ShowResearchComplete", "wait 1", "show",
 			"tap DesignBottle", "wait 1", "show", "tap SaveDesign", "wait 1", "pop", "wait 1", "show",
 			"tap TutorialBackdrop", "wait 1", "show", "call BuildingObject#6.SendMessage Hit", "wait 2", "show",
-			"tap HeadquartersUpgrades", "wait 1", "tap Buy", "wait 3", "pop", "wait 1", "show", "quit" });
+			"tap HeadquartersUpgrades", "wait 1", "tap BuyBuilding", "wait 3", "pop", "wait 1", "show", "quit" });
 		var run = GameRun.Start(lines.ToArray());
 
 		string[] expected =
