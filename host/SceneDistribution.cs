@@ -14,18 +14,18 @@ public static partial class SceneBuilder
 		var situation = item.GetComponent(GameType("SituationListItem"));
 		var message = Child(item, "MessageShowHide", GameType("ShowHideComponent"));
 		SetField(situation, "_messageShowHide", message.GetComponent(GameType("ShowHideComponent")));
-		SetField(situation, "_messageLabel", Markup(Label(message, "SituationMessage", "")));
+		SetField(situation, "_messageLabel", DistText(Label(message, "SituationMessage", "")));
 		var order = Child(item, "ShipmentShowHide", GameType("ShowHideComponent"));
 		SetField(situation, "_shipmentShowHide", order.GetComponent(GameType("ShowHideComponent")));
-		SetField(situation, "_shipmentListItem", ShipmentItem(order, "Order", ""));
-		SetField(situation, "_yesButton", ResponseButton(item, "Yes", situation, "OnYes"));
-		SetField(situation, "_noButton", ResponseButton(item, "No", situation, "OnNo"));
+		SetField(situation, "_shipmentListItem", DistShipment(order, "Order", ""));
+		SetField(situation, "_yesButton", DistResponse(item, "Yes", situation, "OnYes"));
+		SetField(situation, "_noButton", DistResponse(item, "No", situation, "OnNo"));
 
 		// The panel over the main, brewhouse and bottling screens while an order is being prepared.
 		Glue(Child(Canvas, "CurrentOrderContainer"), "RectTransform", "CURRENT_ORDER_CONTAINER");
 		var panel = Child(Canvas, "ShipmentPanel", typeof(Animator), GameType("ShipmentPanel"));
-		ShipmentItem(panel, "Preparing", "CURRENT_SHIPMENT");
-		ClickButton(panel, "PreparingHeadquarters", panel.GetComponent(GameType("ShipmentPanel")), "ShowHeadquartersScreen");
+		DistShipment(panel, "Preparing", "CURRENT_SHIPMENT");
+		DistButton(panel, "PreparingHeadquarters", panel.GetComponent(GameType("ShipmentPanel")), "ShowHeadquartersScreen");
 
 		// The headquarters' vehicles: each one's state, its shipment's reward and a speed-up button.
 		var vehicle = new GameObject("Vehicle");
@@ -33,58 +33,58 @@ public static partial class SceneBuilder
 		EngineHost.MakeAsset(vehicle);
 		var vehicleItem = vehicle.AddComponent(GameType("VehicleListItem"));
 		var building = Child(vehicle, "VehicleBuilding", GameType("BuildingListItem"));
-		SetField(building.GetComponent(GameType("BuildingListItem")), "_nameLabel", Markup(Label(building, "VehicleName", "")));
+		SetField(building.GetComponent(GameType("BuildingListItem")), "_nameLabel", DistText(Label(building, "VehicleName", "")));
 		SetField(vehicleItem, "_buildingListItem", building.GetComponent(GameType("BuildingListItem")));
-		SetField(vehicleItem, "_statusLabel", Markup(Label(vehicle, "VehicleStatus", "")));
-		SetField(vehicleItem, "_rewardLabel", Markup(Label(vehicle, "VehicleReward", "")));
-		ClickButton(vehicle, "VehicleSpeedUp", vehicleItem, "ShowSpeedUpScreen");
+		SetField(vehicleItem, "_statusLabel", DistText(Label(vehicle, "VehicleStatus", "")));
+		SetField(vehicleItem, "_rewardLabel", DistText(Label(vehicle, "VehicleReward", "")));
+		DistButton(vehicle, "VehicleSpeedUp", vehicleItem, "ShowSpeedUpScreen");
 		var vehicles = Child(s_screenObjects["SCREEN_HEADQUARTERS"], "Vehicles", GameType("VehicleList"));
 		SetField(vehicles.GetComponent(GameType("VehicleList")), "_listContent", Child(vehicles, "VehiclesContent").transform);
 		SetField(vehicles.GetComponent(GameType("VehicleList")), "_itemPrefab", vehicleItem);
 	}
 
 	// ------------------------------------------------------
-	static Component Markup(GameObject label)
+	static Component DistText(GameObject label)
 	{
 		return label.GetComponent(GameType("MarkupText"));
 	}
 
-	static void ClickButton(GameObject parent, string name, Component target, string method)
+	static void DistButton(GameObject parent, string name, Component target, string method)
 	{
 		EngineHost.AddPersistentCall(Child(parent, name, typeof(Button)).GetComponent<Button>().onClick, target, method);
 	}
 
 	// A response button: the Button that calls the list item, its PushButton inside with the label.
-	static Component ResponseButton(GameObject parent, string name, Component target, string method)
+	static Component DistResponse(GameObject parent, string name, Component target, string method)
 	{
 		var button = Child(parent, name + "Button", typeof(Button));
 		EngineHost.AddPersistentCall(button.GetComponent<Button>().onClick, target, method);
 		var push = Child(button, name, GameType("PushButton"));
-		SetField(push.GetComponent(GameType("PushButton")), "_label", Markup(Label(push, name + "Label", "")));
+		SetField(push.GetComponent(GameType("PushButton")), "_label", DistText(Label(push, name + "Label", "")));
 		return push.GetComponent(GameType("PushButton"));
 	}
 
 	// A shipment's amount, reward, delivery time and countdown, and its slots with their recipe and
 	// bottles still to load; bound to a Transient shipment, or set by its owner when the id is empty.
-	static Component ShipmentItem(GameObject parent, string name, string transientId)
+	static Component DistShipment(GameObject parent, string name, string transientId)
 	{
 		var go = Child(parent, name, GameType("ShipmentListItem"));
 		var shipment = go.GetComponent(GameType("ShipmentListItem"));
 		SetField(shipment, "_transientId", transientId);
-		SetField(shipment, "_amountLabel", Markup(Label(go, name + "Amount", "")));
-		SetField(shipment, "_rewardLabel", Markup(Label(go, name + "Reward", "")));
-		SetField(shipment, "_timeLabel", Markup(Label(go, name + "Time", "")));
-		SetField(shipment, "_timeRemainingLabel", Markup(Label(go, name + "TimeRemaining", "")));
+		SetField(shipment, "_amountLabel", DistText(Label(go, name + "Amount", "")));
+		SetField(shipment, "_rewardLabel", DistText(Label(go, name + "Reward", "")));
+		SetField(shipment, "_timeLabel", DistText(Label(go, name + "Time", "")));
+		SetField(shipment, "_timeRemainingLabel", DistText(Label(go, name + "TimeRemaining", "")));
 
 		var slot = new GameObject(name + "Slot");
 		slot.AddComponent<RectTransform>();
 		EngineHost.MakeAsset(slot);
 		var slotItem = slot.AddComponent(GameType("ShipmentSlotListItem"));
 		var recipe = Child(slot, name + "SlotRecipe", GameType("RecipeListItem"));
-		SetField(recipe.GetComponent(GameType("RecipeListItem")), "_nameLabel", Markup(Label(recipe, name + "SlotName", "")));
+		SetField(recipe.GetComponent(GameType("RecipeListItem")), "_nameLabel", DistText(Label(recipe, name + "SlotName", "")));
 		SetField(slotItem, "_recipeListItem", recipe.GetComponent(GameType("RecipeListItem")));
-		SetField(slotItem, "_amountLabel", Markup(Label(slot, name + "SlotAmount", "")));
-		SetField(slotItem, "_amountRemainingLabel", Markup(Label(slot, name + "SlotToGo", "")));
+		SetField(slotItem, "_amountLabel", DistText(Label(slot, name + "SlotAmount", "")));
+		SetField(slotItem, "_amountRemainingLabel", DistText(Label(slot, name + "SlotToGo", "")));
 		var slots = Child(go, name + "Slots", GameType("ShipmentSlotList"));
 		SetField(slots.GetComponent(GameType("ShipmentSlotList")), "_listContent", Child(slots, name + "SlotsContent").transform);
 		SetField(slots.GetComponent(GameType("ShipmentSlotList")), "_itemPrefab", slotItem);
