@@ -194,6 +194,8 @@ public class ShipmentSituation : Situation, ISerializationCallbackReceiver
 		{
 			if (_shipment != null)
 			{
+				// A declined order leaves empty, so a declined pub restock adds nothing to the pub.
+				_shipment.Slots.ForEach(x => { x.Lock(); x.Amount = 0; });
 				SingletonBehaviour<ShipmentManager>.Instance.StartShipping(_shipment);
 			}
 		}
