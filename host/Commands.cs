@@ -202,8 +202,13 @@ public class Commands
 		ExecuteUp(go, data, ExecuteEvents.pointerEnterHandler);
 		ExecuteUp(go, data, ExecuteEvents.pointerDownHandler);
 		ExecuteUp(go, data, ExecuteEvents.pointerUpHandler);
-		ExecuteUp(go, data, ExecuteEvents.pointerClickHandler);
+		var clicked = ExecuteUp(go, data, ExecuteEvents.pointerClickHandler);
 		ExecuteUp(go, data, ExecuteEvents.pointerExitHandler);
+		if (clicked == null)
+		{
+			// Nothing on the canvas takes it: the town's raycast hands the tap to the object it hits.
+			go.SendMessage("Hit", new RaycastHit(), SendMessageOptions.DontRequireReceiver);
+		}
 	}
 
 	// As the event system does: the event goes to the nearest object up the hierarchy that handles it.

@@ -1,5 +1,5 @@
-// The main scene's distribution part: the order screen, the shipment panel and the headquarters'
-// vehicle list.
+// The main scene's distribution part: the order screen, the shipment panel, the headquarters'
+// vehicle list and the pub's bottles sold while away.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -20,6 +20,9 @@ public static partial class SceneBuilder
 		SetField(situation, "_shipmentListItem", DistShipment(order, "Order", ""));
 		SetField(situation, "_yesButton", DistResponse(item, "Yes", situation, "OnYes"));
 		SetField(situation, "_noButton", DistResponse(item, "No", situation, "OnNo"));
+
+		// The bottles the pub sold while the player was away.
+		Label(s_screenObjects["SCREEN_WELCOME_BACK"], "AwayBottles", "{t:UNIT_BOTTLES:PASSED_TIME_BOTTLES}");
 
 		// The panel over the main, brewhouse and bottling screens while an order is being prepared.
 		Glue(Child(Canvas, "CurrentOrderContainer"), "RectTransform", "CURRENT_ORDER_CONTAINER");
