@@ -15,6 +15,7 @@ public static partial class SceneBuilder
 		var message = Child(item, "MessageShowHide", GameType("ShowHideComponent"));
 		SetField(situation, "_messageShowHide", message.GetComponent(GameType("ShowHideComponent")));
 		SetField(situation, "_messageLabel", DistText(Label(message, "SituationMessage", "")));
+		SetField(situation, "_characterRenderer", DistCharacter(item));
 		var order = Child(item, "ShipmentShowHide", GameType("ShowHideComponent"));
 		SetField(situation, "_shipmentShowHide", order.GetComponent(GameType("ShowHideComponent")));
 		SetField(situation, "_shipmentListItem", DistShipment(order, "Order", ""));
@@ -67,6 +68,23 @@ public static partial class SceneBuilder
 		return push.GetComponent(GameType("PushButton"));
 	}
 
+	// A customer's picture: the barman preset, or one image for each part the characters file names.
+	static Component DistCharacter(GameObject parent)
+	{
+		var go = Child(parent, "Character", GameType("CharacterRenderer"));
+		var presets = Child(go, "Presets");
+		Child(presets, "Barman", typeof(Image));
+		var custom = Child(go, "Custom");
+		foreach (var row in CSVTools.ParseCSV(Data("character_parts.csv").text, new List<Dictionary<string, string>>()))
+		{
+			var gender = custom.transform.Find(row["gender"]);
+			Child(gender != null ? gender.gameObject : Child(custom, row["gender"]), row["part"], typeof(Image));
+		}
+		SetField(go.GetComponent(GameType("CharacterRenderer")), "_presetRoot", presets.transform);
+		SetField(go.GetComponent(GameType("CharacterRenderer")), "_customRoot", custom.transform);
+		return go.GetComponent(GameType("CharacterRenderer"));
+	}
+
 	// A shipment's amount, reward, delivery time and countdown, and its slots with their recipe and
 	// bottles still to load; bound to a Transient shipment, or set by its owner when the id is empty.
 	static Component DistShipment(GameObject parent, string name, string transientId)
@@ -78,6 +96,7 @@ public static partial class SceneBuilder
 		SetField(shipment, "_rewardLabel", DistText(Label(go, name + "Reward", "")));
 		SetField(shipment, "_timeLabel", DistText(Label(go, name + "Time", "")));
 		SetField(shipment, "_timeRemainingLabel", DistText(Label(go, name + "TimeRemaining", "")));
+		SetField(shipment, "_characterRenderer", DistCharacter(go));
 
 		var slot = new GameObject(name + "Slot");
 		slot.AddComponent<RectTransform>();
