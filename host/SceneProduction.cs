@@ -1,7 +1,6 @@
 // The main scene's production part: the brewhouse, plot, skip-time, research, recipe and hops
 // screens with their lists, item templates, buttons and labels.
 using System;
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -14,7 +13,8 @@ public static partial class SceneBuilder
 		// The cards' optional parts that the scene leaves out stay empty, as the game checks them.
 		foreach (var field in new[] { "RecipeListItem._researchCostDecrementer", "RecipeListItem._tweakList",
 			"RecipeListItem._prototypeListItem", "RecipeListItem._bottleRenderer", "RecipeListItem._popupPanel",
-			"PrototypeListItem._bottleRenderer", "PrototypeListItem._defaultRecipeListItem" })
+			"PrototypeListItem._bottleRenderer", "PrototypeListItem._defaultRecipeListItem",
+			"HopsListItem._modelParent", "HopsListItem._upgradeButton", "HopsListItem._challengeList" })
 		{
 			s_leaveEmpty.Add(field);
 		}
@@ -23,6 +23,7 @@ public static partial class SceneBuilder
 		BuildResearchScreen();
 		BuildResearchSetupScreens();
 		BuildResearchResultScreens();
+		BuildHopsScreens();
 	}
 
 	// ------------------------------------------------------
@@ -42,13 +43,27 @@ public static partial class SceneBuilder
 		var empty = ProdShowWhen(screen, "Empty", "BREWHOUSE_STATE_EMPTY", true);
 		ProdRecipeList(empty, "BrewRecipes", "IsPrototypeCurrent, IsPurchased", "SelectForBrewing");
 
+		// The beers in stock; a card's popup lifts it out and shows its recipe's card buttons.
+		var stocked = ProdRecipeList(screen, "StockedRecipes", "InStock", "ShowPopupPanel");
+		var popup = Child(screen, "RecipePopup", GameType("PopupPanel"));
+		SetField(stocked, "_popupPanel", popup.GetComponent(GameType("PopupPanel")));
+		var popupCard = ProdCard(popup, "PopupRecipe", "POPUP_BEER_RECIPE");
+		SetField(popupCard, "_stockLabel", ProdText(popupCard.gameObject, "PopupRecipeStock"));
+		SetField(popupCard, "_fireSalePriceLabel", ProdText(popupCard.gameObject, "PopupRecipeFireSalePrice"));
+		SetField(popupCard, "_popupPanel", popup.GetComponent(GameType("PopupPanel")));
+		foreach (var method in new[] { "DumpFromWarehouse", "ShowShareScreen", "ShowBottleDesignScreen", "CopyCustomisationToClipboard" })
+		{
+			ProdButton(popupCard.gameObject, method, popupCard, method);
+		}
+
 		// A plot for sale: its price, and the button that spends it.
 		var forSale = s_screenObjects["SCREEN_BREWHOUSE_FOR_SALE"];
 		var buy = ProdSpend(forSale, "BuyPlot", "STAT_CASH", "BREWHOUSE_PLOT_COST", forSale.GetComponent(GameType("BrewhouseForSaleScreen")), "PurchaseBrewhouse");
 		SetField(buy, "_costLabel", Label(forSale, "PlotCost", "").GetComponent(GameType("MarkupText")));
 	}
 
-	// The offer to skip a countdown: all of it for caps, or a part for a watched video.
+	// The offer to skip a countdown: all of it for caps (the watched video's button is the services
+	// part's).
 	static void BuildSkipTimeScreen()
 	{
 		var screen = s_screenObjects["SCREEN_SKIP_TIME"];
@@ -58,11 +73,6 @@ public static partial class SceneBuilder
 		var caps = ProdSpend(screen, "SkipWithCaps", "STAT_GOLD_CAPS", null, skip, "SkipWithCaps");
 		SetField(caps, "_costLabel", Label(caps.gameObject, "SkipCapsCost", "").GetComponent(GameType("MarkupText")));
 		SetField(skip, "_capsDecrementer", caps);
-		var video = Child(screen, "SkipWithVideo", typeof(Button), GameType("RewardVideoButton"));
-		var watched = new UnityEvent();
-		EngineHost.AddPersistentCall(watched, skip, "SkipWithVideoAd");
-		Set(video, "RewardVideoButton", "onWatchedVideo", watched);
-		Set(video, "RewardVideoButton", "_tag", "skip_time");
 	}
 
 	// ------------------------------------------------------
@@ -183,7 +193,66 @@ public static partial class SceneBuilder
 	}
 
 	// ------------------------------------------------------
-	// A recipe list with its filter, and a card template whose buttons call the card's methods.
+	// Hops: each on a grid with its value, its challenge's goals and the upgrade button; every
+	// challenge with its state and its cancel and stop buttons; the upgraded hops.
+	static void BuildHopsScreens()
+	{
+		var screen = s_screenObjects["SCREEN_HOPS"];
+		var card = ProdTemplate("HopsCard", GameType("HopsListItem"));
+		var hops = card.GetComponent(GameType("HopsListItem"));
+		SetField(hops, "_nameLabel", ProdText(card, "HopsName"));
+		SetField(hops, "_descLabel", ProdText(card, "HopsDesc"));
+		SetField(hops, "_valueLabel", ProdText(card, "HopsValue"));
+		SetField(hops, "_challengeList", ProdGoals(card, "HopsGoals"));
+		var upgrade = Child(Child(card, "UpgradeHops", typeof(Button)), "UpgradeHopsPush", GameType("PushButton"));
+		Set(upgrade, "PushButton", "_label", ProdText(upgrade, "UpgradeHopsLabel"));
+		SetField(hops, "_upgradeButton", upgrade.GetComponent(GameType("PushButton")));
+		ProdGrid(screen, "HopsGrid", GameType("HopsList"), hops);
+		Label(screen, "HopsUpgradeDesc", "{t:HOPS_UPGRADE_DESC}");
+
+		var row = ProdTemplate("ChallengeRow", GameType("ChallengeListItem"));
+		var challenge = row.GetComponent(GameType("ChallengeListItem"));
+		SetField(challenge, "_nameLabel", ProdText(row, "ChallengeName"));
+		SetField(challenge, "_challengeItemList", ProdGoals(row, "ChallengeGoals"));
+		var inProgress = Child(row, "ChallengeInProgress");
+		Label(inProgress, "ChallengeInProgressLabel", "{loc:MENU_IN_PROGRESS}");
+		SetField(challenge, "_inProgressObject", inProgress);
+		var complete = Child(row, "ChallengeComplete");
+		Label(complete, "ChallengeCompleteLabel", "{loc:MENU_COMPLETE}");
+		SetField(challenge, "_completedObject", complete);
+		ProdButton(row, "CancelChallenge", challenge, "CancelChallenge");
+		ProdButton(row, "StopChallenge", challenge, "StopChallenge");
+		var list = Child(screen, "Challenges", GameType("ChallengeList"));
+		Set(list, "ChallengeList", "_listContent", list.transform);
+		Set(list, "ChallengeList", "_itemPrefab", challenge);
+
+		var upgraded = s_screenObjects["SCREEN_HOPS_UPGRADED"];
+		var active = Child(upgraded, "ActiveHops", GameType("HopsListItem"));
+		Set(active, "HopsListItem", "_transientId", "HOPS_ACTIVE");
+		Set(active, "HopsListItem", "_nameLabel", ProdText(active, "ActiveHopsName"));
+		Set(active, "HopsListItem", "_valueLabel", ProdText(active, "ActiveHopsValue"));
+	}
+
+	// A challenge's goals: each with what to do, how much is left, and a mark once done.
+	static Component ProdGoals(GameObject parent, string name)
+	{
+		var row = ProdTemplate("Goal", GameType("ChallengeItemListItem"));
+		var goal = row.GetComponent(GameType("ChallengeItemListItem"));
+		SetField(goal, "_descLabel", ProdText(row, "GoalDesc"));
+		SetField(goal, "_progressLabel", ProdText(row, "GoalToGo"));
+		var done = Child(row, "GoalDone");
+		Label(done, "GoalDoneLabel", "{loc:MENU_COMPLETE}");
+		SetField(goal, "_completedObject", done);
+		var go = Child(parent, name, GameType("ChallengeItemList"));
+		var list = go.GetComponent(GameType("ChallengeItemList"));
+		SetField(list, "_listContent", go.transform);
+		SetField(list, "_itemPrefab", goal);
+		return list;
+	}
+
+	// ------------------------------------------------------
+	// A recipe list with its filter, and its card template (returned), whose buttons call the card's
+	// methods.
 	static Component ProdRecipeList(GameObject parent, string name, string filter, params string[] buttons)
 	{
 		var card = ProdTemplate("RecipeCard", GameType("RecipeListItem"));
@@ -203,7 +272,7 @@ public static partial class SceneBuilder
 		SetField(component, "_filter", Enum.Parse(GameType("RecipeFilter"), filter));
 		SetField(component, "_listContent", list.transform);
 		SetField(component, "_itemPrefab", item);
-		return component;
+		return item;
 	}
 
 	// A card for the recipe a Transient object holds.
@@ -223,6 +292,8 @@ public static partial class SceneBuilder
 	{
 		var go = Child(parent, name, typeof(ScrollRect), GameType("ScrollRectGridSnap"), listType);
 		var content = Child(go, "Content", typeof(GridLayoutGroup));
+		// The content starts on the first cell's centre.
+		content.transform.localPosition = new Vector3(-content.GetComponent<GridLayoutGroup>().cellSize.x * 0.5f, 0f, 0f);
 		SetField(go.GetComponent<ScrollRect>(), "_content", content.transform);
 		var list = go.GetComponent(listType);
 		SetField(list, "_listContent", content.transform);
