@@ -135,7 +135,7 @@ public class DistributionTests
 	public void SkippingTheDeliveryWithCapsOrAVideoBringsTheShipmentHome()
 	{
 		var run = Run(Shipping, "tap VehicleSpeedUp", "show", "tap SkipWithCaps", "wait 1", "show", "pop", "push SCREEN_SITUATION",
-			"tap YesButton", "wait 3", "pop", "push SCREEN_HEADQUARTERS", "show", "tap VehicleSpeedUp", "tap SkipWithVideo", "wait 1", "show");
+			"tap YesButton", "wait 3", "pop", "push SCREEN_HEADQUARTERS", "show", "tap VehicleSpeedUp", "tap VideoAdButton", "wait 1", "show");
 		var shows = Shows(run);
 
 		Assert.StartsWith("SCREEN_SKIP_TIME", shows[0]);
