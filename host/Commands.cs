@@ -41,6 +41,9 @@ public class Commands
 			case "drag":
 				Drag(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
 				break;
+			case "pinch":
+				Pinch(words.Length > 1 ? words[1] : "", words.Length > 3 ? words[2] : "1", words.Length > 3 ? words[3] : "0");
+				break;
 			case "type":
 				TypeText(words.Length > 1 ? words[1] : "", words.Length > 2 ? rest.Substring(words[1].Length).Trim() : "");
 				break;
@@ -228,7 +231,8 @@ public class Commands
 	}
 
 	// A finger pressed on one object, moved past the drag threshold towards the other, over it,
-	// and lifted there; the pointer is seen by the game's polling as it would be on a device.
+	// and lifted there; the pointer is seen by the game's polling as it would be on a device, and
+	// the drag events go to what handles them, as the event system sends them.
 	static void Drag(string from, string to)
 	{
 		var item = FindActive(from);
@@ -244,13 +248,55 @@ public class Commands
 		var pressed = ExecuteUp(item, data, ExecuteEvents.pointerDownHandler);
 		EngineHost.RunFrame(Program.FrameTime);
 		EngineHost.SetPointer(start + step, true);
+		data.position = start + step;
+		var dragged = ExecuteUp(item, data, ExecuteEvents.beginDragHandler);
+		ExecuteUp(item, data, ExecuteEvents.dragHandler);
 		EngineHost.RunFrame(Program.FrameTime);
 		EngineHost.SetPointer(end, true);
-		EngineHost.RunFrame(Program.FrameTime);
 		data.position = end;
+		ExecuteUp(item, data, ExecuteEvents.dragHandler);
+		EngineHost.RunFrame(Program.FrameTime);
 		ExecuteUp(target, data, ExecuteEvents.pointerEnterHandler);
 		EngineHost.SetPointer(end, false);
 		ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
+		if (dragged != null)
+		{
+			ExecuteEvents.Execute(dragged, data, ExecuteEvents.endDragHandler);
+		}
+	}
+
+	// Two fingers pressed on an object, either side of its centre, then spread by a factor and
+	// turned by an angle (degrees, anticlockwise) and lifted.
+	static void Pinch(string name, string scaleText, string degreesText)
+	{
+		var go = FindActive(name);
+		if (go == null)
+		{
+			return;
+		}
+		Vector2 center = ScreenPoint(go), half = new Vector2(50f, 0f);
+		Vector2 turned = Quaternion.Euler(0f, 0f, float.Parse(degreesText, CultureInfo.InvariantCulture)) * half * float.Parse(scaleText, CultureInfo.InvariantCulture);
+		var fingers = new[]
+		{
+			new PointerEventData(EventSystem.current) { pointerId = 0, position = center - half },
+			new PointerEventData(EventSystem.current) { pointerId = 1, position = center + half },
+		};
+		foreach (var finger in fingers)
+		{
+			ExecuteUp(go, finger, ExecuteEvents.pointerDownHandler);
+			ExecuteUp(go, finger, ExecuteEvents.beginDragHandler);
+		}
+		fingers[0].position = center - turned;
+		fingers[1].position = center + turned;
+		foreach (var finger in fingers)
+		{
+			ExecuteUp(go, finger, ExecuteEvents.dragHandler);
+		}
+		foreach (var finger in fingers)
+		{
+			ExecuteUp(go, finger, ExecuteEvents.endDragHandler);
+			ExecuteUp(go, finger, ExecuteEvents.pointerUpHandler);
+		}
 	}
 
 	static Vector2 ScreenPoint(GameObject go)
