@@ -93,6 +93,21 @@ public class DesignerTests
 	}
 
 	[Fact]
+	public void ALabelLayerIsMovedByOneFingerAndScaledAndTurnedByTwo()
+	{
+		var run = GameRun.Start("wait 3", OpenLager, "push SCREEN_LABEL_DESIGNER", "call SymbolDecalListItem#1.Select", "pop", "tap CopyDesign",
+			"push SCREEN_LABEL_DESIGNER", "drag SymbolEditor LayerBin", "pop", "tap CopyDesign",
+			"push SCREEN_LABEL_DESIGNER", "pinch SymbolEditor 2 90", "pop", "tap CopyDesign", "quit");
+
+		var matrices = Copied(run).Select(c => Layers(c).Single().GetProperty("_matrix")).ToList();
+		Assert.Equal(matrices[0].GetProperty("m03").GetSingle(), matrices[1].GetProperty("m03").GetSingle());
+		Assert.NotEqual(matrices[0].GetProperty("m13").GetSingle(), matrices[1].GetProperty("m13").GetSingle());
+		Assert.Equal(2f, matrices[1].GetProperty("m00").GetSingle());
+		Assert.Equal(0f, matrices[2].GetProperty("m00").GetSingle(), 3);
+		Assert.Equal(1f, matrices[2].GetProperty("m01").GetSingle(), 3);
+	}
+
+	[Fact]
 	public void CancellingAsksAndKeepsTheBeerSavingKeepsTheDesignThroughARestart()
 	{
 		string dir = GameRun.NewSaveDir();
