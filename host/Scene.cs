@@ -279,23 +279,12 @@ public static partial class SceneBuilder
 		Set(managers, "AppManager", "_googlePlayReviewURL", "https://play.google.com/store/apps/details?id=com.example.brewery");
 		TextButton(settings, "RateButton", "{loc:MENU_RATE_US}", managers.GetComponent<AppManager>(), "OpenReviewPage");
 
-		// The developer's panel, shown in debug mode: upgrading every building costs cash.
+		// The developer's panel, shown in debug mode.
 		var debug = Child(settings, "DebugPanel", typeof(TransientVisibility_Bool));
 		Set(debug, "TransientVisibility_Bool", "transientValue", new TransientBool("DEBUG_MODE"));
 		Set(debug, "TransientVisibility_Bool", "showWhenValueIs", true);
 		Set(debug, "TransientVisibility_Bool", "_mode", VisibilityMode.ChildGameObjectActive);
-		var upgrade = Child(debug, "UpgradeAllButton", typeof(Button), typeof(StatDecrementer));
-		var decrementer = upgrade.GetComponent<StatDecrementer>();
-		SetField(decrementer, "_stat", (StatValue)"STAT_CASH");
-		SetField(decrementer, "_scope", StatScope.Lifetime);
-		SetField(decrementer, "_useTransient", false);
-		SetField(decrementer, "_comparisonValue", 1000f);
-		SetField(decrementer, "_costLabelLocalizationId", "MENU_UPGRADE_ALL_WITH_COST");
-		SetField(decrementer, "_costLabel", Label(upgrade, "UpgradeAllLabel", "").GetComponent<MarkupText>());
-		SetField(decrementer, "analyticId", "DEV_UPGRADE_ALL");
-		var onSuccess = new UnityEngine.Events.UnityEvent();
-		EngineHost.AddPersistentCall(onSuccess, settings.GetComponent<SettingsScreen>(), "DEV_UpgradeAllBuildings");
-		decrementer.onSuccess = onSuccess;
+		Label(debug, "DebugMode", "{t:DEBUG_MODE}");
 
 		var welcome = s_screenObjects["SCREEN_WELCOME_BACK"];
 		Label(welcome, "WelcomeTitle", "{loc:MENU_WELCOME_BACK}");

@@ -10,7 +10,7 @@ public class CoreTests
 {
 	const string Ready = "wait 3";
 	const string NoTutorial = "call BreweryManager.DisableTutorial";
-	const string Spend = "tap UpgradeAllButton";
+	static readonly string[] BuyResearchLab = { "push SCREEN_RESEARCH", "tap ResearchUpgrades", "tap BuyBuilding", "wait 3", "pop", "pop" };
 
 	const string DebugOn = "call AppManager.SetDebugMode True";
 
@@ -21,9 +21,9 @@ public class CoreTests
 		GameRun.StartIn(dir, Ready, "quit");
 		Assert.False(File.Exists(Path.Combine(dir, "last_state.txt")));
 
-		GameRun.StartIn(dir, Ready, NoTutorial, DebugOn, "push SCREEN_SETTINGS", Spend, "quit");
+		GameRun.StartIn(dir, new[] { Ready, NoTutorial }.Concat(BuyResearchLab).Append("quit").ToArray());
 		var again = GameRun.StartIn(dir, Ready, "show", "quit");
-		Assert.Contains("Cash: $1,500", again.Output);
+		Assert.Contains("Cash: $1,000", again.Output);
 		Assert.Contains("\"LIFETIME.STAT_CASH\"", again.SaveFile);
 
 		File.WriteAllText(Path.Combine(dir, "last_state.txt"), again.SaveFile.Replace("\"_values\":[\"0\"", "\"_values\":[\"1\""));
@@ -56,11 +56,11 @@ public class CoreTests
 	[Fact]
 	public void ResetAsksAndOnlyYesResets()
 	{
-		var run = GameRun.Start(Ready, NoTutorial, DebugOn, "push SCREEN_SETTINGS", Spend,
-			"tap ResetToggle", "show", "tap Action1", "show", "tap ResetToggle", "tap Action0", "wait 1", "show", "quit");
+		var run = GameRun.Start(new[] { Ready, NoTutorial }.Concat(BuyResearchLab).Concat(new[] { "push SCREEN_SETTINGS",
+			"tap ResetToggle", "show", "tap Action1", "show", "tap ResetToggle", "tap Action0", "wait 1", "show", "quit" }).ToArray());
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.Contains("Message: Reset all progress?", shows[1]);
-		Assert.Contains("Cash: $1,500", shows[2]);
+		Assert.Contains("Cash: $1,000", shows[2]);
 		Assert.Contains("ResetOff: Off", shows[2]);
 		Assert.StartsWith("MAIN", shows[3]);
 		Assert.Contains("Cash: $2,500", shows[3]);
@@ -110,11 +110,12 @@ public class CoreTests
 	[Fact]
 	public void SpendButtonTakesItsCostOrOpensTheInsufficientFundsPopup()
 	{
-		var run = GameRun.Start(Ready, NoTutorial, DebugOn, "push SCREEN_SETTINGS", Spend, "show", Spend, Spend, "show", "quit");
+		var run = GameRun.Start(Ready, NoTutorial, "push SCREEN_RESEARCH", "tap ResearchUpgrades", "tap BuyBuilding", "wait 3", "show",
+			"pop", "tap ResearchUpgrades", "tap BuyBuilding", "show", "quit");
 		string[] shows = run.Output.Split("SCREEN_");
-		Assert.Contains("Cash: $1,500", shows[1]);
+		Assert.Contains("Cash: $1,000", shows[1]);
 		Assert.DoesNotContain("CashPopupLabel", shows[1]);
-		Assert.Contains("Cash: $500", shows[2]);
+		Assert.Contains("Cash: $1,000", shows[2]);
 		Assert.Contains("CashPopupLabel: Not enough cash", shows[2]);
 	}
 
@@ -178,8 +179,8 @@ public class CoreTests
 	{
 		var run = GameRun.Start(Ready, "push SCREEN_SETTINGS", "show", DebugOn, "show", "tap RateButton", "quit");
 		string[] shows = run.Output.Split("SCREEN_");
-		Assert.DoesNotContain("UpgradeAllLabel", shows[1]);
-		Assert.Contains("UpgradeAllLabel: Upgrade all buildings $1,000", shows[2]);
+		Assert.DoesNotContain("DebugMode", shows[1]);
+		Assert.Contains("DebugMode: TRUE", shows[2]);
 		Assert.Contains("OpenURL https://", run.Log);
 	}
 }
