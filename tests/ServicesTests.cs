@@ -65,7 +65,7 @@ public class ServicesTests
 	{
 		var lines = new List<string> { "wait 3", "show", "tap TutorialBackdrop", "wait 0.5", "show", "tap TutorialNext", "wait 0.5",
 			"type NameInput Hop Hill", "wait 1", "show", "tap TutorialNext", "wait 1", "show",
-			"call BuildingObject#0.SendMessage Hit", "wait 1", "show", "tap TutorialBackdrop", "wait 2", "show",
+			"tap BREWHOUSE_1(Clone)", "wait 1", "show", "tap TutorialBackdrop", "wait 2", "show",
 			"tap SelectForBrewing", "wait 16", "show", "pop", "drag ReadyBrew(Clone) BottlerDropZone", "wait 1", "show",
 			"tap TutorialBackdrop", "wait 1", "show" };
 		lines.AddRange(Enumerable.Repeat("tap BottlePushButton", 10));
@@ -74,13 +74,13 @@ public class ServicesTests
 		lines.Add("show");
 		lines.AddRange(Enumerable.Repeat("tap BottlePushButton", 15));
 		lines.AddRange(new[] { "wait 4", "show", "pop", "wait 1", "show", "tap TutorialBackdrop", "wait 1", "show",
-			"call BuildingObject#4.SendMessage Hit", "wait 1", "show", "tap TutorialBackdrop", "wait 2", "show",
+			"tap RESEARCH_0(Clone)", "wait 1", "show", "tap TutorialBackdrop", "wait 2", "show",
 			"tap StartResearch", "tap TweakBubble", "tap TweakBubble", "tap TweakBubble", "wait 1",
 			"call RecipeBoostStageListItem#0.StopBoostDial", "wait 1", "call RecipeBoostStageListItem#1.StopBoostDial", "wait 1",
 			"call RecipeBoostStageListItem#2.StopBoostDial", "wait 1", "tap ConfirmRecipe", "wait 1", "show",
 			"tap SpeedUpResearch", "wait 1", "show", "tap VideoAdButton", "wait 2", "tap ShowResearchComplete", "wait 1", "show",
 			"tap DesignBottle", "wait 1", "show", "tap SaveDesign", "wait 1", "pop", "wait 1", "show",
-			"tap TutorialBackdrop", "wait 1", "show", "call BuildingObject#6.SendMessage Hit", "wait 2", "show",
+			"tap TutorialBackdrop", "wait 1", "show", "tap DISTRIBUTOR_0(Clone)", "wait 2", "show",
 			"tap HeadquartersUpgrades", "wait 1", "tap BuyBuilding", "wait 3", "pop", "wait 1", "show", "quit" });
 		var run = GameRun.Start(lines.ToArray());
 

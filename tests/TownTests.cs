@@ -95,7 +95,7 @@ public class TownTests
 	[Fact]
 	public void TappingTownBuildingsOpensTheirScreensAndThePubGrowsTheTown()
 	{
-		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "wait 2", "call BuildingObject#4.SendMessage Hit", "wait 1", "show",
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "wait 2", "tap RESEARCH_0(Clone)", "wait 1", "show",
 			"pop", "tap Plot1", "show", "pop", "push SCREEN_UPGRADES", "tap CompleteTier", "wait 3", "quit");
 		var shows = Shows(run);
 
@@ -125,7 +125,7 @@ public class TownTests
 	public void RewardsFlyToTheirCounterAndCreditItWhenTheyLand()
 	{
 		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_CASH_CONVERTER", "tap BuyCash", "tap Action0", "show",
-			"wait 6", "show", "pop", "call TownController.DroneStart", "wait 8", "call DroneObject.SendMessage Hit", "wait 8", "show", "quit");
+			"wait 6", "show", "pop", "call TownController.DroneStart", "wait 8", "tap Drone", "wait 8", "show", "quit");
 		var shows = Shows(run);
 
 		Assert.Contains("Cash: $2,500\nGoldCaps: 0 caps", shows[0]);

@@ -19,11 +19,6 @@ namespace TMPro
 			set { _text = value ?? ""; }
 		}
 
-		public void SetText(string sourceText)
-		{
-			text = sourceText;
-		}
-
 		public void SetText(StringBuilder sourceText)
 		{
 			text = sourceText.ToString();

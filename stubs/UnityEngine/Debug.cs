@@ -15,10 +15,8 @@ namespace UnityEngine
 		}
 
 		public static void Log(object message) { Write("", message); }
-		public static void Log(object message, Object context) { Write("", message); }
 		public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
-		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
 		public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args)); }
 
 		public static void LogError(object message)

@@ -287,11 +287,6 @@ namespace UnityEngine
 			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
 		}
 
-		public void SendMessage(string methodName, SendMessageOptions options)
-		{
-			SendMessage(methodName, null, options);
-		}
-
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = false;
@@ -363,7 +358,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
 	}
 
 	public enum PrimitiveType
@@ -411,20 +405,11 @@ namespace UnityEngine
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
 		public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
-		public Component[] GetComponents(Type type) { return _gameObject.GetComponents(type); }
 		public void GetComponents<T>(List<T> results) { _gameObject.GetComponents(results); }
 		public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return _gameObject.GetComponentInChildren<T>(includeInactive); }
-		public Component GetComponentInChildren(Type type, bool includeInactive = false) { return _gameObject.GetComponentInChildren(type, includeInactive); }
-		public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public void GetComponentsInChildren<T>(List<T> results) { _gameObject.GetComponentsInChildren(results); }
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { _gameObject.GetComponentsInChildren(includeInactive, results); }
 		public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
-		public T GetComponentInParent<T>(bool includeInactive) { return _gameObject.GetComponentInParent<T>(includeInactive); }
-
-		public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
 	}
 }

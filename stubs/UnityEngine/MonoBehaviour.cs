@@ -87,36 +87,6 @@ namespace UnityEngine
 		{
 			Invokes.Add(this, methodName, time, -1f);
 		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			Invokes.Add(this, methodName, time, repeatRate);
-		}
-
-		public void CancelInvoke()
-		{
-			Invokes.Cancel(this, null);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			Invokes.Cancel(this, methodName);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Invokes.IsInvoking(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return Invokes.IsInvoking(this, null);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
 	}
 
 	// ------------------------------------------------------
@@ -176,11 +146,6 @@ namespace UnityEngine
 	{
 		readonly float _until;
 
-		public WaitForSecondsRealtime(float time)
-		{
-			_until = Time.realtimeSinceStartup + time;
-		}
-
 		public override bool keepWaiting
 		{
 			get { return Time.realtimeSinceStartup < _until; }
@@ -205,11 +170,6 @@ namespace UnityEngine
 	public sealed class WaitWhile : CustomYieldInstruction
 	{
 		readonly Func<bool> _predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			_predicate = predicate;
-		}
 
 		public override bool keepWaiting
 		{

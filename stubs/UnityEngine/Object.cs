@@ -85,14 +85,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void DestroyImmediate(Object obj)
-		{
-			if (!IsDead(obj))
-			{
-				Lifecycle.DestroyNow(obj);
-			}
-		}
-
 		public static void DontDestroyOnLoad(Object target)
 		{
 		}
@@ -103,11 +95,6 @@ namespace UnityEngine
 			return (T)Cloner.Instantiate(original, null, false, null);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Cloner.Instantiate(original, parent, false, null);
-		}
-
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
 		{
 			return (T)Cloner.Instantiate(original, parent, worldPositionStays, null);
@@ -116,21 +103,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Cloner.Instantiate(original, null, false, Tuple.Create(position, rotation));
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Cloner.Instantiate(original, parent, false, Tuple.Create(position, rotation));
-		}
-
-		public static Object Instantiate(Object original)
-		{
-			return Cloner.Instantiate(original, null, false, null);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Instantiate(original, null, false, Tuple.Create(position, rotation));
 		}
 
 		// ------------------------------------------------------
@@ -157,11 +129,6 @@ namespace UnityEngine
 			}
 			return result.ToArray();
 		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return new List<Object>(Lifecycle.SceneObjects(type, false)).ToArray();
-		}
 	}
 
 	[Flags]
@@ -180,11 +147,6 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject
-		{
-			return (T)CreateInstance(typeof(T));
-		}
-
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);

@@ -136,11 +136,6 @@ namespace UnityEngine
 			rotation = q * rotation;
 		}
 
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position, Vector3.up);
-		}
-
 		public void LookAt(Vector3 worldPosition)
 		{
 			LookAt(worldPosition, Vector3.up);
@@ -453,10 +448,6 @@ namespace UnityEngine
 			{
 				corners[i] = TransformPoint(corners[i]);
 			}
-		}
-
-		public void ForceUpdateRectTransforms()
-		{
 		}
 	}
 }

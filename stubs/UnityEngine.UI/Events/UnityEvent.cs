@@ -131,11 +131,6 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
-		public void AddListener(UnityAction<T0, T1, T2> call)
-		{
-			AddCall(call);
-		}
-
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
 		{
 			InvokePersistent(arg0, arg1, arg2);

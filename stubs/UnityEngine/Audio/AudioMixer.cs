@@ -17,10 +17,5 @@ namespace UnityEngine.Audio
 			_values[name] = value;
 			return true;
 		}
-
-		public bool GetFloat(string name, out float value)
-		{
-			return _values.TryGetValue(name, out value);
-		}
 	}
 }

@@ -27,21 +27,10 @@ namespace UnityEngine
 
 		// ------------------------------------------------------
 		public void SetBool(string name, bool value) { _parameters[StringToHash(name)] = value; }
-		public bool GetBool(string name) { return Get<bool>(name); }
-		public void SetFloat(string name, float value) { _parameters[StringToHash(name)] = value; }
-		public float GetFloat(string name) { return Get<float>(name); }
-		public void SetInteger(string name, int value) { _parameters[StringToHash(name)] = value; }
-		public int GetInteger(string name) { return Get<int>(name); }
-		public void SetTrigger(string name) { _parameters[StringToHash(name)] = true; }
 
 		// ------------------------------------------------------
 		public void Update(float deltaTime)
 		{
-		}
-
-		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
-		{
-			Play(StringToHash(stateName), layer, normalizedTime);
 		}
 
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)

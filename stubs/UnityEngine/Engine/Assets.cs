@@ -24,11 +24,6 @@ namespace UnityEngine
 		{
 			get { return _text; }
 		}
-
-		public byte[] bytes
-		{
-			get { return Encoding.UTF8.GetBytes(_text); }
-		}
 	}
 
 	// ------------------------------------------------------

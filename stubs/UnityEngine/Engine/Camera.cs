@@ -87,11 +87,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void ResetProjectionMatrix()
-		{
-			_customProjection = false;
-		}
-
 		// World to camera space, which looks down -z.
 		public Matrix4x4 worldToCameraMatrix
 		{

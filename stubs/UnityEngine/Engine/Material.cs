@@ -45,14 +45,9 @@ namespace UnityEngine
 		public Color GetColor(string name) { return Get<Color>(name); }
 		public void SetFloat(string name, float value) { _values[name] = value; }
 		public float GetFloat(string name) { return Get<float>(name); }
-		public void SetInt(string name, int value) { SetFloat(name, value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
 		public void SetVector(string name, Vector4 value) { _values[name] = value; }
-		public Vector4 GetVector(string name) { return Get<Vector4>(name); }
 		public void SetTexture(string name, Texture value) { _values[name] = value; }
-		public Texture GetTexture(string name) { return Get<Texture>(name); }
 		public void SetTextureOffset(string name, Vector2 value) { _values[name + "_Offset"] = value; }
-		public Vector2 GetTextureOffset(string name) { return Get<Vector2>(name + "_Offset"); }
 	}
 
 	// ------------------------------------------------------

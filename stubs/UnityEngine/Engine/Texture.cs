@@ -65,11 +65,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-		}
-
 		public void SetPixels(Color[] colors)
 		{
 			if (colors.Length != _pixels.Length)

@@ -21,8 +21,6 @@ namespace UnityEngine
 			set { _center = value; }
 		}
 
-		public Vector3 extents => _extents;
-
 		public Vector3 size
 		{
 			get { return _extents * 2f; }

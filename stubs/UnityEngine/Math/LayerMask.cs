@@ -12,7 +12,6 @@ namespace UnityEngine
 		[SerializeField] int _mask;
 
 		public static implicit operator int(LayerMask m) => m._mask;
-		public static implicit operator LayerMask(int i) => new LayerMask { _mask = i };
 
 		public static int NameToLayer(string name)
 		{

@@ -17,7 +17,6 @@ namespace UnityEngine
 		public static float Sqrt(float f) => (float)Math.Sqrt(f);
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
 		public static float Abs(float f) => Math.Abs(f);
-		public static int Abs(int i) => Math.Abs(i);
 		public static float Floor(float f) => (float)Math.Floor(f);
 		public static float Ceil(float f) => (float)Math.Ceiling(f);
 		public static int FloorToInt(float f) => (int)Math.Floor(f);

@@ -84,22 +84,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 t = new Matrix4x4();
-				for (int r = 0; r < 4; r++)
-				{
-					for (int c = 0; c < 4; c++)
-					{
-						t[r, c] = this[c, r];
-					}
-				}
-				return t;
-			}
-		}
-
 		public Matrix4x4 inverse => Inverse(this);
 
 		// Cofactor inverse; a singular matrix gives the zero matrix.

@@ -29,7 +29,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 normal => _normal;
-		public float distance => _distance;
 
 		public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(_normal, p) + _distance;
 	}

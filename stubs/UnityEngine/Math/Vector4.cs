@@ -18,10 +18,5 @@ namespace UnityEngine
 			this.z = z;
 			this.w = w;
 		}
-
-		public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0f, 0f);
-		public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
-		public static implicit operator Vector2(Vector4 v) => new Vector2(v.x, v.y);
-		public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
 	}
 }

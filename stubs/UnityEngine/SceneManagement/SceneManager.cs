@@ -28,8 +28,6 @@ namespace UnityEngine.SceneManagement
 		public bool Equals(Scene other) { return _handle == other._handle; }
 		public override bool Equals(object other) { return other is Scene s && Equals(s); }
 		public override int GetHashCode() { return _handle; }
-		public static bool operator ==(Scene a, Scene b) { return a._handle == b._handle; }
-		public static bool operator !=(Scene a, Scene b) { return a._handle != b._handle; }
 	}
 
 	public enum LoadSceneMode

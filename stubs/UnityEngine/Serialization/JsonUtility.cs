@@ -42,10 +42,6 @@ namespace UnityEngine
 		}
 
 		// ------------------------------------------------------
-		public static T FromJson<T>(string json)
-		{
-			return (T)FromJson(json, typeof(T));
-		}
 
 		// ------------------------------------------------------
 		public static object FromJson(string json, Type type)
