@@ -245,12 +245,10 @@ public static partial class SceneBuilder
 	// A message box: its title, its message and three buttons, each answering with its index.
 	static Component MessageBoxTemplate()
 	{
-		var go = new GameObject("MessageBox");
-		go.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(go);
+		var go = Template("MessageBox");
 		var box = go.AddComponent(GameType("MessageBox"));
-		SetField(box, "_title", Label(go, "Title", "").GetComponent(GameType("MarkupText")));
-		SetField(box, "_message", Label(go, "Message", "").GetComponent(GameType("MarkupText")));
+		SetField(box, "_title", Text(go, "Title"));
+		SetField(box, "_message", Text(go, "Message"));
 		var labelType = typeof(List<>).MakeGenericType(GameType("MarkupText"));
 		var labels = (System.Collections.IList)Activator.CreateInstance(labelType);
 		var objects = new List<GameObject>();
@@ -258,7 +256,7 @@ public static partial class SceneBuilder
 		{
 			var button = Child(go, "Action" + i, typeof(Button));
 			EngineHost.AddPersistentCall(button.GetComponent<Button>().onClick, box, "HideWithAction", i.ToString());
-			labels.Add(Label(button, "Action" + i + "Label", "").GetComponent(GameType("MarkupText")));
+			labels.Add(Text(button, "Action" + i + "Label"));
 			objects.Add(button);
 		}
 		SetField(box, "_actionLabels", labels);
@@ -280,11 +278,7 @@ public static partial class SceneBuilder
 		TextButton(settings, "RateButton", "{loc:MENU_RATE_US}", managers.GetComponent<AppManager>(), "OpenReviewPage");
 
 		// The developer's panel, shown in debug mode.
-		var debug = Child(settings, "DebugPanel", typeof(TransientVisibility_Bool));
-		Set(debug, "TransientVisibility_Bool", "transientValue", new TransientBool("DEBUG_MODE"));
-		Set(debug, "TransientVisibility_Bool", "showWhenValueIs", true);
-		Set(debug, "TransientVisibility_Bool", "_mode", VisibilityMode.ChildGameObjectActive);
-		Label(debug, "DebugMode", "{t:DEBUG_MODE}");
+		Label(ShowWhen(settings, "DebugPanel", "DEBUG_MODE", true), "DebugMode", "{t:DEBUG_MODE}");
 
 		var welcome = s_screenObjects["SCREEN_WELCOME_BACK"];
 		Label(welcome, "WelcomeTitle", "{loc:MENU_WELCOME_BACK}");
@@ -312,9 +306,8 @@ public static partial class SceneBuilder
 
 	static GameObject TextButton(GameObject parent, string name, string markup, Object target, string method)
 	{
-		var go = Child(parent, name, typeof(Button));
+		var go = Press(parent, name, target, method);
 		Label(go, name + "Label", markup);
-		EngineHost.AddPersistentCall(go.GetComponent<Button>().onClick, target, method);
 		return go;
 	}
 
@@ -331,9 +324,7 @@ public static partial class SceneBuilder
 	{
 		var alerts = Child(Canvas, "BrewAlerts", typeof(AlertManager), typeof(BrewAlertManager));
 		Set(alerts, "BrewAlertManager", "_alertManager", alerts.GetComponent<AlertManager>());
-		var drop = new GameObject("CashDrop");
-		drop.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(drop);
+		var drop = Template("CashDrop");
 		var cashDrop = drop.AddComponent<BrewAlert_CashDrop>();
 		cashDrop.MessageBoxTitle = "{loc:MENU_CASH_DROP}";
 		Label(drop, "CashDropLabel", "{loc:MENU_CASH_DROP_TAP}");
@@ -369,6 +360,12 @@ public static partial class SceneBuilder
 		var markupText = go.AddComponent(GameType("MarkupText"));
 		SetField(markupText, "text", markup);
 		return go;
+	}
+
+	/// <summary>A new label's markup component.</summary>
+	static Component Text(GameObject parent, string name, string markup = "")
+	{
+		return Label(parent, name, markup).GetComponent(GameType("MarkupText"));
 	}
 
 	static GameObject StatLabel(GameObject parent, string name, string statId)

@@ -17,7 +17,7 @@ public static partial class SceneBuilder
 		s_leaveEmpty.Add("RecipeListItem._researchCostDecrementer");
 		// The ready brews over the town; each is dragged onto the bottler to bottle it.
 		var main = s_screenObjects["SCREEN_MAIN"];
-		var readyBrew = BotTemplate("ReadyBrew", "BrewhouseListItem");
+		var readyBrew = Template("ReadyBrew", GameType("BrewhouseListItem"));
 		readyBrew.AddComponent<Image>();
 		readyBrew.AddComponent(GameType("DraggableItem"));
 		var readyRecipe = BotRecipe(readyBrew, "ReadyBrewRecipe", "");
@@ -106,13 +106,13 @@ public static partial class SceneBuilder
 		var grid = Child(warehouse, "RecipeGrid", typeof(ScrollRect), GameType("ScrollRectGridSnap"), GameType("PrototypeList"));
 		var content = Child(grid, "Content", typeof(GridLayoutGroup));
 		SetField(grid.GetComponent<ScrollRect>(), "_content", content.transform);
-		var card = BotTemplate("StockCard", "PrototypeListItem");
+		var card = Template("StockCard", GameType("PrototypeListItem"));
 		var cardRecipe = BotRecipe(card, "CardRecipe", "");
-		SetField(cardRecipe, "_stockLabel", Label(card, "CardStock", "").GetComponent(GameType("MarkupText")));
+		SetField(cardRecipe, "_stockLabel", Text(card, "CardStock"));
 		SetField(cardRecipe, "_useStockUnits", true);
 		Set(card, "PrototypeListItem", "_defaultRecipeListItem", cardRecipe);
 		BotList(grid, "PrototypeList", card, "PrototypeListItem");
-		BotPress(warehouse, "FireSaleButton", warehouse, "WarehouseScreen", "ShowFireSaleScreen");
+		Press(warehouse, "FireSaleButton", warehouse.GetComponent(GameType("WarehouseScreen")), "ShowFireSaleScreen");
 		Child(warehouse, "WarehouseUpgrades", typeof(Button), GameType("ShowWarehouseScreen"));
 
 		// The fire sale: the share of stock to sell, the price, and the flames that sell it.
@@ -123,9 +123,9 @@ public static partial class SceneBuilder
 		Label(panel, "SharePercent", "{t:UNIT_PERCENT:FIRE_SALE_STOCK_PERCENT}");
 		Label(panel, "ShareStock", "{t:UNIT_BOTTLES:FIRE_SALE_STOCK}");
 		Label(panel, "Reward", "{t:UNIT_CASH:FIRE_SALE_REWARD}");
-		BotPress(panel, "LessStock", fireSale, "FireSaleScreen", "DecreaseStockPercent");
-		BotPress(panel, "MoreStock", fireSale, "FireSaleScreen", "IncreaseStockPercent");
-		BotPress(panel, "StartFireSale", fireSale, "FireSaleScreen", "StartFireSale");
+		Press(panel, "LessStock", fireSale.GetComponent(GameType("FireSaleScreen")), "DecreaseStockPercent");
+		Press(panel, "MoreStock", fireSale.GetComponent(GameType("FireSaleScreen")), "IncreaseStockPercent");
+		Press(panel, "StartFireSale", fireSale.GetComponent(GameType("FireSaleScreen")), "StartFireSale");
 		var flames = Child(fireSale, "Flames", typeof(Image), GameType("AnimatedImage"), GameType("FireSaleFlames"));
 		flames.SetActive(false);
 		Set(flames, "FireSaleFlames", "_panelToHide", panel);
@@ -153,11 +153,11 @@ public static partial class SceneBuilder
 		var converter = Child(Canvas.transform.Find("OffScreen").gameObject, "SCREEN_CASH_CONVERTER", typeof(Screen));
 		Stretch(converter);
 		SetField(converter.GetComponent<Screen>(), "_id", "SCREEN_CASH_CONVERTER");
-		var offer = BotTemplate("CashOffer", "CashConverterListItem");
-		Set(offer, "CashConverterListItem", "_cashLabel", Label(offer, "OfferCash", "").GetComponent(GameType("MarkupText")));
+		var offer = Template("CashOffer", GameType("CashConverterListItem"));
+		Set(offer, "CashConverterListItem", "_cashLabel", Text(offer, "OfferCash"));
 		var buy = Child(offer, "BuyCash", typeof(Button), GameType("StatDecrementer"));
 		var decrementer = buy.GetComponent(GameType("StatDecrementer"));
-		SetField(decrementer, "_costLabel", Label(buy, "OfferCost", "").GetComponent(GameType("MarkupText")));
+		SetField(decrementer, "_costLabel", Text(buy, "OfferCost"));
 		SetField(decrementer, "_stat", Activator.CreateInstance(GameType("StatValue"), "STAT_GOLD_CAPS"));
 		SetField(decrementer, "_scope", Enum.Parse(GameType("StatScope"), "Lifetime"));
 		SetField(decrementer, "_useTransient", false);
@@ -170,30 +170,13 @@ public static partial class SceneBuilder
 		BotList(offers, "CashConverterList", offer, "CashConverterListItem");
 	}
 
-	// ------------------------------------------------------
-	// A list item template (an asset) holding the item's component.
-	static GameObject BotTemplate(string name, string type)
-	{
-		var go = new GameObject(name);
-		go.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(go);
-		go.AddComponent(GameType(type));
-		return go;
-	}
-
-	// A drawn bottle (an asset): glass, liquid and cap meshes coloured by its recipe.
+	// A drawn bottle (an asset) in the town.
 	static GameObject BotBottle(string name, string type)
 	{
 		var go = new GameObject(name);
 		EngineHost.MakeAsset(go);
 		go.AddComponent(GameType(type));
-		var renderer = go.AddComponent(GameType("BottleRenderer"));
-		foreach (var part in new[] { "Glass:_bottleMeshRenderer", "Liquid:_liquidMeshRenderer", "Cap:_capMeshRenderer" })
-		{
-			var mesh = new GameObject(part.Split(':')[0], typeof(MeshFilter), typeof(MeshRenderer));
-			mesh.transform.SetParent(go.transform, false);
-			SetField(renderer, part.Split(':')[1], mesh.GetComponent<MeshRenderer>());
-		}
+		DrawnBottle(go, "");
 		return go;
 	}
 
@@ -211,14 +194,8 @@ public static partial class SceneBuilder
 		var go = Child(parent, name, GameType("RecipeListItem"));
 		var item = go.GetComponent(GameType("RecipeListItem"));
 		SetField(item, "_transientId", transientId);
-		SetField(item, "_nameLabel", Label(go, name + "Name", "").GetComponent(GameType("MarkupText")));
+		SetField(item, "_nameLabel", Text(go, name + "Name"));
 		return item;
 	}
 
-	// A button whose press calls a public method of a component.
-	static void BotPress(GameObject parent, string name, GameObject target, string type, string method)
-	{
-		var button = Child(parent, name, typeof(Button)).GetComponent<Button>();
-		EngineHost.AddPersistentCall(button.onClick, target.GetComponent(GameType(type)), method);
-	}
 }

@@ -40,13 +40,9 @@ public static partial class SceneBuilder
 		// turntable; the preview follows the design recipe.
 		var holder = Root("Bottle Holder", GameType("BottlePreviewScreen"));
 		var turntable = Child(holder, "BottleTurntable", GameType("BottleRotateObject"));
-		var bottle = Child(turntable, "DesignBottle", GameType("BottleRenderer"));
+		var bottle = Child(turntable, "DesignBottle");
 		Set(turntable, "BottleRotateObject", "_bottle", bottle.transform);
-		foreach (var part in new[] { "BottleGlass:_bottleMeshRenderer", "BottleLiquid:_liquidMeshRenderer", "BottleCap:_capMeshRenderer" })
-		{
-			var mesh = Child(bottle, part.Split(':')[0], typeof(MeshFilter), typeof(MeshRenderer));
-			Set(bottle, "BottleRenderer", part.Split(':')[1], mesh.GetComponent<MeshRenderer>());
-		}
+		DrawnBottle(bottle, "Bottle");
 		Glue(bottle, "BottleRenderer", "PREVIEW_BOTTLE_RENDERER");
 
 		var designer = s_screenObjects["SCREEN_DESIGNER"];
@@ -73,6 +69,19 @@ public static partial class SceneBuilder
 	}
 
 	// ------------------------------------------------------
+	// A bottle drawn by its recipe's design: glass, liquid and cap meshes.
+	static Component DrawnBottle(GameObject go, string prefix)
+	{
+		var renderer = go.AddComponent(GameType("BottleRenderer"));
+		foreach (var part in new[] { "Glass:_bottleMeshRenderer", "Liquid:_liquidMeshRenderer", "Cap:_capMeshRenderer" })
+		{
+			var mesh = new GameObject(prefix + part.Split(':')[0], typeof(MeshFilter), typeof(MeshRenderer));
+			mesh.transform.SetParent(go.transform, false);
+			SetField(renderer, part.Split(':')[1], mesh.GetComponent<MeshRenderer>());
+		}
+		return renderer;
+	}
+
 	static IList DesignList(string typeName)
 	{
 		return (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(GameType(typeName)));
@@ -83,21 +92,13 @@ public static partial class SceneBuilder
 	{
 		foreach (var b in buttons)
 		{
-			var button = Child(parent, b.Split(':')[0], typeof(Button)).GetComponent<Button>();
-			EngineHost.AddPersistentCall(button.onClick, parent.GetComponent(GameType(typeName)), b.Split(':')[1]);
+			Press(parent, b.Split(':')[0], parent.GetComponent(GameType(typeName)), b.Split(':')[1]);
 		}
 	}
 
 	static Component DesignTemplate(string name, string typeName, params Type[] types)
 	{
-		var go = new GameObject(name);
-		go.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(go);
-		foreach (var t in types)
-		{
-			go.AddComponent(t);
-		}
-		return go.AddComponent(GameType(typeName));
+		return Template(name, types).AddComponent(GameType(typeName));
 	}
 
 	// A list under the parent: the list component on its own object, the items under "<name>Items".
@@ -150,7 +151,7 @@ public static partial class SceneBuilder
 
 		var tab = DesignTemplate("DecalTab", "SymbolDecalTypeListItem", typeof(Toggle));
 		SetField(tab, "_toggle", tab.GetComponent<Toggle>());
-		SetField(tab, "_nameLabel", Label(tab.gameObject, "DecalTabName", "").GetComponent(GameType("MarkupText")));
+		SetField(tab, "_nameLabel", Text(tab.gameObject, "DecalTabName"));
 		EngineHost.AddPersistentCall(tab.GetComponent<Toggle>().onValueChanged, tab, "ToggleSelection");
 		var tabs = DesignListObject(editor, "DecalTabs", "SymbolDecalTypeList", tab, typeof(ToggleGroup));
 
@@ -200,7 +201,7 @@ public static partial class SceneBuilder
 	static void BuildDesignCards()
 	{
 		var card = DesignTemplate("RecipeCard", "RecipeListItem");
-		SetField(card, "_nameLabel", Label(card.gameObject, "RecipeName", "").GetComponent(GameType("MarkupText")));
+		SetField(card, "_nameLabel", Text(card.gameObject, "RecipeName"));
 		foreach (var b in new[] { "DesignBeer:ShowBottleDesignScreen", "ShareBeer:ShowShareScreen", "CopyBeerDesign:CopyCustomisationToClipboard" })
 		{
 			var button = Child(card.gameObject, b.Split(':')[0], typeof(Button)).GetComponent<Button>();

@@ -14,7 +14,7 @@ public static partial class SceneBuilder
 		var situation = item.GetComponent(GameType("SituationListItem"));
 		var message = Child(item, "MessageShowHide", GameType("ShowHideComponent"));
 		SetField(situation, "_messageShowHide", message.GetComponent(GameType("ShowHideComponent")));
-		SetField(situation, "_messageLabel", DistText(Label(message, "SituationMessage", "")));
+		SetField(situation, "_messageLabel", Text(message, "SituationMessage", ""));
 		SetField(situation, "_characterRenderer", DistCharacter(item));
 		var order = Child(item, "ShipmentShowHide", GameType("ShowHideComponent"));
 		SetField(situation, "_shipmentShowHide", order.GetComponent(GameType("ShowHideComponent")));
@@ -29,33 +29,20 @@ public static partial class SceneBuilder
 		Glue(Child(Canvas, "CurrentOrderContainer"), "RectTransform", "CURRENT_ORDER_CONTAINER");
 		var panel = Child(Canvas, "ShipmentPanel", typeof(Animator), GameType("ShipmentPanel"));
 		DistShipment(panel, "Preparing", "CURRENT_SHIPMENT");
-		DistButton(panel, "PreparingHeadquarters", panel.GetComponent(GameType("ShipmentPanel")), "ShowHeadquartersScreen");
+		Press(panel, "PreparingHeadquarters", panel.GetComponent(GameType("ShipmentPanel")), "ShowHeadquartersScreen");
 
 		// The headquarters' vehicles: each one's state, its shipment's reward and a speed-up button.
-		var vehicle = new GameObject("Vehicle");
-		vehicle.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(vehicle);
+		var vehicle = Template("Vehicle");
 		var vehicleItem = vehicle.AddComponent(GameType("VehicleListItem"));
 		var building = Child(vehicle, "VehicleBuilding", GameType("BuildingListItem"));
-		SetField(building.GetComponent(GameType("BuildingListItem")), "_nameLabel", DistText(Label(building, "VehicleName", "")));
+		SetField(building.GetComponent(GameType("BuildingListItem")), "_nameLabel", Text(building, "VehicleName", ""));
 		SetField(vehicleItem, "_buildingListItem", building.GetComponent(GameType("BuildingListItem")));
-		SetField(vehicleItem, "_statusLabel", DistText(Label(vehicle, "VehicleStatus", "")));
-		SetField(vehicleItem, "_rewardLabel", DistText(Label(vehicle, "VehicleReward", "")));
-		DistButton(vehicle, "VehicleSpeedUp", vehicleItem, "ShowSpeedUpScreen");
+		SetField(vehicleItem, "_statusLabel", Text(vehicle, "VehicleStatus", ""));
+		SetField(vehicleItem, "_rewardLabel", Text(vehicle, "VehicleReward", ""));
+		Press(vehicle, "VehicleSpeedUp", vehicleItem, "ShowSpeedUpScreen");
 		var vehicles = Child(s_screenObjects["SCREEN_HEADQUARTERS"], "Vehicles", GameType("VehicleList"));
 		SetField(vehicles.GetComponent(GameType("VehicleList")), "_listContent", Child(vehicles, "VehiclesContent").transform);
 		SetField(vehicles.GetComponent(GameType("VehicleList")), "_itemPrefab", vehicleItem);
-	}
-
-	// ------------------------------------------------------
-	static Component DistText(GameObject label)
-	{
-		return label.GetComponent(GameType("MarkupText"));
-	}
-
-	static void DistButton(GameObject parent, string name, Component target, string method)
-	{
-		EngineHost.AddPersistentCall(Child(parent, name, typeof(Button)).GetComponent<Button>().onClick, target, method);
 	}
 
 	// A response button: the Button that calls the list item, its PushButton inside with the label.
@@ -64,7 +51,7 @@ public static partial class SceneBuilder
 		var button = Child(parent, name + "Button", typeof(Button));
 		EngineHost.AddPersistentCall(button.GetComponent<Button>().onClick, target, method);
 		var push = Child(button, name, GameType("PushButton"));
-		SetField(push.GetComponent(GameType("PushButton")), "_label", DistText(Label(push, name + "Label", "")));
+		SetField(push.GetComponent(GameType("PushButton")), "_label", Text(push, name + "Label", ""));
 		return push.GetComponent(GameType("PushButton"));
 	}
 
@@ -92,21 +79,19 @@ public static partial class SceneBuilder
 		var go = Child(parent, name, GameType("ShipmentListItem"));
 		var shipment = go.GetComponent(GameType("ShipmentListItem"));
 		SetField(shipment, "_transientId", transientId);
-		SetField(shipment, "_amountLabel", DistText(Label(go, name + "Amount", "")));
-		SetField(shipment, "_rewardLabel", DistText(Label(go, name + "Reward", "")));
-		SetField(shipment, "_timeLabel", DistText(Label(go, name + "Time", "")));
-		SetField(shipment, "_timeRemainingLabel", DistText(Label(go, name + "TimeRemaining", "")));
+		SetField(shipment, "_amountLabel", Text(go, name + "Amount", ""));
+		SetField(shipment, "_rewardLabel", Text(go, name + "Reward", ""));
+		SetField(shipment, "_timeLabel", Text(go, name + "Time", ""));
+		SetField(shipment, "_timeRemainingLabel", Text(go, name + "TimeRemaining", ""));
 		SetField(shipment, "_characterRenderer", DistCharacter(go));
 
-		var slot = new GameObject(name + "Slot");
-		slot.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(slot);
+		var slot = Template(name + "Slot");
 		var slotItem = slot.AddComponent(GameType("ShipmentSlotListItem"));
 		var recipe = Child(slot, name + "SlotRecipe", GameType("RecipeListItem"));
-		SetField(recipe.GetComponent(GameType("RecipeListItem")), "_nameLabel", DistText(Label(recipe, name + "SlotName", "")));
+		SetField(recipe.GetComponent(GameType("RecipeListItem")), "_nameLabel", Text(recipe, name + "SlotName", ""));
 		SetField(slotItem, "_recipeListItem", recipe.GetComponent(GameType("RecipeListItem")));
-		SetField(slotItem, "_amountLabel", DistText(Label(slot, name + "SlotAmount", "")));
-		SetField(slotItem, "_amountRemainingLabel", DistText(Label(slot, name + "SlotToGo", "")));
+		SetField(slotItem, "_amountLabel", Text(slot, name + "SlotAmount", ""));
+		SetField(slotItem, "_amountRemainingLabel", Text(slot, name + "SlotToGo", ""));
 		var slots = Child(go, name + "Slots", GameType("ShipmentSlotList"));
 		SetField(slots.GetComponent(GameType("ShipmentSlotList")), "_listContent", Child(slots, name + "SlotsContent").transform);
 		SetField(slots.GetComponent(GameType("ShipmentSlotList")), "_itemPrefab", slotItem);

@@ -33,14 +33,14 @@ public static partial class SceneBuilder
 	{
 		var screen = s_screenObjects["SCREEN_BREWHOUSE"];
 		var brewhouseScreen = screen.GetComponent(GameType("BrewhouseScreen"));
-		Label(ProdShowWhen(screen, "Brewing", "BREWHOUSE_STATE_BREWING", true), "StateBrewing", "{loc:MENU_BREWING}");
-		Label(ProdShowWhen(screen, "Ready", "BREWHOUSE_STATE_READYFORBOTTLING", true), "StateReady", "{loc:MENU_READY}");
-		var filled = ProdShowWhen(screen, "Filled", "BREWHOUSE_STATE_EMPTY", false);
+		Label(ShowWhen(screen, "Brewing", "BREWHOUSE_STATE_BREWING", true), "StateBrewing", "{loc:MENU_BREWING}");
+		Label(ShowWhen(screen, "Ready", "BREWHOUSE_STATE_READYFORBOTTLING", true), "StateReady", "{loc:MENU_READY}");
+		var filled = ShowWhen(screen, "Filled", "BREWHOUSE_STATE_EMPTY", false);
 		Label(filled, "BrewProgress", "{t:UNIT_PERCENT:BREWHOUSE_PROGRESS}");
 		Label(filled, "BrewTimeRemaining", "{t:UNIT_RACETIME:BREWHOUSE_TIME_REMAINING}");
-		ProdButton(filled, "EmptyBrewhouse", brewhouseScreen, "RemoveRecipe");
-		ProdButton(filled, "SpeedUpBrewing", brewhouseScreen, "ShowSpeedUpScreen");
-		var empty = ProdShowWhen(screen, "Empty", "BREWHOUSE_STATE_EMPTY", true);
+		Press(filled, "EmptyBrewhouse", brewhouseScreen, "RemoveRecipe");
+		Press(filled, "SpeedUpBrewing", brewhouseScreen, "ShowSpeedUpScreen");
+		var empty = ShowWhen(screen, "Empty", "BREWHOUSE_STATE_EMPTY", true);
 		ProdRecipeList(empty, "BrewRecipes", "IsPrototypeCurrent, IsPurchased", "SelectForBrewing");
 
 		// The beers in stock; a card's popup lifts it out and shows its recipe's card buttons.
@@ -48,18 +48,18 @@ public static partial class SceneBuilder
 		var popup = Child(screen, "RecipePopup", GameType("PopupPanel"));
 		SetField(stocked, "_popupPanel", popup.GetComponent(GameType("PopupPanel")));
 		var popupCard = ProdCard(popup, "PopupRecipe", "POPUP_BEER_RECIPE");
-		SetField(popupCard, "_stockLabel", ProdText(popupCard.gameObject, "PopupRecipeStock"));
-		SetField(popupCard, "_fireSalePriceLabel", ProdText(popupCard.gameObject, "PopupRecipeFireSalePrice"));
+		SetField(popupCard, "_stockLabel", Text(popupCard.gameObject, "PopupRecipeStock"));
+		SetField(popupCard, "_fireSalePriceLabel", Text(popupCard.gameObject, "PopupRecipeFireSalePrice"));
 		SetField(popupCard, "_popupPanel", popup.GetComponent(GameType("PopupPanel")));
 		foreach (var method in new[] { "DumpFromWarehouse", "ShowShareScreen", "ShowBottleDesignScreen", "CopyCustomisationToClipboard" })
 		{
-			ProdButton(popupCard.gameObject, method, popupCard, method);
+			Press(popupCard.gameObject, method, popupCard, method);
 		}
 
 		// A plot for sale: its price, and the button that spends it.
 		var forSale = s_screenObjects["SCREEN_BREWHOUSE_FOR_SALE"];
 		var buy = ProdSpend(forSale, "BuyPlot", "STAT_CASH", "BREWHOUSE_PLOT_COST", forSale.GetComponent(GameType("BrewhouseForSaleScreen")), "PurchaseBrewhouse");
-		SetField(buy, "_costLabel", Label(forSale, "PlotCost", "").GetComponent(GameType("MarkupText")));
+		SetField(buy, "_costLabel", Text(forSale, "PlotCost"));
 	}
 
 	// The offer to skip a countdown: all of it for caps (the watched video's button is the services
@@ -68,10 +68,10 @@ public static partial class SceneBuilder
 	{
 		var screen = s_screenObjects["SCREEN_SKIP_TIME"];
 		var skip = screen.GetComponent(GameType("SkipTimeScreen"));
-		SetField(skip, "_titleLabel", Label(screen, "SkipTitle", "").GetComponent(GameType("MarkupText")));
-		SetField(skip, "_timeRemainingLabel", Label(screen, "SkipTimeRemaining", "").GetComponent(GameType("MarkupText")));
+		SetField(skip, "_titleLabel", Text(screen, "SkipTitle"));
+		SetField(skip, "_timeRemainingLabel", Text(screen, "SkipTimeRemaining"));
 		var caps = ProdSpend(screen, "SkipWithCaps", "STAT_GOLD_CAPS", null, skip, "SkipWithCaps");
-		SetField(caps, "_costLabel", Label(caps.gameObject, "SkipCapsCost", "").GetComponent(GameType("MarkupText")));
+		SetField(caps, "_costLabel", Text(caps.gameObject, "SkipCapsCost"));
 		SetField(skip, "_capsDecrementer", caps);
 	}
 
@@ -82,12 +82,12 @@ public static partial class SceneBuilder
 	{
 		var screen = s_screenObjects["SCREEN_RESEARCH"];
 		var research = screen.GetComponent(GameType("ResearchScreen"));
-		var card = ProdTemplate("PrototypeCard", GameType("PrototypeListItem"));
+		var card = Template("PrototypeCard", GameType("PrototypeListItem"));
 		var cardItem = card.GetComponent(GameType("PrototypeListItem"));
-		SetField(cardItem, "_nameLabel", ProdText(card, "PrototypeName"));
+		SetField(cardItem, "_nameLabel", Text(card, "PrototypeName"));
 		var locked = Child(card, "Locked");
 		SetField(cardItem, "_lockedObject", locked);
-		SetField(cardItem, "_lockedCriteriaLabel", ProdText(locked, "PrototypeLocked"));
+		SetField(cardItem, "_lockedCriteriaLabel", Text(locked, "PrototypeLocked"));
 		var grid = ProdGrid(screen, "PrototypeGrid", GameType("PrototypeList"), cardItem);
 		SetField(grid.GetComponent(GameType("PrototypeList")), "_showUnpurchased", true);
 		SetField(research, "_prototypeGridSnap", grid.GetComponent(GameType("ScrollRectGridSnap")));
@@ -97,29 +97,29 @@ public static partial class SceneBuilder
 		var selected = Child(screen, "SelectedPrototype", GameType("PrototypeListItem"));
 		var prototype = selected.GetComponent(GameType("PrototypeListItem"));
 		SetField(prototype, "_transientId", "RESEARCH_PROTOTYPE");
-		SetField(prototype, "_nameLabel", ProdText(selected, "PrototypeName"));
-		SetField(prototype, "_descLabel", ProdText(selected, "PrototypeDesc"));
-		SetField(prototype, "_scoreLabel", ProdText(selected, "PrototypeScore"));
-		SetField(prototype, "_timeToBrewLabel", ProdText(selected, "PrototypeBrewTime"));
-		SetField(prototype, "_timeToResearchLabel", ProdText(selected, "PrototypeResearchTime"));
-		var forSale = ProdShowWhen(ProdShowWhen(selected, "Unlocked", "RESEARCH_PROTOTYPE_UNLOCKED", true), "NotPurchased", "RESEARCH_PROTOTYPE_PURCHASED", false);
+		SetField(prototype, "_nameLabel", Text(selected, "PrototypeName"));
+		SetField(prototype, "_descLabel", Text(selected, "PrototypeDesc"));
+		SetField(prototype, "_scoreLabel", Text(selected, "PrototypeScore"));
+		SetField(prototype, "_timeToBrewLabel", Text(selected, "PrototypeBrewTime"));
+		SetField(prototype, "_timeToResearchLabel", Text(selected, "PrototypeResearchTime"));
+		var forSale = ShowWhen(ShowWhen(selected, "Unlocked", "RESEARCH_PROTOTYPE_UNLOCKED", true), "NotPurchased", "RESEARCH_PROTOTYPE_PURCHASED", false);
 		var buy = ProdSpend(forSale, "BuyPrototype", "STAT_CASH", null, prototype, "Purchase");
-		SetField(buy, "_costLabel", ProdText(buy.gameObject, "PrototypeCost"));
+		SetField(buy, "_costLabel", Text(buy.gameObject, "PrototypeCost"));
 		SetField(prototype, "_purchaseStatDecrementer", buy);
 
 		ProdCard(screen, "ResearchRecipe", "RESEARCH_RECIPE");
-		var idle = ProdShowWhen(ProdShowWhen(screen, "ResearchEmpty", "RESEARCH_STATE_EMPTY", true), "Purchased", "RESEARCH_PROTOTYPE_PURCHASED", true);
+		var idle = ShowWhen(ShowWhen(screen, "ResearchEmpty", "RESEARCH_STATE_EMPTY", true), "Purchased", "RESEARCH_PROTOTYPE_PURCHASED", true);
 		Label(idle, "ResearchCost", "{t:UNIT_CASH:RESEARCH_SELECTED_RESEARCH_COST}");
 		Label(idle, "ResearchTime", "{t:RESEARCH_TIME_STRING}");
-		ProdButton(idle, "StartResearch", research, "StartResearch");
-		var running = ProdShowWhen(screen, "Researching", "RESEARCH_STATE_RESEARCHING", true);
+		Press(idle, "StartResearch", research, "StartResearch");
+		var running = ShowWhen(screen, "Researching", "RESEARCH_STATE_RESEARCHING", true);
 		Label(running, "ResearchProgress", "{t:UNIT_PERCENT:RESEARCH_PROGRESS}");
 		Label(running, "ResearchTimeRemaining", "{t:RESEARCH_TIME_STRING}");
-		ProdButton(running, "CancelResearch", research, "CancelResearch");
-		ProdButton(running, "SpeedUpResearch", research, "ShowSpeedUpScreen");
-		var done = ProdShowWhen(screen, "ResearchDone", "RESEARCH_STATE_READYFORDESIGN", true);
+		Press(running, "CancelResearch", research, "CancelResearch");
+		Press(running, "SpeedUpResearch", research, "ShowSpeedUpScreen");
+		var done = ShowWhen(screen, "ResearchDone", "RESEARCH_STATE_READYFORDESIGN", true);
 		Label(done, "ResearchReady", "{loc:MENU_READY}");
-		ProdButton(done, "ShowResearchComplete", research, "ShowCompleteScreen");
+		Press(done, "ShowResearchComplete", research, "ShowCompleteScreen");
 		Glue(Child(screen, "ResearchCompleteContainer"), "RectTransform", "RESEARCH_COMPLETE_CONTAINER");
 	}
 
@@ -130,12 +130,12 @@ public static partial class SceneBuilder
 		Label(tweaks, "TierPoints", "{t:AVAILABLE_TIER_POINTS}");
 		var panel = Child(tweaks, "Bubbles");
 		Set(tweaks, "RecipeTweakScreen", "_bubblesPanel", panel);
-		var bubble = ProdTemplate("Tweak", GameType("RecipeTweakListItem"), typeof(CircleCollider2D), typeof(Rigidbody2D));
+		var bubble = Template("Tweak", GameType("RecipeTweakListItem"), typeof(CircleCollider2D), typeof(Rigidbody2D));
 		var tweak = bubble.GetComponent(GameType("RecipeTweakListItem"));
 		var background = Child(bubble, "TweakBubble", typeof(Image), typeof(Button));
 		EngineHost.AddPersistentCall(background.GetComponent<Button>().onClick, tweak, "Activate");
 		SetField(tweak, "_background", background.GetComponent<Image>());
-		SetField(tweak, "_nameLabel", ProdText(background, "TweakName"));
+		SetField(tweak, "_nameLabel", Text(background, "TweakName"));
 		Child(bubble, "Pop", typeof(ParticleSystem)).SetActive(false);
 		var list = Child(panel, "TweakList", GameType("RecipeTweakList"));
 		Set(list, "RecipeTweakList", "_listContent", list.transform);
@@ -143,17 +143,17 @@ public static partial class SceneBuilder
 		Set(list, "RecipeTweakList", "_displayAllTweaks", true);
 
 		var boost = s_screenObjects["SCREEN_RECIPE_BOOST"];
-		var stage = ProdTemplate("BoostStage", GameType("RecipeBoostStageListItem"));
+		var stage = Template("BoostStage", GameType("RecipeBoostStageListItem"));
 		var stageItem = stage.GetComponent(GameType("RecipeBoostStageListItem"));
-		SetField(stageItem, "_nameLabel", ProdText(stage, "BoostName"));
+		SetField(stageItem, "_nameLabel", Text(stage, "BoostName"));
 		SetField(stageItem, "_iconImage", Child(stage, "BoostIcon", typeof(Image)).GetComponent<Image>());
 		var dial = Child(stage, "Dial", GameType("BoostDial"));
 		SetField(dial.GetComponent(GameType("BoostDial")), "_hand", Child(dial, "Hand").transform);
 		SetField(dial.GetComponent(GameType("BoostDial")), "_slider", Child(dial, "HandSlider", typeof(Slider)).GetComponent<Slider>());
 		SetField(stageItem, "_boostDial", dial.GetComponent(GameType("BoostDial")));
-		SetField(stageItem, "_button", ProdButton(stage, "StopDial", stageItem, "StopBoostDial").GetComponent<Button>());
+		SetField(stageItem, "_button", Press(stage, "StopDial", stageItem, "StopBoostDial").GetComponent<Button>());
 		var slow = ProdSpend(stage, "SlowDial", "STAT_GOLD_CAPS", null, stageItem, "SlowBoostDial");
-		SetField(slow, "_costLabel", ProdText(slow.gameObject, "SlowDialCost"));
+		SetField(slow, "_costLabel", Text(slow.gameObject, "SlowDialCost"));
 		SetField(stageItem, "_slowDialStatDecrementer", slow);
 		var grid = ProdGrid(boost, "BoostGrid", GameType("RecipeBoostStageList"), stageItem);
 		Set(boost, "RecipeBoostScreen", "_boostStageList", grid.GetComponent(GameType("RecipeBoostStageList")));
@@ -169,16 +169,16 @@ public static partial class SceneBuilder
 		Label(boosted, "BoostMessage", "{t:RESEARCH_FINISHED_MSG}");
 		Label(boosted, "BoostOldScore", "{t:RESEARCH_FINISHED_OLD_SCORE}");
 		Label(boosted, "BoostNewScore", "{t:RESEARCH_FINISHED_NEW_SCORE}");
-		var confirm = ProdButton(boosted, "ConfirmRecipe", boosted.GetComponent(GameType("RecipeBoostedScreen")), "ConfirmRecipe");
+		var confirm = Press(boosted, "ConfirmRecipe", boosted.GetComponent(GameType("RecipeBoostedScreen")), "ConfirmRecipe");
 		Label(confirm, "ConfirmRecipeLabel", "{t:RESEARCH_FINISHED_BTN}");
 
 		var complete = s_screenObjects["SCREEN_RESEARCH_COMPLETE"];
 		var completeScreen = complete.GetComponent(GameType("ResearchCompleteScreen"));
 		Label(complete, "PrevRecipeScore", "{t:PREV_RECIPE_SCORE}");
 		Label(complete, "NewRecipeScore", "{t:NEW_RECIPE_SCORE}");
-		ProdButton(complete, "ConfirmResearch", completeScreen, "Confirm");
-		ProdButton(complete, "DesignBottle", completeScreen, "DesignBottle");
-		var bubble = ProdTemplate("Bubble", typeof(Image), GameType("BubbleMovement"));
+		Press(complete, "ConfirmResearch", completeScreen, "Confirm");
+		Press(complete, "DesignBottle", completeScreen, "DesignBottle");
+		var bubble = Template("Bubble", typeof(Image), GameType("BubbleMovement"));
 		SetField(completeScreen, "_bubblePrefab", bubble.GetComponent<Image>());
 
 		var upgraded = s_screenObjects["SCREEN_RECIPE_UPGRADED"];
@@ -189,7 +189,7 @@ public static partial class SceneBuilder
 		var input = Child(design, "RecipeNameInput", typeof(TMP_InputField), GameType("RecipeNameEdit"));
 		Set(design, "RecipeDesignScreen", "_nameInput", input.GetComponent<TMP_InputField>());
 		Set(input, "RecipeNameEdit", "_inputField", input.GetComponent<TMP_InputField>());
-		Set(input, "RecipeNameEdit", "_confirmButton", ProdButton(design, "ConfirmName", input.GetComponent(GameType("RecipeNameEdit")), "ConfirmInput").GetComponent<Button>());
+		Set(input, "RecipeNameEdit", "_confirmButton", Press(design, "ConfirmName", input.GetComponent(GameType("RecipeNameEdit")), "ConfirmInput").GetComponent<Button>());
 	}
 
 	// ------------------------------------------------------
@@ -198,21 +198,21 @@ public static partial class SceneBuilder
 	static void BuildHopsScreens()
 	{
 		var screen = s_screenObjects["SCREEN_HOPS"];
-		var card = ProdTemplate("HopsCard", GameType("HopsListItem"));
+		var card = Template("HopsCard", GameType("HopsListItem"));
 		var hops = card.GetComponent(GameType("HopsListItem"));
-		SetField(hops, "_nameLabel", ProdText(card, "HopsName"));
-		SetField(hops, "_descLabel", ProdText(card, "HopsDesc"));
-		SetField(hops, "_valueLabel", ProdText(card, "HopsValue"));
+		SetField(hops, "_nameLabel", Text(card, "HopsName"));
+		SetField(hops, "_descLabel", Text(card, "HopsDesc"));
+		SetField(hops, "_valueLabel", Text(card, "HopsValue"));
 		SetField(hops, "_challengeList", ProdGoals(card, "HopsGoals"));
 		var upgrade = Child(Child(card, "UpgradeHops", typeof(Button)), "UpgradeHopsPush", GameType("PushButton"));
-		Set(upgrade, "PushButton", "_label", ProdText(upgrade, "UpgradeHopsLabel"));
+		Set(upgrade, "PushButton", "_label", Text(upgrade, "UpgradeHopsLabel"));
 		SetField(hops, "_upgradeButton", upgrade.GetComponent(GameType("PushButton")));
 		ProdGrid(screen, "HopsGrid", GameType("HopsList"), hops);
 		Label(screen, "HopsUpgradeDesc", "{t:HOPS_UPGRADE_DESC}");
 
-		var row = ProdTemplate("ChallengeRow", GameType("ChallengeListItem"));
+		var row = Template("ChallengeRow", GameType("ChallengeListItem"));
 		var challenge = row.GetComponent(GameType("ChallengeListItem"));
-		SetField(challenge, "_nameLabel", ProdText(row, "ChallengeName"));
+		SetField(challenge, "_nameLabel", Text(row, "ChallengeName"));
 		SetField(challenge, "_challengeItemList", ProdGoals(row, "ChallengeGoals"));
 		var inProgress = Child(row, "ChallengeInProgress");
 		Label(inProgress, "ChallengeInProgressLabel", "{loc:MENU_IN_PROGRESS}");
@@ -220,8 +220,8 @@ public static partial class SceneBuilder
 		var complete = Child(row, "ChallengeComplete");
 		Label(complete, "ChallengeCompleteLabel", "{loc:MENU_COMPLETE}");
 		SetField(challenge, "_completedObject", complete);
-		ProdButton(row, "CancelChallenge", challenge, "CancelChallenge");
-		ProdButton(row, "StopChallenge", challenge, "StopChallenge");
+		Press(row, "CancelChallenge", challenge, "CancelChallenge");
+		Press(row, "StopChallenge", challenge, "StopChallenge");
 		var list = Child(screen, "Challenges", GameType("ChallengeList"));
 		Set(list, "ChallengeList", "_listContent", list.transform);
 		Set(list, "ChallengeList", "_itemPrefab", challenge);
@@ -229,17 +229,17 @@ public static partial class SceneBuilder
 		var upgraded = s_screenObjects["SCREEN_HOPS_UPGRADED"];
 		var active = Child(upgraded, "ActiveHops", GameType("HopsListItem"));
 		Set(active, "HopsListItem", "_transientId", "HOPS_ACTIVE");
-		Set(active, "HopsListItem", "_nameLabel", ProdText(active, "ActiveHopsName"));
-		Set(active, "HopsListItem", "_valueLabel", ProdText(active, "ActiveHopsValue"));
+		Set(active, "HopsListItem", "_nameLabel", Text(active, "ActiveHopsName"));
+		Set(active, "HopsListItem", "_valueLabel", Text(active, "ActiveHopsValue"));
 	}
 
 	// A challenge's goals: each with what to do, how much is left, and a mark once done.
 	static Component ProdGoals(GameObject parent, string name)
 	{
-		var row = ProdTemplate("Goal", GameType("ChallengeItemListItem"));
+		var row = Template("Goal", GameType("ChallengeItemListItem"));
 		var goal = row.GetComponent(GameType("ChallengeItemListItem"));
-		SetField(goal, "_descLabel", ProdText(row, "GoalDesc"));
-		SetField(goal, "_progressLabel", ProdText(row, "GoalToGo"));
+		SetField(goal, "_descLabel", Text(row, "GoalDesc"));
+		SetField(goal, "_progressLabel", Text(row, "GoalToGo"));
 		var done = Child(row, "GoalDone");
 		Label(done, "GoalDoneLabel", "{loc:MENU_COMPLETE}");
 		SetField(goal, "_completedObject", done);
@@ -255,17 +255,17 @@ public static partial class SceneBuilder
 	// methods.
 	static Component ProdRecipeList(GameObject parent, string name, string filter, params string[] buttons)
 	{
-		var card = ProdTemplate("RecipeCard", GameType("RecipeListItem"));
+		var card = Template("RecipeCard", GameType("RecipeListItem"));
 		var item = card.GetComponent(GameType("RecipeListItem"));
-		SetField(item, "_nameLabel", ProdText(card, "RecipeName"));
-		SetField(item, "_scoreLabel", ProdText(card, "RecipeScore"));
-		SetField(item, "_levelLabel", ProdText(card, "RecipeLevel"));
-		SetField(item, "_stockLabel", ProdText(card, "RecipeStock"));
+		SetField(item, "_nameLabel", Text(card, "RecipeName"));
+		SetField(item, "_scoreLabel", Text(card, "RecipeScore"));
+		SetField(item, "_levelLabel", Text(card, "RecipeLevel"));
+		SetField(item, "_stockLabel", Text(card, "RecipeStock"));
 		SetField(item, "_useStockUnits", true);
-		SetField(item, "_profitLabel", ProdText(card, "RecipeProfit"));
+		SetField(item, "_profitLabel", Text(card, "RecipeProfit"));
 		foreach (var method in buttons)
 		{
-			ProdButton(card, method, item, method);
+			Press(card, method, item, method);
 		}
 		var list = Child(parent, name, GameType("RecipeList"));
 		var component = list.GetComponent(GameType("RecipeList"));
@@ -281,9 +281,9 @@ public static partial class SceneBuilder
 		var go = Child(parent, name, GameType("RecipeListItem"));
 		var card = go.GetComponent(GameType("RecipeListItem"));
 		SetField(card, "_transientId", transientId);
-		SetField(card, "_nameLabel", ProdText(go, name + "Name"));
-		SetField(card, "_scoreLabel", ProdText(go, name + "Score"));
-		SetField(card, "_levelLabel", ProdText(go, name + "Level"));
+		SetField(card, "_nameLabel", Text(go, name + "Name"));
+		SetField(card, "_scoreLabel", Text(go, name + "Score"));
+		SetField(card, "_levelLabel", Text(go, name + "Level"));
 		return card;
 	}
 
@@ -301,54 +301,14 @@ public static partial class SceneBuilder
 		return go;
 	}
 
-	// A holder whose children show only while a Transient bool has the given value.
-	static GameObject ProdShowWhen(GameObject parent, string name, string transientId, bool value)
-	{
-		var go = Child(parent, name, GameType("TransientVisibility_Bool"));
-		var visibility = go.GetComponent(GameType("TransientVisibility_Bool"));
-		SetField(visibility, "transientValue", Activator.CreateInstance(GameType("TransientBool"), transientId));
-		SetField(visibility, "showWhenValueIs", value);
-		SetField(visibility, "_mode", Enum.Parse(GameType("VisibilityMode"), "ChildGameObjectActive"));
-		return go;
-	}
-
-	static GameObject ProdButton(GameObject parent, string name, Component target, string method, string argument = null)
-	{
-		var go = Child(parent, name, typeof(Button));
-		EngineHost.AddPersistentCall(go.GetComponent<Button>().onClick, target, method, argument);
-		return go;
-	}
-
 	// A button that takes a cost from a stat (the cost from a Transient float, or set by its owner)
 	// and on success calls the target.
 	static Component ProdSpend(GameObject parent, string name, string statId, string costTransientId, Component target, string method)
 	{
-		var go = Child(parent, name, typeof(Button), GameType("StatDecrementer"));
-		var spend = go.GetComponent(GameType("StatDecrementer"));
+		var spend = Spend(parent, name, target, method);
 		SetField(spend, "_stat", Activator.CreateInstance(GameType("StatValue"), statId));
 		SetField(spend, "_scope", Enum.Parse(GameType("StatScope"), "Lifetime"));
 		SetField(spend, "_amountTransient", Activator.CreateInstance(GameType("TransientFloat"), costTransientId ?? ""));
-		var success = new UnityEvent();
-		EngineHost.AddPersistentCall(success, target, method);
-		SetField(spend, "onSuccess", success);
 		return spend;
-	}
-
-	static Component ProdText(GameObject parent, string name)
-	{
-		return Label(parent, name, "").GetComponent(GameType("MarkupText"));
-	}
-
-	// A list item template: an asset, cloned by its list.
-	static GameObject ProdTemplate(string name, params Type[] components)
-	{
-		var go = new GameObject(name);
-		go.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(go);
-		foreach (var t in components)
-		{
-			go.AddComponent(t);
-		}
-		return go;
 	}
 }

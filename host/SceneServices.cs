@@ -38,7 +38,7 @@ public static partial class SceneBuilder
 		backdrop.AddComponent(GameType("PushButton"));
 		TutorialElement(overlay, "TutorialGuide", "TutorialElement", "Character", "GUIDE");
 		var message = TutorialElement(overlay, "TutorialMessage", "TutorialMessage", "Highlight", "MESSAGE");
-		Set(message, "TutorialMessage", "_label", Label(message, "TutorialText", "").GetComponent(GameType("MarkupText")));
+		Set(message, "TutorialMessage", "_label", Text(message, "TutorialText"));
 		Child(message, "TutorialNext", typeof(Button), GameType("PushButton"));
 		TutorialElement(overlay, "TutorialHighlight", "TutorialHighlight", "Highlight", "HIGHLIGHT");
 		Set(managers, "TutorialManager", "_tutorialOverlay", overlay.GetComponent(GameType("TutorialOverlay")));
@@ -48,11 +48,9 @@ public static partial class SceneBuilder
 	// The objects whose buttons click: this part's screens, overlay and templates.
 	static readonly List<GameObject> s_withClicks = new List<GameObject>();
 
-	static GameObject Template(string name)
+	static GameObject ClickTemplate(string name)
 	{
-		var go = new GameObject(name);
-		go.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(go);
+		var go = Template(name);
 		s_withClicks.Add(go);
 		return go;
 	}
@@ -78,7 +76,7 @@ public static partial class SceneBuilder
 			var list = Child(screen, scope + "Missions", GameType("MissionList"));
 			Set(list, "MissionList", "_scope", Enum.Parse(GameType("MissionType"), scope));
 			Set(list, "MissionList", "_listContent", Child(list, "Content").transform);
-			var template = Template("Mission");
+			var template = ClickTemplate("Mission");
 			MissionItem(template);
 			Set(list, "MissionList", "_itemPrefab", template.GetComponent(GameType("MissionListItem")));
 		}
@@ -86,7 +84,7 @@ public static partial class SceneBuilder
 		var popup = Child(s_screenObjects["SCREEN_MISSION_COMPLETE"], "SelectedMission");
 		Set(MissionItem(popup), "MissionListItem", "_transientId", "SELECTED_MISSION");
 
-		var alert = Template("MissionAlert");
+		var alert = ClickTemplate("MissionAlert");
 		var alertButton = alert.AddComponent<Button>();
 		var missionAlert = alert.AddComponent(GameType("BrewAlert_MissionCompleted"));
 		Label(alert, "MissionAlertText", "{loc:MENU_MISSION_COMPLETE}");
@@ -103,13 +101,13 @@ public static partial class SceneBuilder
 			"_progressPercentLabel", "MissionPercent", "_stateLabel", "MissionState" };
 		for (int i = 0; i < labels.Length; i += 2)
 		{
-			SetField(item, labels[i], Label(go, labels[i + 1], "").GetComponent(GameType("MarkupText")));
+			SetField(item, labels[i], Text(go, labels[i + 1]));
 		}
 		var claim = Child(go, "ClaimButton", typeof(Button));
 		EngineHost.AddPersistentCall(claim.GetComponent<Button>().onClick, item, "ClaimReward");
 		SetField(item, "_claimObject", claim);
 		SetField(item, "_claimButton", claim.GetComponent<Button>());
-		SetField(item, "_claimLabel", Label(claim, "MissionClaim", "").GetComponent(GameType("MarkupText")));
+		SetField(item, "_claimLabel", Text(claim, "MissionClaim"));
 		var prize = Label(go, "MissionPrize", "");
 		SetField(item, "_prizeLabel", prize.GetComponent(GameType("MarkupText")));
 		SetField(item, "_prizeObject", prize);
@@ -128,12 +126,12 @@ public static partial class SceneBuilder
 		s_withClicks.Add(store);
 		var list = Child(store, "Products", GameType("IapList"));
 		Set(list, "IapList", "_listContent", Child(list, "Content").transform);
-		var template = Template("Product");
+		var template = ClickTemplate("Product");
 		var item = template.AddComponent(GameType("IapListItem"));
 		string[] labels = { "_titleLabel", "ProductTitle", "_descLabel", "ProductDesc", "_amountLabel", "ProductAmount", "costLabel", "ProductPrice" };
 		for (int i = 0; i < labels.Length; i += 2)
 		{
-			SetField(item, labels[i], Label(template, labels[i + 1], "").GetComponent(GameType("MarkupText")));
+			SetField(item, labels[i], Text(template, labels[i + 1]));
 		}
 		var buy = Child(template, "BuyButton", typeof(Button));
 		EngineHost.AddPersistentCall(buy.GetComponent<Button>().onClick, item, "TryPurchase");
@@ -171,10 +169,10 @@ public static partial class SceneBuilder
 	{
 		var achievements = Child(Canvas, "AchievementAlerts", GameType("AlertManager"), GameType("AchievementDisplayManager"));
 		Set(achievements, "AlertManager", "_id", "ACHIEVEMENT_ALERTS");
-		var alert = Template("AchievementAlert");
+		var alert = ClickTemplate("AchievementAlert");
 		var prefab = alert.AddComponent(GameType("AlertPrefab"));
-		SetField(prefab, "_title", Label(alert, "AchievementTitle", "").GetComponent(GameType("MarkupText")));
-		SetField(prefab, "_message", Label(alert, "AchievementText", "").GetComponent(GameType("MarkupText")));
+		SetField(prefab, "_title", Text(alert, "AchievementTitle"));
+		SetField(prefab, "_message", Text(alert, "AchievementText"));
 		Set(achievements, "AchievementDisplayManager", "_achievementDisplayPrefab", prefab);
 
 		var notifications = managers.AddComponent(GameType("NotificationHelper"));

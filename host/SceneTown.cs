@@ -16,7 +16,7 @@ public static partial class SceneBuilder
 		SlotRow(s_screenObjects["SCREEN_RESEARCH"], "Research", "BLD_RESEARCH");
 		SlotRow(s_screenObjects["SCREEN_HEADQUARTERS"], "Headquarters", "BLD_DISTRIBUTOR");
 		SlotRow(s_screenObjects["SCREEN_WAREHOUSE"], "Warehouse", "BLD_WAREHOUSE");
-		TownPress(Child(s_screenObjects["SCREEN_SETTINGS"], "UpgradeAll", typeof(Button)), s_screenObjects["SCREEN_SETTINGS"], "SettingsScreen", "DEV_UpgradeAllBuildings");
+		Press(s_screenObjects["SCREEN_SETTINGS"], "UpgradeAll", s_screenObjects["SCREEN_SETTINGS"].GetComponent(GameType("SettingsScreen")), "DEV_UpgradeAllBuildings");
 		BuildTownObjects(managers);
 		BuildIndicators(managers);
 		BuildFlocks();
@@ -32,40 +32,13 @@ public static partial class SceneBuilder
 		}
 	}
 
-	// ------------------------------------------------------
-	// A button whose click calls a public method of a component on the target.
-	static GameObject TownPress(GameObject button, GameObject target, string type, string method, string argument = null)
-	{
-		EngineHost.AddPersistentCall(button.GetComponent<Button>().onClick, target.GetComponent(GameType(type)), method, argument);
-		return button;
-	}
-
-	static Component TownText(GameObject parent, string name, string markup = "")
-	{
-		return Label(parent, name, markup).GetComponent(GameType("MarkupText"));
-	}
-
-	// A spend button: a StatDecrementer with its cost label whose success calls the row's method.
+	// A spend button whose cost label shows the cost its owner sets.
 	static Component TownSpend(GameObject parent, string name, Component target, string method)
 	{
-		var go = Child(parent, name, typeof(Button));
-		var spend = go.AddComponent(GameType("StatDecrementer"));
+		var spend = Spend(parent, name, target, method);
 		SetField(spend, "_useTransient", false);
-		SetField(spend, "_costLabel", TownText(go, name + "Cost"));
-		var onSuccess = new UnityEngine.Events.UnityEvent();
-		EngineHost.AddPersistentCall(onSuccess, target, method);
-		SetField(spend, "onSuccess", onSuccess);
+		SetField(spend, "_costLabel", Text(spend.gameObject, name + "Cost"));
 		return spend;
-	}
-
-	// A list row template (an asset) holding the given component.
-	static GameObject TownTemplate(string name, string type, out Component component)
-	{
-		var go = new GameObject(name);
-		go.AddComponent<RectTransform>();
-		EngineHost.MakeAsset(go);
-		component = go.AddComponent(GameType(type));
-		return go;
 	}
 
 	static void TownList(GameObject parent, string name, string type, Component itemPrefab)
@@ -81,13 +54,13 @@ public static partial class SceneBuilder
 	static void BuildBuildingScreens()
 	{
 		var screen = s_screenObjects["SCREEN_BUILDING_UPGRADE"];
-		Set(screen, "BuildingUpgradeScreen", "_titleLabel", TownText(screen, "Title"));
+		Set(screen, "BuildingUpgradeScreen", "_titleLabel", Text(screen, "Title"));
 		TownList(screen, "Buildings", "BuildingList", BuildingRow("BuildingRow", true));
 		Set(screen, "BuildingUpgradeScreen", "_buildingList", screen.transform.Find("Buildings").GetComponent(GameType("BuildingList")));
 
 		var ceremony = s_screenObjects["SCREEN_BUILDING_PURCHASED"];
-		Set(ceremony, "BuildingPurchasedScreen", "_statValueLabel", TownText(ceremony, "NewValue"));
-		Set(ceremony, "BuildingPurchasedScreen", "_statUnitLabel", TownText(ceremony, "NewValueUnit"));
+		Set(ceremony, "BuildingPurchasedScreen", "_statValueLabel", Text(ceremony, "NewValue"));
+		Set(ceremony, "BuildingPurchasedScreen", "_statUnitLabel", Text(ceremony, "NewValueUnit"));
 	}
 
 	// A building's row: its name, value and, unless it is the current one, its price.
@@ -97,16 +70,17 @@ public static partial class SceneBuilder
 		GameObject go;
 		if (template)
 		{
-			go = TownTemplate(name, "BuildingListItem", out row);
+			go = Template(name, GameType("BuildingListItem"));
+			row = go.GetComponent(GameType("BuildingListItem"));
 		}
 		else
 		{
 			go = Child(Canvas, name, GameType("BuildingListItem"));
 			row = go.GetComponent(GameType("BuildingListItem"));
 		}
-		SetField(row, "_nameLabel", TownText(go, name + "Name"));
-		SetField(row, "_statsLabel", TownText(go, name + "Value"));
-		SetField(row, "_dependenciesLabel", TownText(go, name + "Requires"));
+		SetField(row, "_nameLabel", Text(go, name + "Name"));
+		SetField(row, "_statsLabel", Text(go, name + "Value"));
+		SetField(row, "_dependenciesLabel", Text(go, name + "Requires"));
 		if (template)
 		{
 			SetField(row, "_isCurrentObject", Label(go, name + "Current", "{loc:MENU_CURRENT}"));
@@ -126,25 +100,25 @@ public static partial class SceneBuilder
 		var building = BuildingRow(name + "Current", false);
 		building.transform.SetParent(go.transform, false);
 		SetField(item, "_buildingListItem", building);
-		SetField(item, "_titleLabel", TownText(go, name + "BuildingTitle"));
-		var upgrades = Child(go, name + "Upgrades", typeof(Button));
-		SetField(item, "_upgradeLabel", TownText(upgrades, name + "UpgradesLabel"));
-		TownPress(upgrades, go, "BuildingInstanceListItem", "ShowBuildingUpgradeScreen");
+		SetField(item, "_titleLabel", Text(go, name + "BuildingTitle"));
+		var upgrades = Press(go, name + "Upgrades", item, "ShowBuildingUpgradeScreen");
+		SetField(item, "_upgradeLabel", Text(upgrades, name + "UpgradesLabel"));
 		var badge = Child(go, name + "UpgradesAvailable");
 		SetField(item, "_upgradesAvailableObject", badge);
-		SetField(item, "_upgradesAvailableLabel", TownText(badge, name + "UpgradesCount"));
-		TownPress(Child(go, name + "FreeUpgrade", typeof(Button)), go, "BuildingInstanceListItem", "UpgradeToNextBuilding");
+		SetField(item, "_upgradesAvailableLabel", Text(badge, name + "UpgradesCount"));
+		Press(go, name + "FreeUpgrade", item, "UpgradeToNextBuilding");
 	}
 
 	// An upgrade's row: its name, effect, level and progress, and the button that buys a level.
 	static Component UpgradeRow(string name)
 	{
 		Component row;
-		var go = TownTemplate(name + "Row", "UpgradeListItem", out row);
-		SetField(row, "_nameLabel", TownText(go, name + "Name"));
-		SetField(row, "_descriptionLabel", TownText(go, name + "Description"));
-		SetField(row, "_levelLabel", TownText(go, name + "Level"));
-		SetField(row, "_valueLabel", TownText(go, name + "Value"));
+		var go = Template(name + "Row", GameType("UpgradeListItem"));
+		row = go.GetComponent(GameType("UpgradeListItem"));
+		SetField(row, "_nameLabel", Text(go, name + "Name"));
+		SetField(row, "_descriptionLabel", Text(go, name + "Description"));
+		SetField(row, "_levelLabel", Text(go, name + "Level"));
+		SetField(row, "_valueLabel", Text(go, name + "Value"));
 		SetField(row, "_progressSlider", Child(go, name + "Progress", typeof(Slider)).GetComponent<Slider>());
 		var active = Child(go, name + "Active");
 		SetField(row, "_activeObject", active);
@@ -161,23 +135,20 @@ public static partial class SceneBuilder
 		var screen = s_screenObjects["SCREEN_UPGRADES"];
 		TownList(screen, "Upgrades", "UpgradeList", UpgradeRow("Upgrade"));
 		var list = screen.transform.Find("Upgrades").GetComponent(GameType("UpgradeList"));
-		var title = new GameObject("TierTitle");
-		title.AddComponent<RectTransform>();
-		title.AddComponent<TMPro.TextMeshProUGUI>();
-		EngineHost.MakeAsset(title);
+		var title = Template("TierTitle", typeof(TMPro.TextMeshProUGUI));
 		SetField(list, "_tierTitlePrefab", title.AddComponent(GameType("MarkupText")));
 		Set(screen, "UpgradeScreen", "_upgradeList", list);
 		// The upgrades bought with gold caps, of every tier.
 		TownList(screen, "CapsUpgrades", "UpgradeList", UpgradeRow("CapsUpgrade"));
 		SetField(screen.transform.Find("CapsUpgrades").GetComponent(GameType("UpgradeList")), "_statFilter", "STAT_GOLD_CAPS");
 
-		TownText(screen, "Tier", "{t:UNIT_TIER:UPGRADE_TIER}");
-		TownText(screen, "TierProgress", "{t:UNIT_PERCENT:UPGRADE_TIER_PROGRESS}");
-		TownText(screen, "TierMessage", "{t:UPGRADE_TIER_MESSAGE}");
+		Text(screen, "Tier", "{t:UNIT_TIER:UPGRADE_TIER}");
+		Text(screen, "TierProgress", "{t:UNIT_PERCENT:UPGRADE_TIER_PROGRESS}");
+		Text(screen, "TierMessage", "{t:UPGRADE_TIER_MESSAGE}");
 		var pub = BuildingRow("TierPub", false);
 		pub.transform.SetParent(screen.transform, false);
 		SetField(pub, "_transientId", "UPGRADE_TIER_BUILDING");
-		TownText(TownPress(Child(screen, "CompleteTier", typeof(Button)), screen, "UpgradeScreen", "IncrementCurrentTier"), "CompleteTierLabel", "{loc:MENU_COMPLETE}");
+		Text(Press(screen, "CompleteTier", screen.GetComponent(GameType("UpgradeScreen")), "IncrementCurrentTier"), "CompleteTierLabel", "{loc:MENU_COMPLETE}");
 	}
 
 	// ------------------------------------------------------
@@ -316,14 +287,6 @@ public static partial class SceneBuilder
 		TownField("drone", drone.transform);
 		TownField("droneBoxHolder", TownObj(town, "DroneBoxes").transform);
 
-		var projectile = TownPrefab("BottlerProjectile", GameType("ProjectileObject"), GameType("BottleRenderer"));
-		TownObj(projectile, "inner");
-		TownField("bottlerProjectilePrefab", projectile);
-		var bottle = TownPrefab("Bottle", GameType("BottleObject"), GameType("BottleRenderer"));
-		var bottleLook = bottle.GetComponent(GameType("BottleRenderer"));
-		SetField(bottleLook, "_bottleMeshRenderer", bottle.GetComponentInChildren<MeshRenderer>());
-		SetField(bottleLook, "_capMeshRenderer", TownObj(bottle, "cap", typeof(MeshRenderer)).GetComponent<MeshRenderer>());
-		TownField("bottlePrefab", bottle);
 		var box = TownPrefab("DroneBox", GameType("DroneBoxObject"));
 		TownObj(box, "box");
 		TownObj(box, "DroneBoxSmokePuff");
