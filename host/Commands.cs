@@ -38,6 +38,9 @@ public class Commands
 			case "tap":
 				Tap(rest);
 				break;
+			case "hold":
+				Hold(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "1");
+				break;
 			case "drag":
 				Drag(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
 				break;
@@ -198,15 +201,25 @@ public class Commands
 
 	static void Tap(string name)
 	{
+		Hold(name, "0");
+	}
+
+	// A touch held for that many seconds of game time: it enters the object as it presses and
+	// leaves it as it lifts.
+	static void Hold(string name, string seconds)
+	{
 		var go = FindActive(name);
 		if (go == null)
 		{
 			return;
 		}
-		// A touch enters the object as it presses and leaves it as it lifts.
 		var data = new PointerEventData(EventSystem.current);
 		ExecuteUp(go, data, ExecuteEvents.pointerEnterHandler);
 		ExecuteUp(go, data, ExecuteEvents.pointerDownHandler);
+		if (seconds != "0")
+		{
+			Wait(float.Parse(seconds, CultureInfo.InvariantCulture));
+		}
 		ExecuteUp(go, data, ExecuteEvents.pointerUpHandler);
 		var clicked = ExecuteUp(go, data, ExecuteEvents.pointerClickHandler);
 		ExecuteUp(go, data, ExecuteEvents.pointerExitHandler);

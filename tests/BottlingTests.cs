@@ -79,6 +79,16 @@ public class BottlingTests
 		Assert.Contains("CardStock: 10 bottles", shows[2]);
 	}
 
+	// Holding bottles on at the conveyor upgrade's rate, and the release counts as a tap.
+	[Fact]
+	public void HoldingTheBottleButtonBottlesOnWithTheConveyor()
+	{
+		var conveyor = new[] { "wait 3", "push SCREEN_UPGRADES", "tap CompleteTier", "wait 3", "pop", "tap BuyUpgrade", "pop" };
+		var run = Run(conveyor, Bottling.Skip(1), new[] { "hold BottlePushButton 5", "wait 2", "show" });
+
+		Assert.Contains("WarehouseStock: 6 bottles", Shows(run).Last());
+	}
+
 	[Fact]
 	public void LeavingEarlyKeepsTheRestAndTheDrainedBatchCompletes()
 	{
