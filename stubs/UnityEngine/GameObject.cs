@@ -161,19 +161,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			var list = new List<Component>();
-			foreach (var c in _components)
-			{
-				if (!c._destroyed && type.IsInstanceOfType(c))
-				{
-					list.Add(c);
-				}
-			}
-			return list.ToArray();
-		}
-
 		public void GetComponents<T>(List<T> results)
 		{
 			results.Clear();
@@ -196,13 +183,6 @@ namespace UnityEngine
 			var list = new List<T>();
 			CollectInChildren(this, includeInactive, list, true);
 			return list.Count > 0 ? list[0] : default(T);
-		}
-
-		public Component GetComponentInChildren(Type type, bool includeInactive = false)
-		{
-			var list = new List<Component>();
-			CollectInChildren(this, includeInactive, list, true);
-			return list.Find(type.IsInstanceOfType);
 		}
 
 		public T[] GetComponentsInChildren<T>()
@@ -277,16 +257,6 @@ namespace UnityEngine
 		}
 
 		// ------------------------------------------------------
-		public void SendMessage(string methodName)
-		{
-			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = false;

@@ -330,7 +330,7 @@ namespace UnityEngine
 				SendMessageTo(mb, "OnDestroy");
 			}
 			Coroutines.StopAll(mb);
-			Invokes.Cancel(mb, null);
+			Invokes.Cancel(mb);
 			s_behaviours.Remove(mb);
 		}
 	}

@@ -85,7 +85,7 @@ namespace UnityEngine
 		// ------------------------------------------------------
 		public void Invoke(string methodName, float time)
 		{
-			Invokes.Add(this, methodName, time, -1f);
+			Invokes.Add(this, methodName, time);
 		}
 	}
 
@@ -142,16 +142,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float _until;
-
-		public override bool keepWaiting
-		{
-			get { return Time.realtimeSinceStartup < _until; }
-		}
-	}
-
 	public sealed class WaitUntil : CustomYieldInstruction
 	{
 		readonly Func<bool> _predicate;
@@ -164,16 +154,6 @@ namespace UnityEngine
 		public override bool keepWaiting
 		{
 			get { return !_predicate(); }
-		}
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> _predicate;
-
-		public override bool keepWaiting
-		{
-			get { return _predicate(); }
 		}
 	}
 
@@ -302,7 +282,7 @@ namespace UnityEngine
 	}
 
 	// ------------------------------------------------------
-	// Invoke and InvokeRepeating by method name (private methods too), on scaled game time.
+	// Invoke by method name (private methods too), on scaled game time.
 	internal static class Invokes
 	{
 		class Entry
@@ -310,24 +290,18 @@ namespace UnityEngine
 			public MonoBehaviour Owner;
 			public string Method;
 			public float Time;
-			public float Repeat;
 		}
 
 		static readonly List<Entry> s_entries = new List<Entry>();
 
-		internal static void Add(MonoBehaviour owner, string method, float delay, float repeat)
+		internal static void Add(MonoBehaviour owner, string method, float delay)
 		{
-			s_entries.Add(new Entry { Owner = owner, Method = method, Time = UnityEngine.Time.time + delay, Repeat = repeat });
+			s_entries.Add(new Entry { Owner = owner, Method = method, Time = UnityEngine.Time.time + delay });
 		}
 
-		internal static void Cancel(MonoBehaviour owner, string method)
+		internal static void Cancel(MonoBehaviour owner)
 		{
-			s_entries.RemoveAll(e => e.Owner == (object)owner && (method == null || e.Method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return s_entries.Exists(e => e.Owner == (object)owner && (method == null || e.Method == method));
+			s_entries.RemoveAll(e => e.Owner == (object)owner);
 		}
 
 		internal static void Run()
@@ -338,20 +312,11 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				if (Object.IsDead(e.Owner))
+				s_entries.Remove(e);
+				if (!Object.IsDead(e.Owner))
 				{
-					s_entries.Remove(e);
-					continue;
+					Lifecycle.CallByName(e.Owner, e.Method, null);
 				}
-				if (e.Repeat > 0f)
-				{
-					e.Time += e.Repeat;
-				}
-				else
-				{
-					s_entries.Remove(e);
-				}
-				Lifecycle.CallByName(e.Owner, e.Method, null);
 			}
 		}
 	}

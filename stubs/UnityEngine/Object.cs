@@ -147,12 +147,5 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			var so = (ScriptableObject)Activator.CreateInstance(type, true);
-			Lifecycle.SendMessageTo(so, "Awake");
-			Lifecycle.SendMessageTo(so, "OnEnable");
-			return so;
-		}
 	}
 }

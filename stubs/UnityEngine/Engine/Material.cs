@@ -43,8 +43,6 @@ namespace UnityEngine
 		// ------------------------------------------------------
 		public void SetColor(string name, Color value) { _values[name] = value; }
 		public Color GetColor(string name) { return Get<Color>(name); }
-		public void SetFloat(string name, float value) { _values[name] = value; }
-		public float GetFloat(string name) { return Get<float>(name); }
 		public void SetVector(string name, Vector4 value) { _values[name] = value; }
 		public void SetTexture(string name, Texture value) { _values[name] = value; }
 		public void SetTextureOffset(string name, Vector2 value) { _values[name + "_Offset"] = value; }

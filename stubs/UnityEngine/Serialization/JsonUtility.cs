@@ -44,14 +44,6 @@ namespace UnityEngine
 		// ------------------------------------------------------
 
 		// ------------------------------------------------------
-		public static object FromJson(string json, Type type)
-		{
-			object obj = Cloner.NewInstance(type);
-			ReadObject(Parse(json), obj, 0);
-			return obj;
-		}
-
-		// ------------------------------------------------------
 		public static void FromJsonOverwrite(string json, object objectToOverwrite)
 		{
 			if (objectToOverwrite == null)
