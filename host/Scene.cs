@@ -368,6 +368,16 @@ public static partial class SceneBuilder
 		return Label(parent, name, markup).GetComponent(GameType("MarkupText"));
 	}
 
+	// A recipe card showing its name, of the recipe published under a Transient id (or set by its list).
+	static Component RecipeCard(GameObject parent, string name, string transientId)
+	{
+		var go = Child(parent, name, GameType("RecipeListItem"));
+		var item = go.GetComponent(GameType("RecipeListItem"));
+		SetField(item, "_transientId", transientId);
+		SetField(item, "_nameLabel", Text(go, name + "Name"));
+		return item;
+	}
+
 	static GameObject StatLabel(GameObject parent, string name, string statId)
 	{
 		var go = Label(parent, name, "");

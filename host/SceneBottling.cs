@@ -20,7 +20,7 @@ public static partial class SceneBuilder
 		var readyBrew = Template("ReadyBrew", GameType("BrewhouseListItem"));
 		readyBrew.AddComponent<Image>();
 		readyBrew.AddComponent(GameType("DraggableItem"));
-		var readyRecipe = BotRecipe(readyBrew, "ReadyBrewRecipe", "");
+		var readyRecipe = RecipeCard(readyBrew, "ReadyBrewRecipe", "");
 		Set(readyBrew, "BrewhouseListItem", "_recipeListItem", readyRecipe);
 		var readyList = Child(main, "ReadyBrews", GameType("BrewhouseList"));
 		Set(readyList, "BrewhouseList", "_filter", Enum.Parse(GameType("BrewhouseFilter"), "Ready"));
@@ -35,7 +35,7 @@ public static partial class SceneBuilder
 		// The bottling screen: the bottle button (a push button inside), the bottler's upgrades and
 		// the batch's progress.
 		var bottling = s_screenObjects["SCREEN_BOTTLER"];
-		BotRecipe(bottling, "BottlingRecipe", "RECIPE_BOTTLING");
+		RecipeCard(bottling, "BottlingRecipe", "RECIPE_BOTTLING");
 		Label(bottling, "BatchSize", "{t:UNIT_BOTTLES:BOTTLER_BATCH_SIZE}");
 		Label(bottling, "LitresLeft", "{t:UNIT_LITRES:BOTTLER_LITRES_REMAINING}");
 		Label(bottling, "Progress", "{t:UNIT_PERCENT:BOTTLER_PROGRESS}");
@@ -91,7 +91,7 @@ public static partial class SceneBuilder
 		TownField("bottlerProjectilePrefab", projectile);
 
 		// The batch complete: the recipe bottled and the batches counted.
-		BotRecipe(s_screenObjects["SCREEN_BATCH_COMPLETE"], "BatchRecipe", "RECIPE_LAST_BOTTLED");
+		RecipeCard(s_screenObjects["SCREEN_BATCH_COMPLETE"], "BatchRecipe", "RECIPE_LAST_BOTTLED");
 		StatLabel(s_screenObjects["SCREEN_BATCH_COMPLETE"], "BatchesBrewed", "LIFETIME.STAT_BATCHES_BREWED");
 
 		// The warehouse: capacity and stock, one card a recipe with its stock, the fire sale.
@@ -100,14 +100,14 @@ public static partial class SceneBuilder
 		Label(warehouse, "Stock", "{t:UNIT_BOTTLES:WAREHOUSE_STOCK_COUNT}");
 		Label(warehouse, "Usage", "{t:UNIT_PERCENT:WAREHOUSE_USAGE}");
 		Label(warehouse, "FireSaleValue", "{t:WAREHOUSE_FIRE_SALE_RATIO_TEXT}");
-		BotRecipe(warehouse, "SelectedRecipe", "WAREHOUSE_RECIPE");
+		RecipeCard(warehouse, "SelectedRecipe", "WAREHOUSE_RECIPE");
 		Label(warehouse, "SelectedStock", "{t:UNIT_BOTTLES:WAREHOUSE_RECIPE_STOCK}");
 		Label(warehouse, "SelectedFireSalePrice", "{t:UNIT_CASH:RECIPE_FIRE_SALE_PRICE}");
 		var grid = Child(warehouse, "RecipeGrid", typeof(ScrollRect), GameType("ScrollRectGridSnap"), GameType("PrototypeList"));
 		var content = Child(grid, "Content", typeof(GridLayoutGroup));
 		SetField(grid.GetComponent<ScrollRect>(), "_content", content.transform);
 		var card = Template("StockCard", GameType("PrototypeListItem"));
-		var cardRecipe = BotRecipe(card, "CardRecipe", "");
+		var cardRecipe = RecipeCard(card, "CardRecipe", "");
 		SetField(cardRecipe, "_stockLabel", Text(card, "CardStock"));
 		SetField(cardRecipe, "_useStockUnits", true);
 		Set(card, "PrototypeListItem", "_defaultRecipeListItem", cardRecipe);
@@ -187,15 +187,4 @@ public static partial class SceneBuilder
 		Set(list, listType, "_listContent", content != null ? content : Child(list, "Content").transform);
 		Set(list, listType, "_itemPrefab", template.GetComponent(GameType(itemType)));
 	}
-
-	// A recipe card showing its name, of the recipe published under a Transient id (or set by its list).
-	static Component BotRecipe(GameObject parent, string name, string transientId)
-	{
-		var go = Child(parent, name, GameType("RecipeListItem"));
-		var item = go.GetComponent(GameType("RecipeListItem"));
-		SetField(item, "_transientId", transientId);
-		SetField(item, "_nameLabel", Text(go, name + "Name"));
-		return item;
-	}
-
 }

@@ -278,12 +278,9 @@ public static partial class SceneBuilder
 	// A card for the recipe a Transient object holds.
 	static Component ProdCard(GameObject parent, string name, string transientId)
 	{
-		var go = Child(parent, name, GameType("RecipeListItem"));
-		var card = go.GetComponent(GameType("RecipeListItem"));
-		SetField(card, "_transientId", transientId);
-		SetField(card, "_nameLabel", Text(go, name + "Name"));
-		SetField(card, "_scoreLabel", Text(go, name + "Score"));
-		SetField(card, "_levelLabel", Text(go, name + "Level"));
+		var card = RecipeCard(parent, name, transientId);
+		SetField(card, "_scoreLabel", Text(card.gameObject, name + "Score"));
+		SetField(card, "_levelLabel", Text(card.gameObject, name + "Level"));
 		return card;
 	}
 
