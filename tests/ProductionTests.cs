@@ -148,7 +148,7 @@ public class ProductionTests
 	public void ANameSubmittedInTheNameFieldRenamesTheRecipeOnItsCard()
 	{
 		var shows = Shows(Run(NewGame, ResearchLager, new[] { "tap SpeedUpResearch", "tap SkipWithCaps", "wait 1", "tap ShowResearchComplete",
-			"tap DesignBottle", "push SCREEN_RECIPE_DESIGN", "type RecipeNameInput Hoppy Days", "call BottleDesignerScreen.SaveChanges", "wait 6", "show" }));
+			"tap DesignBottle", "push SCREEN_RECIPE_DESIGN", "type RecipeNameInput Hoppy Days", "tap SaveDesign", "wait 6", "show" }));
 
 		Assert.StartsWith("SCREEN_RECIPE_UPGRADED\n", shows[2]);
 		Assert.Contains("RecipeName: Hoppy Days", shows[2]);
