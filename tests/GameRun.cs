@@ -3,6 +3,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 public sealed class GameRun
@@ -19,7 +21,8 @@ public sealed class GameRun
 		return dir;
 	}
 
-	/// <summary>Starts the game, types the lines (a line "sleep N" waits N real seconds instead), and waits for it to end.</summary>
+	/// <summary>Starts the game, types the lines (a line "sleep N" waits until the game has taken every
+	/// line before it, then N real seconds), and waits for it to end.</summary>
 	public static GameRun StartIn(string saveDir, params string[] lines)
 	{
 		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
@@ -32,13 +35,33 @@ public sealed class GameRun
 		info.Environment["GAME_DATA_DIR"] = saveDir;
 		using (var process = Process.Start(info))
 		{
-			Task<string> output = process.StandardOutput.ReadToEndAsync();
+			var output = new StringBuilder();
+			process.OutputDataReceived += (sender, e) =>
+			{
+				lock (output)
+				{
+					output.Append(e.Data == null || e.Data.StartsWith("unknown command: sync") ? "" : e.Data + "\n");
+					if (e.Data != null && e.Data.StartsWith("unknown command: sync"))
+					{
+						Monitor.PulseAll(output);
+					}
+				}
+			};
+			process.BeginOutputReadLine();
 			Task<string> log = process.StandardError.ReadToEndAsync();
+			int syncs = 0;
 			foreach (string line in lines)
 			{
 				if (line.StartsWith("sleep "))
 				{
-					System.Threading.Thread.Sleep((int)(double.Parse(line.Substring(6)) * 1000));
+					// An unknown command comes back as a line once the game has reached it.
+					lock (output)
+					{
+						process.StandardInput.WriteLine("sync" + ++syncs);
+						process.StandardInput.Flush();
+						Monitor.Wait(output, 60000);
+					}
+					Thread.Sleep((int)(double.Parse(line.Substring(6)) * 1000));
 					continue;
 				}
 				process.StandardInput.WriteLine(line);
@@ -48,7 +71,8 @@ public sealed class GameRun
 			{
 				process.Kill();
 			}
-			return new GameRun { Output = output.Result, Log = log.Result, ExitCode = process.ExitCode, SaveDir = saveDir };
+			process.WaitForExit();
+			return new GameRun { Output = output.ToString(), Log = log.Result, ExitCode = process.ExitCode, SaveDir = saveDir };
 		}
 	}
 
