@@ -6,9 +6,6 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		/// <summary>Counts logged exceptions and errors, for the start to report.</summary>
-		public static int ErrorCount { get; private set; }
-
 		static void Write(string kind, object message)
 		{
 			Console.Error.WriteLine(kind + message);
@@ -21,7 +18,6 @@ namespace UnityEngine
 
 		public static void LogError(object message)
 		{
-			ErrorCount++;
 			Write("Error: ", message);
 		}
 
@@ -37,7 +33,6 @@ namespace UnityEngine
 
 		public static void LogException(Exception exception)
 		{
-			ErrorCount++;
 			Write("Exception: ", exception);
 		}
 
