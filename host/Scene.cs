@@ -135,8 +135,9 @@ public static partial class SceneBuilder
 		}
 
 		// The intro wipe: a screen with an Animator, shown over everything until the game is ready.
-		var wipe = Child(offScreen, "SCREEN_WIPE", typeof(Screen), typeof(Animator));
+		var wipe = Child(offScreen, "SCREEN_WIPE", typeof(Screen));
 		SetField(wipe.GetComponent<Screen>(), "_id", "SCREEN_WIPE");
+		ShowHideClips(wipe, "OnShowCompleted", "OnHideCompleted");
 		var main = s_screenObjects["SCREEN_MAIN"];
 		Set(main, "MainScreen", "_wipeScreen", wipe.GetComponent<Screen>());
 		var infoPanel = Child(main, "MainInfoPanel", GameType("MainInfoPanel"));
@@ -145,6 +146,11 @@ public static partial class SceneBuilder
 		StatLabel(infoPanel, "Cash", "LIFETIME.STAT_CASH");
 		StatLabel(infoPanel, "GoldCaps", "LIFETIME.STAT_GOLD_CAPS");
 		Label(infoPanel, "BreweryName", "{t:BREWERY_NAME}");
+		// The popups' background: it fades in behind an open popup, and a press on it closes them.
+		var background = Press(infoPanel, "PopupBackground", infoPanel.GetComponent(GameType("MainInfoPanel")), "HideAllPopups");
+		background.AddComponent<CanvasGroup>().alpha = 0f;
+		SetField(background.AddComponent(GameType("FadeCanvasGroup")), "_fadingIn", false);
+		Set(infoPanel, "MainInfoPanel", "_popupBackgroundFade", background.GetComponent(GameType("FadeCanvasGroup")));
 		InfoPopup(infoPanel, "CashPopup", "STAT_CASH", "{loc:MENU_NOT_ENOUGH_CASH}");
 		InfoPopup(infoPanel, "CapsPopup", "STAT_GOLD_CAPS", "{loc:MENU_NOT_ENOUGH_CAPS}");
 
@@ -311,10 +317,12 @@ public static partial class SceneBuilder
 		return go;
 	}
 
-	// A main info panel popup that opens when a spend button finds too little of its stat.
+	// A main info panel popup that opens when a spend button finds too little of its stat; its hide
+	// clip deactivates it.
 	static void InfoPopup(GameObject panel, string name, string statId, string markup)
 	{
 		var go = Child(panel, name, typeof(MainInfoPanelPopup));
+		ShowHideClips(go, null, "OnHideComplete");
 		SetField(go.GetComponent<MainInfoPanelPopup>(), "_insufficentFundsStatId", statId);
 		Label(go, name + "Label", markup);
 	}

@@ -224,6 +224,12 @@ public static partial class SceneBuilder
 		var shareCanvas = Root("ShareCanvas", typeof(RectTransform), typeof(Canvas));
 		Glue(shareCanvas, "Canvas", "CANVAS_SHARE");
 		Glue(Root("ScreenshotCamera", typeof(Camera)), "Camera", "CAMERA_SCREENSHOT");
-		s_screenObjects["SCREEN_SHARE"].AddComponent<Animator>();
+		ShowHideClips(s_screenObjects["SCREEN_SHARE"], "OnShowCompleted", "OnHideCompleted");
+
+		// The overlay shows minimised or with its buttons, and its hide clip deactivates it.
+		var overlayAnimator = overlay.AddComponent<Animator>();
+		EngineHost.AddAnimatorClip(overlayAnimator, ClipLength, "OnShowCompleted", "Show");
+		EngineHost.AddAnimatorClip(overlayAnimator, ClipLength, "OnShowCompleted", "ShowWithButtons");
+		EngineHost.AddAnimatorClip(overlayAnimator, ClipLength, "OnHideCompleted", "!Show", "!ShowWithButtons");
 	}
 }

@@ -27,7 +27,8 @@ public static partial class SceneBuilder
 
 		// The panel over the main, brewhouse and bottling screens while an order is being prepared.
 		Glue(Child(Canvas, "CurrentOrderContainer"), "RectTransform", "CURRENT_ORDER_CONTAINER");
-		var panel = Child(Canvas, "ShipmentPanel", typeof(Animator), GameType("ShipmentPanel"));
+		var panel = Child(Canvas, "ShipmentPanel", GameType("ShipmentPanel"));
+		ShowHideClips(panel, "OnShowCompleted", "OnHideCompleted");
 		DistShipment(panel, "Preparing", "CURRENT_SHIPMENT");
 		Press(panel, "PreparingHeadquarters", panel.GetComponent(GameType("ShipmentPanel")), "ShowHeadquartersScreen");
 

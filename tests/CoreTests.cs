@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -32,7 +33,8 @@ public class CoreTests
 	}
 
 	// A lager brewed, bottled and sent to the pub, which sells it while the game is away (the first
-	// sleep lets the start catch up, so that the second is the time away).
+	// sleep lets the start catch up, so that the second is the time away), in the background and
+	// then, after the save's time is put back ten minutes, closed.
 	[Fact]
 	public void TimeAwayIsCreditedAndWelcomeBackCollectsTheCashEarned()
 	{
@@ -51,6 +53,16 @@ public class CoreTests
 		Assert.InRange(cash(shows[2]), cash(shows[1]), cash(shows[1]) + earned - 1);
 		Assert.StartsWith("MAIN", shows[3]);
 		Assert.InRange(cash(shows[3]), cash(shows[1]) + earned, cash(shows[1]) + earned + 50);
+
+		var save = JsonNode.Parse(run.SaveFile);
+		int time = save["_keys"].AsArray().Select(k => (string)k).ToList().IndexOf("LAST_TIME");
+		save["_values"][time] = (long.Parse((string)save["_values"][time]) - TimeSpan.FromMinutes(10).Ticks).ToString();
+		File.WriteAllText(Path.Combine(run.SaveDir, "last_state.txt"), save.ToJsonString());
+		shows = GameRun.StartIn(run.SaveDir, Ready, "show", "tap CollectButton", "wait 1", "show", "quit").Output.Split("SCREEN_");
+		Assert.StartsWith("WELCOME_BACK", shows[1]);
+		earned = int.Parse(Regex.Match(shows[1], @"you earned \$(\d+)").Groups[1].Value);
+		Assert.True(earned > 0);
+		Assert.InRange(cash(shows[2]), cash(shows[1]) + earned, cash(shows[1]) + earned + 50);
 	}
 
 	[Fact]
@@ -58,6 +70,8 @@ public class CoreTests
 	{
 		var run = GameRun.Start(new[] { Ready, NoTutorial }.Concat(BuyResearchLab).Concat(new[] { "push SCREEN_SETTINGS",
 			"tap ResetToggle", "show", "tap Action1", "show", "tap ResetToggle", "tap Action0", "wait 1", "show", "quit" }).ToArray());
+		// The new game's starting funds are given once, also after a restart.
+		string restarted = GameRun.StartIn(run.SaveDir, Ready, "show", "quit").Output;
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.Contains("Message: Reset all progress?", shows[1]);
 		Assert.Contains("Cash: $1,000", shows[2]);
@@ -65,6 +79,7 @@ public class CoreTests
 		Assert.StartsWith("MAIN", shows[3]);
 		Assert.Contains("Cash: $2,500", shows[3]);
 		Assert.DoesNotContain("STAT_TUTORIAL_COMPLETED", run.SaveFile);
+		Assert.Contains("Cash: $2,500\nGoldCaps: 5 caps", restarted);
 	}
 
 	[Fact]
@@ -111,12 +126,13 @@ public class CoreTests
 	public void SpendButtonTakesItsCostOrOpensTheInsufficientFundsPopup()
 	{
 		var run = GameRun.Start(Ready, NoTutorial, "push SCREEN_RESEARCH", "tap ResearchUpgrades", "tap BuyBuilding", "wait 3", "show",
-			"pop", "tap ResearchUpgrades", "tap BuyBuilding", "show", "quit");
+			"pop", "tap ResearchUpgrades", "tap BuyBuilding", "show", "pop", "pop", "tap PopupBackground", "wait 1", "show", "quit");
 		string[] shows = run.Output.Split("SCREEN_");
 		Assert.Contains("Cash: $1,000", shows[1]);
 		Assert.DoesNotContain("CashPopupLabel", shows[1]);
 		Assert.Contains("Cash: $1,000", shows[2]);
 		Assert.Contains("CashPopupLabel: Not enough cash", shows[2]);
+		Assert.DoesNotContain("CashPopupLabel", shows[3]);
 	}
 
 	[Fact]

@@ -169,7 +169,7 @@ public class DesignerTests
 	public void ABeerPosterIsSharedAsAnImageInTheSaveFolderAndClosed()
 	{
 		var run = GameRun.Start("wait 3", "call RecipeListItem#3.ShowShareScreen", "inspect SharePoster", "show", "tap ShareButton",
-			"tap ShareClose", "call ShareController.OnHideCompleted", "show", "quit");
+			"tap ShareClose", "wait 1", "show", "quit");
 
 		Assert.EndsWith("texture True", run.Output.Split('\n')[0]);
 		string[] shows = run.Output.Split("SCREEN_MAIN");

@@ -61,7 +61,8 @@ public class DistributionTests
 	public void OrdersAppearOnceTheTutorialIsDone()
 	{
 		var run = GameRun.Start("wait 3", "push SCREEN_SITUATION", "show", "pop", "call BreweryManager.DisableTutorial", "wait 1",
-			"push SCREEN_SITUATION", "show", "tap NoButton", "wait 3", "show", "quit");
+			"push SCREEN_SITUATION", "show", "tap NoButton", "wait 3", "show", "tap YesButton", "pop", "wait 1", "show",
+			"push SCREEN_SITUATION", "tap NoButton", "wait 3", "pop", "wait 1", "show", "quit");
 		var shows = Shows(run);
 
 		Assert.Null(Line(shows[0], "SituationMessage"));
@@ -72,6 +73,9 @@ public class DistributionTests
 		Assert.Matches(@"SituationMessage: .*Classic Lager\.", shows[2]);
 		Assert.Contains("OrderAmount: 20 bottles\nOrderReward: Reward: $200", shows[2]);
 		Assert.Contains("NoLabel: Decline", shows[2]);
+		// The order being prepared shows on the main screen until it is declined.
+		Assert.Contains("PreparingAmount: 20 bottles", shows[3]);
+		Assert.DoesNotContain("Preparing", shows[4]);
 	}
 
 	[Fact]
@@ -166,12 +170,13 @@ public class DistributionTests
 	[Fact]
 	public void TappingTheDroneAndTheLimoPaysTheirRewards()
 	{
-		var taps = Enumerable.Range(0, 200).SelectMany(i => new[] { "wait 6", "tap Drone", "tap Limo(Clone)-3" }).ToArray();
+		// A quarter of an hour: the limo drives its route and comes again.
+		var taps = Enumerable.Range(0, 150).SelectMany(i => new[] { "wait 6", "tap Drone", "tap Limo(Clone)-3" }).ToArray();
 		var run = Run(new[] { "wait 3", "call BreweryManager.DisableTutorial" }, taps);
 
 		int drone = int.Parse(Saved(run, "LIFETIME.STAT_DRONE_TAPS"));
 		int limo = int.Parse(Saved(run, "LIFETIME.STAT_LIMO_TAPS"));
-		Assert.True(drone >= 1 && limo >= 1);
+		Assert.True(drone >= 1 && limo >= 2);
 		Assert.True(double.Parse(Saved(run, "LIFETIME.STAT_CASH")) >= 2500 + 100 * drone + 250 * limo);
 	}
 

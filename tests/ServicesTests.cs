@@ -241,7 +241,7 @@ public class ServicesTests
 		{
 			File.Delete(Path.Combine(dir, file));
 		}
-		var run = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "quit");
+		var run = GameRun.StartIn(dir, "wait 3", "quit");
 
 		Assert.Contains("Cloud: Applying changes", run.Log);
 		Assert.Contains("Cloud Brewery", run.SaveFile);

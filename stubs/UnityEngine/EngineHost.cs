@@ -13,7 +13,7 @@ namespace UnityEngine
 			Application.persistentDataPath = path;
 		}
 
-		/// <summary>One frame: Start, FixedUpdate steps, Update, coroutines, Invoke, LateUpdate, end of frame, Destroy.</summary>
+		/// <summary>One frame: Start, FixedUpdate steps, Update, coroutines, Invoke, animators and navigation agents, LateUpdate, end of frame, Destroy.</summary>
 		public static void RunFrame(float deltaTime)
 		{
 			Time.Advance(deltaTime);
@@ -29,6 +29,8 @@ namespace UnityEngine
 			Lifecycle.Broadcast("Update");
 			Coroutines.Resume(Coroutines.Phase.Update);
 			Invokes.Run();
+			Animator.UpdateAll(Time.deltaTime);
+			AI.NavMeshAgent.MoveAll(Time.deltaTime);
 			Lifecycle.RunStarts();
 			Lifecycle.Broadcast("LateUpdate");
 			Coroutines.Resume(Coroutines.Phase.EndOfFrame);
@@ -70,6 +72,13 @@ namespace UnityEngine
 		public static void AddPersistentCall(Events.UnityEventBase unityEvent, Object target, string methodName, string argument = null)
 		{
 			unityEvent.AddPersistentCall(target, methodName, argument);
+		}
+
+		/// <summary>A clip of the animator's controller: it starts when its conditions on the bool parameters
+		/// ("Show", or "!Show" for false) come to hold, and after its length sends its event, if any.</summary>
+		public static void AddAnimatorClip(Animator animator, float length, string eventName, params string[] conditions)
+		{
+			animator.AddClip(length, eventName, conditions);
 		}
 
 		public static List<FieldInfo> SerializedFields(System.Type type)

@@ -113,6 +113,10 @@ namespace UnityEngine
 					{
 						Sync(mb);
 					}
+					else if (c is Animator animator && !o.activeInHierarchy)
+					{
+						animator.Rebind();
+					}
 				}
 			}
 		}

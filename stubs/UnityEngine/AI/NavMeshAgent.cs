@@ -1,12 +1,22 @@
-// Stand-in for UnityEngine.AI (the engine is not rebuilt): no NavMesh is baked here, so no path can
-// be found and an agent never moves; an agent keeps its settings and the path it was given.
+// Stand-in for UnityEngine.AI (the engine is not rebuilt): no NavMesh is baked here, so a path is the
+// straight line to the destination, and an enabled agent that is not stopped moves along the path it
+// was given at its speed each frame.
+using System.Collections.Generic;
+
 namespace UnityEngine.AI
 {
 	public sealed class NavMeshAgent : Behaviour
 	{
+		static readonly List<NavMeshAgent> s_agents = new List<NavMeshAgent>();
+
 		[SerializeField] float _speed = 3.5f;
 		[SerializeField] float _angularSpeed = 120f;
 		NavMeshPath _path = new NavMeshPath();
+
+		public NavMeshAgent()
+		{
+			s_agents.Add(this);
+		}
 
 		public float speed
 		{
@@ -63,9 +73,9 @@ namespace UnityEngine.AI
 		// ------------------------------------------------------
 		public bool CalculatePath(Vector3 targetPosition, NavMeshPath path)
 		{
-			path.status = NavMeshPathStatus.PathInvalid;
-			path.corners = new Vector3[0];
-			return false;
+			path.status = NavMeshPathStatus.PathComplete;
+			path.corners = new[] { transform.position, targetPosition };
+			return true;
 		}
 
 		public bool SetPath(NavMeshPath path)
@@ -81,6 +91,46 @@ namespace UnityEngine.AI
 		public void ResetPath()
 		{
 			_path = new NavMeshPath();
+		}
+
+		// Each frame, after Update: every agent that may move goes its speed's way along its path.
+		internal static void MoveAll(float deltaTime)
+		{
+			s_agents.RemoveAll(a => a._destroyed);
+			foreach (var agent in s_agents.ToArray())
+			{
+				if (agent.isActiveAndEnabled && !agent.isStopped && agent.updatePosition && agent.hasPath)
+				{
+					agent.Move(agent._speed * deltaTime);
+				}
+			}
+		}
+
+		// Along the corners by the step; the path then starts where the agent stands.
+		void Move(float step)
+		{
+			var corners = _path.corners;
+			var position = transform.position;
+			int next = 1;
+			while (next < corners.Length && step > 0f)
+			{
+				float d = Vector3.Distance(position, corners[next]);
+				if (d <= step)
+				{
+					position = corners[next++];
+					step -= d;
+				}
+				else
+				{
+					position += (corners[next] - position) * (step / d);
+					step = 0f;
+				}
+			}
+			transform.position = position;
+			var rest = new Vector3[corners.Length - next + 1];
+			rest[0] = position;
+			System.Array.Copy(corners, next, rest, 1, corners.Length - next);
+			_path.corners = rest;
 		}
 	}
 

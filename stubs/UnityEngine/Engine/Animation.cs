@@ -1,6 +1,9 @@
 // Stand-in for UnityEngine.Animator, Animation, AnimationState and AnimationClip (the engine is not
-// rebuilt): nothing is animated; an Animator keeps its parameters and the state it was told to play,
-// an Animation keeps the clips it was given and the settings of their states.
+// rebuilt): nothing is drawn. An Animator plays the clips the scene gives it: a clip starts when its
+// conditions on the bool parameters come to hold, and when it has run its length it sends its event
+// to the object's components by method name; the engine resets it when its object is deactivated.
+// An Animation keeps the clips it was given and the settings of their states.
+using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -8,8 +11,30 @@ namespace UnityEngine
 {
 	public class Animator : Behaviour
 	{
+		static readonly List<Animator> s_animators = new List<Animator>();
+
+		[SerializeField] List<Clip> _clips = new List<Clip>();
 		readonly Dictionary<int, object> _parameters = new Dictionary<int, object>();
 		AnimatorStateInfo _state;
+		bool _bound;
+		Clip _current;
+		float _time;
+		bool _ended;
+
+		// A clip of the scene's controller: the parameters it waits on ("Show", or "!Show" for false),
+		// its length and the method its event calls at its end (none when null).
+		[Serializable]
+		internal sealed class Clip
+		{
+			public string[] conditions;
+			public float length;
+			public string eventName;
+		}
+
+		public Animator()
+		{
+			s_animators.Add(this);
+		}
 
 		public float speed { get; set; } = 1f;
 
@@ -31,6 +56,59 @@ namespace UnityEngine
 		// ------------------------------------------------------
 		public void Update(float deltaTime)
 		{
+			if (!isActiveAndEnabled)
+			{
+				return;
+			}
+			if (!_bound)
+			{
+				// At rest in the clip that the default parameters (all false) select.
+				_bound = true;
+				_current = _clips.Find(c => Array.TrueForAll(c.conditions, x => x.StartsWith("!")));
+				_ended = true;
+			}
+			var clip = _clips.Find(c => Array.TrueForAll(c.conditions, x => Get<bool>(x.TrimStart('!')) != x.StartsWith("!")));
+			if (clip != null && clip != _current)
+			{
+				_current = clip;
+				_time = 0f;
+				_ended = false;
+			}
+			if (_current == null || _ended)
+			{
+				return;
+			}
+			_time += deltaTime * speed;
+			if (_time >= _current.length)
+			{
+				_ended = true;
+				if (_current.eventName != null)
+				{
+					Lifecycle.SendToComponents(gameObject, _current.eventName);
+				}
+			}
+		}
+
+		internal void AddClip(float length, string eventName, string[] conditions)
+		{
+			_clips.Add(new Clip { conditions = conditions, length = length, eventName = eventName });
+		}
+
+		// As the engine does when the object is deactivated: the parameters and the clip start again.
+		internal void Rebind()
+		{
+			_parameters.Clear();
+			_bound = false;
+		}
+
+		// Each frame, after Update, on scaled time.
+		internal static void UpdateAll(float deltaTime)
+		{
+			s_animators.RemoveAll(a => a._destroyed);
+			foreach (var animator in s_animators.ToArray())
+			{
+				animator.Update(deltaTime);
+			}
 		}
 
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
