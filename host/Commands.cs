@@ -12,8 +12,23 @@ using UnityEngine.UI;
 
 public class Commands
 {
-	/// <summary>Runs one command line; false when the start should end.</summary>
+	/// <summary>Runs one command line; false when the start should end. As the engine does, an
+	/// exception thrown in a press's handler is logged, and the game goes on.</summary>
 	public bool Run(string line)
+	{
+		try
+		{
+			return RunLine(line);
+		}
+		catch (Exception e)
+		{
+			Debug.LogException(e);
+			EngineHost.RunFrame(Program.FrameTime);
+			return true;
+		}
+	}
+
+	bool RunLine(string line)
 	{
 		if (line.Length == 0 || line.StartsWith("#"))
 		{
