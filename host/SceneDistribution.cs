@@ -31,7 +31,8 @@ public static partial class SceneBuilder
 		DistShipment(panel, "Preparing", "CURRENT_SHIPMENT");
 		Press(panel, "PreparingHeadquarters", panel.GetComponent(GameType("ShipmentPanel")), "ShowHeadquartersScreen");
 
-		// The headquarters' vehicles: each one's state, its shipment's reward and a speed-up button.
+		// The headquarters' vehicles: each one's state, its shipment's reward, the button to its
+		// upgrades and, while it is out for delivery, a speed-up button.
 		var vehicle = Template("Vehicle");
 		var vehicleItem = vehicle.AddComponent(GameType("VehicleListItem"));
 		var building = Child(vehicle, "VehicleBuilding", GameType("BuildingListItem"));
@@ -39,7 +40,11 @@ public static partial class SceneBuilder
 		SetField(vehicleItem, "_buildingListItem", building.GetComponent(GameType("BuildingListItem")));
 		SetField(vehicleItem, "_statusLabel", Text(vehicle, "VehicleStatus", ""));
 		SetField(vehicleItem, "_rewardLabel", Text(vehicle, "VehicleReward", ""));
-		Press(vehicle, "VehicleSpeedUp", vehicleItem, "ShowSpeedUpScreen");
+		var upgrades = Press(vehicle, "VehicleUpgrades", vehicleItem, "ShowBuildingUpgradeScreen");
+		SetField(vehicleItem, "_upgradeLabel", Text(upgrades, "VehicleUpgradesLabel"));
+		var outForDelivery = Child(vehicle, "OutForDelivery");
+		SetField(vehicleItem, "_outForDeliveryObject", outForDelivery);
+		Press(outForDelivery, "VehicleSpeedUp", vehicleItem, "ShowSpeedUpScreen");
 		var vehicles = Child(s_screenObjects["SCREEN_HEADQUARTERS"], "Vehicles", GameType("VehicleList"));
 		SetField(vehicles.GetComponent(GameType("VehicleList")), "_listContent", Child(vehicles, "VehiclesContent").transform);
 		SetField(vehicles.GetComponent(GameType("VehicleList")), "_itemPrefab", vehicleItem);
