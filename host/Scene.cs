@@ -277,8 +277,10 @@ public static partial class SceneBuilder
 		Set(managers, "AppManager", "_googlePlayReviewURL", "https://play.google.com/store/apps/details?id=com.example.brewery");
 		TextButton(settings, "RateButton", "{loc:MENU_RATE_US}", managers.GetComponent<AppManager>(), "OpenReviewPage");
 
-		// The developer's panel, shown in debug mode.
-		Label(ShowWhen(settings, "DebugPanel", "DEBUG_MODE", true), "DebugMode", "{t:DEBUG_MODE}");
+		// The developer's panel, shown in debug mode: the flag and the upgrade of every building.
+		var debug = ShowWhen(settings, "DebugPanel", "DEBUG_MODE", true);
+		Label(debug, "DebugMode", "{t:DEBUG_MODE}");
+		Press(debug, "UpgradeAll", settings.GetComponent(GameType("SettingsScreen")), "DEV_UpgradeAllBuildings");
 
 		var welcome = s_screenObjects["SCREEN_WELCOME_BACK"];
 		Label(welcome, "WelcomeTitle", "{loc:MENU_WELCOME_BACK}");

@@ -16,7 +16,6 @@ public static partial class SceneBuilder
 		SlotRow(s_screenObjects["SCREEN_RESEARCH"], "Research", "BLD_RESEARCH");
 		SlotRow(s_screenObjects["SCREEN_HEADQUARTERS"], "Headquarters", "BLD_DISTRIBUTOR");
 		SlotRow(s_screenObjects["SCREEN_WAREHOUSE"], "Warehouse", "BLD_WAREHOUSE");
-		Press(s_screenObjects["SCREEN_SETTINGS"], "UpgradeAll", s_screenObjects["SCREEN_SETTINGS"].GetComponent(GameType("SettingsScreen")), "DEV_UpgradeAllBuildings");
 		BuildTownObjects(managers);
 		BuildIndicators(managers);
 		BuildFlocks();
@@ -90,7 +89,7 @@ public static partial class SceneBuilder
 	}
 
 	// A building slot row, bound to slot 0 of its type: the building, the count of upgrades the
-	// cash covers, the button to its upgrade screen and the free upgrade.
+	// cash covers, the button to its upgrade screen and, in debug mode, the free upgrade.
 	static void SlotRow(GameObject screen, string name, string type)
 	{
 		var go = Child(screen, name + "Building", GameType("BuildingInstanceListItem"));
@@ -106,7 +105,7 @@ public static partial class SceneBuilder
 		var badge = Child(go, name + "UpgradesAvailable");
 		SetField(item, "_upgradesAvailableObject", badge);
 		SetField(item, "_upgradesAvailableLabel", Text(badge, name + "UpgradesCount"));
-		Press(go, name + "FreeUpgrade", item, "UpgradeToNextBuilding");
+		Press(ShowWhen(go, name + "Debug", "DEBUG_MODE", true), name + "FreeUpgrade", item, "UpgradeToNextBuilding");
 	}
 
 	// An upgrade's row: its name, effect, level and progress, and the button that buys a level.
@@ -129,7 +128,7 @@ public static partial class SceneBuilder
 
 	// ------------------------------------------------------
 	// The upgrades screen lists the current tier's upgrades, shows the tier's progress and the pub
-	// it unlocks, and completes the tier.
+	// it unlocks, and completes the tier once its upgrades are all bought.
 	static void BuildUpgradeScreen()
 	{
 		var screen = s_screenObjects["SCREEN_UPGRADES"];
@@ -148,7 +147,13 @@ public static partial class SceneBuilder
 		var pub = BuildingRow("TierPub", false);
 		pub.transform.SetParent(screen.transform, false);
 		SetField(pub, "_transientId", "UPGRADE_TIER_BUILDING");
-		Text(Press(screen, "CompleteTier", screen.GetComponent(GameType("UpgradeScreen")), "IncrementCurrentTier"), "CompleteTierLabel", "{loc:MENU_COMPLETE}");
+		var complete = Child(screen, "TierComplete", GameType("TransientVisibility"));
+		var visibility = complete.GetComponent(GameType("TransientVisibility"));
+		SetField(visibility, "id", "UPGRADE_TIER_PROGRESS");
+		SetField(visibility, "target", 1f);
+		SetField(visibility, "criteria", Enum.Parse(GameType("TransientVisibility+Criteria"), "ShowWhenGTEq"));
+		SetField(visibility, "_mode", Enum.Parse(GameType("VisibilityMode"), "ChildGameObjectActive"));
+		Text(Press(complete, "CompleteTier", screen.GetComponent(GameType("UpgradeScreen")), "IncrementCurrentTier"), "CompleteTierLabel", "{loc:MENU_COMPLETE}");
 	}
 
 	// ------------------------------------------------------
