@@ -107,11 +107,17 @@ public static partial class SceneBuilder
 		SetField(buy, "_costLabel", Text(buy.gameObject, "PrototypeCost"));
 		SetField(prototype, "_purchaseStatDecrementer", buy);
 
-		ProdCard(screen, "ResearchRecipe", "RESEARCH_RECIPE");
+		// The recipe to research, with its level's research cost; the press that starts the research
+		// only tests the funds, as the research takes its cost when it starts.
+		var recipe = ProdCard(screen, "ResearchRecipe", "RESEARCH_RECIPE");
 		var idle = ShowWhen(ShowWhen(screen, "ResearchEmpty", "RESEARCH_STATE_EMPTY", true), "Purchased", "RESEARCH_PROTOTYPE_PURCHASED", true);
-		Label(idle, "ResearchCost", "{t:UNIT_CASH:RESEARCH_SELECTED_RESEARCH_COST}");
+		var cost = Text(idle, "ResearchCost");
 		Label(idle, "ResearchTime", "{t:RESEARCH_TIME_STRING}");
-		Press(idle, "StartResearch", research, "StartResearch");
+		var start = ProdSpend(idle, "StartResearch", "STAT_CASH", null, research, "StartResearch");
+		SetField(start, "_useTransient", false);
+		SetField(start, "_testOnly", true);
+		SetField(start, "_costLabel", cost);
+		SetField(recipe, "_researchCostDecrementer", start);
 		var running = ShowWhen(screen, "Researching", "RESEARCH_STATE_RESEARCHING", true);
 		Label(running, "ResearchProgress", "{t:UNIT_PERCENT:RESEARCH_PROGRESS}");
 		Label(running, "ResearchTimeRemaining", "{t:RESEARCH_TIME_STRING}");
