@@ -142,7 +142,8 @@ public static partial class SceneBuilder
 
 	// ------------------------------------------------------
 	// The label editor: decal-type tabs, the decals of the chosen type, the layer rows (top layer
-	// first), the label palette, the preview and the layer buttons.
+	// first) and the label palette (while the selected layer takes a colour), beside the preview
+	// with its layer gestures and the layer buttons.
 	static void BuildDesignLabels()
 	{
 		var screen = s_screenObjects["SCREEN_LABEL_DESIGNER"];
@@ -153,12 +154,12 @@ public static partial class SceneBuilder
 		SetField(tab, "_toggle", tab.GetComponent<Toggle>());
 		SetField(tab, "_nameLabel", Text(tab.gameObject, "DecalTabName"));
 		EngineHost.AddPersistentCall(tab.GetComponent<Toggle>().onValueChanged, tab, "ToggleSelection");
-		var tabs = DesignListObject(editor, "DecalTabs", "SymbolDecalTypeList", tab, typeof(ToggleGroup));
+		var tabs = DesignListObject(screen, "DecalTabs", "SymbolDecalTypeList", tab, typeof(ToggleGroup));
 
 		var decal = DesignTemplate("Decal", "SymbolDecalListItem", typeof(Image), typeof(Button), GameType("DraggableItem"));
 		SetField(decal, "_decalIcon", decal.GetComponent<Image>());
 		EngineHost.AddPersistentCall(decal.GetComponent<Button>().onClick, decal, "Select");
-		var decalList = DesignListObject(editor, "Decals", "SymbolDecalList", decal);
+		var decalList = DesignListObject(screen, "Decals", "SymbolDecalList", decal);
 		SetField(decalList.GetComponent(GameType("SymbolDecalList")), "_decalTypeList", tabs.GetComponent(GameType("SymbolDecalTypeList")));
 
 		var row = DesignTemplate("LayerRow", "SymbolLayerListItem", typeof(Toggle), typeof(Image), GameType("DraggableItem"));
@@ -170,12 +171,12 @@ public static partial class SceneBuilder
 		SetField(mask, "_onToggedOn", new UnityEngine.Events.UnityEvent());
 		SetField(mask, "_onToggedOff", new UnityEngine.Events.UnityEvent());
 		SetField(row, "_maskToggle", mask);
-		var layers = DesignListObject(editor, "Layers", "SymbolLayerList", row, typeof(ScrollRect), typeof(ToggleGroup));
+		var layers = DesignListObject(screen, "Layers", "SymbolLayerList", row, typeof(ScrollRect), typeof(ToggleGroup));
 		var layerList = layers.GetComponent(GameType("SymbolLayerList"));
 		SetField(layerList, "_reverseOrder", true);
 		SetField(layers.GetComponent<ScrollRect>(), "_content", layers.transform.Find("LayersItems"));
 
-		Set(editor, "SymbolEditorPanel", "_colorList", DesignColours(editor, "LabelColours", "COLS_LABEL", false));
+		Set(editor, "SymbolEditorPanel", "_colorList", DesignColours(ShowWhen(screen, "LabelPalette", "COLOR_PALETTE_ACTIVE", true), "LabelColours", "COLS_LABEL", false));
 		Set(editor, "SymbolEditorPanel", "_decalList", decalList.GetComponent(GameType("SymbolDecalList")));
 		Set(editor, "SymbolEditorPanel", "_layerList", layerList);
 		Set(editor, "SymbolEditorPanel", "_previewImage", editor.GetComponent<RawImage>());
