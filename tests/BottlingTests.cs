@@ -83,8 +83,9 @@ public class BottlingTests
 	[Fact]
 	public void HoldingTheBottleButtonBottlesOnWithTheConveyor()
 	{
-		var conveyor = new[] { "wait 3", "push SCREEN_UPGRADES", "tap CompleteTier", "wait 3", "pop", "tap BuyUpgrade", "pop" };
-		var run = Run(conveyor, Bottling.Skip(1), new[] { "hold BottlePushButton 5", "wait 2", "show" });
+		var conveyor = new[] { "wait 3", "push SCREEN_UPGRADES", "tap BuyUpgrade", "pop" };
+		var run = GameRun.StartIn(GameRun.SavedGame("UPGRADE_TIER=2"),
+			conveyor.Concat(Bottling.Skip(1)).Concat(new[] { "hold BottlePushButton 5", "wait 2", "show", "quit" }).ToArray());
 
 		Assert.Contains("WarehouseStock: 6 bottles", Shows(run).Last());
 	}

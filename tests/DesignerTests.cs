@@ -76,19 +76,23 @@ public class DesignerTests
 	public void LabelLayersAreAddedEditedReorderedDeletedAndReverted()
 	{
 		var run = GameRun.Start("wait 3", OpenLager, "push SCREEN_LABEL_DESIGNER",
-			"drag Decal(Clone) LabelDrop", "call SymbolDecalListItem#1.Select", "tap DeleteLayer",
+			"call SymbolDecalListItem#1.Select", "drag Decal(Clone) LabelDrop", "tap DeleteLayer",
 			"call SymbolDecalListItem#2.Select", "drag LayerRow(Clone) LayerBin",
-			"call SymbolDecalTypeListItem#1.Select", "call SymbolDecalListItem#0.Select", "call Slider#0.set_value 1",
+			"call SymbolDecalTypeListItem#1.Select", "call SymbolDecalListItem#0.Select", "tap LabelSwatch(Clone)", "call Slider#0.set_value 1",
 			"tap LayerDown", "call SymbolLayerListItem#0.SelectLayer", "tap LabelSwatch(Clone)", "tap FlipLayerH",
 			"pop", "tap CopyDesign",
 			"push SCREEN_LABEL_DESIGNER", "call SymbolDecalListItem#2.Select", "tap LabelRevert", "pop", "tap CopyDesign", "quit");
 
 		var copies = Copied(run);
 		var layers = Layers(copies[0]);
-		Assert.Equal(new[] { "HOP", "CIRCLE" }, layers.Select(l => l.GetProperty("_decalId").GetString()));
+		// The square stays where it was added as a decal is dragged onto the label; a decal takes no colour.
+		Assert.Equal(new[] { "HOP", "SQUARE" }, layers.Select(l => l.GetProperty("_decalId").GetString()));
 		Assert.Equal(1, layers[0].GetProperty("_effect").GetInt32());
+		Assert.Contains("no active object: LabelSwatch(Clone)", run.Output);
+		Assert.Equal("1.000,1.000,1.000,1.000", Colour(layers[0], "_color"));
 		Assert.Equal("0.961,0.914,0.784,1.000", Colour(layers[1], "_color"));
 		Assert.Equal(-2f, layers[1].GetProperty("_matrix").GetProperty("m00").GetSingle());
+		Assert.Equal(-0.5f, layers[1].GetProperty("_matrix").GetProperty("m13").GetSingle());
 		Assert.Equal(copies[0].GetProperty("_labelSymbolString").GetString(), copies[1].GetProperty("_labelSymbolString").GetString());
 	}
 

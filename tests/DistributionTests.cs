@@ -121,13 +121,20 @@ public class DistributionTests
 	[Fact]
 	public void TheVehicleListAndThePubCapacityFollowTheBuildings()
 	{
-		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_HEADQUARTERS", "show", "pop",
+		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_HEADQUARTERS", "show", "tap VehicleSpeedUp",
+			"tap VehicleUpgrades", "show", "tap BuyBuilding", "wait 3", "show", "pop", "pop", "call AppManager.SetDebugMode True",
 			"push SCREEN_SETTINGS", "tap UpgradeAll", "pop", "push SCREEN_HEADQUARTERS", "show", "quit");
 		var shows = Shows(run);
 
-		Assert.Contains("VehicleName: Bicycle\nVehicleStatus: 00:01:00\nVehicleReward: $200", shows[0]);
+		// The bicycle's first order is not sent yet, so there is no delivery to speed up.
+		Assert.Contains("VehicleName: Bicycle\nVehicleStatus: 00:01:00\nVehicleReward: $200\nVehicleUpgradesLabel: Vehicle Upgrades", shows[0]);
 		Assert.Single(Regex.Matches(shows[0], "VehicleName:"));
-		Assert.Equal(2, Regex.Matches(shows[1], "VehicleName:").Count);
+		Assert.EndsWith("no active object: VehicleSpeedUp", shows[0]);
+		Assert.Contains("Title: Vehicle Upgrades", shows[1]);
+		Assert.Contains("BuildingRowName: Van\nBuildingRowValue: <style=UpgradeStat_Value>40</style> <style=UpgradeStat_Unit>bottles</style>\nBuildingRowRequires: \nBuyBuildingCost: $800", shows[1]);
+		Assert.StartsWith("SCREEN_BUILDING_PURCHASED", shows[2]);
+		Assert.Contains("Cash: $1,700", shows[2]);
+		Assert.Equal(2, Regex.Matches(shows[3], "VehicleName:").Count);
 		Assert.Equal(100, Pub(run).GetProperty("_max").GetDouble());
 	}
 

@@ -3,7 +3,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -74,6 +76,21 @@ public sealed class GameRun
 			process.WaitForExit();
 			return new GameRun { Output = output.ToString(), Log = log.Result, ExitCode = process.ExitCode, SaveDir = saveDir };
 		}
+	}
+
+	/// <summary>A save folder holding a new game with the tutorial skipped and some of its saved values
+	/// ("KEY=VALUE") as a game played that far would have saved them.</summary>
+	public static string SavedGame(params string[] values)
+	{
+		string dir = NewSaveDir();
+		var state = JsonNode.Parse(StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "quit").SaveFile);
+		var keys = state["_keys"].AsArray().Select(k => (string)k).ToList();
+		foreach (string value in values)
+		{
+			state["_values"][keys.IndexOf(value.Split('=')[0])] = value.Split('=')[1];
+		}
+		File.WriteAllText(Path.Combine(dir, "last_state.txt"), state.ToJsonString());
+		return dir;
 	}
 
 	public static GameRun Start(params string[] lines)

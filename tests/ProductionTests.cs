@@ -136,12 +136,30 @@ public class ProductionTests
 	[Fact]
 	public void APrototypeUnlocksByItsStatAndIsBought()
 	{
-		var shows = Shows(Run(NewGame, new[] { "push SCREEN_RESEARCH", "show", "pop" }, BuyPlot, BuyPaleAle, new[] { "show" }));
+		var shows = Shows(Run(NewGame, new[] { "push SCREEN_RESEARCH", "show", "pop" }, BuyPlot, BuyPaleAle,
+			new[] { "show", "pop", "show", "tap StartResearch", "show" }));
 
 		Assert.Contains("PrototypeLocked: Buy 1 brewhouse plot", shows[0]);
 		Assert.StartsWith("SCREEN_RECIPE_UPGRADED\n", shows[1]);
 		Assert.Contains("RecipeName: Classic Pale Ale", shows[1]);
 		Assert.Contains("Cash: $250", shows[1]);
+		// Its next research costs the level's price, more than the cash left.
+		Assert.Contains("ResearchRecipeLevel: 1\nResearchCost: Improve $375", shows[2]);
+		Assert.StartsWith("SCREEN_RESEARCH\n", shows[3]);
+		Assert.Contains("CashPopupLabel: Not enough cash", shows[3]);
+	}
+
+	// The cash covers the prototype but not its first research: the game throws in the purchase and
+	// again as the research screen shows; the start logs each and goes on.
+	[Fact]
+	public void AGameExceptionInAPressIsLoggedAndTheGameGoesOn()
+	{
+		var run = GameRun.Start(NewGame.Concat(BuyPlot).Concat(new[] { "push SCREEN_UPGRADES", "tap BuyUpgrade", "tap BuyUpgrade",
+			"tap BuyUpgrade", "pop" }).Concat(BuyPaleAle).Concat(new[] { "pop", "push SCREEN_RESEARCH", "show", "quit" }).ToArray());
+
+		Assert.Equal(0, run.ExitCode);
+		Assert.Contains("at ResearchScreen.OnScreenShowCompleted", run.Log);
+		Assert.StartsWith("SCREEN_RESEARCH\n", Shows(run)[0]);
 	}
 
 	[Fact]

@@ -32,17 +32,19 @@ public class TownTests
 	}
 
 	[Fact]
-	public void UpgradeAllAndTheFreeUpgradeMoveBuildingsOnAtNoCost()
+	public void UpgradeAllAndTheFreeUpgradeMoveBuildingsOnAtNoCostInDebugMode()
 	{
-		var run = GameRun.Start("wait 3", "push SCREEN_SETTINGS", "tap UpgradeAll", "pop", "push SCREEN_RESEARCH", "show",
+		var run = GameRun.Start("wait 3", "push SCREEN_SETTINGS", "tap UpgradeAll", "pop", "push SCREEN_RESEARCH", "tap ResearchFreeUpgrade", "pop",
+			"call AppManager.SetDebugMode True", "push SCREEN_SETTINGS", "tap UpgradeAll", "pop", "push SCREEN_RESEARCH", "show",
 			"tap ResearchFreeUpgrade", "wait 3", "show", "pop", "show", "quit");
 		var shows = Shows(run);
 
-		Assert.Contains("ResearchCurrentName: Test Kitchen", shows[0]);
-		Assert.StartsWith("SCREEN_BUILDING_PURCHASED", shows[1]);
-		Assert.Contains("NewValue: 5", shows[1]);
-		Assert.Contains("ResearchCurrentName: Science Lab", shows[2]);
-		Assert.Contains("Cash: $2,500", shows[2]);
+		Assert.StartsWith("no active object: UpgradeAll\nno active object: ResearchFreeUpgrade\nSCREEN_", run.Output);
+		Assert.Contains("ResearchCurrentName: Test Kitchen", shows[1]);
+		Assert.StartsWith("SCREEN_BUILDING_PURCHASED", shows[2]);
+		Assert.Contains("NewValue: 5", shows[2]);
+		Assert.Contains("ResearchCurrentName: Science Lab", shows[3]);
+		Assert.Contains("Cash: $2,500", shows[3]);
 		Assert.DoesNotContain("Exception", run.Log);
 	}
 
@@ -58,21 +60,29 @@ public class TownTests
 		Assert.Contains("BuildingRowName: Bench Bottler\nBuildingRowValue: <style=UpgradeStat_Value>3</style>", shows[1]);
 	}
 
+	// The tier's other upgrades bought: Quick Hands' five levels complete it, which upgrades the pub
+	// and grows the town.
 	[Fact]
-	public void UpgradeLevelsCostCashOrCapsAndCompletingATierMovesOn()
+	public void UpgradeLevelsCostCashOrCapsAndCompletingATierMovesOnAndGrowsThePub()
 	{
-		var run = GameRun.Start("wait 3", "push SCREEN_UPGRADES", "show", "tap BuyUpgrade", "tap BuyCapsUpgrade", "show",
-			"tap CompleteTier", "wait 3", "pop", "show", "quit");
+		string dir = GameRun.SavedGame("UPGRADE_UPG_RECIPE_PROFIT=5", "UPGRADE_UPG_DELIVERY_TIME=5", "UPGRADE_UPG_WAREHOUSE_STORAGE=5");
+		var run = GameRun.StartIn(dir, "wait 3", "push SCREEN_UPGRADES", "show", "tap CompleteTier", "tap BuyUpgrade", "tap BuyCapsUpgrade", "show",
+			"tap BuyUpgrade", "tap BuyUpgrade", "tap BuyUpgrade", "tap BuyUpgrade", "show", "tap CompleteTier", "wait 3", "pop", "show", "quit");
 		var shows = Shows(run);
 
 		Assert.Contains("UpgradeName: Quick Hands\nUpgradeDescription: Bottles per tap 1\nUpgradeLevel: x0\nUpgradeValue: \nBuyUpgradeCost: $100", shows[0]);
+		Assert.Contains("no active object: CompleteTier", shows[0]);
 		Assert.Contains("UpgradeName: Quick Hands\nUpgradeDescription: Bottles per tap 1\nUpgradeLevel: x1\nUpgradeValue: +1\nBuyUpgradeCost: $150", shows[1]);
 		Assert.Contains("CapsUpgradeName: Exchange Rate\nCapsUpgradeDescription: Cash converter pays 10%\nCapsUpgradeLevel: x1\nCapsUpgradeValue: +10%", shows[1]);
-		Assert.Contains("TierProgress: 5%", shows[1]);
+		Assert.Contains("TierProgress: 80%", shows[1]);
 		Assert.Contains("Cash: $2,400\nGoldCaps: 0 caps", shows[1]);
-		Assert.Contains("Tier: Tier 2", shows[2]);
-		Assert.Contains("TierPubName: Beer Hall", shows[2]);
-		Assert.Contains("UpgradeName: Conveyor", shows[2]);
+		Assert.Contains("TierProgress: 100%", shows[2]);
+		Assert.Contains("CompleteTierLabel: Complete", shows[2]);
+		Assert.Contains("Tier: Tier 2", shows[3]);
+		Assert.Contains("TierPubName: Beer Hall", shows[3]);
+		Assert.Contains("UpgradeName: Conveyor", shows[3]);
+		Assert.Contains("Progress: 0.25|| level = 0 || maxLevel: 4", run.Log);
+		Assert.Contains("Progress: 0.5|| level = 1 || maxLevel: 4", run.Log);
 	}
 
 	[Fact]
@@ -93,16 +103,14 @@ public class TownTests
 	}
 
 	[Fact]
-	public void TappingTownBuildingsOpensTheirScreensAndThePubGrowsTheTown()
+	public void TappingTownBuildingsOpensTheirScreens()
 	{
 		var run = GameRun.Start("wait 3", "call BreweryManager.DisableTutorial", "wait 2", "tap RESEARCH_0(Clone)", "wait 1", "show",
-			"pop", "tap Plot1", "show", "pop", "push SCREEN_UPGRADES", "tap CompleteTier", "wait 3", "quit");
+			"pop", "tap Plot1", "show", "quit");
 		var shows = Shows(run);
 
 		Assert.StartsWith("SCREEN_RESEARCH", shows[0]);
 		Assert.StartsWith("SCREEN_BREWHOUSE", shows[1]);
-		Assert.Contains("Progress: 0.25|| level = 0 || maxLevel: 4", run.Log);
-		Assert.Contains("Progress: 0.5|| level = 1 || maxLevel: 4", run.Log);
 		Assert.DoesNotContain("Exception", run.Log);
 	}
 
