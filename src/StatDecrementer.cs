@@ -171,6 +171,11 @@ public class StatDecrementer : OnClickHandler
 		if (_forceDisabled != forceDisabled)
 		{
 			_forceDisabled = forceDisabled;
+			if (_button != null)
+			{
+				// A disabled button takes no press, and its PushButton draws it disabled.
+				_button.interactable = !_forceDisabled;
+			}
 			UpdateButton();
 		}
 	}

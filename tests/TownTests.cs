@@ -11,23 +11,28 @@ public class TownTests
 		return ("\n" + run.Output).Split(new[] { "\nSCREEN_" }, StringSplitOptions.RemoveEmptyEntries).Select(s => "SCREEN_" + s).ToArray();
 	}
 
+	// The Bench Bottler bought, the Belt Bottler is refused while it requires a better brewhouse; then a lab.
 	[Fact]
-	public void BuyingABuildingTakesItsCostAndShowsTheCeremonyWithoutEnoughCashItIsRefused()
+	public void BuyingABuildingTakesItsCostAndShowsTheCeremonyWithoutEnoughCashOrItsRequirementItIsRefused()
 	{
-		var run = GameRun.Start("wait 3", "push SCREEN_RESEARCH", "tap ResearchUpgrades", "show", "tap BuyBuilding", "wait 3", "show",
+		var run = GameRun.Start("wait 3", "push SCREEN_BOTTLER", "tap BuyBuilding", "wait 3", "pop", "push SCREEN_BOTTLER", "tap BuyBuilding",
+			"wait 3", "show", "pop", "push SCREEN_RESEARCH", "tap ResearchUpgrades", "show", "tap BuyBuilding", "wait 3", "show",
 			"pop", "show", "tap ResearchUpgrades", "tap BuyBuilding", "show", "quit");
 		var shows = Shows(run);
 
 		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[0]);
-		Assert.Contains("Title: Research Lab Upgrades", shows[0]);
-		Assert.Contains("BuildingRowName: Test Kitchen\nBuildingRowValue: <style=UpgradeStat_Value>4</style>\nBuildingRowRequires: \nBuyBuildingCost: $1,500", shows[0]);
-		Assert.StartsWith("SCREEN_BUILDING_PURCHASED", shows[1]);
-		Assert.Contains("NewValue: 4", shows[1]);
-		Assert.Contains("Cash: $1,000", shows[1]);
-		Assert.Contains("ResearchCurrentName: Test Kitchen", shows[2]);
-		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[3]);
-		Assert.Contains("BuyBuildingCost: $6,000", shows[3]);
-		Assert.Contains("Cash: $1,000", shows[3]);
+		Assert.Contains("BuildingRowName: Belt Bottler\nBuildingRowValue: <style=UpgradeStat_Value>3</style> <style=UpgradeStat_Unit>bottles</style>\nBuildingRowRequires: Requires Brewhouse Level 2\nBuyBuildingCost: $2,000", shows[0]);
+		Assert.Contains("Cash: $2,000", shows[0]);
+		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[1]);
+		Assert.Contains("Title: Research Lab Upgrades", shows[1]);
+		Assert.Contains("BuildingRowName: Test Kitchen\nBuildingRowValue: <style=UpgradeStat_Value>4</style>\nBuildingRowRequires: \nBuyBuildingCost: $1,500", shows[1]);
+		Assert.StartsWith("SCREEN_BUILDING_PURCHASED", shows[2]);
+		Assert.Contains("NewValue: 4", shows[2]);
+		Assert.Contains("Cash: $500", shows[2]);
+		Assert.Contains("ResearchCurrentName: Test Kitchen", shows[3]);
+		Assert.StartsWith("SCREEN_BUILDING_UPGRADE", shows[4]);
+		Assert.Contains("BuyBuildingCost: $6,000", shows[4]);
+		Assert.Contains("Cash: $500", shows[4]);
 		Assert.DoesNotContain("Exception", run.Log);
 	}
 
