@@ -17,6 +17,12 @@ public class BottlingCompleteMonitor
 	{
 		_brewhouse = brewhouse;
 		_flock = flock;
+		if(_flock == null)
+		{
+			// No bottles are flying: the bottling is complete now.
+			OnFlockCompleted(null);
+			return;
+		}
 		_flock.sigFlockCompleted += OnFlockCompleted;
 	}
 

@@ -79,14 +79,17 @@ public class BottlingTests
 		Assert.Contains("CardStock: 10 bottles", shows[2]);
 	}
 
-	// Holding bottles on at the conveyor upgrade's rate, and the release counts as a tap.
+	// Holding for the last bottle, which spawns none, completes the batch; then holding bottles on at the
+	// conveyor upgrade's rate, and the release counts as a tap.
 	[Fact]
 	public void HoldingTheBottleButtonBottlesOnWithTheConveyor()
 	{
 		var conveyor = new[] { "wait 3", "push SCREEN_UPGRADES", "tap CompleteTier", "wait 3", "pop", "tap BuyUpgrade", "pop" };
-		var run = Run(conveyor, Bottling.Skip(1), new[] { "hold BottlePushButton 5", "wait 2", "show" });
+		var run = Run(conveyor, Bottling.Skip(1), Taps(49), new[] { "hold BottlePushButton 1", "wait 2", "show", "pop" }, Bottling.Skip(2),
+			new[] { "hold BottlePushButton 5", "wait 2", "show" });
 
-		Assert.Contains("WarehouseStock: 6 bottles", Shows(run).Last());
+		Assert.StartsWith("BATCH_COMPLETE", Shows(run)[0]);
+		Assert.Contains("WarehouseStock: 55 bottles", Shows(run).Last());
 	}
 
 	[Fact]
