@@ -74,6 +74,8 @@ public class HopsManager: SingletonBehaviour<HopsManager> {
   }
   
   void ResetState() {
+    // A silent unsubscribe, as RestoreState does, so that the first hops' reset challenge starts again.
+    SetActiveHops(null);
     SetDefaultActiveHops();
   }
   
@@ -126,8 +128,8 @@ public class HopsManager: SingletonBehaviour<HopsManager> {
         OnHopsChallengeCompleted(_activeHops);
       }
       
-      // no signal if changing it because of a cloud restoration
-      if (PersistenceManager.cloudRestore) {
+      // no signal for the silent unsubscribe, or if changing it because of a cloud restoration
+      if (_activeHops == null || PersistenceManager.cloudRestore) {
         return;
       }
 

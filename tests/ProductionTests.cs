@@ -204,7 +204,8 @@ public class ProductionTests
 		string[] look = { "wait 1", "call BrewhouseManager.ShowBrewhouseScreen 0", "show", "pop", "push SCREEN_RESEARCH", "show", "pop",
 			"push SCREEN_HOPS", "show", "pop", "call BrewhouseManager.ShowBrewhouseScreen 1", "show", "pop" };
 		var restored = Shows(RunIn(dir, look));
-		var reset = Shows(RunIn(dir, new[] { "wait 1", "call PersistenceManager.AskResetGame", "tap Action0" }, look));
+		var reset = Shows(RunIn(dir, new[] { "wait 1", "call PersistenceManager.AskResetGame", "tap Action0" }, look, BuyPlot,
+			new[] { "push SCREEN_HOPS", "show" }));
 
 		Assert.Contains("StateBrewing: Brewing", restored[0]);
 		Assert.Contains("ResearchProgress: ", restored[1]);
@@ -216,5 +217,6 @@ public class ProductionTests
 		Assert.Contains("PrototypeLocked: Buy 1 brewhouse plot", reset[1]);
 		Assert.Contains("UpgradeHopsLabel: Locked", reset[2]);
 		Assert.StartsWith("SCREEN_BREWHOUSE_FOR_SALE\n", reset[3]);
+		Assert.Contains("GoalDesc: Buy 1 brewhouse plot\nGoalDoneLabel: Complete", reset[4]);
 	}
 }
