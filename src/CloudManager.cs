@@ -47,6 +47,23 @@ public class CloudManager : SingletonBehaviour<CloudManager>
     }
 
 
+    // The manager's enabled flag, which the pref sets, reaches the provider.
+    private void OnEnable()
+    {
+        if (_provider != null)
+        {
+            _provider.OnEnable();
+        }
+    }
+
+    private void OnDisable()
+    {
+        if (_provider != null)
+        {
+            _provider.OnDisable();
+        }
+    }
+
     private void OnAppMainReady()
     {
         _mainAppReady = true;

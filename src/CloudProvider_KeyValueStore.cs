@@ -7,21 +7,25 @@ using UnityEngine;
 public class CloudProvider_KeyValueStore : ICloudProvider
 {
 	private CloudProviderCallbacks _callbacks;
+	private bool _enabled;
 
+	// Synchronising tells the listener, set in Init, of the values in the cloud.
 	public void OnEnable()
 	{
+		_enabled = true;
+		CloudKeyValueStore.Synchronize();
 	}
 
+	// A disabled provider sends nothing, and hears nothing as it does not synchronise.
 	public void OnDisable()
 	{
+		_enabled = false;
 	}
 
-	// Listens before synchronising, so the values already in the cloud are heard at start.
 	public void Init(CloudProviderCallbacks callbacks)
 	{
 		_callbacks = callbacks;
 		CloudKeyValueStore.ValueChangedExternally += OnValueChangedExternally;
-		CloudKeyValueStore.Synchronize();
 	}
 
 	public void ShowDebugInfo()
@@ -30,6 +34,10 @@ public class CloudProvider_KeyValueStore : ICloudProvider
 
 	public void SetValue(string key, string value)
 	{
+		if (!_enabled)
+		{
+			return;
+		}
 		Debug.Log("CloudProvider: SetValue " + key);
 		CloudKeyValueStore.SetString(key, value);
 	}

@@ -232,17 +232,26 @@ public class ServicesTests
 	}
 
 	// ------------------------------------------------------
+	// A save sent to the cloud, then one kept back while cloud save is off. Turned on, a device without the
+	// cloud's copy hears the older save and asks; a fresh install takes the cloud's save.
 	[Fact]
 	public void TheCloudCopyOfTheSaveRestoresAFreshInstall()
 	{
 		string dir = GameRun.NewSaveDir();
-		GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_RENAME", "type NameInput Cloud Brewery", "wait 1", "quit");
+		GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "push SCREEN_RENAME", "type NameInput Cloud Brewery", "wait 1",
+			"pause", "resume", "push SCREEN_SETTINGS", "tap CloudToggle", "pop", "push SCREEN_RENAME", "type NameInput Off Brewery", "wait 1", "quit");
+		File.Delete(Path.Combine(dir, "cloud_cache.json"));
+		var ask = GameRun.StartIn(dir, "wait 3", "show", "push SCREEN_SETTINGS", "tap CloudToggle", "wait 2", "show", "tap Action0", "wait 1", "quit");
 		foreach (var file in new[] { "last_state.txt", "cloud_cache.json" })
 		{
 			File.Delete(Path.Combine(dir, file));
 		}
 		var run = GameRun.StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "quit");
 
+		string[] shows = ask.Output.Split("SCREEN_SETTINGS");
+		Assert.Contains("BreweryName: Off Brewery", shows[0]);
+		Assert.DoesNotContain("Message:", shows[0]);
+		Assert.Contains("Message: An older save was found in the cloud. Load it and replace this game?", shows[1]);
 		Assert.Contains("Cloud: Applying changes", run.Log);
 		Assert.Contains("Cloud Brewery", run.SaveFile);
 	}
