@@ -232,7 +232,7 @@ public class WarehouseManager : SingletonBehaviour<WarehouseManager>
 			return 0;
 		}
 
-		int count = Mathf.CeilToInt(stockPercent * recipe.Stock);
+		int count = Mathf.CeilToInt(Mathf.RoundToInt(stockPercent * 100f) * recipe.Stock / 100f);
 		return Math.Floor((double)(count * recipe.Profit * _fireSaleRatio));
 	}
 
@@ -257,7 +257,7 @@ public class WarehouseManager : SingletonBehaviour<WarehouseManager>
 
 		// Rounding up means any positive percent sells at least one bottle, and a sale fails
 		// entirely if the rounded count exceeds the stock.
-		int count = Mathf.CeilToInt(stockPercent * recipe.Stock);
+		int count = Mathf.CeilToInt(Mathf.RoundToInt(stockPercent * 100f) * recipe.Stock / 100f);
 		double price = 0;
 		// Priced before the bottles leave the stock that the price is reckoned from.
 		double salePrice = GetFireSalePrice(recipe, stockPercent);

@@ -125,17 +125,19 @@ public class BottlingTests
 	public void AFireSaleSellsTheChosenShareForItsPrice()
 	{
 		var run = Run(Bottling, Taps(50), new[] { "wait 4", "pop", "push SCREEN_WAREHOUSE", "tap FireSaleButton",
-			"show", "tap MoreStock", "show", "tap LessStock", "tap LessStock", "show", "tap StartFireSale", "wait 2", "show" });
+			"show", "tap MoreStock", "show", "tap MoreStock", "show", "tap LessStock", "tap LessStock", "tap LessStock", "show",
+			"tap StartFireSale", "wait 2", "show" });
 
 		string[] shows = Shows(run);
 		Assert.Contains("SharePercent: 50%", shows[0]);
 		Assert.Contains("ShareStock: 25 bottles", shows[0]);
 		Assert.Contains("SharePercent: 60%", shows[1]);
-		Assert.Contains("ShareStock: 20 bottles", shows[2]);
-		Assert.Contains("Reward: $32", shows[2]);
-		Assert.StartsWith("WAREHOUSE", shows[3]);
-		Assert.Contains("\nStock: 30 bottles", shows[3]);
-		Assert.Contains("Cash: $2,532", shows[3]);
+		Assert.Contains("SharePercent: 70%\nShareStock: 35 bottles", shows[2]);
+		Assert.Contains("ShareStock: 20 bottles", shows[3]);
+		Assert.Contains("Reward: $32", shows[3]);
+		Assert.StartsWith("WAREHOUSE", shows[4]);
+		Assert.Contains("\nStock: 30 bottles", shows[4]);
+		Assert.Contains("Cash: $2,532", shows[4]);
 	}
 
 	[Fact]
