@@ -78,6 +78,7 @@ public class TownTests
 		Assert.Contains("Tier: Tier 2", shows[2]);
 		Assert.Contains("TierPubName: Beer Hall", shows[2]);
 		Assert.Contains("UpgradeName: Conveyor", shows[2]);
+		Assert.Contains("UpgradeName: Haggling\nUpgradeDescription: Fire sale value 5%", shows[2]);
 	}
 
 	[Fact]
