@@ -79,15 +79,18 @@ public class BottlingTests
 		Assert.Contains("CardStock: 10 bottles", shows[2]);
 	}
 
-	// Holding bottles on at the conveyor upgrade's rate, and the release counts as a tap.
+	// Holding for the last bottle, which spawns none, completes the batch; then holding bottles on at the
+	// conveyor upgrade's rate, and the release counts as a tap.
 	[Fact]
 	public void HoldingTheBottleButtonBottlesOnWithTheConveyor()
 	{
 		var conveyor = new[] { "wait 3", "push SCREEN_UPGRADES", "tap BuyUpgrade", "pop" };
-		var run = GameRun.StartIn(GameRun.SavedGame("UPGRADE_TIER=2"),
-			conveyor.Concat(Bottling.Skip(1)).Concat(new[] { "hold BottlePushButton 5", "wait 2", "show", "quit" }).ToArray());
+		var run = GameRun.StartIn(GameRun.SavedGame("UPGRADE_TIER=2"), new[] { conveyor, Bottling.Skip(1), Taps(49),
+			new[] { "hold BottlePushButton 1", "wait 2", "show", "pop" }, Bottling.Skip(2), new[] { "hold BottlePushButton 5", "wait 2", "show", "quit" } }
+			.SelectMany(p => p).ToArray());
 
-		Assert.Contains("WarehouseStock: 6 bottles", Shows(run).Last());
+		Assert.StartsWith("BATCH_COMPLETE", Shows(run)[0]);
+		Assert.Contains("WarehouseStock: 55 bottles", Shows(run).Last());
 	}
 
 	[Fact]
@@ -123,17 +126,19 @@ public class BottlingTests
 	public void AFireSaleSellsTheChosenShareForItsPrice()
 	{
 		var run = Run(Bottling, Taps(50), new[] { "wait 4", "pop", "push SCREEN_WAREHOUSE", "tap FireSaleButton",
-			"show", "tap MoreStock", "show", "tap LessStock", "tap LessStock", "show", "tap StartFireSale", "wait 2", "show" });
+			"show", "tap MoreStock", "show", "tap MoreStock", "show", "tap LessStock", "tap LessStock", "tap LessStock", "show",
+			"tap StartFireSale", "wait 2", "show" });
 
 		string[] shows = Shows(run);
 		Assert.Contains("SharePercent: 50%", shows[0]);
 		Assert.Contains("ShareStock: 25 bottles", shows[0]);
 		Assert.Contains("SharePercent: 60%", shows[1]);
-		Assert.Contains("ShareStock: 20 bottles", shows[2]);
-		Assert.Contains("Reward: $32", shows[2]);
-		Assert.StartsWith("WAREHOUSE", shows[3]);
-		Assert.Contains("\nStock: 30 bottles", shows[3]);
-		Assert.Contains("Cash: $2,532", shows[3]);
+		Assert.Contains("SharePercent: 70%\nShareStock: 35 bottles", shows[2]);
+		Assert.Contains("ShareStock: 20 bottles", shows[3]);
+		Assert.Contains("Reward: $32", shows[3]);
+		Assert.StartsWith("WAREHOUSE", shows[4]);
+		Assert.Contains("\nStock: 30 bottles", shows[4]);
+		Assert.Contains("Cash: $2,532", shows[4]);
 	}
 
 	[Fact]
