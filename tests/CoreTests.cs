@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -54,10 +53,7 @@ public class CoreTests
 		Assert.StartsWith("MAIN", shows[3]);
 		Assert.InRange(cash(shows[3]), cash(shows[1]) + earned, cash(shows[1]) + earned + 50);
 
-		var save = JsonNode.Parse(run.SaveFile);
-		int time = save["_keys"].AsArray().Select(k => (string)k).ToList().IndexOf("LAST_TIME");
-		save["_values"][time] = (long.Parse((string)save["_values"][time]) - TimeSpan.FromMinutes(10).Ticks).ToString();
-		File.WriteAllText(Path.Combine(run.SaveDir, "last_state.txt"), save.ToJsonString());
+		GameRun.EditSave(run.SaveDir, "LAST_TIME", time => (long.Parse(time) - TimeSpan.FromMinutes(10).Ticks).ToString());
 		shows = GameRun.StartIn(run.SaveDir, Ready, "show", "tap CollectButton", "wait 1", "show", "quit").Output.Split("SCREEN_");
 		Assert.StartsWith("WELCOME_BACK", shows[1]);
 		earned = int.Parse(Regex.Match(shows[1], @"you earned \$(\d+)").Groups[1].Value);

@@ -83,14 +83,22 @@ public sealed class GameRun
 	public static string SavedGame(params string[] values)
 	{
 		string dir = NewSaveDir();
-		var state = JsonNode.Parse(StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "quit").SaveFile);
-		var keys = state["_keys"].AsArray().Select(k => (string)k).ToList();
+		StartIn(dir, "wait 3", "call BreweryManager.DisableTutorial", "quit");
 		foreach (string value in values)
 		{
-			state["_values"][keys.IndexOf(value.Split('=')[0])] = value.Split('=')[1];
+			EditSave(dir, value.Split('=')[0], old => value.Split('=')[1]);
 		}
-		File.WriteAllText(Path.Combine(dir, "last_state.txt"), state.ToJsonString());
 		return dir;
+	}
+
+	/// <summary>Changes one saved value of the save in the folder.</summary>
+	public static void EditSave(string dir, string key, Func<string, string> edit)
+	{
+		string file = Path.Combine(dir, "last_state.txt");
+		var state = JsonNode.Parse(File.ReadAllText(file));
+		int index = state["_keys"].AsArray().Select(k => (string)k).ToList().IndexOf(key);
+		state["_values"][index] = edit((string)state["_values"][index]);
+		File.WriteAllText(file, state.ToJsonString());
 	}
 
 	public static GameRun Start(params string[] lines)
