@@ -177,8 +177,10 @@ public class DistributionTests
 	[Fact]
 	public void TappingTheDroneAndTheLimoPaysTheirRewards()
 	{
-		// A quarter of an hour: the limo drives its route and comes again.
-		var taps = Enumerable.Range(0, 150).SelectMany(i => new[] { "wait 6", "tap Drone", "tap Limo(Clone)-3" }).ToArray();
+		// Twenty minutes, the limo tapped each second, as its pass lasts about two: it drives its route and
+		// comes again.
+		var taps = Enumerable.Range(0, 1200).SelectMany(i => i % 6 == 5 ? new[] { "wait 1", "tap Limo(Clone)-3", "tap Drone" }
+			: new[] { "wait 1", "tap Limo(Clone)-3" }).ToArray();
 		var run = Run(new[] { "wait 3", "call BreweryManager.DisableTutorial" }, taps);
 
 		int drone = int.Parse(Saved(run, "LIFETIME.STAT_DRONE_TAPS"));
