@@ -74,9 +74,7 @@ public class FireSaleScreen : MonoBehaviour
 
         if (_recipe != null)
         {
-            // The share is taken in whole percents, as shown, so the float steps do not drift; it
-            // rounds up, so any nonzero share sells at least one unit: 0.5 of 7 stock gives 4.
-            int stockInt = Mathf.CeilToInt(Mathf.RoundToInt(_stockPercent * 100f) * _recipe.Stock / 100f);
+            int stockInt = SingletonBehaviour<WarehouseManager>.Instance.GetFireSaleCount(_recipe, _stockPercent);
             Transient.SetInt("FIRE_SALE_STOCK", stockInt);
 
             double reward = SingletonBehaviour<WarehouseManager>.Instance.GetFireSalePrice(_recipe, _stockPercent);

@@ -221,6 +221,16 @@ public class WarehouseManager : SingletonBehaviour<WarehouseManager>
 	}
 
 	/// <summary>
+	/// The bottles a fire sale of the share sells: the share is taken in whole percents, as shown, so
+	/// the float steps do not drift, and rounded up, so any nonzero share sells at least one: 0.5 of 7
+	/// stock gives 4.
+	/// </summary>
+	public int									GetFireSaleCount(JallaDex.Recipe recipe, float stockPercent)
+	{
+		return Mathf.CeilToInt(Mathf.RoundToInt(stockPercent * 100f) * recipe.Stock / 100f);
+	}
+
+	/// <summary>
 	/// Uses recipe.Stock, not the warehouse packet amount. For example Stock 10, percent 0.25,
 	/// profit 4 and ratio 0.2 give ceil(2.5)=3 bottles, then floor(3*4*0.2)=2.
 	/// </summary>
@@ -232,7 +242,7 @@ public class WarehouseManager : SingletonBehaviour<WarehouseManager>
 			return 0;
 		}
 
-		int count = Mathf.CeilToInt(Mathf.RoundToInt(stockPercent * 100f) * recipe.Stock / 100f);
+		int count = GetFireSaleCount(recipe, stockPercent);
 		return Math.Floor((double)(count * recipe.Profit * _fireSaleRatio));
 	}
 
@@ -257,7 +267,7 @@ public class WarehouseManager : SingletonBehaviour<WarehouseManager>
 
 		// Rounding up means any positive percent sells at least one bottle, and a sale fails
 		// entirely if the rounded count exceeds the stock.
-		int count = Mathf.CeilToInt(Mathf.RoundToInt(stockPercent * 100f) * recipe.Stock / 100f);
+		int count = GetFireSaleCount(recipe, stockPercent);
 		double price = 0;
 		// Priced before the bottles leave the stock that the price is reckoned from.
 		double salePrice = GetFireSalePrice(recipe, stockPercent);
