@@ -85,8 +85,8 @@ public class AchievementProxy
             targetValues.Add(float.Parse(token));
         }
         
-        // A mismatch is only logged. Check indexes targetValues by stat position, so fewer targets
-        // than stats makes it read past the end of the list.
+        // A mismatch is only logged. Check indexes targetValues by stat position, so a stat with no
+        // target blocks the unlock.
         if(stats.Count != targetValues.Count)
         {
             Debug.LogError("Achievement '" + id + "' number of target values(" + targetValues.Count + ") != number "
@@ -197,6 +197,10 @@ public class AchievementProxy
         for (int statIndex = 0; statIndex < stats.Count; statIndex++)
         {
             StatInstance statInstance = stats[statIndex];
+            if (statIndex >= targetValues.Count)
+            {
+                return false;
+            }
             float targetValue = targetValues[statIndex];
    
             // A stat that has never been set blocks the unlock, even for a Min target that its
