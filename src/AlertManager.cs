@@ -42,6 +42,11 @@ public class AlertManager : MonoBehaviour
 		Transient.SetObject(_id, this);
 	}
 
+	private void OnDestroy()
+	{
+		GameManager.sigBackToMainMenu -= Clear;
+	}
+
 	public void Clear()
 	{
 		for (int i = _alerts.Active.Count - 1; i >= 0; --i)
@@ -64,7 +69,7 @@ public class AlertManager : MonoBehaviour
 		for (int i = activeAlerts.Count - 1; i >= 0; --i)
 		{
 			AlertPrefab alertPrefab = activeAlerts[i];
-			if (!alertPrefab.IsHidden)
+			if (!alertPrefab.IsHidden && !_alertQueue.Contains(alertPrefab))
 			{
 				visibleCount++;
 			}
