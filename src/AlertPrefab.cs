@@ -210,8 +210,8 @@ public class AlertPrefab : MonoBehaviour {
     }
 
     /// <summary>
-    /// An alert still in None raises sigHideCompleted here, and since None is neither Hidden nor
-    /// Hiding it carries on into a normal hide.
+    /// An alert still in None raises sigHideCompleted here and returns without going through a
+    /// normal hide.
     /// </summary>
     public void Hide() {
 
@@ -220,6 +220,7 @@ public class AlertPrefab : MonoBehaviour {
             if (sigHideCompleted != null) {
                 sigHideCompleted(this);
             }
+            return;
         }
 
         if (IsHidden || IsHiding) {
