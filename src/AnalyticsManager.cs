@@ -21,6 +21,11 @@ public class AnalyticsManager : MonoBehaviour {
 		GameManager.sigSessionFinish += OnSessionFinish;
 	}
 
+	private void OnDestroy() {
+		GameManager.sigSessionStart -= OnSessionStart;
+		GameManager.sigSessionFinish -= OnSessionFinish;
+	}
+
 	public static void MarkDesignEvent(string name, float value) {
 		if (_provider != null) {
 			_provider.MarkDesignEvent(name, value);
