@@ -132,9 +132,10 @@ public class AnimatedImage : MonoBehaviour {
 			// Reset timer, or clamp at last frame.
 			if (currentIx >= _sprites.Count) {
 				if (_loop) {
-					// Wraps using the timer, which is never reset, so the timer keeps growing and
-					// sigLoopEnd fires on every frame after the first loop.
+					// Wraps the index and winds the timer back by one loop length, so sigLoopEnd
+					// fires once per loop.
 					currentIx = currentIx % _sprites.Count;
+					_timer -= _sprites.Count / _hz;
 				} else {
 					currentIx = _sprites.Count - 1;
 					// For a non-looping clip, sigLoopEnd fires once, after which Update bails out
