@@ -9,7 +9,7 @@ public class AppManager : SingletonBehaviour<AppManager>
 	// ------------------------------------------------------
 	void Update()
 	{
-		float deltaTime = _transientPaused ? 0f : Time.deltaTime;
+		float deltaTime = _transientPaused ? 0f : Time.unscaledDeltaTime;
 		float scaledDT = deltaTime * _timeScale;
 
 		Transient.SetFloat("FPS", 1f / Time.smoothDeltaTime);
@@ -45,7 +45,7 @@ public class AppManager : SingletonBehaviour<AppManager>
 	// ------------------------------------------------------
 	void LateUpdate()
 	{
-		float deltaTime = _transientPaused ? 0f : Time.deltaTime;
+		float deltaTime = _transientPaused ? 0f : Time.unscaledDeltaTime;
 		float scaledDT = deltaTime * _timeScale;
 
 		if (!_paused && !_transientPaused && sigLateTick != null)
@@ -116,9 +116,10 @@ public class AppManager : SingletonBehaviour<AppManager>
 	// ------------------------------------------------------
 	public void OpenReviewPage()
 	{
-        if (!string.IsNullOrEmpty(_googlePlayReviewURL))
+        string reviewURL = Application.platform == RuntimePlatform.IPhonePlayer ? _iOSReviewURL : _googlePlayReviewURL;
+        if (!string.IsNullOrEmpty(reviewURL))
         {
-            OpenURL(_googlePlayReviewURL);
+            OpenURL(reviewURL);
         }
 	}
 	// ------------------------------------------------------
