@@ -466,6 +466,9 @@ namespace Belvivia {
                 var srcUVs = this.UVs;
                 var dstUVs = dstMesh.UVs;
                 _weldHelperLookup.Clear();
+                dstVertices.Clear();
+                dstColors.Clear();
+                dstUVs.Clear();
 
                 int index = 0;
 
@@ -534,9 +537,8 @@ namespace Belvivia {
                     }
 
                     if (!found) {
-                        // Kept vertices are packed from index 0 upward. Entries of dstVertices
-                        // past the final index keep their old values.
-                        dstVertices[index] = srcVertices[i];
+                        // Kept vertices are packed from index 0 upward.
+                        dstVertices.Add(srcVertices[i]);
                         dstColors.Add(srcColors[i]);
                         dstUVs.Add(srcUVs[i]);
                         buckets[x, y, z].Add(index);
@@ -678,6 +680,17 @@ namespace Belvivia {
             meshStuff.UVs.Add(uvs[0] * weights[0] + uvs[1] * weights[1] + uvs[2] * weights[2]);
         }
 
+        static void AddBlendedColor(MeshStuff meshStuff, List<Vector3> vertices, List<int> polyIndices) {
+            var colors = meshStuff.Colors;
+            if (colors.Count != meshStuff.Vertices.Count - 1) {
+                return;
+            }
+            var weights = new List<float>();
+            GenerateVertexWeights(ref weights, meshStuff.Vertices[colors.Count], vertices);
+            Color c = (Color)colors[polyIndices[0]] * weights[0] + (Color)colors[polyIndices[1]] * weights[1] + (Color)colors[polyIndices[2]] * weights[2];
+            colors.Add(c);
+        }
+
         /// <summary>
         /// Area-based barycentric weights. Each weight is the area of the sub-triangle opposite
         /// vertex i, divided by the total. Example: the centroid gets 1/3 for each. A degenerate
@@ -772,6 +785,7 @@ namespace Belvivia {
                         if (PointInTriangle(b2, Handy.Vector3DToVector2D(vertices[0]), Handy.Vector3DToVector2D(vertices[1]), Handy.Vector3DToVector2D(vertices[2]))) {
                             var v = Handy.Vector2DToVector3D(b2, 0f);
                             AddNewVertex(meshStuff, v, vertices, uvs);
+                            AddBlendedColor(meshStuff, vertices, polyIndices);
 
                             remainingVertices.Add(meshStuff.Vertices.Count - 1);
                         }
@@ -787,6 +801,9 @@ namespace Belvivia {
                     float lerpRatio = t[i].Value;
                     meshStuff.Vertices.Add(Vector3.Lerp(v0, v1, lerpRatio));
                     meshStuff.UVs.Add(Vector2.Lerp(uv0, uv11, lerpRatio));
+                    if (meshStuff.Colors.Count == meshStuff.Vertices.Count - 1) {
+                        meshStuff.Colors.Add(Color32.Lerp(meshStuff.Colors[ixFrom], meshStuff.Colors[ixTo], lerpRatio));
+                    }
 
                     remainingVertices.Add(meshStuff.Vertices.Count - 1);
                 }
@@ -803,7 +820,24 @@ namespace Belvivia {
                         && PointInTriangle(b1, Handy.Vector3DToVector2D(vertices[0]), Handy.Vector3DToVector2D(vertices[1]), Handy.Vector3DToVector2D(vertices[2]))) {
                         var v = Handy.Vector2DToVector3D(b1, 0f);
                         AddNewVertex(meshStuff, v, vertices, uvs);
+                        AddBlendedColor(meshStuff, vertices, polyIndices);
 
+                        remainingVertices.Add(meshStuff.Vertices.Count - 1);
+                    }
+                }
+            }
+
+            // No corner inside and no crossing: the rectangle may lie wholly inside the triangle.
+            if (remainingVertices.Count == 0) {
+                var p0 = Handy.Vector3DToVector2D(vertices[0]);
+                var p1 = Handy.Vector3DToVector2D(vertices[1]);
+                var p2 = Handy.Vector3DToVector2D(vertices[2]);
+                bool sameWinding = (sign(p0, p1, p2) < 0f) == (sign(bounds[0], bounds[1], bounds[2]) < 0f);
+                for (int i = 0; i < bounds.Count; ++i) {
+                    var b = bounds[sameWinding ? i : bounds.Count - 1 - i];
+                    if (PointInTriangle(b, p0, p1, p2)) {
+                        AddNewVertex(meshStuff, Handy.Vector2DToVector3D(b, 0f), vertices, uvs);
+                        AddBlendedColor(meshStuff, vertices, polyIndices);
                         remainingVertices.Add(meshStuff.Vertices.Count - 1);
                     }
                 }
