@@ -29,6 +29,24 @@ public class BelviviaSpriteRenderer : MonoBehaviour
         InitProperties();
     }
 
+    void OnDisable()
+    {
+        if (_mesh != null)
+        {
+            if (Application.isPlaying)
+            {
+                Destroy(_mesh);
+            }
+            else
+            {
+                DestroyImmediate(_mesh);
+            }
+            _mesh = null;
+        }
+        _sprite = null;
+        _material = null;
+    }
+
     void InitProperties()
     {
         if (_mesh == null)
@@ -36,8 +54,8 @@ public class BelviviaSpriteRenderer : MonoBehaviour
             _mesh = new Mesh();
             _mesh.name = "Sprite Mesh";
             _mesh.MarkDynamic();
-            // The mesh is created in code and is not saved with the scene. Each enable reuses it
-            // if it still exists.
+            // The mesh is created in code and is not saved with the scene. It is released on
+            // disable and made again on the next enable.
             _mesh.hideFlags = HideFlags.HideAndDontSave;
         }
 

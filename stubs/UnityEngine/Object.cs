@@ -85,6 +85,14 @@ namespace UnityEngine
 			}
 		}
 
+		public static void DestroyImmediate(Object obj)
+		{
+			if (!IsDead(obj))
+			{
+				Lifecycle.DestroyNow(obj);
+			}
+		}
+
 		public static void DontDestroyOnLoad(Object target)
 		{
 		}
