@@ -119,7 +119,7 @@ public class BoostDial : MonoBehaviour {
             if (_rangeCenterContainer != null) {
                 _rangeCenterContainer.transform.localRotation = rotation;
             }
-            _focusRadiusImage.fillAmount = _focusRadius * 2;
+            _focusRadiusImage.fillAmount = _focusRadius * 2 * _range;
         }
     }
 
