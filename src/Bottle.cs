@@ -13,6 +13,7 @@ public class Bottle
     private float __currentMovementPosition;
     private BottleObject __bottleObject;
     private JallaDex.Recipe __recipe;
+    private bool __processed;
     
     public BottleRenderer bottleRenderer{
         get{ return __bottleRenderer;}
@@ -48,13 +49,16 @@ public class Bottle
         // Reaching the end reports true before the cap check, so a cap point of 1 or more is never
         // reached.
         if(__currentMovementPosition >= 1f) return true;
-        // Capping runs once, since the cap stays active afterwards.
-        if(__currentMovementPosition >= __normalisedCapPlace && !__capObject.activeSelf) ProcessBottle();
+        // Capping runs once, since it is marked as processed afterwards.
+        if(__currentMovementPosition >= __normalisedCapPlace && !__processed) ProcessBottle();
                 
         return false;
     } 
     void ProcessBottle(){
-        __capObject.SetActive(true);
+        __processed = true;
+        if ( __capObject != null ) {
+            __capObject.SetActive(true);
+        }
 
         if ( __recipe != null && __bottleRenderer != null ) {
             __bottleRenderer.SetRecipe ( __recipe );
