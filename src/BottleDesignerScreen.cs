@@ -122,7 +122,7 @@ public class BottleDesignerScreen : SingletonBehaviour<BottleDesignerScreen>
 
         if (_recipe.Name != _destRecipe.Name)
         {
-            sigRecipeNameChanged(_recipe.Name);
+            sigRecipeNameChanged?.Invoke(_recipe.Name);
         }
         
         // The whole working copy is serialised and restored onto the original, so every field
