@@ -268,7 +268,7 @@ public class BottleRenderer : MonoBehaviour, IMaterialModifier
             _capImage.color = _recipe.CapColor;
         }
 
-        if (_liquidImage != null)
+        if (_liquidImage != null && _recipe.Prototype != null)
         {
             _liquidImage.color = _recipe.Prototype.LiquidCol;
         }
