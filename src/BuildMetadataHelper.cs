@@ -22,9 +22,28 @@ public class BuildMetadataHelper
         }
 
         string path = GetIAPScreenshotPath(id);
+        if (File.Exists(path))
+        {
+            File.Delete(path);
+        }
         Application.CaptureScreenshot(path);
 
-        ScreenshotHelper.ResizeImageFile(path, 1136, 640);
+        IAPScreenshotResizer resizer = new GameObject("IAPScreenshotResizer").AddComponent<IAPScreenshotResizer>();
+        resizer.StartCoroutine(resizer.ResizeWhenWritten(path));
         return path;
+    }
+
+    private class IAPScreenshotResizer : MonoBehaviour
+    {
+        public System.Collections.IEnumerator ResizeWhenWritten(string path)
+        {
+            while (File.Exists(path) == false)
+            {
+                yield return null;
+            }
+            yield return null;
+            ScreenshotHelper.ResizeImageFile(path, 1136, 640);
+            Destroy(gameObject);
+        }
     }
 }
