@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 [Serializable]
@@ -18,9 +19,9 @@ public class Building
         {
             _icon = SpriteManager.FindSprite(iconName, true);
         }
-        _cost = float.Parse(row["cost"]);
-        _costScale = float.Parse(row["cost_scale"]);
-        _value = float.Parse(row["value"]);
+        _cost = float.Parse(row["cost"], CultureInfo.InvariantCulture);
+        _costScale = float.Parse(row["cost_scale"], CultureInfo.InvariantCulture);
+        _value = float.Parse(row["value"], CultureInfo.InvariantCulture);
         string prefabPath = row["prefabPath"];
         if (!string.IsNullOrEmpty(prefabPath))
         {
