@@ -150,10 +150,15 @@ public class BuildingObject : ObjectBase {
                     "easetype", "linear",
                     "looptype", iTween.LoopType.pingPong
                 ));
+                if (__liquidParticleEffect != null) {
+                    __liquidParticleEffect.SetActive(true);
+                }
+                if (__liquidParticleEffect2 != null) {
+                    __liquidParticleEffect2.SetActive(true);
+                }
                 
             } else {
-                // The vat branch only turns liquid effects off; turning them on happens only in
-                // the bottle branch.
+                // The vat branch turns liquid effects on with the shake and off when it stops.
                 iTween.StopByName(vat, "VatShakeLoop" + this.name);
                 if (__liquidParticleEffect != null) {
                     __liquidParticleEffect.SetActive(false);
