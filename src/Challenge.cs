@@ -155,6 +155,10 @@ public class Challenge : ISerializationCallbackReceiver {
 	//------------------------------------------------------------------------
 	public void Cancel() {
 		SetState(ChallengeState.None);
+
+		for (int i = 0; i < _items.Count; ++i) {
+			_items[i].Stop();
+		}
 	}
 
 	//------------------------------------------------------------------------

@@ -212,6 +212,12 @@ public class ProductionTests
 		Assert.Contains("ChallengeInProgressLabel: In progress", shows[0]);
 		Assert.DoesNotContain("ChallengeInProgressLabel", shows[1]);
 		Assert.DoesNotContain("GoalToGo", shows[1]);
+
+		// A cancelled challenge stays undone when its goals are reached later.
+		shows = Shows(Run(NewGame, new[] { "push SCREEN_HOPS", "tap CancelChallenge", "pop" }, BuyPlot, BuyPaleAle,
+			new[] { "pop", "pop", "push SCREEN_HOPS", "wait 1", "show" }));
+		Assert.Contains("GoalDesc: Own 2 beers\nUpgradeHopsLabel: Locked", shows[0]);
+		Assert.DoesNotContain("ChallengeCompleteLabel", shows[0]);
 	}
 
 	[Fact]
