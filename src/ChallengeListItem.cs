@@ -68,6 +68,7 @@ public class ChallengeListItem : MonoBehaviour, IListItem {
 			return;
 		}
 
+		_challenge.sigStateChanged -= OnChallengeStateChanged;
 		_challenge.sigStateChanged += OnChallengeStateChanged;
 	}
 
