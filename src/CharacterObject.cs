@@ -293,7 +293,7 @@ public class CharacterObject : ObjectBase {
                             CalculatePath (reason: "!__agent.hasPath");
                         }
                     } else {
-                        NewDestination (__target, __reachedDestinationCallback, false, true);
+                        NewDestination (__target, __reachedDestinationCallback, __hideWhenReachDestination, true);
                     }
                 }
             }
@@ -427,7 +427,7 @@ public class CharacterObject : ObjectBase {
         if (!hasSetPath) {
             // A failed path restarts the whole walk with a scattered goal; this recurses through
             // NewDestination and may call CalculatePath again.
-            NewDestination (__target, __reachedDestinationCallback, false, true);
+            NewDestination (__target, __reachedDestinationCallback, __hideWhenReachDestination, true);
         }
 
         if (hasSetPath) {
