@@ -13,8 +13,14 @@ public class CharacterRenderer : MonoBehaviour
 
 	private void Awake()
 	{
-		AddChildrenToPresetLookup(_presetRoot);
-		AddChildrenToCustomPartLookup(_customRoot, null);
+		if (_presetRoot != null)
+		{
+			AddChildrenToPresetLookup(_presetRoot);
+		}
+		if (_customRoot != null)
+		{
+			AddChildrenToCustomPartLookup(_customRoot, null);
+		}
 	}
 
 	private void AddChildrenToPresetLookup(Transform transform)
