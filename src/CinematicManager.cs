@@ -58,12 +58,13 @@ public class CinematicManager : SingletonBehaviour<CinematicManager>
 
 	public void Play(string id)
 	{
-		_cameraPathAnimator = Transient.GetObject<CameraPathAnimator>(id);
-		if (_cameraPathAnimator == null)
+		CameraPathAnimator cameraPathAnimator = Transient.GetObject<CameraPathAnimator>(id);
+		if (cameraPathAnimator == null)
 		{
 			Debug.LogErrorFormat("CinematicManager.Play - No CameraPathAnimator with id={0}", id);
 			return;
 		}
+		_cameraPathAnimator = cameraPathAnimator;
 		SetCinematicEnabled(true);
 		_cameraPathAnimator.Play();
 	}
