@@ -26,9 +26,9 @@ public class ClockLabel : MonoBehaviour
 	{
 		int hours   = (int)(_time / (60 * 60));
 		int minutes = (int)((_time % (60 * 60)) / 60);
-		// Seconds round up while hours and minutes round down, so 59.5 s shows 0:00:60 and 3599.5
-		// s shows 0:59:60.
-		int seconds = Mathf.CeilToInt(_time % 60.0f);
+		// Seconds round down like hours and minutes, so 59.5 s shows 0:00:59 and 3599.5
+		// s shows 0:59:59.
+		int seconds = Mathf.FloorToInt(_time % 60.0f);
 
 		IntToDigits(hours, _scratchDigits, _hourDigits.Count);
 		// The loop goes by digit count, so a value with more digits than labels runs past the
