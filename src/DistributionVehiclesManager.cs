@@ -37,6 +37,7 @@ public class DistributionVehiclesManager : MonoBehaviour {
         }
         __vehicles = new List<DistributionVehicle>();
         __activeVehicles = new List<GameObject>();
+        __sentVehicles = 0;
 
         if (__physicsCheckCoroutine == null) {
             __physicsCheckCoroutine = this.StartSafeCoroutine(VehiclePhysicsCheck());
@@ -202,8 +203,10 @@ public class DistributionVehiclesManager : MonoBehaviour {
             // The vehicle drives to the plot, and VehicleReturned then picks it a free space.
             vehicleObject.NewDestination(__plot, VehicleReturned, false, false, false, true, false);
             // Active vehicles get OnFixedUpdate and the physics check, so moving vehicles must be
-            // in this list.
-            __activeVehicles.Add(vehicleGO);
+            // in this list; it is still there from its drive out.
+            if (!__activeVehicles.Contains(vehicleGO)) {
+                __activeVehicles.Add(vehicleGO);
+            }
         }
     }
     
@@ -363,7 +366,9 @@ public class DistributionVehiclesManager : MonoBehaviour {
             if (__vehicles[i].gameObject == vehicle) {
                 //move into parking space
                 vehicle.GetComponent<VehicleObject>().NewDestination(__vehicles[i].parkingSpace.transform, VehicleParked, false, false, true, false, false);
-                __activeVehicles.Add(vehicle);
+                if (!__activeVehicles.Contains(vehicle)) {
+                    __activeVehicles.Add(vehicle);
+                }
                 if (__vehicles[i].parkingSpace.garageDoor != null) {
                     OpenGarage(__vehicles[i].parkingSpace.garageDoor);
                 }
