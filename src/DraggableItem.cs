@@ -242,7 +242,7 @@ public class DraggableItem : MonoBehaviour, IPointerDownHandler
             _draggedObject.transform.localPosition = draggedPos;
         }
 
-        if (_draggedItemPrefab != null)
+        if (_draggedItemPrefab != null && _draggedItemPrefab.gameObject != gameObject)
         {
             _draggedItemPrefab.gameObject.SetActive(false);
         }
