@@ -114,6 +114,8 @@ public class DynamicMesh
 	public void Clear()
     {
 		_lods.Clear();
+		_bakingLOD = 0;
+		_bakingLODMesh = 0;
     }
 
 	private LOD GetLOD(int lodIx)
