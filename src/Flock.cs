@@ -51,10 +51,10 @@ public class Flock
         _endTransform = endTransform;
 
         // Example: a payload of 250 at a ratio of 100 gives ceil(2.5) = 3 items, each worth
-        // floor(250/3) = 83, and the last item takes the remaining 84. The count is capped at
-        // _maxItems.
+        // floor(250/3) = 83, and the last item takes the remaining 84. The count is kept between
+        // 1 and _maxItems, so a zero payload still sends one item and the flock completes.
         int itemCount = (int)Math.Ceiling(payloadValue / itemPrefab.ItemToValueRatio);
-        itemCount = Mathf.Min(itemCount, _maxItems);
+        itemCount = Mathf.Clamp(itemCount, 1, _maxItems);
 
         double valueLeft = payloadValue;
         double itemValue = Math.Floor(payloadValue / itemCount);
