@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
 /// Built from one CSV row, which needs the keys id, value, challenge and prefab. Value is parsed
-/// with float.Parse, so it follows the current culture's number format.
+/// with float.Parse using the invariant culture, so it expects a dot as decimal separator.
 /// </summary>
 [Serializable]
 public class Hops {
@@ -28,7 +29,7 @@ public class Hops {
     _id = row["id"];
     // The description key is derived from the id, e.g. id "HOPS_2" gives "HOPS_2_DESC".
     _descId = _id + "_DESC"; // convention
-    _value = float.Parse(row["value"]);
+    _value = float.Parse(row["value"], CultureInfo.InvariantCulture);
     string challengeId = row["challenge"];
     if (!string.IsNullOrEmpty(challengeId)) {
       _challenge = SingletonBehaviour<ChallengeManager>.Instance.GetChallenge(challengeId);
