@@ -253,6 +253,7 @@ public static class InputController {
 
     static void HitTest() {
 		if (IsPointerOverUIObject()) {
+			__uiHit = false;
 			return;
 		}
         if (Input.GetMouseButtonUp(0) && !__swiping) {
@@ -266,6 +267,9 @@ public static class InputController {
             __uiHit = false;
         }
         else {
+			if (Input.GetMouseButtonUp(0)) {
+				__uiHit = false;
+			}
 			if(!__pressing) {
 				__pressing = true;
 			}
