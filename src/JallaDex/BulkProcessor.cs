@@ -198,13 +198,19 @@ namespace JallaDex
                 return;
             }
             // A ProcessMax of 0 means no limit. _processCount is only refreshed at the end of the
-            // tick, so within one call it still holds the value from the start of the tick.
-            while (proxy.Amount >= _inAmount && (_maxInstances == 0 || _processCount < _maxInstances))
+            // tick, so the stacks started in this call are counted in pendingCount.
+            var pendingCount = _processCount;
+            while (proxy.Amount >= _inAmount && (_maxInstances == 0 || pendingCount < _maxInstances))
             {
                 var outputPacket = CreatePacket(proxy.Packet.RecipeUid);
-                // Every whole multiple of the input is batched into one instance. With 7 available
-                // and InAmount 2 that is 3 stacks taking 6 and producing 3 times OutAmount.
+                // Every whole multiple of the input, up to the ProcessMax limit, is batched into one
+                // instance. With 7 available and InAmount 2 that is 3 stacks taking 6 and producing
+                // 3 times OutAmount.
                 var stackCount = (int)(Math.Floor(proxy.Amount / _inAmount));
+                if (_maxInstances != 0)
+                {
+                    stackCount = Math.Min(stackCount, _maxInstances - pendingCount);
+                }
                 outputPacket.Max = _outAmount * stackCount;
                 outputPacket.AddAmount(_outAmount * stackCount);
                 {
@@ -212,6 +218,7 @@ namespace JallaDex
                     if (inputAmount > 0)
                     {
                         StartNewInstance(_duration, inputAmount, outputPacket, stackCount);
+                        pendingCount += stackCount;
                     }
                 }
             }
