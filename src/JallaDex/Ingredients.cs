@@ -9,6 +9,7 @@ namespace JallaDex
 
         protected override bool Init()
         {
+            base.Init();
             return true;
         }
 
