@@ -307,7 +307,7 @@ namespace JallaDex
                 hasInput |= _inProxies[ix].Amount > 0;
             }
             HasInput = hasInput;
-            if (!isActiveAndEnabled || !_disabled)
+            if (isActiveAndEnabled && !_disabled)
             {
                 UpdateOutProxies(timeDelta);
             }
