@@ -291,10 +291,12 @@ namespace JallaDex
 			max = Math.Min (max, inputAvailable);
 			// This assignment overrides the earlier clamps: capacity is the first input's Max
 			// times its ratio.
-			max = _inProxies[0].Packet.Max * _inRatios[0].Ratio;
+			if (_inRatios.Count > 0) {
+				max = _inProxies[0].Packet.Max * _inRatios[0].Ratio;
+			}
 			toPacket.Max = max;
 			double current = Math.Min (toPacket.Amount, max);
-			outThroughput = Math.Min (outThroughput, outAvailable);
+			outThroughput = Math.Min (outThroughput, Math.Max (0.0, outAvailable - toPacket.Amount));
 			// Keeps the packet at or below max, e.g. max 100 holding 95 accepts at most 5.
 			outThroughput = Math.Min (outThroughput, max - current);
 			toPacket.AddAmount (outThroughput);
