@@ -117,6 +117,11 @@ public class LocalizationManager : SingletonBehaviour<LocalizationManager>
 		// While disabled, lookups return the id unchanged.
 		_lookup.Clear();
 	}
+
+	protected void OnEnable()
+	{
+		RebuildLookup();
+	}
 	
 	void Update()
 	{
