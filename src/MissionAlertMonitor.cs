@@ -16,6 +16,11 @@ public class MissionAlertMonitor : MonoBehaviour
         MissionManager.sigMissionStateChanged += OnMissionStateChanged;
     }
 
+    private void OnDestroy()
+    {
+        MissionManager.sigMissionStateChanged -= OnMissionStateChanged;
+    }
+
 
     //? Event Handlers 
     private void OnMissionStateChanged(Mission mission, MissionState state)
