@@ -33,6 +33,7 @@ public class MusicPresetInstance
     {
         _preset = preset;
         _clipIndex = 0;
+        _playbackTime = 0.0f;
     }
 
     public AudioClip GetCurrentClip()
