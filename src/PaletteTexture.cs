@@ -27,7 +27,7 @@ public class PaletteTexture : MonoBehaviour
             var generatedColours = provider.GenerateColors(paletteWidth, paletteHeight);
             colors = new Color[numColours];
 
-            for (int i = 1; i < numColours; i++)
+            for (int i = 0; i < numColours; i++)
             {
                 if (i < generatedColours.Length)
                 {
