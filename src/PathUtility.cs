@@ -79,11 +79,11 @@ public class PathUtility {
 		if (tangents == null) {
 			tangents = new ListOfVector2(path.Count);
 		}
-		// A reused cache list that is non-empty but of the wrong length is appended to, not
-		// cleared, so it grows past path.Count.
+		// A reused cache list of the wrong length is cleared and rebuilt.
 		if (tangents.Count == path.Count) {
 			return tangents;
 		}
+		tangents.Clear();
 
 		var normals = GenerateNormals(path, pathType, cache);
 
@@ -98,7 +98,7 @@ public class PathUtility {
 				}else {
 					prevIndex = prevIndex + path.Count;
 				}
-			}else if (i == path.Count-1) {
+			}else if (i == path.Count-1 && pathType == PathType.Open) {
 				nextIndex = nextIndex - 1;
 			}
 
@@ -132,6 +132,7 @@ public class PathUtility {
 		if (normals == null) {
 			normals = new ListOfVector2(path.Count);
 		}
+		normals.Clear();
 
         for (var i = 0; i < path.Count; i++)
 		{
