@@ -245,7 +245,7 @@ public class PersistenceManager : SingletonBehaviour<PersistenceManager>
         TimeSpan diffTime = DateTime.Now - lastTime;
 
         // Maximum number of seconds that can elapse. After this time the value is saturated.
-        float tickLimit = ( 60 * 24 * 7 );
+        float tickLimit = ( 60 * 60 * 24 * 7 );
         float tickValue = (float)Math.Min( float.MaxValue, diffTime.TotalSeconds );
         float tickSeconds = Mathf.Min(tickValue, tickLimit);
 		    

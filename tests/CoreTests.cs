@@ -53,8 +53,11 @@ public class CoreTests
 		Assert.StartsWith("MAIN", shows[3]);
 		Assert.InRange(cash(shows[3]), cash(shows[1]) + earned, cash(shows[1]) + earned + 50);
 
-		GameRun.EditSave(run.SaveDir, "LAST_TIME", time => (long.Parse(time) - TimeSpan.FromMinutes(10).Ticks).ToString());
-		shows = GameRun.StartIn(run.SaveDir, Ready, "show", "tap CollectButton", "wait 1", "show", "quit").Output.Split("SCREEN_");
+		// Four hours away are credited whole: the cap is a week.
+		GameRun.EditSave(run.SaveDir, "LAST_TIME", time => (long.Parse(time) - TimeSpan.FromHours(4).Ticks).ToString());
+		run = GameRun.StartIn(run.SaveDir, Ready, "show", "tap CollectButton", "wait 1", "show", "quit");
+		Assert.Matches(@"TIME PASSED SINCE LAST RUN: 4 hours", run.Log);
+		shows = run.Output.Split("SCREEN_");
 		Assert.StartsWith("WELCOME_BACK", shows[1]);
 		earned = int.Parse(Regex.Match(shows[1], @"you earned \$(\d+)").Groups[1].Value);
 		Assert.True(earned > 0);
