@@ -115,7 +115,14 @@ public class PrefsToggleButton : MonoBehaviour, IPointerDownHandler, IPointerUpH
 			
 	public void OnButtonClick()
 	{
+		bool wasDown = _mouseDown;
+		_mouseDown = true;
 		SetOn(!_isOn);
+		_mouseDown = wasDown;
+		if (!_mouseDown)
+		{
+			UpdateSlider();
+		}
 	}
 
 	/// <summary>
