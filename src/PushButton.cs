@@ -189,8 +189,8 @@ public class PushButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
     }
 
     /// <summary>
-    /// The click reaches the Button through these forwarded calls, and its onClick raises the
-    /// signals in OnButtonClick.
+    /// A Button on another object gets the click through these forwarded calls, and its onClick
+    /// raises the signals in OnButtonClick.
     /// </summary>
     public void OnPointerClick(PointerEventData eventData) {
         if (_activateOnDown) {
@@ -198,7 +198,7 @@ public class PushButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
             return;
         }
 
-        if (_button != null) {            
+        if (_button != null && _button.gameObject != gameObject) {            
             _button.OnPointerClick (eventData);
         }
     }
