@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -40,13 +41,13 @@ public abstract class RandomEvent
 
     public RandomEvent(Dictionary<string, string> row)
     {
-        _spawnChance = float.Parse(row["spawn_chance"]);
+        _spawnChance = float.Parse(row["spawn_chance"], CultureInfo.InvariantCulture);
         _rewardStat = row["reward_stat"];
         // The string is kept so analytics can name the event.
         _type = row["type"]; //? used to lookup event since c# type can't be serialized
         // TryParse leaves 0 when a reward cell is blank or invalid.
-        float.TryParse(row["min_reward"], out _minReward);
-        float.TryParse(row["max_reward"], out _maxReward);
+        float.TryParse(row["min_reward"], NumberStyles.Float, CultureInfo.InvariantCulture, out _minReward);
+        float.TryParse(row["max_reward"], NumberStyles.Float, CultureInfo.InvariantCulture, out _maxReward);
 
         string alertPrefabPath = row["alert_prefab"];
         if(! string.IsNullOrEmpty(alertPrefabPath))
