@@ -476,8 +476,7 @@ public class RecipeManager : SingletonBehaviour<RecipeManager>
     }
 
     /// <summary>
-    /// Only unlocked and purchased prototypes count; their CurrentRecipe is added even if it is
-    /// null.
+    /// Only unlocked and purchased prototypes count; one with no CurrentRecipe is skipped.
     /// </summary>
     public void GetCurrentRecipes(List<Recipe> recipes)
     {
@@ -490,7 +489,10 @@ public class RecipeManager : SingletonBehaviour<RecipeManager>
                 continue;
             }
 
-            recipes.Add(prototype.CurrentRecipe);
+            if (prototype.CurrentRecipe != null)
+            {
+                recipes.Add(prototype.CurrentRecipe);
+            }
         }
     }
 
