@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -18,8 +19,8 @@ public class RecipeTweak
         Random.InitState(_id.GetHashCode());
         _color = new ColorHSL(Random.value, 0.5f, 0.5f, 1f);
 
-        // Throws if the score column is not a number in the current culture.
-        _score = float.Parse(row["score"]);
+        // Throws if the score column is not a number in the invariant culture.
+        _score = float.Parse(row["score"], CultureInfo.InvariantCulture);
     }
 
     public string Id { get { return _id; } }
