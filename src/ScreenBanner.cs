@@ -44,6 +44,10 @@ public class ScreenBanner : MonoBehaviour {
         SetBuildingInstance(null);
     }
 
+    void OnDestroy() {
+        AppManager.sigAppMainReady -= OnMainReady;
+    }
+
     #endregion
 
     #region buildings
