@@ -160,6 +160,8 @@ public class ScrollList : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 
         _items.Clear();
         _activeItems.Clear();
+        _selectedIx = -1;
+        _targetIx = 0;
     }
 
     public void AddItem(ScrollListItem item)
@@ -198,7 +200,15 @@ public class ScrollList : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
             return;
         }
 
+        int removedIx = _items.IndexOf(item);
         _items.Remove(item);
+
+        // Shift stored indices so they keep pointing at the same items.
+        for (int i = 0; i < _activeItems.Count; i++)
+        {
+            if (_activeItems[i] == removedIx) { _activeItems[i] = -1; }
+            else if (_activeItems[i] > removedIx) { _activeItems[i]--; }
+        }
 
         item.enabled = false;
         item.gameObject.SetActive(false);
@@ -293,8 +303,8 @@ public class ScrollList : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
         SetTarget(ix);
         SetSelection(ix);
         Vector2 scrollPos = Vector2.zero;
-        // With one active item this divides by zero and the position becomes NaN or infinite.
-        scrollPos.x = (float)ix / (_activeItems.Count - 1);
+        // With one active item the position is 0.
+        scrollPos.x = _activeItems.Count > 1 ? (float)ix / (_activeItems.Count - 1) : 0f;
         SetScrollPos(scrollPos);
     }
 
@@ -302,7 +312,8 @@ public class ScrollList : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         // get selected item
         int selectedItemIx = -1;
-        if (_selectedIx >= 0 && _selectedIx < _activeItems.Count)
+        bool hadSelection = _selectedIx >= 0 && _selectedIx < _activeItems.Count;
+        if (hadSelection)
         {
             selectedItemIx = _activeItems[_selectedIx];
         }
@@ -321,8 +332,13 @@ public class ScrollList : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
         }
 
         // update selection
-        int newSelectedIx = Mathf.Max(0, _activeItems.IndexOf(selectedItemIx));
-        if (selectedItemIx != -1)
+        int newSelectedIx = _activeItems.IndexOf(selectedItemIx);
+        if (newSelectedIx < 0)
+        {
+            // The selected item is gone, so keep the nearest position.
+            newSelectedIx = Mathf.Clamp(_selectedIx, 0, Mathf.Max(0, _activeItems.Count - 1));
+        }
+        if (hadSelection)
         {
             // Reset so SetSelection treats the change as new and raises sigSelectionChanged even
             // when the index is the same.
