@@ -277,6 +277,7 @@ public class Commands
 		EngineHost.RunFrame(Program.FrameTime);
 		EngineHost.SetPointer(start + step, true);
 		data.position = start + step;
+		data.dragging = true;
 		var dragged = ExecuteUp(item, data, ExecuteEvents.beginDragHandler);
 		ExecuteUp(item, data, ExecuteEvents.dragHandler);
 		EngineHost.RunFrame(Program.FrameTime);

@@ -38,7 +38,7 @@ public class ScrollListItem : MonoBehaviour, IPointerDownHandler, IPointerUpHand
             _parentList.OnPointerDown(eventData);
         }
 
-        _isDragging = true;
+        _isDragging = false;
     }
 
     public void OnPointerUp(PointerEventData eventData)
@@ -48,8 +48,8 @@ public class ScrollListItem : MonoBehaviour, IPointerDownHandler, IPointerUpHand
             _parentList.OnPointerUp(eventData);
         }
 
-        // _isDragging is always set on pointer down, so this select branch never runs after a
-        // matching down event.
+        // Only select when the press ended without the pointer having been dragged.
+        _isDragging = eventData.dragging;
         if (!_isDragging)
         {
             ExecuteEvents.Execute(gameObject, eventData, ExecuteEvents.selectHandler);

@@ -65,6 +65,7 @@ namespace UnityEngine.EventSystems
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
 		public GameObject pointerPress { get; set; }
+		public bool dragging { get; set; }
 	}
 
 	public struct RaycastResult
