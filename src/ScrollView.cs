@@ -191,9 +191,9 @@ public class ScrollView : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 		}
 		else
 		{
-			// Friction uses scaled time while the move uses unscaled time, so with timeScale 0
-			// velocity holds but the content still moves.
-			_velocity -= _velocity * _friction * Time.deltaTime;
+			// Friction and the move both use unscaled time, so velocity decays even with
+			// timeScale 0.
+			_velocity -= _velocity * _friction * deltaTime;
 			scrollDelta = _velocity * deltaTime;
 		}
 
