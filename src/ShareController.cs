@@ -111,6 +111,11 @@ public class ShareController : SingletonBehaviour<ShareController>
 
     public void Maximise()
     {
+        if(_hidePreviewTimer.IsStarted)
+        {
+            _hidePreviewTimer.Cancel();
+        }
+
         SetShowMode(ShareShowMode.WithButtons);
     }
 
@@ -162,6 +167,11 @@ public class ShareController : SingletonBehaviour<ShareController>
 
     private void HideImmediately()
     {
+        if(_hidePreviewTimer.IsStarted)
+        {
+            _hidePreviewTimer.Cancel();
+        }
+
         SetShowMode(ShareShowMode.None);
 
         _showing = false;
