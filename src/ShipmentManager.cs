@@ -120,9 +120,9 @@ public class ShipmentManager : SingletonBehaviour<ShipmentManager>
 
     private void Tick(float deltaFrame)
     {
-        // A shipment that finishes is removed from this list mid-loop, so the next one is skipped
-        // for this frame.
-        for (int i = 0; i < _activeShipments.Count; ++i)
+        // A shipment that finishes is removed from this list mid-loop, so iterate backwards to
+        // keep the remaining indices valid.
+        for (int i = _activeShipments.Count - 1; i >= 0; --i)
         {
             var shipment = _activeShipments[i];
             shipment.Tick(deltaFrame);
