@@ -88,6 +88,11 @@ public class ShowHideComponent : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        this.SetTickEnabled(false);
+    }
+
     void Tick(float deltaTime)
     {
         var duration = 0.0f;
@@ -99,14 +104,19 @@ public class ShowHideComponent : MonoBehaviour
         {
             duration = this._hidingDuration;
         }
+        else
+        {
+            // Shown or Hidden by an immediate call during this tick: nothing to animate.
+            return;
+        }
 
-        // Once the timer reaches the duration nothing more happens; a zero duration never enters
-        // this block, so completion is left to the immediate calls.
-        if (this._timer < duration)
+        // Once the timer reaches the duration nothing more happens; a zero duration enters
+        // this block once and completes at full progress.
+        if (this._timer < duration || duration <= 0.0f)
         {
             this._timer = Mathf.Clamp(this._timer + deltaTime, 0.0f, duration);
 
-            var progress = 0.0f;
+            var progress = 1.0f;
 
             if (duration > 0.0f)
             {
