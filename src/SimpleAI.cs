@@ -32,6 +32,11 @@ public class SimpleAI : MonoBehaviour
         AppManager.sigTick += Tick;
     }
 
+    void OnDestroy()
+    {
+        AppManager.sigTick -= Tick;
+    }
+
     void InitComponents()
     {
         if (_animator == null)
