@@ -149,7 +149,7 @@ public class StatDecrementer : OnClickHandler
 
 	void RefreshCostLabel(StatInstance instance)
 	{
-		if (_costLabel != null)
+		if (_costLabel != null && instance != null && instance.Stat != null)
 		{
 			string text = StatsManager.FormatUnitValue(instance.Stat.UnitId, _comparisonValue);
 			if (!string.IsNullOrEmpty(_costLabelLocalizationId))
@@ -182,6 +182,10 @@ public class StatDecrementer : OnClickHandler
 
 	protected override void OnClick()
 	{
+		if (_forceDisabled)
+		{
+			return;
+		}
 		// When funds are short nothing is taken; listeners are told the stat and the cost instead.
 		if (_insufficientFunds)
 		{
