@@ -68,10 +68,10 @@ public class StatInstance
 		_value = 0;
 
 		_prefix = null;
-		_serialize = false;
+		SetSerialize(false);
 		_userFacing = false;
 
-		// Listeners are dropped, but the preference callback and sigOnSerialized remain.
+		// Listeners are dropped, but sigOnSerialized remains.
 		sigOnChanged = null;
 	}
 
