@@ -29,10 +29,12 @@ public class StatValue
 
 	void SetId(string id)
 	{
-		// Changing the id keeps any cached instances, so they still point at the old stat.
+		// Changing the id drops any cached instances, so they are looked up again for the new stat.
 		if (_id != id)
 		{
 			_id = id;
+			_sessionInstance = null;
+			_lifetimeInstance = null;
 		}
 	}
 
