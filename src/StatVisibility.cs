@@ -58,6 +58,15 @@ public class StatVisibility : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        if (_statInstance != null)
+        {
+            _statInstance.sigOnChanged -= OnStatChanged;
+            _statInstance = null;
+        }
+    }
+
     private void OnStatChanged(StatInstance instance, double value)
     {
         var isShow = false;
