@@ -94,12 +94,12 @@ public class StencilCutout : UIBehaviour, ICanvasRaycastFilter, IMaterialModifie
         var rootCanvas = MaskUtilities.FindRootSortOverrideCanvas(transform);
         var graphic = GetComponent<Graphic>();
 
-        if (graphic == null)
+        if (graphic == null || !isActiveAndEnabled)
         {
             return baseMaterial;
         }
 
-        var stencilDepth = MaskUtilities.GetStencilDepth(transform.parent, rootCanvas);
+        var stencilDepth = MaskUtilities.GetStencilDepth(transform, rootCanvas);
 
         // The stencil buffer is 8 bits, so depths 0 to 7 each get one bit.
         if (stencilDepth >= 8)
