@@ -31,6 +31,8 @@ public class SymbolDecalTypeList : BaseList<SymbolDecalTypeListItem> {
 	}
 
 	void OnDecalTypeSelected(SymbolDecalTypeListItem item) {
+		_decalType = item.DecalType;
+
 		if(sigDecalTypeSelected != null) {
 			sigDecalTypeSelected(item.DecalType);
 		}

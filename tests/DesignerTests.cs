@@ -81,7 +81,8 @@ public class DesignerTests
 			"call SymbolDecalTypeListItem#1.Select", "call SymbolDecalListItem#0.Select", "tap LabelSwatch(Clone)", "call Slider#0.set_value 1",
 			"tap LayerDown", "call SymbolLayerListItem#0.SelectLayer", "tap LabelSwatch(Clone)", "tap FlipLayerH",
 			"pop", "tap CopyDesign",
-			"push SCREEN_LABEL_DESIGNER", "call SymbolDecalListItem#2.Select", "tap LabelRevert", "pop", "tap CopyDesign", "quit");
+			"push SCREEN_LABEL_DESIGNER", "call SymbolDecalListItem#2.Select",
+			"call SymbolDecalTypeListItem#0.Select", "call SymbolDecalListItem#2.Select", "tap LabelRevert", "pop", "tap CopyDesign", "quit");
 
 		var copies = Copied(run);
 		var layers = Layers(copies[0]);
@@ -89,6 +90,8 @@ public class DesignerTests
 		Assert.Equal(new[] { "HOP", "SQUARE" }, layers.Select(l => l.GetProperty("_decalId").GetString()));
 		Assert.Equal(1, layers[0].GetProperty("_effect").GetInt32());
 		Assert.Contains("no active object: LabelSwatch(Clone)", run.Output);
+		// The designer opens again on the decals tab it was left on, which has two decals.
+		Assert.EndsWith("no active component: SymbolDecalListItem#2", run.Output.Trim());
 		Assert.Equal("1.000,1.000,1.000,1.000", Colour(layers[0], "_color"));
 		Assert.Equal("0.961,0.914,0.784,1.000", Colour(layers[1], "_color"));
 		Assert.Equal(-2f, layers[1].GetProperty("_matrix").GetProperty("m00").GetSingle());
