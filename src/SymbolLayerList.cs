@@ -112,6 +112,8 @@ public class SymbolLayerList : BaseList<SymbolLayerListItem> {
 		// it becomes -1 and selection clears.
 		var newSelectedLayerIx = Mathf.Clamp(_selectedLayerIx, 0, symbol.Layers.Count - 1);
 
+		RefreshList();
+
 		if(newSelectedLayerIx >= 0) {
 			SetSelectedLayer( symbol.Layers[newSelectedLayerIx] );
 		}
@@ -119,7 +121,7 @@ public class SymbolLayerList : BaseList<SymbolLayerListItem> {
 			SetSelectedLayer(null);
 		}
 
-		RefreshList();
+		UpdateSelectedToggle();
 
 		if(_toggleGroup != null) {
 			// Toggles are ordered opposite to the layer list, so index i maps to Count-1-i.
