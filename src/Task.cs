@@ -64,8 +64,8 @@ public class Task
 				break;
 			}
 
-			float min = float.Parse(dict["Param" + (i+1) + "Min"]);
-			float max = float.Parse(dict["Param" + (i+1) + "Max"]);
+			float min = float.Parse(dict["Param" + (i+1) + "Min"], System.Globalization.CultureInfo.InvariantCulture);
+			float max = float.Parse(dict["Param" + (i+1) + "Max"], System.Globalization.CultureInfo.InvariantCulture);
 			// Throws if the criteria text does not match a CriteriaType name.
 			Parameter.CriteriaType criteria = (Parameter.CriteriaType)Enum.Parse(typeof(Parameter.CriteriaType), dict["Param" + (i+1) + "Criteria"]);
 
