@@ -68,6 +68,8 @@ public class TaskManager : Singleton<TaskManager>
 		Task task = _taskLookup[taskId];
 		
 		TaskInstance taskInstance = _tasksInstancesPool.Take();
+		bool completedOnSet = false;
+		taskInstance.sigOnTaskComplete += (item) => { completedOnSet = true; };
 		taskInstance.SetTask(task, difficulty);
 
 		if(showAlert)
@@ -78,6 +80,10 @@ public class TaskManager : Singleton<TaskManager>
 				AlertPrefab alert = alertManager.CreateAlert<AlertPrefab>(alertPrefab, taskInstance.LocalizedText, "", null, 0f);
 				// The alert text is built once, here, and is hidden when the task completes.
 				taskInstance.sigOnTaskComplete += (item) => { alert.Hide(); };
+				if(completedOnSet)
+				{
+					alert.Hide();
+				}
 			}
 		}
 		
