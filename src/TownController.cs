@@ -595,11 +595,11 @@ public class TownController : SingletonBehaviour<TownController> {
 
             SetUpBrewhouses(localTesting);
 
-            AddResearch(testingBuildingLevels - 1);
-            AddBottler(testingBuildingLevels - 1);
-            AddDistribution(testingBuildingLevels - 1);
-            AddWarehouse(testingBuildingLevels - 1);
-            AddPub(testingBuildingLevels - 1);
+            AddResearch(testingBuildingLevels - 1, SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_RESEARCH, testingBuildingLevels - 1).Prefab);
+            AddBottler(testingBuildingLevels - 1, SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_BOTTLER, testingBuildingLevels - 1).Prefab);
+            AddDistribution(testingBuildingLevels - 1, SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_DISTRIBUTOR, testingBuildingLevels - 1).Prefab);
+            AddWarehouse(testingBuildingLevels - 1, SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_WAREHOUSE, testingBuildingLevels - 1).Prefab);
+            AddPub(testingBuildingLevels - 1, SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_SELLER, testingBuildingLevels - 1).Prefab);
         } else {
 
             SetUpBrewhouses(localTesting);
@@ -651,7 +651,7 @@ public class TownController : SingletonBehaviour<TownController> {
             int[] testingLevels = new int[] { 0, 1, 2, 3, 4, 5, 0, 1 };
 
             for (int i = 0; i < testingLevels.Length; i++) {
-                AddBrewhouse(testingLevels[i], i);
+                AddBrewhouse(testingLevels[i], i, SingletonBehaviour<BuildingManager>.Instance.GetBuilding(BuildingType.BLD_BREWHOUSE, testingLevels[i]).Prefab);
             }
             
         } else {
