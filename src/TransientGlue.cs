@@ -141,8 +141,8 @@ public static class TransientLink
 		new Dictionary<object, Dictionary<string, TransientLinkItem>>();
 
 	/// <summary>
-	/// Clears the object's entries but keeps its key, so the object stays referenced by the static
-	/// dictionary.
+	/// Clears the object's entries and removes its key, so the object is no longer referenced by
+	/// the static dictionary.
 	/// </summary>
 	public static void Disconnect(object obj)
 	{
@@ -150,6 +150,7 @@ public static class TransientLink
 		{
 			Dictionary<string, TransientLinkItem> lookup = _propertyLookup[obj];
 			lookup.Clear();
+			_propertyLookup.Remove(obj);
 		}
 	}
 	
