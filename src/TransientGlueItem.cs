@@ -99,8 +99,8 @@ public class TransientGlueItem
     {
         if (_linkItem != null)
         {
-            // String properties are never written back to Transient, so binding a string only
-            // works from Transient to the property.
+            // Only int, decimal, float, double, bool and string properties are written back to
+            // Transient.
             if (_linkItem.PropertyInfo.PropertyType == typeof(int))
             {
                 int intValue = _linkItem.GetValue<int>();
@@ -125,6 +125,11 @@ public class TransientGlueItem
             {
                 bool boolValue = _linkItem.GetValue<bool>();
                 Transient.SetBool(_transientId, boolValue);
+            }
+            else if (_linkItem.PropertyInfo.PropertyType == typeof(string))
+            {
+                string stringValue = _linkItem.GetValue<string>();
+                Transient.SetString(_transientId, stringValue);
             }
         }
     }
