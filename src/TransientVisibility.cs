@@ -54,6 +54,12 @@ public class TransientVisibility : MonoBehaviour {
 		}
 	}
 
+	private void OnDestroy() {
+		if (!string.IsNullOrEmpty(_id)) {
+			Transient.RemoveChangedCallback(_id, OnChanged);
+		}
+	}
+
 	private void OnChanged(string transientId) {
 		bool show = false;
 
