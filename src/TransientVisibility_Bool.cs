@@ -41,6 +41,10 @@ public class TransientVisibility_Bool : MonoBehaviour {
 		}
 	}
 
+	void OnDestroy() {
+		transientValue.RemoveChangedCallback(OnChanged);
+	}
+
 	void OnChanged(string id) {
 		var show = (transientValue.Value == showWhenValueIs);
 		TransientVisibility.ApplyVisibility(gameObject, show, _mode);
