@@ -17,6 +17,14 @@ public class TransientVisibility_String : MonoBehaviour {
 		Update();
 	}
 
+	private void OnDestroy() {
+		if(_id != null)
+		{
+			Transient.RemoveChangedCallback(_id, OnChanged);
+			_id = null;
+		}
+	}
+
 	private void Update() {
 		// Polls for id changes. A non-null id registers a callback; a null id re-evaluates but
 		// never registers one.
