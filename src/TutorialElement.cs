@@ -15,7 +15,7 @@ public class TutorialElement : MonoBehaviour {
     /// <summary>
     /// Hidden at Awake so elements stay invisible until a tutorial shows them.
     /// </summary>
-    private void Awake() {
+    protected virtual void Awake() {
         _showHideComponent = GetComponent<ShowHideComponent>();
         if (_showHideComponent != null) {
             _showHideComponent.HideImmediately();

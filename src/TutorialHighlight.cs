@@ -14,7 +14,8 @@ public class TutorialHighlight : TutorialElement {
     /// </summary>
     private static int _highlightsCount = 0;
 
-    private void Awake() {
+    protected override void Awake() {
+        base.Awake();
         _rectTransform = GetComponent<RectTransform>();
     }
 
