@@ -73,6 +73,11 @@ public class TutorialOverlay : MonoBehaviour
         Refresh();
     }
 
+    void OnDestroy()
+    {
+        PushButton.sigStaticButtonClick -= OnPushButtonClick;
+    }
+
     void Show()
     {
         if (_shown)
