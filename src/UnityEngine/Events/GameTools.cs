@@ -25,7 +25,7 @@ public class DatastoreElement : ISerializationCallbackReceiver
 	private string _string;
 
 	/// <summary>
-	/// Only String and Float values are copied into _string; Int and other types are not written
+	/// Only String, Float and Int values are copied into _string; other types are not written
 	/// here.
 	/// </summary>
 	public void OnBeforeSerialize()
@@ -42,6 +42,13 @@ public class DatastoreElement : ISerializationCallbackReceiver
 				v = (float)value;
 			_string = v.ToString();
 		}
+		else if (type == DatastoreElementType.Int)
+		{
+			var v = 0;
+			if(value != null)
+				v = (int)value;
+			_string = v.ToString();
+		}
 	}
 
 	public void OnAfterDeserialize()
@@ -55,6 +62,14 @@ public class DatastoreElement : ISerializationCallbackReceiver
 			float v;
 			// On a parse failure value keeps its previous content.
 			if (Single.TryParse(_string, out v))
+			{
+				value = v;
+			}
+		}
+		else if(type == DatastoreElementType.Int)
+		{
+			int v;
+			if (Int32.TryParse(_string, out v))
 			{
 				value = v;
 			}
