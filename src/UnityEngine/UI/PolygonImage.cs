@@ -86,6 +86,10 @@ namespace UnityEngine.UI
 
         public override void ModifyMesh(VertexHelper vh)
         {
+            if (!this.IsActive())
+            {
+                return;
+            }
             // Only Simple images produce one quad; sliced, tiled and filled meshes are left
             // untouched.
             if (this._image.type != Image.Type.Simple)
