@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// One upgrade parsed from a data row; only the level is serialized, everything else comes from the
@@ -29,13 +30,13 @@ public class Upgrade
 	public Upgrade(Dictionary<string, string> row)
 	{
 		_id = row["id"];
-		_levels = int.Parse(row["levels"]);
-		_tier = int.Parse(row["tier"]);
-		_bump = float.Parse(row["bump"]);
+		_levels = int.Parse(row["levels"], CultureInfo.InvariantCulture);
+		_tier = int.Parse(row["tier"], CultureInfo.InvariantCulture);
+		_bump = float.Parse(row["bump"], CultureInfo.InvariantCulture);
 		// The row holds a whole percent; 10 becomes 0.1.
-		_scale = float.Parse(row["percent"]) / 100f;
-		_cost = float.Parse(row["cost"]);
-		_costScale = float.Parse(row["cost_scale"]);
+		_scale = float.Parse(row["percent"], CultureInfo.InvariantCulture) / 100f;
+		_cost = float.Parse(row["cost"], CultureInfo.InvariantCulture);
+		_costScale = float.Parse(row["cost_scale"], CultureInfo.InvariantCulture);
 		_costStat = row["cost_stat"];
 		_bumpUnit = row["bump_unit"];
 		
