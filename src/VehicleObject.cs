@@ -329,7 +329,7 @@ public class VehicleObject : ObjectBase {
     // Instant Repositioning for Initial Setup
     if (__target != null && updatePositionInstantly) transform.position = __targetPos;
 
-    float targetRotation = __target.transform.eulerAngles.y;
+    float targetRotation = __target != null ? __target.transform.eulerAngles.y : transform.eulerAngles.y;
     if (updatePositionInstantly) {
       if (rotate) iTween.RotateTo (gameObject,
         iTween.Hash (
