@@ -137,7 +137,7 @@ public class WarehouseScreen : SingletonBehaviour<WarehouseScreen>
 		{
 			_usageBar.Clear();
 
-			if(_recipe != null)
+			if(_recipe != null && _buildingInstance != null)
 			{
 				// Each chunk is that recipe's stock as a share of capacity; 30 stock in a 120
 				// capacity warehouse gives a 0.25 chunk.
