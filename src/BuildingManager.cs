@@ -454,7 +454,7 @@ public class BuildingManager : SingletonBehaviour<BuildingManager>
 			BuildingInstance dependentBuildingInstance = BuildingManager.Instance.GetBuildingInstance(dependencyType, 0);
 
 			// Check to see if it has the right level index on the building/upgrade
-			hasDependencies &= dependentBuildingInstance.Building.Index >= building.Index;
+			hasDependencies &= dependentBuildingInstance.Building != null && dependentBuildingInstance.Building.Index >= building.Index;
 		}
 
 		return hasDependencies;
