@@ -323,7 +323,9 @@ public class RecipeListItem : MonoBehaviour, IListItem
 		if (warehouse != null) {
 			Packet recipePacket = warehouse.FindPacket (_recipe.Id);
 			// Dumping sets the packet's amount to zero rather than removing the packet.
-			recipePacket.Amount = 0;
+			if (recipePacket != null) {
+				recipePacket.Amount = 0;
+			}
 		}
 		
 		if (_popupPanel != null) {
