@@ -177,17 +177,16 @@ public class RewardManager : SingletonBehaviour<RewardManager>
 
 		// The same instance is reused for the next reward and restarted from now, so the chain
 		// keeps its pool slot.
-		if(!string.IsNullOrEmpty(reward.NextReward))
+		Reward nextReward = string.IsNullOrEmpty(reward.NextReward) ? null : GetReward(reward.NextReward);
+		if(nextReward != null)
 		{
 			// Continue to next reward
-			Reward nextReward = GetReward(reward.NextReward);
-			// If the next id is unknown, the reward becomes null.
 			rewardInstance.SetReward(nextReward);
 			rewardInstance.Start();
 		}
 		else
 		{
-			// Return to pool
+			// Return to pool, also when the next id is unknown
 			rewardInstance.OnDestroy();
 			_instancePool.Return(rewardInstance);
 		}
