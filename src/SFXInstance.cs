@@ -48,6 +48,7 @@ public class SFXInstance : MonoBehaviour
         // Finished fires only once per play, because the flag is cleared first.
         if (_isPlaying) {
             SetPlaying(false);
+            _audioSource.Stop();
 
             if (sigFinished != null) {
                 sigFinished(this);

@@ -111,5 +111,11 @@ namespace UnityEngine
 			_playing = _clip != null;
 			_since = Time.unscaledTime + delay;
 		}
+
+		public void Stop()
+		{
+			_playing = false;
+			_position = 0f;
+		}
 	}
 }
