@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using UnityEngine.SocialPlatforms;
+using System.Globalization;
 
 [System.Serializable]
 public class AchievementProxy
@@ -82,7 +83,7 @@ public class AchievementProxy
                 continue;
             }
 
-            targetValues.Add(float.Parse(token));
+            targetValues.Add(float.Parse(token, CultureInfo.InvariantCulture));
         }
         
         // A mismatch is only logged. Check indexes targetValues by stat position, so a stat with no

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// A challenge is a set of stat goals; it becomes Complete once every item reaches its target.
@@ -53,7 +54,7 @@ public class Challenge : ISerializationCallbackReceiver {
 
 		for (int i = 0; i < statIds.Length; ++i) {
 			string statId = statIds[i];
-			double target = double.Parse(targets[i]);
+			double target = double.Parse(targets[i], CultureInfo.InvariantCulture);
 
 			ChallengeItem item = new ChallengeItem(statId, target);
 			item.sigCompletedChanged += OnItemCompletedChanged;

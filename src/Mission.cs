@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using System.Globalization;
 
 [Serializable]
 public class Mission : ISerializationCallbackReceiver
@@ -61,13 +62,13 @@ public class Mission : ISerializationCallbackReceiver
              _targetStat.sigOnChanged += OnTargetStatValueChanged;
         }
 
-        _targetValue = double.Parse(row["target_value"]);
-        _targetScale = float.Parse(row["target_scale"]);
-        _targetBump = float.Parse(row["target_bump"]);
+        _targetValue = double.Parse(row["target_value"], CultureInfo.InvariantCulture);
+        _targetScale = float.Parse(row["target_scale"], CultureInfo.InvariantCulture);
+        _targetBump = float.Parse(row["target_bump"], CultureInfo.InvariantCulture);
 
         _rewardStatId = row["reward_stat"];
-        _rewardValue = double.Parse(row["reward_value"]);
-        _rewardScale = float.Parse(row["reward_scale"]);
+        _rewardValue = double.Parse(row["reward_value"], CultureInfo.InvariantCulture);
+        _rewardScale = float.Parse(row["reward_scale"], CultureInfo.InvariantCulture);
 
         _levels = int.Parse(row["levels"]);
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// One row of the boost-stage CSV; missing columns or non-numeric text make the constructor throw.
@@ -19,11 +20,11 @@ public class RecipeBoostStage {
         if (!string.IsNullOrEmpty(iconKey)) {
             _icon = SpriteManager.FindSprite(iconKey, true);
         }
-        // float.Parse follows the current culture, so decimal separators in the CSV must suit it.
-        _dialRange = float.Parse(row["dial_range"]);
-        _dialFocusRadius = float.Parse(row["dial_focus_radius"]);
-        _dialSpeed = float.Parse(row["dial_speed"]);
-        _slowCost = float.Parse(row["slow_cost"]);
+        // Parsed with the invariant culture, so the CSV uses a dot as decimal separator.
+        _dialRange = float.Parse(row["dial_range"], CultureInfo.InvariantCulture);
+        _dialFocusRadius = float.Parse(row["dial_focus_radius"], CultureInfo.InvariantCulture);
+        _dialSpeed = float.Parse(row["dial_speed"], CultureInfo.InvariantCulture);
+        _slowCost = float.Parse(row["slow_cost"], CultureInfo.InvariantCulture);
         // Value starts at 0 and is filled in only when this stage's dial is stopped.
         _value = 0;
     }

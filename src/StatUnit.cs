@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
+using System.Globalization;
 
 [Serializable]
 public class StatUnit
@@ -32,8 +33,8 @@ public class StatUnit
 		_singleId = row["SingleId"];
 		_pluralId = row["PluralId"];
 		_unitType = (Type)System.Enum.Parse(typeof(Type), row["Type"]);
-		_offset = float.Parse(row["Offset"]);
-		_scale = float.Parse(row["Scale"]);
+		_offset = float.Parse(row["Offset"], CultureInfo.InvariantCulture);
+		_scale = float.Parse(row["Scale"], CultureInfo.InvariantCulture);
 		_stringFormat = row["StringFormat"];
 	}
 

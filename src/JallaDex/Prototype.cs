@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace JallaDex
 {
@@ -49,9 +50,9 @@ namespace JallaDex
 		public Prototype( Dictionary<string, string> row )
 		{
 			_id = row["id"];
-			_researchCost = float.Parse( row["research_cost"] );
+			_researchCost = float.Parse( row["research_cost"], CultureInfo.InvariantCulture );
 
-			float minutesToBrew = float.Parse( row["minutes_to_brew"] );
+			float minutesToBrew = float.Parse( row["minutes_to_brew"], CultureInfo.InvariantCulture );
 			// The data row holds minutes; all times are kept in seconds.
 			_timeToBrew = minutesToBrew * 60f;
 			// Research takes ten times the brew time, e.g. 3 minutes gives 180 s to brew and 1800
@@ -84,8 +85,8 @@ namespace JallaDex
                 }
             }
 
-            _score = float.Parse(row["score"]);
-            float inversePop = float.Parse(row["popularity"]);
+            _score = float.Parse(row["score"], CultureInfo.InvariantCulture);
+            float inversePop = float.Parse(row["popularity"], CultureInfo.InvariantCulture);
             // The row holds the inverse of popularity, so a value of 4 gives 0.25; a zero in the
             // row yields infinity rather than an exception.
             _popularity = 1f / inversePop;
