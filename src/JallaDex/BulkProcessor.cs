@@ -91,7 +91,7 @@ namespace JallaDex
                 Debug.LogError("JallaDex - BulkProcessor nodes only support 1 output (Packet count != 1)");
                 return false;
             }
-            return true;
+            return base.Init();
         }
 
         /// <summary>

@@ -165,7 +165,7 @@ namespace JallaDex
 
 		protected override bool Init()
 		{
-			return true;
+			return base.Init();
 		}
 
 		public override void Clear()

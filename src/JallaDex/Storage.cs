@@ -60,7 +60,7 @@ namespace JallaDex
 
 		protected override bool Init()
 		{
-			bool result = true;
+			bool result = base.Init();
 			return result;
 		}
 
