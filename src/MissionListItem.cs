@@ -108,7 +108,9 @@ public class MissionListItem : MonoBehaviour, IListItem
             return;
         }
 
+        _mission.sigCurrentValueChanged -= OnMissionCurrentValueChanged;
         _mission.sigCurrentValueChanged += OnMissionCurrentValueChanged;
+        _mission.sigStateChanged -= OnMissionStateChanged;
         _mission.sigStateChanged += OnMissionStateChanged;
     }
 
@@ -128,7 +130,7 @@ public class MissionListItem : MonoBehaviour, IListItem
     #region ISetItem
     /// <summary>
     /// Callbacks are swapped only while the item is enabled; OnEnable connects them later
-    /// otherwise, which avoids double subscription.
+    /// otherwise. Connecting removes them first, so they are never subscribed twice.
     /// </summary>
     public void SetMission(Mission mission)
     {
