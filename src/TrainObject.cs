@@ -55,9 +55,8 @@ public class TrainObject : ObjectBase
 
 			if (_trainSpotted)
 			{
-				// Fires only on a false-to-true change, once per sighting; a static Action with no
-				// subscribers would throw here.
-				sigTrainSpotted(this);
+				// Fires only on a false-to-true change, once per sighting.
+				sigTrainSpotted?.Invoke(this);
 			}
 		}
 	}
