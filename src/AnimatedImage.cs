@@ -46,6 +46,10 @@ public class AnimatedImage : MonoBehaviour {
 		AppManager.sigAppMainReady += BuildSprites;
 	}
 
+	void OnDestroy() {
+		AppManager.sigAppMainReady -= BuildSprites;
+	}
+
 	void OnEnable() {
 		BuildSprites();
 		if (_image != null) {

@@ -30,6 +30,11 @@ public class BuildingInstanceListItem : MonoBehaviour, IListItem
 		}
 	}
 
+	private void OnDestroy()
+	{
+		AppManager.sigAppMainReady -= Init;
+	}
+
 	protected virtual void OnEnable()
 	{
 		// Refreshing on enable picks up changes made while the object was inactive.

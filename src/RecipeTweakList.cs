@@ -38,6 +38,12 @@ public class RecipeTweakList : BaseList<RecipeTweakListItem> {
 		}
 	}
 	
+	void OnDestroy () {
+		if (false == string.IsNullOrEmpty (_transientRecipe)) {
+			Transient.RemoveChangedCallback (_transientRecipe, OnTransientValueChanged);
+		}
+	}
+
 	/// <summary>
 	/// Positions are randomised on every enable, so reopening the screen scatters the bubbles
 	/// again.

@@ -55,6 +55,14 @@ public class StatDecrementer : OnClickHandler
 		UpdateButton();
 	}
 
+	private void OnDestroy()
+	{
+		if (!string.IsNullOrEmpty(_stat.Id))
+		{
+			_stat.RemoveChangedCallback(_scope, OnStatChanged);
+		}
+	}
+
 	void OnStatChanged(StatInstance instance, double value)
 	{
 		UpdateButton();

@@ -19,6 +19,15 @@ public class StatText : MonoBehaviour
 		if (_markupText == null) _markupText = GetComponent<MarkupText>();
 	}
 
+	private void OnDestroy()
+	{
+		if (_statInstance != null)
+		{
+			_statInstance.sigOnChanged -= UpdateLabel;
+			_statInstance = null;
+		}
+	}
+
 	private void OnEnable()
 	{
 		Update();
