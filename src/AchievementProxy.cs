@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using UnityEngine.SocialPlatforms;
+using System.Globalization;
 
 [System.Serializable]
 public class AchievementProxy
@@ -82,11 +83,11 @@ public class AchievementProxy
                 continue;
             }
 
-            targetValues.Add(float.Parse(token));
+            targetValues.Add(float.Parse(token, CultureInfo.InvariantCulture));
         }
         
-        // A mismatch is only logged. Check indexes targetValues by stat position, so fewer targets
-        // than stats makes it read past the end of the list.
+        // A mismatch is only logged. Check indexes targetValues by stat position, so a stat with no
+        // target blocks the unlock.
         if(stats.Count != targetValues.Count)
         {
             Debug.LogError("Achievement '" + id + "' number of target values(" + targetValues.Count + ") != number "
@@ -197,6 +198,10 @@ public class AchievementProxy
         for (int statIndex = 0; statIndex < stats.Count; statIndex++)
         {
             StatInstance statInstance = stats[statIndex];
+            if (statIndex >= targetValues.Count)
+            {
+                return false;
+            }
             float targetValue = targetValues[statIndex];
    
             // A stat that has never been set blocks the unlock, even for a Min target that its

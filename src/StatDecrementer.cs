@@ -55,6 +55,14 @@ public class StatDecrementer : OnClickHandler
 		UpdateButton();
 	}
 
+	private void OnDestroy()
+	{
+		if (!string.IsNullOrEmpty(_stat.Id))
+		{
+			_stat.RemoveChangedCallback(_scope, OnStatChanged);
+		}
+	}
+
 	void OnStatChanged(StatInstance instance, double value)
 	{
 		UpdateButton();
@@ -149,7 +157,7 @@ public class StatDecrementer : OnClickHandler
 
 	void RefreshCostLabel(StatInstance instance)
 	{
-		if (_costLabel != null)
+		if (_costLabel != null && instance != null && instance.Stat != null)
 		{
 			string text = StatsManager.FormatUnitValue(instance.Stat.UnitId, _comparisonValue);
 			if (!string.IsNullOrEmpty(_costLabelLocalizationId))
@@ -182,6 +190,10 @@ public class StatDecrementer : OnClickHandler
 
 	protected override void OnClick()
 	{
+		if (_forceDisabled)
+		{
+			return;
+		}
 		// When funds are short nothing is taken; listeners are told the stat and the cost instead.
 		if (_insufficientFunds)
 		{
