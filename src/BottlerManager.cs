@@ -148,8 +148,8 @@ public class BottlerManager : SingletonBehaviour<BottlerManager>
         if (_dam != null) {
             // Converts litres per second into bottles: with 0.5 L bottles, 2 L/s gives 4 bottles
             // per second.
-            double peltsPerSecond = _dam.ProcessedAverage / _bottleSize;
-            Transient.SetDouble("BOTTLES_PER_SECOND", peltsPerSecond);
+            double bottlesPerSecond = _dam.ProcessedAverage / _bottleSize;
+            Transient.SetDouble("BOTTLES_PER_SECOND", bottlesPerSecond);
 
             Recipe recipe = null;
             double remainingAmount = 0d;
