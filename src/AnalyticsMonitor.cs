@@ -554,13 +554,13 @@ public class AnalyticsMonitor : MonoBehaviour
     /// </summary>
     public Dictionary<string, object> GetAnalyticEventObject(UnityEngine.Object obj)
     {
-        PrototypeListItem DoYouWannaBuyThisSongListItem = obj as PrototypeListItem;
-        if (DoYouWannaBuyThisSongListItem != null)
+        PrototypeListItem prototypeListItem = obj as PrototypeListItem;
+        if (prototypeListItem != null)
         {
             Dictionary<string, object> analyticsData = new Dictionary<string, object>
             {
                 { "reason", "Prototype unlocked" },
-                { "prototypeID", DoYouWannaBuyThisSongListItem.Prototype.Id }
+                { "prototypeID", prototypeListItem.Prototype.Id }
             };
             return analyticsData;
         }
