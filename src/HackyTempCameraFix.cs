@@ -15,10 +15,10 @@ public class HackyTempCameraFix : MonoBehaviour
         if (!_active)
         {
             Camera worldCamera = null;
-            GameObject tasTownCamera = GameObject.Find("Town Camera");
-            if (tasTownCamera != null)
+            GameObject townCameraObject = GameObject.Find("Town Camera");
+            if (townCameraObject != null)
             {
-                worldCamera = tasTownCamera.GetComponent<Camera>();
+                worldCamera = townCameraObject.GetComponent<Camera>();
             }
 
             if (worldCamera != null)
