@@ -189,7 +189,6 @@ public class AnalyticsMonitor : MonoBehaviour
     {
         if (state == MissionState.Completed)
         {
-            string statID = mission.RewardStatId;
             Dictionary<string, object> data = new Dictionary<string, object>
             {
                 { "missionId", mission.Id }
@@ -203,7 +202,6 @@ public class AnalyticsMonitor : MonoBehaviour
         // Only cash and caps rewards are reported as currency; other reward stats are dropped.
         if (mission.RewardStatId == cashStatID || mission.RewardStatId == capStatID)
         {
-            string statID = mission.RewardStatId;
             Dictionary<string, object> data = new Dictionary<string, object>
             {
                 { "reason", "Mission Claimed" },
@@ -459,8 +457,6 @@ public class AnalyticsMonitor : MonoBehaviour
     /// </summary>
     private void OnUpgradeLevelIncremented(Upgrade upgrade, float price)
     {
-        float cost = price;
-
         string statID = upgrade.CostStat;
         string upgradeId = upgrade.Id;
         Dictionary<string, object> data = new Dictionary<string, object>
@@ -470,7 +466,7 @@ public class AnalyticsMonitor : MonoBehaviour
             { "upgradeLevel", upgrade.Level }
         };
 
-        CurrencySpent(statID, cost, data);
+        CurrencySpent(statID, price, data);
     }
 
     private void OnUpgradeComplete(Upgrade upgrade)

@@ -228,9 +228,7 @@ public class Brewhouse : UnityEngine.ISerializationCallbackReceiver
     }
 
     public double GetMaxBrewingStorage() {
-        double storage = _buildingInstance.GetCurrentValueWithUpgrades();
-
-        return storage;
+        return _buildingInstance.GetCurrentValueWithUpgrades();
     }
 
     void OnJallaDexUpdate(float deltaTime) {

@@ -147,8 +147,7 @@ public class BuildingInstance : ISerializationCallbackReceiver
 
 	public float GetCurrentValue()
 	{
-		float value = _building != null ? _building.Value : 0;
-		return value;
+		return _building != null ? _building.Value : 0;
 	}
 	
 	/// <summary>

@@ -96,7 +96,6 @@ public class ChallengeManager : SingletonBehaviour<ChallengeManager> {
 
 	//------------------------------------------------------------------------
 	static public double ApplyLevelScale(double value, float scale, float bump, int level) {
-		value = value * Mathf.Pow(scale, level) + bump * level;
-		return value;
+		return value * Mathf.Pow(scale, level) + bump * level;
 	}
 }

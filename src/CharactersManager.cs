@@ -460,9 +460,7 @@ public class CharactersManager : MonoBehaviour {
 		}
 
 		// get delta from current random characters and target random characters
-		int totalCharactersToGenerate = targetRandomCharacters - __randomCharacters.Count; // delta
-
-		return totalCharactersToGenerate;
+		return targetRandomCharacters - __randomCharacters.Count; // delta
 	}
 
 

@@ -346,8 +346,7 @@ public class DistributionManager : SingletonBehaviour<DistributionManager>
     public int GetVehicleSlotCount()
     {
         BuildingInstance distroBuildingInst = SingletonBehaviour<BuildingManager>.Instance.GetBuildingInstance(BuildingType.BLD_DISTRIBUTOR, 0);
-        int result = (int)distroBuildingInst.GetCurrentValueWithUpgrades();
-        return result;
+        return (int)distroBuildingInst.GetCurrentValueWithUpgrades();
     }
 
     private void OnSellerBuildingChanged(BuildingInstance instance, Building building)
@@ -361,8 +360,7 @@ public class DistributionManager : SingletonBehaviour<DistributionManager>
 
     public int GetSellerBuildingLevel()
     {
-        int result = SingletonBehaviour<BuildingManager>.Instance.GetBuildingUpgradeIndex(_sellerBuildingInstance.Building);
-        return result;
+        return SingletonBehaviour<BuildingManager>.Instance.GetBuildingUpgradeIndex(_sellerBuildingInstance.Building);
     }
 
     public float GetSellerBuildingSalesRate()
