@@ -155,7 +155,7 @@ public class BottleObject : ObjectBase
 		__motionPath = motionPath;
 		// The length is cached, so SetUp must run again if the path changes; it must be non-zero,
 		// since it is divided by.
-		__pathLength = (float)__motionPath.length;
+		__pathLength = __motionPath.length;
 	}
 	
 	// MovementUpdate

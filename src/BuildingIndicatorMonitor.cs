@@ -12,7 +12,7 @@ public class BuildingIndicatorMonitor : MonoBehaviour
 	//====================================================================================================================
 	// ATTRIBUTES
 	//====================================================================================================================
-	private StatValue						_cashValue = (StatValue) "STAT_CASH";
+	private StatValue						_cashValue = "STAT_CASH";
 
 	private List<BuildingInstance>			_vehicleScratch = new List<BuildingInstance>();
 

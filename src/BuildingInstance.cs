@@ -156,7 +156,7 @@ public class BuildingInstance : ISerializationCallbackReceiver
 	/// </summary>
 	public double GetCurrentValueWithUpgrades()
 	{
-		double value = (double)GetCurrentValue();
+		double value = GetCurrentValue();
 
 		BuildingTypeInfo typeInfo = BuildingManager.Instance.GetBuildingTypeInfo(_type);
 		if (typeInfo != null)

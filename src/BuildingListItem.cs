@@ -53,7 +53,7 @@ public class BuildingListItem : MonoBehaviour, IListItem
 		if(Transient.GetType(_transientId) == TransientType.Object)
 		{
 			Building building = null;
-			building = Transient.GetObject<Building>(_transientId) as Building;
+			building = Transient.GetObject<Building>(_transientId);
 			SetBuilding(building);
 		}
 	}

@@ -143,8 +143,8 @@ public class DistributionManager : SingletonBehaviour<DistributionManager>
         // Zero or negative amounts leave the counters alone but are still passed on.
         if (amount > 0)
         {
-            SetPubBottlesSold(_pubBottlesSold + (double)amount);
-            SetTotalBottlesSold(_totalBottlesSold + (double)amount);
+            SetPubBottlesSold(_pubBottlesSold + amount);
+            SetTotalBottlesSold(_totalBottlesSold + amount);
         }
 
         // Pass on signal
@@ -205,7 +205,7 @@ public class DistributionManager : SingletonBehaviour<DistributionManager>
     /// </summary>
     private void OnFireSale(Recipe recipe, int amount, double price)
     {
-        SetTotalBottlesSold(_totalBottlesSold + (double)amount);
+        SetTotalBottlesSold(_totalBottlesSold + amount);
     }
 
     private void SaveState(PersistedState persistedState)

@@ -51,7 +51,7 @@ public class Distributor
                 //update how much cash was earned and send signals
                 float cashEarned = recipe.Profit * numSold;
 
-                StatsManager.UpdateStat("STAT_CASH", (double)cashEarned);
+                StatsManager.UpdateStat("STAT_CASH", cashEarned);
 
                 if (sigBottlesSold != null)
                 {

@@ -35,9 +35,9 @@ public class DroneInner : MonoBehaviour {
             __amplitudeY = 5f;
             __amplitudeZ = 5f;
             // Random phases keep drones out of step with each other.
-            __angleX = (float)UnityEngine.Random.Range(0, 360);
-            __angleY = (float)UnityEngine.Random.Range(0, 360);
-            __angleZ = (float)UnityEngine.Random.Range(0, 360);
+            __angleX = UnityEngine.Random.Range(0, 360);
+            __angleY = UnityEngine.Random.Range(0, 360);
+            __angleZ = UnityEngine.Random.Range(0, 360);
             // Seeded with the starting offset so the first frame applies only the change, not a
             // jump of up to 5 units.
             this.__lastPosition = this.GetNewPos();

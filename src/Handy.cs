@@ -101,7 +101,7 @@ public class Handy
 		for (int p = 0; p < path.Count; ++p)
 		{
 			var p1 = transform.TransformPoint(Vector2DToVector3D(path[p]));
-			var p2 = (Vector2) Vector3DToVector2D(p1);
+			var p2 = Vector3DToVector2D(p1);
 			result.Add(p2);
 		}
 
@@ -114,7 +114,7 @@ public class Handy
 		for (int p = 0; p < path.Count; ++p)
 		{
 			var p1 = transform.InverseTransformPoint(Vector2DToVector3D(path[p]));
-			var p2 = (Vector2) Vector3DToVector2D(p1);
+			var p2 = Vector3DToVector2D(p1);
 			result.Add(p2);
 		}
 
