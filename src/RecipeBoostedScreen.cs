@@ -16,12 +16,12 @@ public class RecipeBoostedScreen : SingletonBehaviour<RecipeBoostedScreen> {
     }
 
     void OnScreenShow(Screen screen, ScreenTransition trasition) {
-        var previousRecipe = ResearchManager.Instance.NextRecipe;
-        var newRecipe = previousRecipe.Prototype.CurrentRecipe;
-        var newScore = (int)newRecipe.Score;
+        var newRecipe = ResearchManager.Instance.NextRecipe;
+        var previousRecipe = newRecipe.Prototype.CurrentRecipe;
         var previousScore = (int)previousRecipe.Score;
-        // A lower score counts as success here.
-        _success = newScore < previousScore;
+        var newScore = (int)newRecipe.Score;
+        // A higher score counts as success.
+        _success = previousScore < newScore;
         string titleTerm = null;
         string msgTerm = null;
         string buttonTerm = null;
@@ -32,17 +32,16 @@ public class RecipeBoostedScreen : SingletonBehaviour<RecipeBoostedScreen> {
         } else {
             titleTerm = "MENU_RESEARCH_FAILED_TITLE";
             buttonTerm = "MENU_RESEARCH_FAILED_BTN";
-            if (newScore == previousScore) {
+            if (previousScore == newScore) {
                 msgTerm = "MENU_RESEARCH_SAME_SCORE_MSG";
             } else {
                 msgTerm = "MENU_RESEARCH_FAILED_MSG";
             }
         }
-        var isNewRecipe = newRecipe.IsPreset;
+        var isNewRecipe = previousRecipe.IsPreset;
         Transient.SetBool("RESEARCH_IS_NEW_RECIPE", isNewRecipe);
-        // The old-score key receives newScore and the new-score key receives previousScore.
-        Transient.SetInt("RESEARCH_FINISHED_OLD_SCORE", newScore);
-        Transient.SetInt("RESEARCH_FINISHED_NEW_SCORE", previousScore);
+        Transient.SetInt("RESEARCH_FINISHED_OLD_SCORE", previousScore);
+        Transient.SetInt("RESEARCH_FINISHED_NEW_SCORE", newScore);
         Transient.SetString("RESEARCH_FINISHED_TITLE", LocalizationManager.Localize(titleTerm));
         Transient.SetString("RESEARCH_FINISHED_MSG", LocalizationManager.Localize(msgTerm));
         Transient.SetString("RESEARCH_FINISHED_BTN", LocalizationManager.Localize(buttonTerm));
