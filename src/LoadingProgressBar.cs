@@ -90,8 +90,8 @@ public class LoadingProgressBar : MonoBehaviour
         if (_loadingTip != loadingTip)
         {
             _loadingTip = loadingTip;
-            string loadingTip2 = LocalizationManager.Localize("LOADING_" + (_loadingTip + 1).ToString("D3")); 
-            Transient.SetString("LOADING_TIP", loadingTip2);
+            string tipText = LocalizationManager.Localize("LOADING_" + (_loadingTip + 1).ToString("D3")); 
+            Transient.SetString("LOADING_TIP", tipText);
         }
     }
     

@@ -120,13 +120,12 @@ public class MarkupText : MonoBehaviour {
 			// text only here.
 			SetStyle(style);
 
-			// This local shadows the field; SetText compares against the field.
-			string _text = text;
+			string editorText = text;
 			if(!string.IsNullOrEmpty(_previewText)) {
-				_text = _previewText;
+				editorText = _previewText;
 			}
 
-			SetText(_text);
+			SetText(editorText);
 		}
 
 		if(_dirty) {

@@ -117,8 +117,8 @@ public class Mission : ISerializationCallbackReceiver
     {
         // Only an InProgress mission moves to ReadyToClaim, so Completed or already claimable
         // missions stay put.
-        bool meetsDistanceTarget = _targetStat.Value >= GetCurrentTargetValue();
-        if (meetsDistanceTarget && _state == MissionState.InProgress)
+        bool meetsTarget = _targetStat.Value >= GetCurrentTargetValue();
+        if (meetsTarget && _state == MissionState.InProgress)
         {
             SetState(MissionState.ReadyToClaim);
         }

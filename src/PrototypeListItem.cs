@@ -81,12 +81,12 @@ public class PrototypeListItem : MonoBehaviour, IListItem {
 
 	// Signal handlers =======================================================
 	private void OnTransientChanged(string id) {
-		Prototype newFormat = null;
+		Prototype prototype = null;
 		// Any other transient type leaves the entry empty rather than showing a stale prototype.
 		if (Transient.GetType (id) == TransientType.Object) {
-			newFormat = Transient.GetObject<Prototype> (_transientId, null);
+			prototype = Transient.GetObject<Prototype> (_transientId, null);
 		}
-		SetPrototype (newFormat);
+		SetPrototype (prototype);
 	}
 
 

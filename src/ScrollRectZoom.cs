@@ -83,12 +83,12 @@ public class ScrollRectZoom : MonoBehaviour
 
  
      
-            var tMinDeltaMagnitudeSqr = 1.0f;
+            var minDeltaMagnitude = 1.0f;
             // Ignores pinches where either finger moved 1 pixel or less this frame, which filters
             // out jitter.
-            if (touchZero.deltaPosition.magnitude > tMinDeltaMagnitudeSqr)
+            if (touchZero.deltaPosition.magnitude > minDeltaMagnitude)
             {
-                if (touchOne.deltaPosition.magnitude > tMinDeltaMagnitudeSqr)
+                if (touchOne.deltaPosition.magnitude > minDeltaMagnitude)
                 {
                     var prevTouchDeltaMag = (touchZeroPrevPos - touchOnePrevPos).magnitude;
                     var touchDeltaMag = (touchZero.position - touchOne.position).magnitude;

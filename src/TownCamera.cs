@@ -273,15 +273,15 @@ public class TownCamera : MonoBehaviour
         // it gradually by the lerp below, giving a soft edge.
         if (!_touchDown)
         {
-            bool outsideBounds = true;
+            bool insideBounds = true;
             if(targetLookAt.x < minBoundsPanning.x || targetLookAt.x > maxBoundsPanning.x)
-                 outsideBounds = false;
+                 insideBounds = false;
             if(targetLookAt.y < minBoundsPanning.y || targetLookAt.y > maxBoundsPanning.y)
-                outsideBounds = false;
+                insideBounds = false;
             if(targetLookAt.z < minBoundsPanning.z || targetLookAt.z > maxBoundsPanning.z)
-                outsideBounds = false;
+                insideBounds = false;
 
-            if (!outsideBounds)
+            if (!insideBounds)
             {
                 targetLookAt.x = Mathf.Clamp(targetLookAt.x, minBoundsPanning.x, maxBoundsPanning.x);
                 targetLookAt.y = Mathf.Clamp(targetLookAt.y, minBoundsPanning.y, maxBoundsPanning.y);

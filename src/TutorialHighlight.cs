@@ -57,8 +57,8 @@ public class TutorialHighlight : TutorialElement {
                 // Using planeDistance as the depth puts the point on the canvas plane in front of
                 // the screen camera.
                 screenPoint.z = mainCanvas.planeDistance;
-                Vector3 local = screenCamera.ScreenToWorldPoint(screenPoint);
-                _rectTransform.position = local;
+                Vector3 worldPoint = screenCamera.ScreenToWorldPoint(screenPoint);
+                _rectTransform.position = worldPoint;
             }
         }
     }

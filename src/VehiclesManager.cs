@@ -505,10 +505,10 @@ public class VehiclesManager : MonoBehaviour
 		// Instantiate a car prefab
 		var vehiclePrefabs = new GameObject[] { TownController.Instance.car1Prefab, TownController.Instance.car2Prefab, TownController.Instance.car3Prefab, TownController.Instance.car4Prefab, TownController.Instance.car1Prefab, TownController.Instance.car3Prefab, TownController.Instance.car4Prefab };
 		// car1, car3 and car4 are listed twice, so each has a 2/7 chance and car2 has 1/7.
-		var instantiatedVehicle = vehiclePrefabs[UnityEngine.Random.Range(0, vehiclePrefabs.Length)];
+		var vehiclePrefab = vehiclePrefabs[UnityEngine.Random.Range(0, vehiclePrefabs.Length)];
 		if (vehicleType == VehicleType.VEHICLE_LIMO) {
 			// A limo replaces the car choice; a random pick is still drawn first.
-			instantiatedVehicle = TownController.Instance.limoPrefab;
+			vehiclePrefab = TownController.Instance.limoPrefab;
 		}
 		
 		// Instantiate prefab at target position
@@ -519,7 +519,7 @@ public class VehiclesManager : MonoBehaviour
 			spawnPosition = new Vector3(spawnPosition.x + randomOffset.x, spawnPosition.y, spawnPosition.z + randomOffset.z);
 		}
 		Quaternion spawnRotation = startTarget.rotation;
-		GameObject instantiatedPrefab = Instantiate(instantiatedVehicle, spawnPosition, spawnRotation) as GameObject;
+		GameObject instantiatedPrefab = Instantiate(vehiclePrefab, spawnPosition, spawnRotation) as GameObject;
 
 		// Rename instantiated prefab
 		instantiatedPrefab.transform.SetParent(__randomVehiclesHolder);

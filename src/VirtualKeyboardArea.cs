@@ -126,7 +126,7 @@ public class VirtualKeyboardArea : MonoBehaviour
 	#endif
 		}
 
-		float labelWidth = Keyboardarea.x > 0.0f ? canvasSizeDelta.x / Keyboardarea.x : 0.0f;
-		return Keyboardarea.y * labelWidth;
+		float canvasScale = Keyboardarea.x > 0.0f ? canvasSizeDelta.x / Keyboardarea.x : 0.0f;
+		return Keyboardarea.y * canvasScale;
 	}
 }
