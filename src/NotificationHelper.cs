@@ -13,8 +13,7 @@ public class NotificationHelper : MonoBehaviour
     public string threeDayMessageKey;
 
     /// <summary>
-    /// The ids 0, 1 and 2 must match the literals passed to RemoveNotification and
-    /// ScheduleNotification below. Those calls do not read these constants.
+    /// Fixed ids of the three reminders; scheduling an id again replaces the earlier one.
     /// </summary>
     private const int _threeDayID = 0;
 
@@ -42,9 +41,9 @@ public class NotificationHelper : MonoBehaviour
     {
         // This only removes the entries from the platform's dictionary. Notifications already
         // handed to the device are cancelled by ApplicationUnPaused, not here.
-        NotificationManager.Instance.RemoveNotification(0);
-        NotificationManager.Instance.RemoveNotification(1);
-        NotificationManager.Instance.RemoveNotification(2);
+        NotificationManager.Instance.RemoveNotification(_threeDayID);
+        NotificationManager.Instance.RemoveNotification(_fiveDayID);
+        NotificationManager.Instance.RemoveNotification(_tenDayID);
     }
 
     private void SendThreeDayNotification()
@@ -55,7 +54,7 @@ public class NotificationHelper : MonoBehaviour
         string title = LocalizationManager.Localize(threeDayTitleKey, null);
         string message = LocalizationManager.Localize(threeDayMessageKey, null);
         NotificationManager.NotificationOptions options = NotificationManager.CreateNotificationOptions();
-        NotificationManager.Instance.ScheduleNotification(0, delay, title, message, options);
+        NotificationManager.Instance.ScheduleNotification(_threeDayID, delay, title, message, options);
     }
 
     private void SendFiveDayNotification()
@@ -64,7 +63,7 @@ public class NotificationHelper : MonoBehaviour
         string title = LocalizationManager.Localize(fiveDayTitleKey, null);
         string message = LocalizationManager.Localize(fiveDayMessageKey, null);
         NotificationManager.NotificationOptions options = NotificationManager.CreateNotificationOptions();
-        NotificationManager.Instance.ScheduleNotification(1, delay, title, message, options);
+        NotificationManager.Instance.ScheduleNotification(_fiveDayID, delay, title, message, options);
     }
 
     private void SendTenDayNotification()
@@ -73,7 +72,7 @@ public class NotificationHelper : MonoBehaviour
         string title = LocalizationManager.Localize(tenDayTitleKey, null);
         string message = LocalizationManager.Localize(tenDayMessageKey, null);
         NotificationManager.NotificationOptions options = NotificationManager.CreateNotificationOptions();
-        NotificationManager.Instance.ScheduleNotification(2, delay, title, message, options);
+        NotificationManager.Instance.ScheduleNotification(_tenDayID, delay, title, message, options);
     }
 
     private void OnApplicationPause(bool pausedStatus)
