@@ -481,11 +481,6 @@ public class MeshTessellator
             vertexCount += _tessPolygons[i].polygon.Path.Count;
         }
 
-        var _outVertices = outVertices;
-        var _outUVs = outUVs;
-        var _outIndices = outIndices;
-        var _outColors = outColors;
-
         for (int p = 0; p < _tessPolygons.Count; p++)
         {
             var polygon = _tessPolygons[p].polygon;
@@ -515,20 +510,20 @@ public class MeshTessellator
                 var p3 = polygon.Path[i1];
 
                 // vertices
-                _outVertices.Add(new Vector3(p0.x, positionZ, p0.y));
+                outVertices.Add(new Vector3(p0.x, positionZ, p0.y));
                 // Vertex order per quad is the bottom and top of point i0, then the bottom and top
                 // of point i1.
-                _outVertices.Add(new Vector3(p1.x, positionZ + height, p1.y));
-                _outVertices.Add(new Vector3(p2.x, positionZ, p2.y));
-                _outVertices.Add(new Vector3(p3.x, positionZ + height, p3.y));
+                outVertices.Add(new Vector3(p1.x, positionZ + height, p1.y));
+                outVertices.Add(new Vector3(p2.x, positionZ, p2.y));
+                outVertices.Add(new Vector3(p3.x, positionZ + height, p3.y));
                 // The triangles are (b, b+2, b+1) and (b+2, b+3, b+1), with b as the quad's first
                 // vertex.
-                _outIndices.Add(_outVertices.Count - 4);
-                _outIndices.Add(_outVertices.Count - 2);
-                _outIndices.Add(_outVertices.Count - 3);
-                _outIndices.Add(_outVertices.Count - 2);
-                _outIndices.Add(_outVertices.Count - 1);
-                _outIndices.Add(_outVertices.Count - 3);
+                outIndices.Add(outVertices.Count - 4);
+                outIndices.Add(outVertices.Count - 2);
+                outIndices.Add(outVertices.Count - 3);
+                outIndices.Add(outVertices.Count - 2);
+                outIndices.Add(outVertices.Count - 1);
+                outIndices.Add(outVertices.Count - 3);
 
                 // UVs
                 var u0 = 0.0f;
@@ -536,23 +531,23 @@ public class MeshTessellator
                 // texture stretches to each segment's length.
                 var u2 = 1.0f;
                 // 1
-                _outUVs.Add(new Vector2(u0, 0));
+                outUVs.Add(new Vector2(u0, 0));
                 // 2
-                _outUVs.Add(new Vector2(u0, 1));
+                outUVs.Add(new Vector2(u0, 1));
                 // 3
-                _outUVs.Add(new Vector2(u2, 0));
+                outUVs.Add(new Vector2(u2, 0));
                 // 4
-                _outUVs.Add(new Vector2(u2, 1));
+                outUVs.Add(new Vector2(u2, 1));
 
                 // colors
-                if (_outColors != null)
+                if (outColors != null)
                 {
                     if (polygon.HasValidVertices())
                     {
-                        _outColors.Add(polygon.vertices[i0].col);
-                        _outColors.Add(polygon.vertices[i0].col);
-                        _outColors.Add(polygon.vertices[i1].col);
-                        _outColors.Add(polygon.vertices[i1].col);
+                        outColors.Add(polygon.vertices[i0].col);
+                        outColors.Add(polygon.vertices[i0].col);
+                        outColors.Add(polygon.vertices[i1].col);
+                        outColors.Add(polygon.vertices[i1].col);
                     }
                 }
             }
@@ -562,7 +557,7 @@ public class MeshTessellator
         // their winding flips too.
         if (flipCulling == true)
         {
-            _outIndices.Reverse();
+            outIndices.Reverse();
         }
     }
 

@@ -12,11 +12,10 @@ public class NotificationAndroid : NotificationPlatform
 		// A notification that is already due gives a delay of zero or less. ApplicationPaused only
 		// calls this for times still in the future.
 		TimeSpan t = notificationData.timeOfNot.Subtract(DateTime.Now);
-		NotificationManager.NotificationData notificationData2 = notificationData;
 		long delayMs = (long)t.TotalMilliseconds;
 		// The message is passed twice, as the ticker text and as the body. The booleans are sent
 		// as 0/1 ints.
-		new AndroidJavaClass("com.hippogames.simpleandroidnotifications.Controller").CallStatic("SetNotification", notificationData2.id, delayMs, notificationData2.title, notificationData2.message, notificationData2.message, (!notificationData2.sound) ? 0 : 1, (!notificationData2.vibrate) ? 0 : 1, (!notificationData2.light) ? 0 : 1, "app_icon", GetSmallIconName(notificationData2.smallIcon), ColotToInt(notificationData2.smallIconColour), "com.unity3d.player.UnityPlayerActivity");
+		new AndroidJavaClass("com.hippogames.simpleandroidnotifications.Controller").CallStatic("SetNotification", notificationData.id, delayMs, notificationData.title, notificationData.message, notificationData.message, (!notificationData.sound) ? 0 : 1, (!notificationData.vibrate) ? 0 : 1, (!notificationData.light) ? 0 : 1, "app_icon", GetSmallIconName(notificationData.smallIcon), ColotToInt(notificationData.smallIconColour), "com.unity3d.player.UnityPlayerActivity");
 		Debug.Log(string.Concat("NotificationAndroid: Send notification to appear after a delay of: ", t));
 		return notificationData.id;
 	}

@@ -1027,7 +1027,7 @@ public class TownController : SingletonBehaviour<TownController> {
 
     void DistributionVehicleLeave(int vehicleID = -1) {
 
-        bool success = __distributionVehiclesManager.VehicleLeave(vehicleID);
+        __distributionVehiclesManager.VehicleLeave(vehicleID);
 
     }
     void DistributionVehicleReturn(int vehicleID) {

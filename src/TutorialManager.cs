@@ -53,11 +53,10 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
         if (_tutorialOverlay != null)
         {
             RectTransform tutorialOverlayTransform = _tutorialOverlay.transform as RectTransform;
-            RectTransform tutorialOverlayContainerTransform = _tutorialOverlayContainer;
 
             // Reparent the overlay into the container and stretch it to fill it, with zero offsets
             // on every edge.
-            tutorialOverlayTransform.SetParent(tutorialOverlayContainerTransform);
+            tutorialOverlayTransform.SetParent(_tutorialOverlayContainer);
             tutorialOverlayTransform.localScale = Vector3.one;
             tutorialOverlayTransform.anchorMin = Vector2.zero;
             tutorialOverlayTransform.anchorMax = Vector2.one;

@@ -29,14 +29,11 @@ namespace JallaDex
 
 		protected override bool Init ()
 		{
-			var output = base.Init ();
-			return output;
+			return base.Init ();
 		}
 
 		protected override void UpdateOutProxies (float deltaTime)
 		{
-			// start is read but not used further.
-			var start = RemainingTime;
 			base.UpdateOutProxies (deltaTime);
 		}
 	}
