@@ -244,8 +244,7 @@ public class Mission : ISerializationCallbackReceiver
 
     public string GetDisplayString()
     {
-        string missionString = LocalizationManager.Localize(_id);
-        return missionString;
+        return LocalizationManager.Localize(_id);
     }
 
     public string GetDescDisplayString()
@@ -263,7 +262,6 @@ public class Mission : ISerializationCallbackReceiver
         string targetStatId = GetTargetStatId();
         string formattedValue = StatsManager.FormatStatValue(targetStatId, targetValue);
 
-        string description = LocalizationManager.LocalizeFormat(targetStatId, formattedValue);
-        return description;
+        return LocalizationManager.LocalizeFormat(targetStatId, formattedValue);
     }
 }

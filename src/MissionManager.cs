@@ -104,8 +104,7 @@ public class MissionManager : SingletonBehaviour<MissionManager>
             missionJsons.Add(missionJson);
         }
 
-        string value = JsonHelper.ToJson(missionJsons);
-        return value;
+        return JsonHelper.ToJson(missionJsons);
     }
 
         private void RestoreState(PersistedState persistedState)

@@ -126,8 +126,6 @@ public class PathClipper
 
         _c.Execute( clippLibType, _intPathPool, subjectFillType, clipFillType );
 
-        var paths = Handy.IntPathsToPaths( _intPathPool.Active, _fixedPointScale );
-
-        return paths;
+        return Handy.IntPathsToPaths( _intPathPool.Active, _fixedPointScale );
     }
 }

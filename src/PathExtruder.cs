@@ -107,9 +107,7 @@ public class PathExtruder
         // Delta is a world-space width scaled into integer units; 0.5 at scale 100 offsets by 50.
         _co.Execute( ref expa, delta * _fixedPointScale );
 
-        var paths = Handy.IntPathsToPaths( expa, _fixedPointScale );
-
-        return paths;
+        return Handy.IntPathsToPaths( expa, _fixedPointScale );
     }
 
     public void DoExtrude( PathPool pathPool, float delta )

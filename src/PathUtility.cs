@@ -263,8 +263,7 @@ public class PathUtility {
 		float t;
 		int index = IndexAtDistance(path, distance, pathType, out t, cache);
 		// The modulo lets the last index on a closed path interpolate along the closing edge.
-		var accPosition = Vector2.Lerp(path[index], path[(index+1)%path.Count], t);
-		return accPosition;
+		return Vector2.Lerp(path[index], path[(index+1)%path.Count], t);
     }
 
 	public static Vector3 PositionAtDistance(ListOfVector2 path, float distance, PathType pathType, PathUtility.Cache cache=null) {
@@ -279,8 +278,7 @@ public class PathUtility {
 		var forward = ForwardAtDistance(path, distance, pathType, cache);
 		var forward3D = Handy.Vector2DToVector3D(forward);
 		var e = Quaternion.FromToRotation(Vector3.forward, forward3D).eulerAngles;
-		var rotation = Quaternion.Euler(0, e.y, 0);
-		return rotation;
+		return Quaternion.Euler(0, e.y, 0);
 	}
 
 	/// <summary>
@@ -351,16 +349,14 @@ public class PathUtility {
 		var normals = GenerateNormals(path, pathType, cache);
 		float t;
 		int index = IndexAtDistance(path, distance, pathType, out t, cache);
-		var normal = Vector2.Lerp(normals[index], normals[(index+1)%normals.Count], t);
-		return normal;
+		return Vector2.Lerp(normals[index], normals[(index+1)%normals.Count], t);
 	}
 
 	public static Vector2 TangentAtDistance(ListOfVector2 path, float distance, PathType pathType, PathUtility.Cache cache=null) {
 		var tangents = GenerateTangents(path, pathType, cache);
 		float t;
 		int index = IndexAtDistance(path, distance, pathType, out t, cache);
-		var tangent = Vector2.Lerp(tangents[index], tangents[(index+1)%tangents.Count], t);
-		return tangent;
+		return Vector2.Lerp(tangents[index], tangents[(index+1)%tangents.Count], t);
 	}
 
 	/// <summary>

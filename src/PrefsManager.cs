@@ -311,8 +311,7 @@ public class PrefsManager
 		UpdateKeyLookup(key, PrefPrimitive.Bool);
 		int defaultIntValue = defaultValue ? 1 : 0;
 		// Any nonzero stored int reads as true.
-		bool result = PlayerPrefs.GetInt(key, defaultIntValue) != 0;
-		return result;
+		return PlayerPrefs.GetInt(key, defaultIntValue) != 0;
 	}
 	
 	public static void SetInt(string key, int value)

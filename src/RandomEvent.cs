@@ -105,8 +105,7 @@ public abstract class RandomEvent
 
     protected virtual float GetRewardValue()
     {
-        float rewardValue = UnityEngine.Random.Range(_minReward, _maxReward);
-        return rewardValue;
+        return UnityEngine.Random.Range(_minReward, _maxReward);
     }
 
     protected void Finished()

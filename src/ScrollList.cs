@@ -236,9 +236,7 @@ public class ScrollList : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     public int IndexOf(ScrollListItem item)
     {
         int itemIx = _items.IndexOf(item);
-        int activeIx = _activeItems.IndexOf(itemIx);
-
-        return activeIx;
+        return _activeItems.IndexOf(itemIx);
     }
 
     public void SetSelection(ScrollListItem item)

@@ -47,7 +47,7 @@ public class ShipmentManager : SingletonBehaviour<ShipmentManager>
 
     private void SaveState(PersistedState persistedState)
     {
-        var activePool = (_shipmentPool.Active as List<Shipment>);
+        var activePool = _shipmentPool.Active;
 
         // All pooled shipments are saved, including ones being loaded but not yet started.
         persistedState.SetList("SHIPPING_SHIPMENTS", activePool);
@@ -131,15 +131,12 @@ public class ShipmentManager : SingletonBehaviour<ShipmentManager>
 
     private float GetDeliveryTime()
     {
-        float deliveryTime = (float)UpgradeManager.Instance.ApplyUpgrades(UpgradeTarget.DeliveryTime, _deliveryTime);
-        return deliveryTime;
+        return (float)UpgradeManager.Instance.ApplyUpgrades(UpgradeTarget.DeliveryTime, _deliveryTime);
     }
 
     public Shipment GetShipment(string shipmentId)
     {
-        var active = _shipmentPool.Active as List<Shipment>;
-        var shipment = active.Find((x) => { return x.Id == shipmentId; });
-        return shipment;
+        return _shipmentPool.Active.Find((x) => { return x.Id == shipmentId; });
     }
 
     public void FinishActiveShipments()
@@ -227,8 +224,7 @@ public class ShipmentManager : SingletonBehaviour<ShipmentManager>
     /// </summary>
     public Shipment FindShipmentForVehicle(BuildingInstance vehicle)
     {
-        var shipment = _shipmentPool.Active.Find((x) => { return x.Vehicle == vehicle; });
-        return shipment;
+        return _shipmentPool.Active.Find((x) => { return x.Vehicle == vehicle; });
     }
 
     private List<Recipe> _allRecipes = new List<Recipe>();

@@ -218,7 +218,6 @@ public class StatUnit
 		{
 			key = _singleId;
 		}
-		string str = LocalizationManager.Localize(key);
-		return str;
+		return LocalizationManager.Localize(key);
 	}
 }

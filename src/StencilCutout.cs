@@ -85,8 +85,7 @@ public class StencilCutout : UIBehaviour, ICanvasRaycastFilter, IMaterialModifie
         if (!isActiveAndEnabled)
             return false;
 
-        var result = RectTransformUtility.RectangleContainsScreenPoint(_rectTransform, sp, eventCamera);
-        return result;
+        return RectTransformUtility.RectangleContainsScreenPoint(_rectTransform, sp, eventCamera);
     }
 
     public virtual Material GetModifiedMaterial(Material baseMaterial)

@@ -98,8 +98,7 @@ public class TownController : SingletonBehaviour<TownController> {
     {
         // Any scene other than "Main" or "Start" counts as a test scene. That switches on the
         // fixed frame rate, immediate setup and the hard-coded building levels in SetUpTown.
-        bool isTestScene = SceneManager.GetActiveScene().name != "Main" && SceneManager.GetActiveScene().name != "Start";
-        return isTestScene;
+        return SceneManager.GetActiveScene().name != "Main" && SceneManager.GetActiveScene().name != "Start";
     }
 
     protected override void Awake() {
@@ -1161,9 +1160,7 @@ public class TownController : SingletonBehaviour<TownController> {
 
         // The total is 0.8 s without bounce and 1.25 s with it. Callers use it to time their
         // follow-up steps.
-        float totalTime = fallTime + delay;
-
-        return totalTime;
+        return fallTime + delay;
     }
 
 }

@@ -172,7 +172,6 @@ public class TutorialItem {
 
     private TutorialElement GetCharacter() {
         // Looked up on every access, not cached.
-        TutorialElement character = TutorialManager.Instance.FindElement(_characterId, TutorialElementType.Character);
-        return character;
+        return TutorialManager.Instance.FindElement(_characterId, TutorialElementType.Character);
     }
 }

@@ -153,8 +153,7 @@ public class TutorialOverlay : MonoBehaviour
 
     public TutorialElement FindElement(string id, TutorialElementType elementType)
     {
-        TutorialElement element = _allElements.Find(x => x.Id == id && x.ElementType == elementType);
-        return element;
+        return _allElements.Find(x => x.Id == id && x.ElementType == elementType);
     }
 
     /// <summary>

@@ -495,8 +495,7 @@ public class VehiclesManager : MonoBehaviour
 		if (toGenerate > maxRandomVehicles) toGenerate = maxRandomVehicles;
 		// Returns the difference from the current count, e.g. 6 wanted with 4 existing gives 2. It
 		// is negative when there are more vehicles than wanted.
-		var vehiclesToGenerate = toGenerate - __randomVehicles.Count;
-		return vehiclesToGenerate;
+		return toGenerate - __randomVehicles.Count;
 	}
 
 	// Instantiate a random vehicle in a random shive vehicle type

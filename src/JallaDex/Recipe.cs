@@ -291,9 +291,7 @@ namespace JallaDex {
 
             // Localize the prototype name and insert into the template
             var prototypeName = LocalizationManager.Localize(_prototype.Id);
-            var defaultName = LocalizationManager.LocalizeFormat("MENU_BASE_RECIPE_DEFAULT", prototypeName);
-
-            return defaultName;
+            return LocalizationManager.LocalizeFormat("MENU_BASE_RECIPE_DEFAULT", prototypeName);
         }
 
         //--------------------------

@@ -60,8 +60,7 @@ namespace JallaDex
 
 		protected override bool Init()
 		{
-			bool result = base.Init();
-			return result;
+			return base.Init();
 		}
 
 		public override void Clear()
