@@ -33,14 +33,14 @@ public class ProjectileObject : ObjectBase
 		inner.transform.localScale = new Vector3(0, 0, 0);
 
 		iTween.MoveBy(inner, iTween.Hash(
-			"y", (object)raiseAmount,
+			"y", raiseAmount,
 			"time", time * 0.5f, "delay", delay,
 			"easeType", iTween.EaseType.easeOutQuad));
 
 		// The descent starts when the ascent ends, so each half takes 0.65 s and the inner returns
 		// to its start height as the root reaches the target.
 		iTween.MoveBy(inner, iTween.Hash(
-			"y", (object)-raiseAmount,
+			"y", -raiseAmount,
 			"time", time * 0.5f, "delay", delay + time * 0.5f,
 			"easeType", iTween.EaseType.easeInCubic));
 
@@ -52,7 +52,7 @@ public class ProjectileObject : ObjectBase
 
 		iTween.MoveTo(gameObject, iTween.Hash(
 			"position", targetPos,
-			"time", (object)time, "delay", (object)delay,
+			"time", time, "delay", delay,
 			"easeType", iTween.EaseType.linear,
 			"oncomplete", "ReachedTarget",
 			"oncompletetarget", gameObject));

@@ -215,7 +215,7 @@ public class RecipeListItem : MonoBehaviour, IListItem
 		RefreshProfit ();
 
 		if (_levelLabel != null) {
-			string levelFormat = StatsManager.FormatUnitValue ("UNIT_NULL", (float)_recipe.Level);
+			string levelFormat = StatsManager.FormatUnitValue ("UNIT_NULL", _recipe.Level);
 			_levelLabel.SetText (levelFormat);
 		}
 
@@ -284,7 +284,7 @@ public class RecipeListItem : MonoBehaviour, IListItem
 	void RefreshStock () {
 		if (_stockLabel != null) {
 			string stockUnit = _useStockUnits == true ? "UNIT_BOTTLES" : "UNIT_NULL";
-			string stockFormat = StatsManager.FormatUnitValue (stockUnit, (float)_recipe.Stock);
+			string stockFormat = StatsManager.FormatUnitValue (stockUnit, _recipe.Stock);
 			
 			if (false == string.IsNullOrEmpty (_stockLocalizationId)) {
 				stockFormat = LocalizationManager.LocalizeFormat (_stockLocalizationId, stockFormat);

@@ -23,7 +23,7 @@ public class ResearchManager : SingletonBehaviour<ResearchManager>
     public static System.Action<float> sigResearchStarted;
     public static System.Action<bool> sigResearchFinished;
 
-    private TransientInt _availableTierPoints = (TransientInt)"AVAILABLE_TIER_POINTS";
+    private TransientInt _availableTierPoints = "AVAILABLE_TIER_POINTS";
     public TransientInt AvailableTierPoints { get { return _availableTierPoints;  } }
 
     [SerializeField] private float _researchAmount = 100f;

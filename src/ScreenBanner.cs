@@ -88,7 +88,7 @@ public class ScreenBanner : MonoBehaviour {
         if (_titleLabel != null) {
             string title = LocalizationManager.Localize(_buildingInstance.BuildingType.ToString());
             title += " - ";
-            title += StatsManager.FormatUnitValue("UNIT_LEVEL", (float)_buildingInstance.BuildingIndex);
+            title += StatsManager.FormatUnitValue("UNIT_LEVEL", _buildingInstance.BuildingIndex);
             _titleLabel.SetText(title);
         }
     }

@@ -214,7 +214,7 @@ public class ShipmentListItem : MonoBehaviour, IListItem {
 
         // The ship amount label is updated only while the shipment is loading.
         if (_shipAmountLabel != null && _shipment.State == ShipmentState.Loading) {
-            string shipAmountString = StatsManager.FormatUnitValue("UNIT_BOTTLES", (float)_shipment.Amount);
+            string shipAmountString = StatsManager.FormatUnitValue("UNIT_BOTTLES", _shipment.Amount);
             string shipValue = LocalizationManager.LocalizeFormat("MENU_SHIP_X", shipAmountString);
             _shipAmountLabel.SetText(shipValue);
         }

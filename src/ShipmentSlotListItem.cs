@@ -78,7 +78,7 @@ public class ShipmentSlotListItem : MonoBehaviour, IListItem {
 
         // amount
         if (_amountLabel != null) {
-            string amountString = StatsManager.FormatUnitValue("UNIT_NULL", (float)_slot.Amount);
+            string amountString = StatsManager.FormatUnitValue("UNIT_NULL", _slot.Amount);
             _amountLabel.SetText(amountString);
         }
 
@@ -89,18 +89,18 @@ public class ShipmentSlotListItem : MonoBehaviour, IListItem {
             // shows the max as bottles instead.
             int amountRemaining = _slot.Max - _slot.Amount;
             if (amountRemaining > 0) {
-                string amountRemainingString = StatsManager.FormatUnitValue("UNIT_NULL", (float)amountRemaining);
+                string amountRemainingString = StatsManager.FormatUnitValue("UNIT_NULL", amountRemaining);
                 remainingAmountString = LocalizationManager.LocalizeFormat("MENU_X_TO_GO", amountRemainingString); // @localize
             }
             else {
-                remainingAmountString = StatsManager.FormatUnitValue("UNIT_BOTTLES", (float)_slot.Max);
+                remainingAmountString = StatsManager.FormatUnitValue("UNIT_BOTTLES", _slot.Max);
             }
             _amountRemainingLabel.SetText(remainingAmountString);
         }
 
         // max
         if (_maxLabel != null) {
-            string maxString = StatsManager.FormatUnitValue("UNIT_NULL", (float)_slot.Max);
+            string maxString = StatsManager.FormatUnitValue("UNIT_NULL", _slot.Max);
             _maxLabel.SetText(maxString);
         }
 

@@ -172,7 +172,7 @@ public class ShowHideComponent : MonoBehaviour
         }
         else if(this._animProperty == ShowHideAnimProperty.Pivot)
         {
-            var pivot = (Vector3)rectTransform.pivot;
+            var pivot = rectTransform.pivot;
             pivot.x = propertyValue.x;
             pivot.y = propertyValue.y;
             rectTransform.pivot = pivot;

@@ -48,7 +48,7 @@ public class SportsFieldObject : ObjectBase {
 		// Enum value is used as a child index, so the children must be in enum order and at least
 		// as many as the values.
 		int child_index = (int)type;
-		__currentType = (SportsFieldType)child_index;
+		__currentType = type;
 		transform.GetChild(child_index).gameObject.SetActive(true);
 	}
 	#endregion

@@ -106,7 +106,7 @@ public class TrainObject : ObjectBase
 			// Loops forever after a 3.5 s delay; a missing "trainPath" leaves the train still.
 			iTween.MoveTo(gameObject, iTween.Hash(
 				"path", path,
-				"time", (object)travelTime, "delay", (object)delay,
+				"time", travelTime, "delay", delay,
 				"easetype", "linear",
 				"orienttopath", false,
                 "movetopath", false,

@@ -24,7 +24,7 @@ public struct UberDecimal : ISerializationCallbackReceiver {
     }
 
     public static implicit operator UberDecimal(int value) {
-        return new UberDecimal((decimal)value);
+        return new UberDecimal(value);
     }
 
     public static implicit operator decimal(UberDecimal src) {

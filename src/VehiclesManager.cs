@@ -518,7 +518,7 @@ public class VehiclesManager : MonoBehaviour
 			spawnPosition = new Vector3(spawnPosition.x + randomOffset.x, spawnPosition.y, spawnPosition.z + randomOffset.z);
 		}
 		Quaternion spawnRotation = startTarget.rotation;
-		GameObject instantiatedPrefab = Instantiate(vehiclePrefab, spawnPosition, spawnRotation) as GameObject;
+		GameObject instantiatedPrefab = Instantiate(vehiclePrefab, spawnPosition, spawnRotation);
 
 		// Rename instantiated prefab
 		instantiatedPrefab.transform.SetParent(__randomVehiclesHolder);

@@ -243,7 +243,7 @@ public class WarehouseManager : SingletonBehaviour<WarehouseManager>
 		}
 
 		int count = GetFireSaleCount(recipe, stockPercent);
-		return Math.Floor((double)(count * recipe.Profit * _fireSaleRatio));
+		return Math.Floor(count * recipe.Profit * _fireSaleRatio);
 	}
 
 	/// <summary>

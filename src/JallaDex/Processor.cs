@@ -386,7 +386,7 @@ namespace JallaDex
 			// approximates amount processed per second.
 			_processedBuffer.Add (ProcessedLastTick);
 
-			while ((float)_processedBuffer.Count > 1f / deltaTime) {
+			while (_processedBuffer.Count > 1f / deltaTime) {
 				_processedBuffer.RemoveAt (0);
 			}
 
