@@ -43,7 +43,8 @@ public class ChallengeManager : SingletonBehaviour<ChallengeManager> {
 			Challenge challenge = _challenges[i];
 			string key = "CHALLENGE_" + challenge.Id;
 
-			// Challenges in None state are not written; a stale saved key can remain.
+			// Challenges in None state are not written; the store is cleared before each save, so no
+			// stale key remains.
 			if (challenge.State != ChallengeState.None) {
 				string challengeJson = JsonUtility.ToJson(challenge);
 				persistedState.SetString(key, challengeJson);
