@@ -489,9 +489,10 @@ public class RecipeManager : SingletonBehaviour<RecipeManager>
                 continue;
             }
 
-            if (prototype.CurrentRecipe != null)
+            Recipe currentRecipe = prototype.CurrentRecipe;
+            if (currentRecipe != null)
             {
-                recipes.Add(prototype.CurrentRecipe);
+                recipes.Add(currentRecipe);
             }
         }
     }
