@@ -93,7 +93,7 @@ public class MeshTessellator
 
         if (DoTesselation(out tessVertices, out tessUVs, out tessIndices))
         {
-            AppendSubMesh(mesh, tessVertices, tessUVs, tessIndices, subMesh);
+            subMesh = AppendSubMesh(mesh, tessVertices, tessUVs, tessIndices, subMesh);
         }
 
         return subMesh;
@@ -548,6 +548,15 @@ public class MeshTessellator
                         outColors.Add(polygon.vertices[i0].col);
                         outColors.Add(polygon.vertices[i1].col);
                         outColors.Add(polygon.vertices[i1].col);
+                    }
+                    else
+                    {
+                        // White for an outline without vertex data, as DoTesselation gives, so
+                        // there is one color per vertex.
+                        for (int c = 0; c < 4; c++)
+                        {
+                            outColors.Add(Color.white);
+                        }
                     }
                 }
             }

@@ -228,6 +228,12 @@ public class DesignerTests
 		Assert.True(tessellator.DoTesselation(vertices, new List<Vector2>(), indices));
 		Assert.Equal(6, indices.Count);
 		Assert.Equal(8f, Enumerable.Range(0, 2).Sum(t => Vector3.Cross(vertices[indices[t * 3 + 1]] - vertices[indices[t * 3]], vertices[indices[t * 3 + 2]] - vertices[indices[t * 3]]).magnitude));
+
+		// Into a mesh, each time into the first submesh with no triangles, whose index comes back.
+		var mesh = new Mesh();
+		Assert.Equal(0, tessellator.Tessellate(mesh));
+		Assert.Equal(1, tessellator.Tessellate(mesh));
+		Assert.Equal(6, mesh.GetTriangles(1).Length);
 	}
 
 	[Fact]
@@ -246,5 +252,12 @@ public class DesignerTests
 		Assert.Equal(16, vertices.Count);
 		Assert.Equal(new Vector3(0f, 1f, 0f), vertices[1]);
 		Assert.Equal(new Color32[] { Color.red, Color.red, Color.blue, Color.blue }, colours.Take(4));
+
+		// An outline without vertex data gives white walls, a color for every vertex.
+		tessellator.Clear();
+		tessellator.AddPath(Square(0f, 2f), MeshTessellator.PathType.Polygon);
+		tessellator.DoExtrude(1f, vertices, new List<Vector2>(), new List<int>(), colours);
+		Assert.Equal(vertices.Count, colours.Count);
+		Assert.Equal((Color32)Color.white, colours.Last());
 	}
 }
