@@ -119,7 +119,7 @@ public class HopsManager: SingletonBehaviour<HopsManager> {
 
       if (_activeHops != null) {
         // subscribe to new
-        if (_activeHops.Challenge.State == ChallengeState.None) {
+        if (_activeHops.Challenge != null && _activeHops.Challenge.State == ChallengeState.None) {
           _activeHops.Challenge.Start();
         }
         _activeHops.sigOnChallengeCompleted += OnHopsChallengeCompleted;
@@ -159,7 +159,7 @@ public class HopsManager: SingletonBehaviour<HopsManager> {
   void OnHopsChallengeCompleted(Hops hops) {
     // The flag follows the state, so an incomplete challenge sets it to false.
     Transient.SetBool("HOPS_UPGRADE_AVAILABLE", 
-        hops.Challenge.State == ChallengeState.Complete);
+        hops.Challenge != null && hops.Challenge.State == ChallengeState.Complete);
   }
   
 } // class HopsManager
