@@ -153,13 +153,13 @@ public class SoundControl3D : MonoBehaviour {
                 StartCoroutine("WaitForClipToEnd");
             }
 
+            _currentAudioState = stateName;
+
             if (fadeInIfFaded)
                 FadeIn();
 
             if (_soundStateDictionary[stateName].fadeOnZoom && _soundStateDictionary[stateName].fadeOnZoom && _zoomedIn)
                 _source.maxDistance = _source.minDistance + 0.01f;
-
-            _currentAudioState = stateName;
         }
     }
 
