@@ -152,11 +152,12 @@ public class FlockPrefab : MonoBehaviour
             SFXManager.PlaySFX(_sfxFinished);
         }
 
+        // Set before the listeners run, as they may hand this icon straight to a new flock.
+        _finished = true;
+
         if (sigFinished != null)
         {
             sigFinished(this);
         }
-
-        _finished = true;
     }
 }
