@@ -137,7 +137,7 @@ public class VehicleObject : ObjectBase {
       if (showPath) StartCoroutine (DrawPath ());
 
       // IS NOT PARKING
-      if (!__vehicleParking && recalculatePathWhenStuck && __status == Status.MOVING) {
+      if (!__vehicleParking && recalculatePathWhenStuck && (__status == Status.MOVING || __status == Status.CALCULATING)) {
         // After 20 recalculations the agent is cycled off and on and the count starts again.
         if (__calculatePathAttempts < 20) {
           if (__agent.path.corners.Length == 0) {
